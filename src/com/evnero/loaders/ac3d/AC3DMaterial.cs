@@ -1,0 +1,98 @@
+namespace com.evnero.loaders.ac3d
+{
+	using Color = UnityEngine.Color;
+
+
+	/**
+   * The full AC3D material definition. Surfaces can reference a single material.
+   */
+	public class AC3DMaterial
+	{
+	   private int index_Renamed;
+	   private string name;
+	   private UnityEngine.Color colour_Renamed, amb, emis, spec;
+	   private float shininess_Renamed, translucency_Renamed;
+
+	   public AC3DMaterial(int index, string name, Color colour, Color ambient, Color emissive, Color specular, float shininess, float translucency)
+	   {
+		  this.index_Renamed = index;
+		  this.name = name;
+
+	//Used to set the translucency of the object here:
+		  this.colour_Renamed = new UnityEngine.Color(colour.r, colour.g, colour.b, translucency);
+
+		  this.amb = new UnityEngine.Color(ambient.r, ambient.g, ambient.b);
+		  this.emis = new UnityEngine.Color(emissive.r, emissive.g, emissive.b);
+		  this.spec = new UnityEngine.Color(specular.r, specular.g, specular.b);
+		  this.shininess_Renamed = shininess;
+		  this.translucency_Renamed = translucency;
+	   }
+
+	   /*End of constructors*/
+	   /**
+		* Returns this material's index.  The index equals the 0-based line
+		* number in which the material was listed in the AC3D file.
+		*/
+	   public virtual int index
+	   {
+		   get
+		   {
+			  return index_Renamed;
+		   }
+	   }
+
+	   public virtual UnityEngine.Color colour
+	   {
+		   get
+		   {
+			  return colour_Renamed;
+		   }
+		   set
+		   {
+			  this.colour_Renamed = value;
+		   }
+	   }
+
+
+	   public virtual Color ambience
+	   {
+		   get
+		   {
+			  return amb;
+		   }
+	   }
+
+	   public virtual UnityEngine.Color emissive
+	   {
+		   get
+		   {
+			  return emis;
+		   }
+	   }
+
+	   public virtual UnityEngine.Color specular
+	   {
+		   get
+		   {
+			  return spec;
+		   }
+	   }
+
+	   public virtual float shininess
+	   {
+		   get
+		   {
+			  return shininess_Renamed;
+		   }
+	   }
+
+	   public virtual float translucency
+	   {
+		   get
+		   {
+			  return translucency_Renamed;
+		   }
+	   }
+	}
+
+}

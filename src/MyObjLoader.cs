@@ -342,7 +342,7 @@ public class MyObjLoader
 
             for (int i = 0; i < verticies.Length; i++)
             {
-                verticies[i] = m.MultiplyPoint(verticies[i]);
+                verticies[i] = m.MultiplyVector(verticies[i]);
             }
             mf.sharedMesh.normals = verticies;
 
@@ -381,7 +381,7 @@ public class MyObjLoader
 
             for (int i = 0; i < verticies.Length; i++)
             {
-                verticies[i] = m.MultiplyPoint(verticies[i]);
+                verticies[i] = m.MultiplyVector(verticies[i]);
             }
             mf.sharedMesh.normals = verticies;
 
@@ -1088,7 +1088,8 @@ public class MyObjLoader
         List<Vector3> vertices = new List<Vector3>();
         List<Vector3> normals = new List<Vector3>();
         List<Vector2> uvs = new List<Vector2>();
-        List<string> allMaterials = new List<string>();
+        // "" is the material of the faces that come before any usemtl line.
+        List<string> allMaterials = new List<string> { "" };
         List<string> allMeshes = new List<string>();
         Dictionary<string, int> faceIndexLookup = new Dictionary<string, int>();
         List<OBJFace> allTriangleFaces = new List<OBJFace>();

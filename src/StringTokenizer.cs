@@ -3,7 +3,6 @@ using System;
 using System.Text;
 using System.Collections;
 using System.Linq;
-using Utils;
 
 /// <summary>
 /// Splits on any of the delimiter characters and drops empty pieces, so repeated delimiters never

@@ -316,7 +316,7 @@ namespace com.evnero.loaders.ac3d
 					if(verts == null) return;
 
 					for(int i = 0; i < verts.Length; i++){
-						verts[i] =  m.MultiplyPoint (verts[i]);
+						verts[i] =  m.MultiplyVector (verts[i]);
 					}
 					mf.sharedMesh.normals = verts;
 			}
@@ -868,7 +868,7 @@ namespace com.evnero.loaders.ac3d
 		//================2017-07-11 CREATE KIDS ==============================
 			foreach(AC3DObject kidObj in pObj.kids){
 			
-				createFlatGameObject(path, name + "-" + childGO.name, kidObj);				
+				createFlatGameObject(path, name + "-" + childGO.name, kidObj).transform.parent = childGO.transform;				
 			}
 
 

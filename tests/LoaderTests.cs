@@ -1,0 +1,264 @@
+using System.Collections;
+using System.IO;
+using com.evnero.loaders.ac3d;
+using UnityEngine;
+using Xunit;
+
+/// The model loaders: AC3D and Wavefront files into game object trees, and colliders for them.
+public class LoaderTests
+{
+	// A door on a hinge: the marker door.XYZObject (corner (1,0,0); Y 1 unit up, X 2 units along x,
+	// Z 3 units along z), a red panel door.panel under it, and a textured body of a red quad, a blue
+// triangle and a line, with a wheel as its kid.
+	internal const string Ac3d = @"AC3Db
+MATERIAL ""red"" rgb 1 0 0  amb 0.2 0.2 0.2  emis 0 0 0  spec 0.5 0.5 0.5  shi 10  trans 0
+MATERIAL ""blue"" rgb 0 0 1  amb 0.2 0.2 0.2  emis 0 0 0  spec 0.5 0.5 0.5  shi 10  trans 0
+OBJECT world
+kids 3
+OBJECT poly
+name ""body""
+loc 0 0 0
+texture ""tex.png""
+numvert 5
+0 0 0
+1 0 0
+1 1 0
+0 1 0
+0 0 2
+numsurf 3
+SURF 0x20
+mat 0
+refs 4
+0 0 0
+1 1 0
+2 1 1
+3 0 1
+SURF 0x20
+mat 1
+refs 3
+0 0 0
+1 1 0
+4 0 1
+SURF 0x02
+mat 1
+refs 2
+0 0 0
+4 0 0
+kids 1
+OBJECT poly
+name ""wheel""
+numvert 3
+0 0 0
+0 1 0
+0 0 1
+numsurf 1
+SURF 0x20
+mat 0
+refs 3
+0 0 0
+1 0 0
+2 0 0
+kids 0
+OBJECT poly
+name ""door.XYZObject""
+numvert 4
+1 0 0
+1 1 0
+3 0 0
+1 0 3
+numsurf 1
+SURF 0x20
+refs 4
+0 0 0
+1 0 0
+2 0 0
+3 0 0
+kids 0
+OBJECT poly
+name ""door.panel""
+numvert 3
+1 0 0
+1 1 0
+1 1 1
+numsurf 1
+SURF 0x20
+mat 0
+refs 3
+0 0 0
+1 0 0
+2 0 0
+kids 0
+";
+
+	internal static string Folder() {
+		string d = Path.Combine(Path.GetTempPath(), "simtest-" + Path.GetRandomFileName());
+		Directory.CreateDirectory(d);
+		File.WriteAllBytes(Path.Combine(d, "tex.png"), new Texture2D(4, 2).EncodeToPNG());
+		return d;
+	}
+
+	static string Obj = @"mtllib car.mtl
+o body
+v 0 0 0
+v 1 0 0
+v 1 1 0
+v 0 1 0
+v 0 0 2
+vt 0 0
+vt 1 0
+vt 1 1
+vt 0 1
+f 5 1 2
+usemtl paint
+f 1/1 2/2 3/3 4/4
+usemtl glass
+f 1/1 2/2 5/1
+o door.XYZObject
+v 1 0 0
+v 1 1 0
+v 3 0 0
+v 1 0 3
+usemtl paint
+f 6 7 8 9
+o door.panel
+v 1 0 0
+v 1 1 0
+v 1 1 1
+usemtl paint
+f 10 11 12
+";
+
+	static string Mtl = @"newmtl paint
+Kd 1 0 0
+Ks 0.2 0.2 0.2
+Ns 250
+map_Kd tex.png
+newmtl glass
+Kd 0 0 1
+d 0.5
+";
+
+	static Mesh MeshOf(Transform t) { return t.GetComponent<MeshFilter>().sharedMesh; }
+
+	/// The pivot convention shared by both formats: door.XYZObject becomes door_mov at the marker's
+	/// corner, holding door_rot with the part renamed panel, and the marker is drawn no more.
+	static void AssertPivot(GameObject go, Hashtable ht) {
+		Transform mov = go.transform.Find("door_mov");
+		Assert.Equal(new Vector3(1, 0, 0), mov.localPosition);
+		Assert.Null(mov.GetComponent<MeshFilter>());
+		Transform rot = mov.Find("door_rot");
+		Assert.True(ht.ContainsKey("door_rot"));
+		Transform panel = rot.Find("panel");
+		Assert.Equal(3, MeshOf(panel).vertexCount);
+		// The panel stays where the file put it (z mirrored for the left-handed engine), and its
+		// normals stay unit directions.
+		Assert.Contains(MeshOf(panel).vertices, v => panel.TransformPoint(v) == new Vector3(1, 1, -1));
+		foreach (Vector3 n in MeshOf(panel).normals) Assert.Equal(1, n.magnitude, 3);
+	}
+
+	[Fact]
+	public void Ac3dFileLoadsIntoGameObjectTree() {
+		string d = Folder();
+		File.WriteAllText(Path.Combine(d, "car.ac"), Ac3d);
+		AC3DModel model = new AC3DLoader().load(Path.Combine(d, "car.ac"));
+		AC3DModel.shaderType = AC3DModel.SHAD_STD_SPEC_ACMAT;
+		GameObject go = model.createGameObject();
+		AC3DModel.shaderType = AC3DModel.SHAD_STD_SPEC;
+
+		Assert.Equal("car", go.name);
+		Assert.Equal(2, go.transform.childCount);
+		Transform body = go.transform.Find("body");
+		Mesh m = MeshOf(body);
+		// The quad is split in two triangles, the triangle is kept and the line is dropped; one
+		// submesh a material.
+		Assert.Equal(2, m.subMeshCount);
+		Assert.Equal(6, m.GetTriangles(0).Length);
+		Assert.Equal(3, m.GetTriangles(1).Length);
+		Assert.Equal(m.vertexCount, m.uv.Length);
+		Material[] mats = body.GetComponent<MeshRenderer>().sharedMaterials;
+		Assert.Equal(new Color(1, 0, 0, 0), mats[0].color);
+		Assert.Equal(new Color(0, 0, 1, 0), mats[1].color);
+		Assert.Equal(4, mats[0].mainTexture.width);
+		Assert.Equal(3, MeshOf(body.Find("wheel")).vertexCount);
+		AssertPivot(go, model.ht);
+	}
+
+	[Fact]
+	public void ObjFileWithMtlLoadsIntoGameObjectTree() {
+		string d = Folder();
+		File.WriteAllText(Path.Combine(d, "car.obj"), Obj);
+		File.WriteAllText(Path.Combine(d, "car.mtl"), Mtl);
+		Hashtable ht;
+		GameObject go = MyObjLoader.Instance.loadModel(Path.Combine(d, "car.obj"), out ht);
+
+		Transform body = go.transform.Find("body");
+		Mesh m = MeshOf(body);
+		// The face before any usemtl, then one submesh for each material.
+		Assert.Equal(3, m.subMeshCount);
+		Assert.Equal(3, m.GetTriangles(0).Length);
+		Assert.Equal(6, m.GetTriangles(1).Length);
+		Assert.Equal(3, m.GetTriangles(2).Length);
+		Material[] mats = body.GetComponent<MeshRenderer>().sharedMaterials;
+		Assert.Equal("paint", mats[1].name);
+		Assert.Equal(new Color(1, 0, 0), mats[1].color);
+		Assert.Equal(4, mats[1].mainTexture.width);
+		Assert.Equal(2, mats[1].mainTexture.height);
+		Assert.Equal(new Color(0, 0, 1, 0.5f), mats[2].color);
+		AssertPivot(go, ht);
+	}
+
+	[Fact]
+	public void ModelLoaderPrefersTheAc3dFile() {
+		string d = Folder() + "/";
+		File.WriteAllText(d + "car.obj", Obj);
+		File.WriteAllText(d + "car.mtl", Mtl);
+		ModelLoader ml = new ModelLoader();
+		Assert.Equal(3, MeshOf(ml.loadModelFile(d, "car").transform.Find("body")).subMeshCount);
+		File.WriteAllText(d + "car.ac", Ac3d);
+		Assert.Equal(2, MeshOf(ml.loadModelFile(d, "car").transform.Find("body")).subMeshCount);
+		Assert.Null(ml.loadModelFile(d, "boat"));
+	}
+
+	[Fact]
+	public void CollidersAreAddedToEveryMeshOnStart() {
+		string d = Folder();
+		File.WriteAllText(Path.Combine(d, "car.ac"), Ac3d);
+		GameObject go = new AC3DLoader().load(Path.Combine(d, "car.ac")).createGameObject();
+		go.AddComponent<CreateCollider1>();
+		PlayerLoop.Frame();
+		BoxCollider box = go.transform.Find("body").GetComponent<BoxCollider>();
+		Assert.NotNull(box);
+		// The box is fitted to the body's mesh, rewritten in the box's own frame.
+		foreach (Vector3 v in MeshOf(box.transform).vertices) {
+			Vector3 off = v - box.center;
+			Assert.True(Mathf.Abs(off.x) <= box.size.x / 2 + 1e-4f && Mathf.Abs(off.y) <= box.size.y / 2 + 1e-4f && Mathf.Abs(off.z) <= box.size.z / 2 + 1e-4f);
+		}
+		Assert.NotNull(go.transform.Find("door_mov/door_rot/panel").GetComponent<Collider>());
+	}
+
+	[Fact]
+	public void LeftHandedConversionMirrorsZAndKeepsTheFrontFace() {
+		string d = Folder();
+		File.WriteAllText(Path.Combine(d, "car.ac"), Ac3d);
+		try {
+			foreach (bool leftHanded in new[] { true, false }) {
+				AC3DModel.convertLeftHanded = leftHanded;
+				Mesh m = MeshOf(new AC3DLoader().load(Path.Combine(d, "car.ac")).createGameObject().transform.Find("body"));
+				float sign = leftHanded ? -1 : 1;
+				Assert.Contains(m.vertices, v => v == new Vector3(0, 0, 2 * sign));
+				// The quad lies in z = 0: its face normal is mirrored with the model.
+				int corner = System.Array.IndexOf(m.vertices, new Vector3(1, 1, 0));
+				Assert.Equal(sign, m.normals[corner].z, 3);
+			}
+		} finally {
+			AC3DModel.convertLeftHanded = true;
+		}
+	}
+
+	[Fact]
+	public void FileWithoutAc3dHeaderIsRefused() {
+		string d = Folder();
+		File.WriteAllText(Path.Combine(d, "car.ac"), "AC4Db\n" + Ac3d.Substring(6));
+		Assert.Null(new AC3DLoader().load(Path.Combine(d, "car.ac")));
+	}
+}

@@ -18,8 +18,8 @@ public class CamStickControl : MonoBehaviour
 	GameObject camRJS;
 	public int ch1 = 1;
 	public int ch2 = 2;
-	public int deg1 = 30;
-	public int deg2 = 30;
+	public float deg1 = 30;
+	public float deg2 = 30;
 	Transform rot1;
 	Transform rot2;
 	bool useNewStick;

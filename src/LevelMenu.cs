@@ -213,16 +213,16 @@ public class LevelMenu : MonoBehaviour
         // Slot index is fixed per menu. Update calls these same indices, so a new menu needs a
         // slot here and a matching update line there.
         mn = new UIMenu[menuNum];       
-        mn[0] = new UIMenu(1, new UIMenu.create(this.recButton), this.updateRecButton, null);
-        mn[1] = new UIMenu(1, new UIMenu.create(this.showMenu), null, null);
-        mn[2] = new UIMenu(1, new UIMenu.create(this.mainMenu), this.mainMenuUpdate, null);
-        mn[3] = new UIMenu(1, new UIMenu.create(this.speedTextMenu), this.speedTextMenuUpdate, null);
-        mn[5] = new UIMenu(1, new UIMenu.create(this.apPlaneMenu), this.apPlaneMenuUpdate, null);
-        mn[6] = new UIMenu(1, new UIMenu.create(this.apHeliMenu), this.apHeliMenuUpdate, null);
-        mn[7] = new UIMenu(1, new UIMenu.create(this.afterCrashMenu), null, null);
-        mn[8] = new UIMenu(1, new UIMenu.create(this.boatBallMenu), null, null);
-        mn[9] = new UIMenu(1, new UIMenu.create(this.boatMazeMenu), null, null);
-        mn[10] = new UIMenu(1, new UIMenu.create(this.CtlHelpPanel), null, null);
+        mn[0] = new UIMenu(1, new create(this.recButton), this.updateRecButton, null);
+        mn[1] = new UIMenu(1, new create(this.showMenu), null, null);
+        mn[2] = new UIMenu(1, new create(this.mainMenu), this.mainMenuUpdate, null);
+        mn[3] = new UIMenu(1, new create(this.speedTextMenu), this.speedTextMenuUpdate, null);
+        mn[5] = new UIMenu(1, new create(this.apPlaneMenu), this.apPlaneMenuUpdate, null);
+        mn[6] = new UIMenu(1, new create(this.apHeliMenu), this.apHeliMenuUpdate, null);
+        mn[7] = new UIMenu(1, new create(this.afterCrashMenu), null, null);
+        mn[8] = new UIMenu(1, new create(this.boatBallMenu), null, null);
+        mn[9] = new UIMenu(1, new create(this.boatMazeMenu), null, null);
+        mn[10] = new UIMenu(1, new create(this.CtlHelpPanel), null, null);
 
 
         mainMenuFlag = 1;

@@ -79,21 +79,21 @@ public class MainMenu: MonoBehaviour {
 
         Debug.Log("UI Created");
         mn = new UIMenu[menuNum];
-        mn[0] = new UIMenu(recButtonFlag,  new UIMenu.create(recButton), new UIMenu.update(updateRecButton), null); 
-        mn[1] = new UIMenu(Context.LEVEL_MENU,  new UIMenu.create(MainPanel), null, new UIMenu.destroy(MainPanelClosed)); 
-        mn[2] = new UIMenu(Context.LEVEL_CAMERA,  new UIMenu.create(CameraPanel), null, null);
-        mn[3] = new UIMenu(Context.LEVEL_WEATHER,  new UIMenu.create(Weather1Panel), new UIMenu.update(Weather1PanelUpdate), new UIMenu.destroy(Weather1PanelClosed));
-        mn[4] = new UIMenu(Context.LEVEL_WEATHER1,  new UIMenu.create(Weather2Panel), new UIMenu.update(Weather2PanelUpdate),  null); 
-        mn[5] = new UIMenu(Context.LEVEL_CTLSETUP,  new UIMenu.create(CtlSetupPanel),new UIMenu.update(CtlSetupPanelUpdate),  null); 
-        mn[6] = new UIMenu(Context.LEVEL_CTLMODE,  new UIMenu.create(CtlModePanel),  null, null); 
-        mn[7] = new UIMenu(Context.LEVEL_CTLSELECT,  new UIMenu.create(CtlSelectPanel), null, null);
-        mn[8] = new UIMenu(Context.LEVEL_CTLSELECT1,  new UIMenu.create(CtlSelect1Panel), null, null);
-        mn[9] = new UIMenu(Context.LEVEL_CTLHELP,  new UIMenu.create(CtlHelpPanel), null, null);
-        mn[10] = new UIMenu(Context.LEVEL_SKILL,  new UIMenu.create(CtlSkillPanel),new UIMenu.update(CtlSkillPanelUpdate), null); 
-        mn[11] = new UIMenu(Context.LEVEL_EXIT,  new UIMenu.create(ExitPanel),  null, null); 
-        mn[12] = new UIMenu(Context.LEVEL_REVIEW1,  new UIMenu.create(Review1Panel),  null, null); 
-        mn[13] = new UIMenu(Context.LEVEL_REVIEW2,  new UIMenu.create(Review2Panel),  null, null); 
-        mn[14] = new UIMenu(Context.LEVEL_REVIEW3,  new UIMenu.create(Review3Panel),  null, null); 
+        mn[0] = new UIMenu(recButtonFlag,  new create(recButton), new update(updateRecButton), null); 
+        mn[1] = new UIMenu(Context.LEVEL_MENU,  new create(MainPanel), null, new destroy(MainPanelClosed)); 
+        mn[2] = new UIMenu(Context.LEVEL_CAMERA,  new create(CameraPanel), null, null);
+        mn[3] = new UIMenu(Context.LEVEL_WEATHER,  new create(Weather1Panel), new update(Weather1PanelUpdate), new destroy(Weather1PanelClosed));
+        mn[4] = new UIMenu(Context.LEVEL_WEATHER1,  new create(Weather2Panel), new update(Weather2PanelUpdate),  null); 
+        mn[5] = new UIMenu(Context.LEVEL_CTLSETUP,  new create(CtlSetupPanel),new update(CtlSetupPanelUpdate),  null); 
+        mn[6] = new UIMenu(Context.LEVEL_CTLMODE,  new create(CtlModePanel),  null, null); 
+        mn[7] = new UIMenu(Context.LEVEL_CTLSELECT,  new create(CtlSelectPanel), null, null);
+        mn[8] = new UIMenu(Context.LEVEL_CTLSELECT1,  new create(CtlSelect1Panel), null, null);
+        mn[9] = new UIMenu(Context.LEVEL_CTLHELP,  new create(CtlHelpPanel), null, null);
+        mn[10] = new UIMenu(Context.LEVEL_SKILL,  new create(CtlSkillPanel),new update(CtlSkillPanelUpdate), null); 
+        mn[11] = new UIMenu(Context.LEVEL_EXIT,  new create(ExitPanel),  null, null); 
+        mn[12] = new UIMenu(Context.LEVEL_REVIEW1,  new create(Review1Panel),  null, null); 
+        mn[13] = new UIMenu(Context.LEVEL_REVIEW2,  new create(Review2Panel),  null, null); 
+        mn[14] = new UIMenu(Context.LEVEL_REVIEW3,  new create(Review3Panel),  null, null); 
 
         ctx.model = null;
         ctx.getProperLandscape();
@@ -943,7 +943,7 @@ public class MainMenu: MonoBehaviour {
     //  a controller then we will use the controller as your device
     //  you can select touch here for the windows platform which will hide the bottom screen buttons
     private void CtlSelectPanel(UIMenu uim) {
-        uim.goList.Add(ui.CreateButton(0.40f,0.89f,0.2f,0.1f,null,"Accept",getCameraStyle(4), delegate() { 
+        uim.goList.Add(ui.CreateButton(0.40f,0.89f,0.2f,0.1f,null,"Accept",null, delegate() { 
                 ctx.mainMenuSubmenu = Context.LEVEL_CTLSETUP;
                 controlSelectMenu = 0f;
                 menuState = Context.LEVEL_MENU;
@@ -1468,7 +1468,7 @@ public class MainMenu: MonoBehaviour {
         // Back drops the pending choice by resetting selWind to curWind. Weather1PanelClosed then
         // sees no difference and loads no wind.
         uim.goList.Add(ui.CreateButton(x4,y1,0.2f,0.1f,null,"Back",
-                    getWindStyle(4), delegate() { ctx.selWind = ctx.curWind; 
+                    null, delegate() { ctx.selWind = ctx.curWind; 
                     menuState = Context.LEVEL_MENU; }));
 
         // Clicking a wind button moves straight to the second weather panel, so the preview load
@@ -1563,12 +1563,6 @@ public class MainMenu: MonoBehaviour {
             }
 
         }
-        // The wind direction and strength are copied into the context each time the panel is
-        // built, not when a slider moves. A slider change reaches ctx only after the panel is
-        // rebuilt.
-        ctx.windDir = dir;
-        // Strength is stored as a multiplier: 100 percent gives 1.0 and 200 percent gives 2.0.
-        ctx.windCoef = strength/100f;
         uim.goList.Add(ui.CreateButton(0.14f,0.8f,0.2f,0.1f,null,"Cancel",
                     delegate() { 
                     ctx.loadWind(ctx.curWind); 
@@ -1580,6 +1574,9 @@ public class MainMenu: MonoBehaviour {
                 // Only Select commits the chosen wind. Cancel reloads the current wind and resets
                 // selWind, so the preview is dropped.
                 ctx.curWind = ctx.selWind;
+                ctx.windDir = dir;
+                // Strength is stored as a multiplier: 100 percent gives 1.0 and 200 percent gives 2.0.
+                ctx.windCoef = strength/100f;
 
                 ctx.loadWind(ctx.curWind);
                 menuState = Context.LEVEL_MENU; }));

@@ -82,9 +82,9 @@ public class SignInMenu : MonoBehaviour
 			Application.OpenURL("http://calratix.com/index1.php");
 		}));
 		uim.goList.Add (ui.CreateText (0.35f, 0.55f, 0.3f, 0.1f, "lab1", "Sign in with your\nAbsolute Sim Account:"));
-		uim.goList.Add (ui.CreateInput (0.35f, 0.65f, 0.3f, 0.06f, "user", (GameObject)null, "User Id", delegate(string arg0){
+		uim.goList.Add (ui.CreateInput (0.35f, 0.65f, 0.3f, 0.06f, "user", (UIStyle)null, "User Id", delegate(string arg0){
 		}));
-		uim.goList.Add (ui.CreateInput (0.35f, 0.71f, 0.3f, 0.06f, "password", (GameObject)null, "Password", delegate(string arg0){
+		uim.goList.Add (ui.CreateInput (0.35f, 0.71f, 0.3f, 0.06f, "password", (UIStyle)null, "Password", delegate(string arg0){
 		}));
 		// The guest button appears only when signInMode is below 2.
 		if(ctx.signInMode < 2){

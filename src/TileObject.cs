@@ -607,7 +607,7 @@ public class TileObject
             }
             // In car mode the water volume is made solid and its fluid behaviour is turned off.
             // The code assumes a FluidVolume exists whenever "Tile/Water" exists.
-            if (Context.mTYPE == ModelControl.M_CAR)
+            if (Context.getContext().mType == ModelControl.M_CAR)
             {
                 GameObject waterNews = tile.transform.Find("Tile/Water").gameObject;
                 if (waterNews != null)

@@ -8,6 +8,11 @@ using System;
 
 // UIMenu - container for UI dynamically created element
 
+// The callbacks of a menu: build its elements, refresh them, and tear them down.
+public delegate void create(UIMenu uim);
+public delegate void update(UIMenu uim);
+public delegate void destroy(UIMenu uim);
+
 public class UIMenu
 {
     /// <summary>

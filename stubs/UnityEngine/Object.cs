@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: objects, game objects, components and the transform hierarchy.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 
@@ -31,6 +32,19 @@ namespace UnityEngine
 
 		/// A copy of a game object (or of a component's game object) with its whole hierarchy; references
 		/// inside the copied hierarchy point at the copies. Other objects are copied by value.
+		public static void DontDestroyOnLoad(Object o) {
+			GameObject g = o is Component c ? c.gameObject : o as GameObject;
+			if (g != null) PlayerLoop.kept.Add(g.transform.root.gameObject);
+		}
+
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object {
+			T copy = Instantiate(original);
+			Transform t = copy is Component c ? c.transform : (copy as GameObject).transform;
+			t.position = position;
+			t.rotation = rotation;
+			return copy;
+		}
+
 		public static T Instantiate<T>(T original) where T : Object {
 			if (original is GameObject g) return (T)(Object)CloneTree(g);
 			if (original is Component c) {
@@ -53,6 +67,7 @@ namespace UnityEngine
 		}
 		static GameObject CloneObjects(GameObject o, Transform parent, Dictionary<Object, Object> map) {
 			GameObject g = new GameObject(o.name);
+			RectTransform.CopyTo(o.transform, g);
 			g.tag = o.tag;
 			g.layer = o.layer;
 			g.SetActive(o.activeSelf);
@@ -91,9 +106,9 @@ namespace UnityEngine
 	public class GameObject : Object
 	{
 		internal readonly List<Component> components = new List<Component>();
-		bool active = true;
+		bool isActive = true;
 
-		public Transform transform { get; }
+		public Transform transform { get; private set; }
 		public string tag = "Untagged";
 		public int layer;
 
@@ -103,22 +118,37 @@ namespace UnityEngine
 			transform = new Transform();
 			transform.go = this;
 			components.Add(transform);
-			PlayerLoop.roots.Add(this);
+			if (!PlayerLoop.assetMode) PlayerLoop.roots.Add(this);
 		}
 		public GameObject(string name, params Type[] types) : this(name) {
 			foreach (Type t in types) AddComponent(t);
 		}
 
 		public GameObject gameObject { get { return this; } }
-		public bool activeSelf { get { return active; } }
-		public bool activeInHierarchy { get { return active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
-		public void SetActive(bool value) { active = value; }
+		public bool activeSelf { get { return isActive; } }
+		public bool activeInHierarchy { get { return isActive && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
+		public void SetActive(bool value) { isActive = value; }
+		/// The engine's older name of activeSelf / SetActive.
+		public bool active { get { return isActive; } set { isActive = value; } }
 
 		public Component AddComponent(Type t) {
 			Component c = (Component)Activator.CreateInstance(t, true);
 			c.go = this;
+			if (c is Transform nt) {
+				// A RectTransform takes the place of the object's Transform.
+				Transform old = transform;
+				nt.localPosition = old.localPosition;
+				nt.localRotation = old.localRotation;
+				nt.localScale = old.localScale;
+				transform = nt;
+				components[0] = nt;
+				Transform p = old.parent;
+				if (p != null) p.children[p.children.IndexOf(old)] = nt;
+				nt.Adopt(p, old.children);
+				return c;
+			}
 			components.Add(c);
-			PlayerLoop.Added(c);
+			if (!PlayerLoop.assetMode) PlayerLoop.Added(c);
 			return c;
 		}
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
@@ -197,6 +227,10 @@ namespace UnityEngine
 		}
 		public void SendMessage(string method) { go.SendMessage(method, null); }
 		public void SendMessage(string method, object value) { go.SendMessage(method, value); }
+		/// The message to this object and each of its parents.
+		public void SendMessageUpwards(string method) {
+			for (Transform t = transform; t != null; t = t.parent) t.gameObject.SendMessage(method, null);
+		}
 
 		internal virtual void OnAdded() { }
 
@@ -218,6 +252,64 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		public static void print(object message) { Debug.Log(message); }
+
+		public Coroutine StartCoroutine(IEnumerator routine) {
+			Coroutine c = new Coroutine(this, routine);
+			PlayerLoop.coroutines.Add(c);
+			c.Step();
+			return c;
+		}
+		public void StopAllCoroutines() { PlayerLoop.coroutines.RemoveAll(c => c.owner == this); }
+		public void Invoke(string method, float time) { PlayerLoop.Invoke(this, method, null); }
+	}
+
+	public class YieldInstruction { }
+	public class WaitForEndOfFrame : YieldInstruction { }
+	public class WaitForFixedUpdate : YieldInstruction { }
+	public class WaitForSeconds : YieldInstruction {
+		internal float until;
+		public WaitForSeconds(float seconds) { until = Time.time + seconds; }
+	}
+
+	/// A running coroutine: it goes on each frame once what it waits for has come.
+	public class Coroutine : YieldInstruction
+	{
+		internal readonly MonoBehaviour owner;
+		readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+		object waiting;
+		internal bool done;
+
+		internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; stack.Push(routine); }
+
+		bool Ready() {
+			if (waiting is WWW w) return w.isDone;
+			if (waiting is WaitForSeconds s) return Time.time >= s.until;
+			if (waiting is Coroutine c) return c.done;
+			return true;
+		}
+
+		internal void Step() {
+			while (!done && Ready()) {
+				waiting = null;
+				IEnumerator top = stack.Peek();
+				bool more;
+				try {
+					more = top.MoveNext();
+				} catch (Exception e) {
+					Debug.LogException(e);
+					more = false;
+					stack.Clear();
+				}
+				if (!more) {
+					if (stack.Count > 0) stack.Pop();
+					if (stack.Count == 0) done = true;
+					continue;
+				}
+				if (top.Current is IEnumerator inner) { stack.Push(inner); continue; }
+				waiting = top.Current;
+				return;
+			}
+		}
 	}
 
 	public class Transform : Component, System.Collections.IEnumerable
@@ -232,6 +324,12 @@ namespace UnityEngine
 		public Transform parent {
 			get { return parentT; }
 			set { SetParent(value, true); }
+		}
+
+		internal void Adopt(Transform p, List<Transform> kids) {
+			parentT = p;
+			children.AddRange(kids);
+			foreach (Transform k in kids) k.parentT = this;
 		}
 
 		public void SetParent(Transform p) { SetParent(p, true); }
@@ -300,6 +398,17 @@ namespace UnityEngine
 		public Vector3 right { get { return rotation * Vector3.right; } }
 		public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
 
+		public void LookAt(Vector3 target) {
+			Vector3 d = target - position;
+			if (d.magnitude > 0) rotation = Quaternion.LookRotation(d, Vector3.up);
+		}
+		public void LookAt(Transform target) { LookAt(target.position); }
+		/// Turns by Euler angles (degrees) about the object's own axes.
+		public void Rotate(Vector3 eulers) { localRotation = localRotation * Quaternion.Euler(eulers); }
+		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
+		/// Turns by an angle (degrees) about an axis of the object's own frame.
+		public void Rotate(Vector3 axis, float angle) { localRotation = localRotation * Quaternion.AngleAxis(angle, axis); }
+
 		public Vector3 TransformPoint(Vector3 p) { return localToWorldMatrix.MultiplyPoint3x4(p); }
 		public Vector3 InverseTransformPoint(Vector3 p) { return worldToLocalMatrix.MultiplyPoint3x4(p); }
 		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
@@ -312,7 +421,14 @@ namespace UnityEngine
 	public static class PlayerLoop
 	{
 		internal static readonly List<GameObject> roots = new List<GameObject>();
+		internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		static readonly List<Component> starting = new List<Component>();
+		internal static readonly HashSet<GameObject> kept = new HashSet<GameObject>();
+		/// While set, new objects are assets: outside the scene, and their components not woken.
+		internal static bool assetMode;
+		/// Builds the objects of a level; the host sets it. Application.LoadLevel runs it at the end of the frame.
+		public static Action<int> sceneBuilder;
+		internal static int pendingLevel = -1;
 
 		public static GameObject[] Roots() { return roots.ToArray(); }
 
@@ -352,23 +468,57 @@ namespace UnityEngine
 			return false;
 		}
 
-		/// Runs Start on the components added since the last frame, then Update on every active one.
-		public static void Frame() {
-			foreach (Component c in starting.ToArray()) {
-				starting.Remove(c);
-				if (c) Invoke(c, "Start", null);
-			}
+		static void Call(string method, bool skipStarting) {
 			foreach (GameObject g in AllObjects())
 				if (g.activeInHierarchy)
 					foreach (Component c in g.components.ToArray())
-						if (c is Behaviour b && b.enabled && !c.destroyed && !starting.Contains(c)) Invoke(c, "Update", null);
-			Time.frameCount++;
+						if (c is Behaviour b && b.enabled && !c.destroyed && !(skipStarting && starting.Contains(c))) Invoke(c, method, null);
 		}
 
-		/// Destroys every object of the scene.
-		public static void Clear() {
-			foreach (GameObject g in roots.ToArray()) Object.Destroy(g);
-			starting.Clear();
+		/// One frame: Start for the components added since the last one, FixedUpdate, Update, the
+		/// coroutines, LateUpdate, OnPreCull and OnGUI; then the level that was asked for, if any.
+		public static void Frame() {
+			Time.deltaTime = Time.fixedDeltaTime * Time.timeScale;
+			Time.unscaledDeltaTime = Time.fixedDeltaTime;
+			foreach (Component c in starting.ToArray()) {
+				starting.Remove(c);
+				if (c && (!(c is Behaviour b) || b.enabled) && c.gameObject.activeInHierarchy) Invoke(c, "Start", null);
+				else if (c) starting.Add(c);
+			}
+			if (Time.timeScale > 0) Call("FixedUpdate", true);
+			Call("Update", true);
+			foreach (Coroutine co in coroutines.ToArray()) {
+				if (!co.owner || !co.owner.gameObject.activeInHierarchy) { coroutines.Remove(co); continue; }
+				co.Step();
+				if (co.done) coroutines.Remove(co);
+			}
+			Call("LateUpdate", true);
+			Call("OnPreCull", true);
+			GUI.BeginFrame();
+			Call("OnGUI", true);
+			Time.time += Time.deltaTime;
+			Time.unscaledTime += Time.unscaledDeltaTime;
+			Time.frameCount++;
+			if (pendingLevel >= 0) {
+				int level = pendingLevel;
+				pendingLevel = -1;
+				LoadNow(level);
+			}
+		}
+
+		/// The end of the program: OnApplicationQuit on every component.
+		public static void Quit() {
+			foreach (GameObject g in AllObjects())
+				foreach (Component c in g.components.ToArray()) if (c is MonoBehaviour) Invoke(c, "OnApplicationQuit", null);
+		}
+
+		/// Destroys the scene's objects (except those kept on load) and builds the level.
+		public static void LoadNow(int level) {
+			foreach (GameObject g in roots.ToArray()) if (!kept.Contains(g)) Object.Destroy(g);
+			starting.RemoveAll(c => !c);
+			coroutines.RemoveAll(c => !c.owner);
+			Application.loadedLevel = level;
+			if (sceneBuilder != null) sceneBuilder(level);
 		}
 	}
 }

@@ -33,6 +33,13 @@ namespace UnityEngine
 		}
 	}
 
+	public class Rigidbody : Component
+	{
+		public float mass = 1;
+		public bool isKinematic;
+		public Vector3 velocity;
+	}
+
 	public struct ContactPoint
 	{
 		public Vector3 point;

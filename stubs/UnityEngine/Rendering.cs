@@ -7,6 +7,12 @@ using System.IO.Compression;
 
 namespace UnityEngine
 {
+	public struct CombineInstance
+	{
+		public Mesh mesh;
+		public Matrix4x4 transform;
+	}
+
 	public class Mesh : Object
 	{
 		Vector3[] verts = new Vector3[0];
@@ -64,6 +70,29 @@ namespace UnityEngine
 				}
 			for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
 			normals = n;
+		}
+
+		/// This mesh becomes all the given meshes, each moved by its matrix, in one submesh.
+		public void CombineMeshes(CombineInstance[] combine) {
+			List<Vector3> v = new List<Vector3>(), n = new List<Vector3>();
+			List<Vector2> u = new List<Vector2>();
+			List<int> t = new List<int>();
+			foreach (CombineInstance c in combine) {
+				if (c.mesh == null) continue;
+				int b = v.Count;
+				Vector3[] cv = c.mesh.vertices;
+				for (int i = 0; i < cv.Length; i++) {
+					v.Add(c.transform.MultiplyPoint3x4(cv[i]));
+					n.Add(i < c.mesh.normals.Length ? c.transform.MultiplyVector(c.mesh.normals[i]).normalized : Vector3.zero);
+					u.Add(i < c.mesh.uv.Length ? c.mesh.uv[i] : Vector2.zero);
+				}
+				foreach (int i in c.mesh.triangles) t.Add(b + i);
+			}
+			vertices = v.ToArray();
+			normals = n.ToArray();
+			uv = u.ToArray();
+			triangles = t.ToArray();
+			RecalculateBounds();
 		}
 
 		internal override Object Clone() {
@@ -208,6 +237,8 @@ namespace UnityEngine
 		}
 
 		public void SetPixel(int x, int y, Color c) { pixels[y * width + x] = c; }
+		/// Reads the active render target, which the stand-in never draws: the pixels stay blank.
+		public void ReadPixels(Rect source, int destX, int destY) { }
 		public Color GetPixel(int x, int y) { return pixels[y * width + x]; }
 		public void Apply() { }
 

@@ -1,0 +1,119 @@
+// The start of the program: does the engine's part. It builds each scene's objects (what the
+// scene's scripts find by name), runs the player loop of the engine stand-in, feeds input from
+// commands and prints what the screen shows.
+using System;
+using System.IO;
+using UnityEngine;
+
+public static class Program
+{
+	public static int Main(string[] args)
+	{
+		TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
+		PlayerLoop.sceneBuilder = Scenes.Build;
+		PlayerLoop.LoadNow(0);
+		string line;
+		while (!Application.quitRequested && (line = input.ReadLine()) != null) {
+			line = line.Trim();
+			if (line.Length == 0 || line.StartsWith("#")) continue;
+			Console.WriteLine("> " + line);
+			if (!Run(line)) break;
+		}
+		PlayerLoop.Quit();
+		return 0;
+	}
+
+	/// Runs one command; false to stop.
+	public static bool Run(string line)
+	{
+		string[] w = line.Split(' ', 2);
+		string arg = w.Length > 1 ? w[1].Trim() : "";
+		switch (w[0]) {
+		case "frames":
+			int n = arg.Length > 0 ? int.Parse(arg) : 1;
+			for (int i = 0; i < n && !Application.quitRequested; i++) Frame();
+			break;
+		case "wait-level":
+			// Frames until the level is loaded (the loading scene preloads on a thread), 10 s at most.
+			int level = int.Parse(arg);
+			System.Diagnostics.Stopwatch sw = System.Diagnostics.Stopwatch.StartNew();
+			while (Application.loadedLevel != level && sw.ElapsedMilliseconds < 10000 && !Application.quitRequested) {
+				Frame();
+				System.Threading.Thread.Sleep(5);
+			}
+			if (Application.loadedLevel != level) Console.WriteLine("  level " + level + " did not load");
+			break;
+		case "ui":
+			foreach (string s in HostUI.Describe()) Console.WriteLine("  " + s);
+			break;
+		case "click":
+			if (!HostUI.Click(arg)) Console.WriteLine("  no such button: " + arg);
+			Frame();
+			break;
+		case "slide":
+			string[] sv = Split2(arg);
+			if (!HostUI.Slide(sv[0], float.Parse(sv[1], System.Globalization.CultureInfo.InvariantCulture))) Console.WriteLine("  no such slider: " + sv[0]);
+			Frame();
+			break;
+		case "type":
+			string[] tv = Split2(arg);
+			if (!HostUI.Type(tv[0], tv[1])) Console.WriteLine("  no such input: " + tv[0]);
+			Frame();
+			break;
+		case "key":
+			Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true));
+			Frame();
+			break;
+		case "axis":
+			string[] av = Split2(arg);
+			Input.SetAxis(av[0], float.Parse(av[1], System.Globalization.CultureInfo.InvariantCulture));
+			break;
+		case "touch":
+			string[] xy = arg.Split(' ');
+			Input.SetTouch(xy.Length > 2 ? int.Parse(xy[2]) : 0, new Vector2(float.Parse(xy[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(xy[1], System.Globalization.CultureInfo.InvariantCulture)));
+			break;
+		case "release":
+			Input.ReleaseTouch(arg.Length > 0 ? int.Parse(arg) : 0);
+			break;
+		case "state":
+			State();
+			break;
+		case "quit":
+			return false;
+		default:
+			Console.WriteLine("  commands: frames N, wait-level N, ui, click NAME, slide NAME V, type NAME TEXT, key KEY, axis NAME V, touch X Y [ID], release [ID], state, quit");
+			break;
+		}
+		return true;
+	}
+
+	static string[] Split2(string s)
+	{
+		int i = s.LastIndexOf(' ');
+		return i < 0 ? new[] { s, "" } : new[] { s.Substring(0, i), s.Substring(i + 1) };
+	}
+
+	static void Frame()
+	{
+		PlayerLoop.Frame();
+		Input.EndFrame();
+	}
+
+	/// The Context values and the model's position, velocity and rpm.
+	static void State()
+	{
+		Context ctx = Context.getContext();
+		Console.WriteLine("  level=" + Application.loadedLevel + " frame=" + Time.frameCount + " time=" + Time.time.ToString("F2") + " timeScale=" + Time.timeScale);
+		if (ctx == null || ctx.modelItems.Length == 0) return;
+		Console.WriteLine("  initState=" + ctx.initState + " model=" + ctx.modelItems[ctx.curModel].title + " (" + ctx.modelItems[ctx.curModel].productIdentifier + ", mType=" + ctx.mType + ")"
+			+ " field=" + ctx.landItems[ctx.curLandscape].title + " camMode=" + ctx.camMode + " showCloseCam=" + ctx.showCloseCam);
+		Console.WriteLine("  wind=" + ctx.wName[ctx.curWind] + " selWind=" + ctx.wName[ctx.selWind] + " windDir=" + ctx.windDir + " windCoef=" + ctx.windCoef + " showWindsock=" + ctx.showWindsock);
+		Console.WriteLine("  controllerType=" + ctx.controllerType + " controlMode=" + ctx.controlMode + " controlModeBoat=" + ctx.controlModeBoat
+			+ " curSkill=" + ctx.curSkill + " curTouch=" + ctx.curTouch + " showInplaySticks=" + ctx.showInplaySticks + " showControlSticks=" + ctx.showControlSticks);
+		if (ctx.modelObject != null) {
+			Transform t = ctx.modelObject.transform;
+			Rigidbody rb = ctx.modelObject.GetComponent<Rigidbody>();
+			Console.WriteLine("  model position=" + t.position + " rotation=" + t.eulerAngles + (rb != null ? " velocity=" + rb.velocity : ""));
+		}
+	}
+}

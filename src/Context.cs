@@ -1,0 +1,660 @@
+using System;
+using System.IO;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// The game's state, carried from scene to scene: the settings that the menus change (kept in
+/// PlayerPrefs), the catalogue of models and fields, the current model and field in the scene, the
+/// wind and the controls. It lives on an object of the loading scene that is kept on every load;
+/// getContext() gives it to every script.
+/// </summary>
+public class Context : MonoBehaviour
+{
+    // Scenes, by build index; 0 is the loading scene.
+    public const int LEVEL_MENU = 1;
+    public const int LEVEL_PLAY = 2;
+    public const int LEVEL_PURCHASE = 3;
+    public const int LEVEL_SIGNIN = 4;
+    public const int LEVEL_IMPORT = 5;
+    public const int LEVEL_CONTROLLER_SETUP = 6;
+    // Panels of the main menu (LEVEL_MENU is its main panel); all above 0.
+    public const int LEVEL_CAMERA = 20;
+    public const int LEVEL_WEATHER = 21;
+    public const int LEVEL_WEATHER1 = 22;
+    public const int LEVEL_CTLSETUP = 23;
+    public const int LEVEL_CTLMODE = 24;
+    public const int LEVEL_CTLSELECT = 25;
+    public const int LEVEL_CTLSELECT1 = 26;
+    public const int LEVEL_CTLHELP = 27;
+    public const int LEVEL_SKILL = 28;
+    public const int LEVEL_EXIT = 29;
+    public const int LEVEL_REVIEW1 = 30;
+    public const int LEVEL_REVIEW2 = 31;
+    public const int LEVEL_REVIEW3 = 32;
+
+    // Game kinds of a field (gType).
+    public const int G_DEFAULT = 0;
+    public const int G_BALPOP1 = 1;
+    public const int G_BALPOP2 = 2;
+
+    // App kinds (appType), the app's content (modelType) and the item kind of a field.
+    public const int APP_IAP = 0;
+    public const int APP_FULL = 1;
+    public const int APP_ALL = 0;
+    public const int APP_LANDSCAPE = 1;
+
+    // Item states (GameItem.state): 1 is also "loaded" for GameItem, 4 a failed and 5 a needed
+    // download, 7 read from the cache, 8 a downloaded bundle and 10 unzipped and loading.
+    public const float ST_IN_STORE = 0;
+    public const float ST_READY = 1;
+    public const float ST_UPDATE = 2;
+    public const float ST_DOWNLOADING = 3;
+    public const float ST_DFAILED = 4;
+    public const float ST_WAITING_TO_DOWNLOAD = 5;
+    public const float ST_DOWNLOAD_CANCELLED = 6;
+    public const float ST_DOWNLOADED = 7;
+    public const float ST_UNZIPPING = 9;
+    public const float ST_COMING_SOON = 11;
+    public const float ORDER_PROGRESS = 1;
+    // Image states (GameItem.showState): GameItem writes 0 loading, 1 ready and 3 failed.
+    public const float IMG_EMPTY = 2;
+    public const float IMG_FAILED = 3;
+
+    public static bool debugFlag = false;
+    public static bool boolTest1 = false;
+    /// Set when the game can't start; the loading scene then quits.
+    public static bool noStart = false;
+
+    private static Context context;
+
+    // Loading: 0 not started, 1 preloading, 2 preloaded (set by the loader's thread), 3 done.
+    public int initState = 0;
+    private ThreadedLoad loader;
+
+    // The catalogue.
+    public GameItem[] modelItems = new GameItem[0];
+    public GameItem[] landItems = new GameItem[0];
+    public Hashtable resourceTable = new Hashtable();
+    public int curModel = 0;
+    public int curLandscape = 0;
+    public float mType = ModelControl.M_HELI;
+    public float modelTransState = 0;
+    public float gType = G_DEFAULT;
+    public string[] optionLines;
+    public string appID = "rcsim";
+    public string modelList = "modelList.txt";
+    public string landscapeList = "landscapeList.txt";
+    public string userModels = "UserModels";
+    public string platformName = "Android";
+    public bool useContentFolders = true;
+    public int appType = APP_IAP;
+    public int modelType = APP_ALL;
+    public int totalPurchased = 0;
+    public bool purchaseEnabled = true;
+    public bool internetConnect = false;
+    public bool internetConnectOld = false;
+    public int dStarted = 0;
+    public ArrayList bundleList = new ArrayList();
+    /// The content and members server; the setting SIM_WEB_ADDRESS, else the stand-in on this machine.
+    public string webAddress = "http://127.0.0.1:8765";
+
+    // Members and test switches.
+    public LicenseManager lm;
+    public float membersFlag = 0;
+    public float membersLogin = 0;
+    public float signInMode = 0;
+    public int testPurchase = 0;
+    public int erasePurchases = 0;
+    public int demoMode = 0;
+    public bool deleteCache = false;
+    public bool standAloneRun = false;
+
+    // The scene.
+    public GameObject model;
+    public GameObject modelObject;
+    public GameObject landObject;
+    public GameObject skyDome;
+    public GameObject mobj;
+    private GameObject gameCamera;
+    public float rotSpeed = 20;
+    public float lakeLevel = 0;
+    public float lakeLevelStart = 0;
+    public Vector3 sectorStartPos = Vector3.zero;
+    private int activeWaterId = 0;
+    private GameContext gx = new GameContext();
+    public Sprite reviewSprite;
+    public Sprite youTubeSprite;
+    public Font font1;
+
+    // Menu settings, kept in PlayerPrefs.
+    public float camMode = 1;
+    public string camMode1 = "Pilot View";
+    public string camMode2 = "Low View";
+    public string camMode3 = "Cockpit";
+    public string camMode4 = "Chase";
+    public string camMode5 = "Ground View";
+    public string camMode6 = "Low Ground View";
+    public string camMode7 = "On Board";
+    public string camMode8 = "Follow";
+    public bool showCloseCam = false;
+    public bool showWindsock = true;
+    public float showControlSticks = 0;
+    public float showInplaySticks = 1;
+    public float isRecording = 0;
+    public float showVideoChannel = 0;
+    public float mainMenuSubmenu = 0;
+    public float enableReveiwPrompt = 1;
+    private float exitFlag = 0;
+
+    // Wind.
+    public Wind wind = new Wind();
+    public int curWind = 0;
+    public int selWind = 0;
+    public float windDir = 0;
+    public float windCoef = 1;
+    public string[] wName = { "Calm", "Light Breeze", "Gentle Breeze", "Moderate Breeze", "Fresh Breeze", "Gusty",
+        "Strong Gusts", "Turbulent", "Thermals", "Summer Day", "Autumn Day", "Winter Day", "Spring Day", "Storm", "Evening" };
+    public string[] wScript = { "Calm", "LightBreeze", "GentleBreeze", "ModerateBreeze", "FreshBreeze", "Gusty",
+        "StrongGusts", "Turbulent", "Thermals", "SummerDay3", "AutumnDay", "WinterDay", "SpringDay", "Storm", "Evening" };
+
+    // Controls.
+    public Controller ctl;
+    public ControlerData cd = new ControlerData();
+    public float controllerType = 0;
+    public float controllerDataExist = 0;
+    public int controlMode = 2;
+    public int controlModeBoat = 6;
+    public float curSkill = 1;
+    public float curTouch = 2;
+    public string sName1 = "Beginner";
+    public string sName2 = "Intermediate";
+    public string sName3 = "Expert";
+    public float winFlag = 0;
+
+    private float useTime = 0;
+    public AddManager addMan = new AddManager();
+
+    public static Context getContext() { return context; }
+
+    public static float getDesignWidth() { return 800; }
+    public static float getDesignHeight() { return 600; }
+
+    // Analytics: logged.
+    public static void CustomEvent(string name, string value) { Debug.Log("Analytics event " + name + ": " + value); }
+    public static void ScreenVisit(string screen, string detail) { Debug.Log("Analytics screen " + screen + ": " + detail); }
+    public static void StoreOpened() { Debug.Log("Analytics store opened"); }
+
+    void Awake()
+    {
+        context = this;
+        DontDestroyOnLoad(gameObject);
+        string wa = Environment.GetEnvironmentVariable("SIM_WEB_ADDRESS");
+        if (!string.IsNullOrEmpty(wa)) webAddress = wa;
+        lm = new LicenseManager(this);
+        loadSettings();
+    }
+
+    /// Preloads the stock content on a thread; the main menu loads when it is done.
+    void Start()
+    {
+        initState = 1;
+        loader = new ThreadedLoad();
+        loader.setContext(this, getAPath());
+        loader.Start();
+    }
+
+    void Update()
+    {
+        useTime += Time.unscaledDeltaTime;
+        if (initState == 2 && loader.Finish()) {
+            initState = 3;
+            if (!noStart) Application.LoadLevel(LEVEL_MENU);
+        }
+        if (wind != null) {
+            wind.windDir = windDir;
+            wind.windCoef = windCoef;
+            wind.calcWind(Time.deltaTime);
+        }
+    }
+
+    void OnApplicationQuit()
+    {
+        saveSettings();
+    }
+
+    //------------------------------------------------------------ settings
+    private void loadSettings()
+    {
+        camMode = PlayerPrefs.GetFloat("camMode", camMode);
+        curWind = (int)PlayerPrefs.GetFloat("curWind", curWind);
+        selWind = curWind;
+        windDir = PlayerPrefs.GetFloat("windDir", windDir);
+        windCoef = PlayerPrefs.GetFloat("windCoef", windCoef);
+        showWindsock = PlayerPrefs.GetFloat("showWindsock", 1) == 1;
+        showCloseCam = PlayerPrefs.GetFloat("showCloseCam", 0) == 1;
+        controllerType = PlayerPrefs.GetFloat("controllerType", controllerType);
+        controlMode = (int)PlayerPrefs.GetFloat("controlMode", controlMode);
+        controlModeBoat = (int)PlayerPrefs.GetFloat("controlModeBoat", controlModeBoat);
+        curSkill = PlayerPrefs.GetFloat("curSkill", curSkill);
+        curTouch = PlayerPrefs.GetFloat("curTouch", curTouch);
+        showInplaySticks = PlayerPrefs.GetFloat("showInplaySticks", showInplaySticks);
+        string s = PlayerPrefs.GetString(cd.getKey(), "");
+        if (s != "") {
+            cd.fromString(s);
+            controllerDataExist = 1;
+        }
+        loadWind(curWind);
+    }
+
+    /// The menu settings and the current model and field, kept for the next run.
+    public void saveSettings()
+    {
+        PlayerPrefs.SetFloat("camMode", camMode);
+        PlayerPrefs.SetFloat("curWind", curWind);
+        PlayerPrefs.SetFloat("windDir", windDir);
+        PlayerPrefs.SetFloat("windCoef", windCoef);
+        PlayerPrefs.SetFloat("showWindsock", showWindsock ? 1 : 0);
+        PlayerPrefs.SetFloat("showCloseCam", showCloseCam ? 1 : 0);
+        PlayerPrefs.SetFloat("controlMode", controlMode);
+        PlayerPrefs.SetFloat("controlModeBoat", controlModeBoat);
+        PlayerPrefs.SetFloat("curSkill", curSkill);
+        PlayerPrefs.SetFloat("curTouch", curTouch);
+        PlayerPrefs.SetFloat("showInplaySticks", showInplaySticks);
+        PlayerPrefs.SetFloat("totalUseTime", getTotalUseTime());
+        if (modelItems.Length > 0) PlayerPrefs.SetString("curModel", modelItems[curModel].productIdentifier);
+        if (landItems.Length > 0) PlayerPrefs.SetString("curLandscape", landItems[curLandscape].productIdentifier);
+        PlayerPrefs.Save();
+    }
+
+    /// Whole seconds of use over every run.
+    public float getTotalUseTime() { return Mathf.Floor(PlayerPrefs.GetFloat("totalUseTime", 0) + useTime); }
+
+    public float getExitFlag() { return exitFlag; }
+
+    //------------------------------------------------------------ the catalogue
+    /// The stock content: the item lists of Assets/Resources, each item's folder with its
+    /// productId, info (title, then description) and params, copied into the local content folder
+    /// (aPath) where the game reads its files. Runs on the loader's thread.
+    public void preloadFiles(string aPath)
+    {
+        try {
+            optionLines = readResourceText("options");
+            modelItems = loadItems(aPath, "models/list", false);
+            landItems = loadItems(aPath, "landscapes/list", true);
+            if (modelItems.Length == 0 || landItems.Length == 0) {
+                Debug.Log("Context: no stock models or fields");
+                noStart = true;
+                return;
+            }
+            curModel = indexOf(modelItems, PlayerPrefs.GetString("curModel", ""));
+            curLandscape = indexOf(landItems, PlayerPrefs.GetString("curLandscape", ""));
+            getProperLandscape();
+        } catch (Exception e) {
+            Debug.Log("Context: preload failed " + e);
+            noStart = true;
+        }
+    }
+
+    private static int indexOf(GameItem[] items, string id)
+    {
+        for (int i = 0; i < items.Length; i++) if (items[i].productIdentifier == id) return i;
+        return 0;
+    }
+
+    private GameItem[] loadItems(string aPath, string listName, bool land)
+    {
+        List<GameItem> items = new List<GameItem>();
+        string[] dirs = readResourceText(listName);
+        if (dirs == null) return items.ToArray();
+        foreach (string line in dirs) {
+            string dir = line.Trim();
+            if (dir.Length == 0 || dir.StartsWith("//")) continue;
+            string res = listName.Substring(0, listName.LastIndexOf('/') + 1) + dir + "/";
+            GameItem gi = new GameItem();
+            gi.productIdentifier = readResourceText(res + "productId")[0].Trim();
+            string[] info = readResourceText(res + "info");
+            gi.title = info[0];
+            gi.description = string.Join("\n", info, 1, info.Length - 1);
+            gi.productLocation = res.TrimEnd('/');
+            gi.type = land ? APP_LANDSCAPE : 2;
+            gi.localContent = 1;
+            gi.importedContent = 0;
+            gi.purchasedState = 1;
+            gi.state = ST_READY;
+            gi.loadMethod = 1;
+            gi.appDataPath = aPath + "/";
+            gi.modelDirName = gi.productIdentifier;
+            gi.paramLines = readResourceText(res + "params");
+            gi.loadParams();
+            resourceTable[gi.productIdentifier] = res;
+            copyResources(res, aPath + "/" + gi.productIdentifier, readResourceText(res + "files"));
+            items.Add(gi);
+        }
+        return items.ToArray();
+    }
+
+    /// Copies the listed resource files of an item (paths under its folder) into its local folder.
+    private void copyResources(string res, string folder, string[] files)
+    {
+        if (files == null) return;
+        foreach (string f in files) {
+            string name = f.Trim();
+            if (name.Length == 0) continue;
+            TextAsset ta = Resources.Load<TextAsset>(res + Path.ChangeExtension(name, null));
+            if (ta == null) continue;
+            string fn = folder + "/" + name;
+            Directory.CreateDirectory(Path.GetDirectoryName(fn));
+            File.WriteAllBytes(fn, ta.bytes);
+        }
+    }
+
+    /// The lines of a text resource, or null.
+    public string[] readResourceText(string name)
+    {
+        TextAsset ta = Resources.Load<TextAsset>(name);
+        if (ta == null) return null;
+        return ta.text.Replace("\r", "").Split('\n');
+    }
+
+    /// The local folder of the content.
+    public string getAPath() { return persistentDataPath + "/" + appID; }
+
+    public string persistentDataPath { get { return Application.persistentDataPath; } }
+
+    /// A file of an item: from its local folder, else from the server (and then kept locally).
+    public string[] getFile(string aPath, string webAddress, string appID, string productIdentifier, string productLocation, string fileName)
+    {
+        string fn = aPath + "/" + productIdentifier + "/" + fileName;
+        if (File.Exists(fn)) return File.ReadAllLines(fn);
+        string[] lines = FileUtils.readWebFileLines(webAddress + "/" + productLocation + "/" + fileName);
+        if (lines != null) {
+            Directory.CreateDirectory(Path.GetDirectoryName(fn));
+            File.WriteAllLines(fn, lines);
+        }
+        return lines;
+    }
+
+    /// The second parameter file of an item: 2 is the collider body's ("objCol.txt").
+    public string[] getSecondParamLines(int kind, GameItem gi)
+    {
+        if (kind != 2) return null;
+        string fn = getAPath() + "/" + gi.productIdentifier + "/objCol.txt";
+        return File.Exists(fn) ? File.ReadAllLines(fn) : null;
+    }
+
+    public bool isLowEnd() { return SystemInfo.systemMemorySize < 2048; }
+
+    public GameItem getModelGameItem(int i) { return modelItems[i]; }
+    public GameItem getLandGameItem(int i) { return landItems[i]; }
+
+    /// Orders the items in place: those ready to use first, then the others, each in list order.
+    public void reorder(GameItem[] items)
+    {
+        GameItem[] ready = Array.FindAll(items, gi => gi.state != ST_IN_STORE && gi.state != ST_COMING_SOON);
+        GameItem[] rest = Array.FindAll(items, gi => gi.state == ST_IN_STORE || gi.state == ST_COMING_SOON);
+        ready.CopyTo(items, 0);
+        rest.CopyTo(items, ready.Length);
+    }
+
+    /// True when the field lets the model's kind use it.
+    public static bool landFits(GameItem land, float kind)
+    {
+        if (kind == ModelControl.M_HELI) return land.landHeliFlag == 1;
+        if (kind == ModelControl.M_PLANE) return land.landPlaneFlag == 1;
+        if (kind == ModelControl.M_BOAT) return land.landBoatFlag == 1;
+        if (kind == ModelControl.M_CAR) return land.landCarFlag == 1;
+        return true;
+    }
+
+    /// Keeps the current field if the current model may use it, else takes the first that fits.
+    public void getProperLandscape()
+    {
+        mType = modelItems[curModel].mType;
+        if (landFits(landItems[curLandscape], mType)) return;
+        for (int i = 0; i < landItems.Length; i++)
+            if (landFits(landItems[i], mType)) { curLandscape = i; return; }
+    }
+
+    /// Keeps the current model if it may use the current field, else takes the first that does.
+    public void getProperModel()
+    {
+        if (!landFits(landItems[curLandscape], modelItems[curModel].mType)) {
+            for (int i = 0; i < modelItems.Length; i++)
+                if (landFits(landItems[curLandscape], modelItems[i].mType)) { curModel = i; break; }
+        }
+        mType = modelItems[curModel].mType;
+    }
+
+    //------------------------------------------------------------ the store
+    private string[] packOfferID = new string[0];
+    private string[] packOfferTitle = new string[0];
+    private bool[] packOffer = new bool[0];
+    private float[] packOfferFlag = new float[0];
+
+    /// Whether the content server answers.
+    public void checkInternet()
+    {
+        internetConnectOld = internetConnect;
+        internetConnect = FileUtils.readWebFileLines(webAddress + "/" + modelList) != null;
+    }
+
+    /// Adds the server's models and fields that the catalogue lacks, as items in the store.
+    public void loadContent()
+    {
+        modelItems = addServerItems(modelItems, modelList, false);
+        landItems = addServerItems(landItems, landscapeList, true);
+    }
+
+    /// Reads the server's lists again; true when that added items.
+    public bool reloadContent()
+    {
+        int n = modelItems.Length + landItems.Length;
+        loadContent();
+        return modelItems.Length + landItems.Length != n;
+    }
+
+    private GameItem[] addServerItems(GameItem[] items, string list, bool land)
+    {
+        Hashtable ht = new UpdateProducts().parseLines(FileUtils.readWebFileLines(webAddress + "/" + list));
+        if (ht == null) return items;
+        List<GameItem> all = new List<GameItem>(items);
+        List<string> ids = new List<string>();
+        foreach (string id in ht.Keys) ids.Add(id);
+        ids.Sort(StringComparer.Ordinal);
+        foreach (string id in ids) {
+            if (GameItem.getItemById(items, id) != null) continue;
+            GameItem gi = new GameItem();
+            gi.productIdentifier = id;
+            gi.productLocation = (string)ht[id];
+            string[] info = FileUtils.readWebFileLines(webAddress + "/" + gi.productLocation + "/info.txt");
+            gi.title = info != null ? info[0] : id;
+            gi.description = info != null ? string.Join("\n", info, 1, info.Length - 1) : "";
+            gi.type = land ? APP_LANDSCAPE : 2;
+            gi.state = ST_IN_STORE;
+            gi.loadMethod = 1;
+            gi.appDataPath = getAPath() + "/";
+            gi.modelDirName = id;
+            gi.paramLines = FileUtils.readWebFileLines(webAddress + "/" + gi.productLocation + "/params.txt");
+            gi.loadParams();
+            all.Add(gi);
+        }
+        return all.ToArray();
+    }
+
+    public void resetOrderFlag(GameItem[] items)
+    {
+        foreach (GameItem gi in items) gi.orderState = 0;
+    }
+
+    /// The next item (index) of the kind (0 models, 1 fields) and category, after cur, wrapping round.
+    public static int getNext(GameItem[] items, int cur, int type, int category)
+    {
+        for (int k = 1; k <= items.Length; k++) {
+            int i = ((cur + k) % items.Length + items.Length) % items.Length;
+            if (inCategory(items[i], type, category)) return i;
+        }
+        return Math.Max(cur, 0);
+    }
+
+    /// The previous item of the kind and category, before cur, wrapping round.
+    public static int getPrev(GameItem[] items, int cur, int type, int category)
+    {
+        for (int k = 1; k <= items.Length; k++) {
+            int i = ((cur - k) % items.Length + items.Length) % items.Length;
+            if (inCategory(items[i], type, category)) return i;
+        }
+        return Math.Max(cur, 0);
+    }
+
+    /// Models: category is the model kind. Fields: 1 planes and helicopters, 2 helicopters only,
+    /// 3 boats, 4 cars.
+    private static bool inCategory(GameItem gi, int type, int category)
+    {
+        if (type == 0) return gi.mType == category;
+        if (category == 1) return gi.landPlaneFlag == 1;
+        if (category == 2) return gi.landHeliFlag == 1 && gi.landPlaneFlag != 1;
+        if (category == 3) return gi.landBoatFlag == 1;
+        return gi.landCarFlag == 1;
+    }
+
+    /// The pack offers of the server (Packages/offers.txt: "id title" a line).
+    public void loadPackOffers()
+    {
+        string[] lines = internetConnect ? FileUtils.readWebFileLines(webAddress + "/Packages/offers.txt") : null;
+        if (lines == null) lines = new string[0];
+        packOfferID = new string[lines.Length];
+        packOfferTitle = new string[lines.Length];
+        packOffer = new bool[lines.Length];
+        packOfferFlag = new float[lines.Length];
+        for (int i = 0; i < lines.Length; i++) {
+            string[] w = lines[i].Trim().Split(new[] { ' ' }, 2);
+            packOfferID[i] = w[0];
+            packOfferTitle[i] = w.Length > 1 ? w[1] : w[0];
+            packOffer[i] = true;
+            packOfferFlag[i] = 1;
+        }
+    }
+    public string[] getPackOfferID() { return packOfferID; }
+    public string[] getPackOfferTitle() { return packOfferTitle; }
+    public bool[] getPackOffer() { return packOffer; }
+    public float[] getPackOfferFlag() { return packOfferFlag; }
+    public void setPackOffer(int i, bool shown) { packOffer[i] = shown; }
+
+    /// 2 shows the prices, 0 hides them (no store to buy from).
+    public float showPrices() { return purchaseEnabled && internetConnect ? 2 : 0; }
+
+    /// Buys an item from the app store; a paid item waits to be downloaded.
+    public void purchaseItem(GameItem gi)
+    {
+        gi.orderState = ORDER_PROGRESS;
+        if (AppStore.Purchase(gi.productIdentifier)) {
+            gi.purchasedState = 1;
+            gi.state = ST_WAITING_TO_DOWNLOAD;
+            totalPurchased++;
+        }
+        gi.orderState = 0;
+    }
+
+    /// Buys a pack: every item that it holds waits to be downloaded.
+    public void purchaseSpecialItem(string id)
+    {
+        if (!AppStore.Purchase(id)) return;
+        totalPurchased++;
+        string[] names = FileUtils.readWebFileLines(webAddress + "/Packages/" + id + ".txt");
+        if (names == null) return;
+        foreach (string n in names) {
+            GameItem gi = GameItem.getItemById(modelItems, n.Trim()) ?? GameItem.getItemById(landItems, n.Trim());
+            if (gi != null && gi.state == ST_IN_STORE) { gi.purchasedState = 1; gi.state = ST_WAITING_TO_DOWNLOAD; }
+        }
+    }
+
+    /// True once something was bought: there is nothing left to restore.
+    public bool getUse() { return totalPurchased > 0; }
+
+    //------------------------------------------------------------ the scene
+    public GameObject getGameCamera()
+    {
+        if (gameCamera == null) gameCamera = GameObject.Find("GameCamera");
+        return gameCamera;
+    }
+    public void setGameCamera(GameObject go) { gameCamera = go; }
+
+    public GameContext getGX() { return gx; }
+
+    /// The current field into the scene, from its model file in the local folder.
+    public void instantiateLandscape()
+    {
+        GameItem gi = landItems[curLandscape];
+        landObject = loadItemObject(gi, "Landscape");
+        gType = gi.getParamNum("gType", 0) == GameItem.P_ERR ? G_DEFAULT : gi.getParamNum("gType", 0);
+        lakeLevelStart = gi.getParamNum("lakeLevel", 0) == GameItem.P_ERR ? 0 : gi.getParamNum("lakeLevel", 0);
+        lakeLevel = lakeLevelStart;
+    }
+
+    /// The current model into the scene: its body from the model file, and its ModelControl.
+    public void instantiateModel()
+    {
+        GameItem gi = modelItems[curModel];
+        mType = gi.mType;
+        modelObject = loadItemObject(gi, "ModelObject");
+        if (modelObject == null) return;
+        modelObject.AddComponent<ModelControl>();
+        model = modelObject;
+        mobj = modelObject;
+    }
+
+    /// Loads the item's model file, data/body (.ac or .obj), from its local folder.
+    private GameObject loadItemObject(GameItem gi, string name)
+    {
+        string file = "data/body";
+        string folder = getAPath() + "/" + gi.productIdentifier + "/";
+        ModelLoader ml = new ModelLoader();
+        GameObject go = ml.loadModelFile(folder + Path.GetDirectoryName(file) + "/", Path.GetFileName(file));
+        if (go == null) {
+            Debug.Log("Context: no model file for " + gi.productIdentifier);
+            return null;
+        }
+        go.name = name;
+        return go;
+    }
+
+    public void setWaterLevel(float level) { lakeLevel = level; }
+    public void setActiveWaterId(int id) { activeWaterId = id; }
+    public int getActiveWaterId() { return activeWaterId; }
+
+    //------------------------------------------------------------ wind
+    /// Loads wind script i, with the strength and direction of the weather panel.
+    public void loadWind(int i)
+    {
+        wind.windScriptName = wScript[i];
+        wind.loadFlag = 1;
+        wind.loadWind();
+    }
+
+    //------------------------------------------------------------ controls
+    /// Joins the scene's Controller and hands it the settings that it reads.
+    public void initController()
+    {
+        GameObject go = GameObject.Find("Controller");
+        ctl = go == null ? null : go.GetComponent<Controller>();
+        if (ctl != null) {
+            ctl.controlMode = controlMode;
+            ctl.controlModeBoat = controlModeBoat;
+        }
+    }
+
+    //------------------------------------------------------------ GUI
+    /// The IMGUI skin of the scenes that draw with it.
+    public void setGUIStyle()
+    {
+        GUI.skin.button.fontSize = (int)(Screen.height / 30f);
+        GUI.skin.label.fontSize = (int)(Screen.height / 30f);
+    }
+
+    public void updateResolution()
+    {
+        GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(Screen.width / getDesignWidth(), Screen.height / getDesignHeight(), 1));
+    }
+}

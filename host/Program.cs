@@ -56,8 +56,8 @@ public static class Program
 			Frame();
 			break;
 		case "type":
-			string[] tv = Split2(arg);
-			if (!HostUI.Type(tv[0], tv[1])) Console.WriteLine("  no such input: " + tv[0]);
+			string[] tv = arg.Split(' ', 2);
+			if (!HostUI.Type(tv[0], tv.Length > 1 ? tv[1] : "")) Console.WriteLine("  no such input: " + tv[0]);
 			Frame();
 			break;
 		case "key":

@@ -43,6 +43,7 @@ namespace UnityEngine
 			int i = touches.FindIndex(t => t.fingerId == fingerId);
 			if (i >= 0) { Touch t = touches[i]; t.phase = TouchPhase.Ended; t.deltaPosition = Vector2.zero; touches[i] = t; }
 		}
+		public static void Reset() { axes.Clear(); keysDown.Clear(); touches.Clear(); }
 		/// After a frame: keys come up, ended touches go, the others are stationary.
 		public static void EndFrame() {
 			keysDown.Clear();

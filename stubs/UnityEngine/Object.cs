@@ -506,6 +506,19 @@ namespace UnityEngine
 			}
 		}
 
+		/// A new start: every object goes, those kept on load too, with the input, the time and the quit request.
+		public static void Reset() {
+			kept.Clear();
+			LoadNow(-1);
+			starting.Clear();
+			coroutines.Clear();
+			pendingLevel = -1;
+			Application.quitRequested = false;
+			Time.timeScale = 1;
+			Input.Reset();
+			PlayerPrefs.Reload();
+		}
+
 		/// The end of the program: OnApplicationQuit on every component.
 		public static void Quit() {
 			foreach (GameObject g in AllObjects())
@@ -518,7 +531,7 @@ namespace UnityEngine
 			starting.RemoveAll(c => !c);
 			coroutines.RemoveAll(c => !c.owner);
 			Application.loadedLevel = level;
-			if (sceneBuilder != null) sceneBuilder(level);
+			if (sceneBuilder != null && level >= 0) sceneBuilder(level);
 		}
 	}
 }

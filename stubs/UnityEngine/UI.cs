@@ -182,7 +182,9 @@ namespace UnityEngine.UI
 	/// A text label.
 	public class Text : MaskableGraphic
 	{
-		public string text = "";
+		string m_Text = "";
+		/// A null text is shown as empty, as in the engine.
+		public string text { get { return m_Text; } set { m_Text = value ?? ""; } }
 		public Font font;
 		public int fontSize = 14;
 		public TextAnchor alignment = TextAnchor.UpperLeft;

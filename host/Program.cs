@@ -110,6 +110,9 @@ public static class Program
 		Console.WriteLine("  wind=" + ctx.wName[ctx.curWind] + " selWind=" + ctx.wName[ctx.selWind] + " windDir=" + ctx.windDir + " windCoef=" + ctx.windCoef + " showWindsock=" + ctx.showWindsock);
 		Console.WriteLine("  controllerType=" + ctx.controllerType + " controlMode=" + ctx.controlMode + " controlModeBoat=" + ctx.controlModeBoat
 			+ " curSkill=" + ctx.curSkill + " curTouch=" + ctx.curTouch + " showInplaySticks=" + ctx.showInplaySticks + " showControlSticks=" + ctx.showControlSticks);
+		if (ctx.ctl != null)
+			Console.WriteLine("  sticks aileron=" + ctx.ctl.getAxis(Const.CH_AL).ToString("F2") + " elevator=" + ctx.ctl.getAxis(Const.CH_EL).ToString("F2")
+				+ " throttle=" + ctx.ctl.getAxis(Const.CH_THR).ToString("F2") + " rudder=" + ctx.ctl.getAxis(Const.CH_RUD).ToString("F2"));
 		if (ctx.modelObject != null) {
 			Transform t = ctx.modelObject.transform;
 			Rigidbody rb = ctx.modelObject.GetComponent<Rigidbody>();

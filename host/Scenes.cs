@@ -9,6 +9,7 @@ public static class Scenes
 		switch (level) {
 		case 0: Loading(); break;
 		case Context.LEVEL_MENU: Menu(); break;
+		case Context.LEVEL_CONTROLLER_SETUP: ControllerSetup(); break;
 		default: Debug.Log("Scene " + level + " is not built yet"); break;
 		}
 	}
@@ -32,16 +33,44 @@ public static class Scenes
 		new GameObject("Context").AddComponent<Context>();
 	}
 
-	/// The touch sticks and the Controller that reads them.
+	/// The touch sticks (left: rudder and throttle, right: aileron and elevator, in the lower left
+	/// and right quarters of the screen), the stick preview cameras, the close-up camera and the
+	/// Controller that reads them.
 	static void Controls()
 	{
-		foreach (string name in new[] { "LStick", "RStick" }) {
-			GameObject stick = new GameObject(name);
-			stick.transform.position = new Vector3(name == "LStick" ? 0.2f : 0.8f, 0.25f, 0);
+		foreach (string side in new[] { "L", "R" }) {
+			float x = side == "L" ? 0.25f : 0.75f;
+			GameObject stick = new GameObject(side + "Stick");
+			stick.transform.position = new Vector3(x, 0.25f, 0);
 			stick.AddComponent<GUITexture>();
-			stick.AddComponent<Joystick>();
+			Joystick js = stick.AddComponent<Joystick>();
+			js.xChannel = side == "L" ? Const.CH_RUD : Const.CH_AL;
+			js.yChannel = side == "L" ? Const.CH_THR : Const.CH_EL;
+			js.touchzoneRelPos = new Rect(x, 0.25f, 0.5f, 0.5f);
+			js.deadZone = new Vector2(0.05f, 0.05f);
+			new GameObject(side + "StickBase").AddComponent<GUITexture>();
+			// The preview: a stick on a two-axis gimbal, seen by its own camera.
+			GameObject cam = new GameObject("Cam" + side + "JS");
+			cam.AddComponent<Camera>().enabled = false;
+			cam.AddComponent<CamStickControl>();
+			Transform t = cam.transform;
+			foreach (string part in new[] { "stick8", "YGimbal_mov", "YGimbal_rot", "XGimbal_mov", "XGimbal_rot" }) {
+				GameObject g = new GameObject(part);
+				g.transform.SetParent(t, false);
+				t = g.transform;
+			}
 		}
+		GameObject closeUp = new GameObject("CloseUpCam");
+		closeUp.AddComponent<Camera>().enabled = false;
+		closeUp.AddComponent<CloseUpCam>();
 		new GameObject("Controller").AddComponent<Controller>();
+	}
+
+	/// The gamepad setup: its menu on the camera, with the controls.
+	static void ControllerSetup()
+	{
+		Controls();
+		Camera("GameCamera").AddComponent<ControllerMenu>();
 	}
 
 	/// The main menu: the camera that shows the turning model carries the menu.

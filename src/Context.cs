@@ -172,6 +172,8 @@ public class Context : MonoBehaviour
     public string sName2 = "Intermediate";
     public string sName3 = "Expert";
     public float winFlag = 0;
+    public float expo = -0.25f;
+    public float deadBand = 0;
 
     private float useTime = 0;
     public AddManager addMan = new AddManager();
@@ -208,6 +210,7 @@ public class Context : MonoBehaviour
     void Update()
     {
         useTime += Time.unscaledDeltaTime;
+        handControls();
         if (initState == 2 && loader.Finish()) {
             initState = 3;
             if (!noStart) Application.LoadLevel(LEVEL_MENU);
@@ -240,10 +243,13 @@ public class Context : MonoBehaviour
         curSkill = PlayerPrefs.GetFloat("curSkill", curSkill);
         curTouch = PlayerPrefs.GetFloat("curTouch", curTouch);
         showInplaySticks = PlayerPrefs.GetFloat("showInplaySticks", showInplaySticks);
+        cd.initCtlChans();
         string s = PlayerPrefs.GetString(cd.getKey(), "");
         if (s != "") {
             cd.fromString(s);
             controllerDataExist = 1;
+            // A saved gamepad is used again when it is the chosen controller.
+            if (controllerType == 1) cd.ctlConnected = 1;
         }
         loadWind(curWind);
     }
@@ -639,10 +645,26 @@ public class Context : MonoBehaviour
     {
         GameObject go = GameObject.Find("Controller");
         ctl = go == null ? null : go.GetComponent<Controller>();
-        if (ctl != null) {
-            ctl.controlMode = controlMode;
-            ctl.controlModeBoat = controlModeBoat;
-        }
+        handControls();
+    }
+
+    /// The Controller and its Joysticks read these settings; they may change at any time.
+    private void handControls()
+    {
+        if (ctl == null) return;
+        ctl.cd = cd;
+        ctl.controllerType = controllerType;
+        ctl.controlMode = controlMode;
+        ctl.controlModeBoat = controlModeBoat;
+        ctl.mType = (int)mType;
+        ctl.demoMode = demoMode;
+        ctl.camMode = camMode;
+        ctl.showControlSticks = showControlSticks;
+        ctl.showCloseCam = showCloseCam;
+        ctl.expo = expo;
+        ctl.deadBand = deadBand;
+        if (ctl.jsL != null) ctl.jsL.curTouch = curTouch;
+        if (ctl.jsR != null) ctl.jsR.curTouch = curTouch;
     }
 
     //------------------------------------------------------------ GUI

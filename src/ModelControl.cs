@@ -10,6 +10,15 @@ public class ModelControl : MonoBehaviour
     public const int M_BOAT = 3;
     public const int M_CAR = 4;
 
+    public Controller ctl;
+    public float throttleHold = 0;
+    public float idleUp = 0;
+
+    void Start()
+    {
+        ctl = Context.getContext().ctl;
+    }
+
     /// Mutes or unmutes every sound of the model.
     public void muteSound(bool mute)
     {

@@ -116,7 +116,9 @@ public static class Program
 		if (ctx.modelObject != null) {
 			Transform t = ctx.modelObject.transform;
 			Rigidbody rb = ctx.modelObject.GetComponent<Rigidbody>();
-			Console.WriteLine("  model position=" + t.position + " rotation=" + t.eulerAngles + (rb != null ? " velocity=" + rb.velocity : ""));
+			ModelControl mc = ctx.modelObject.GetComponent<ModelControl>();
+			Console.WriteLine("  model position=" + t.position + " rotation=" + t.eulerAngles + (rb != null ? " velocity=" + rb.velocity : "")
+				+ (mc != null ? " rpm=" + mc.rpm.ToString("F2") + " rpmSec=" + mc.rpmSec.ToString("F0") + " throttle=" + mc.curThrot.ToString("F2") : ""));
 		}
 	}
 }

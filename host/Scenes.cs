@@ -9,6 +9,7 @@ public static class Scenes
 		switch (level) {
 		case 0: Loading(); break;
 		case Context.LEVEL_MENU: Menu(); break;
+		case Context.LEVEL_PLAY: Play(); break;
 		case Context.LEVEL_CONTROLLER_SETUP: ControllerSetup(); break;
 		default: Debug.Log("Scene " + level + " is not built yet"); break;
 		}
@@ -64,6 +65,20 @@ public static class Scenes
 		closeUp.AddComponent<Camera>().enabled = false;
 		closeUp.AddComponent<CloseUpCam>();
 		new GameObject("Controller").AddComponent<Controller>();
+	}
+
+	/// The play scene: the ground under the field, the light, the controls and the game camera
+	/// that carries the in-play menu.
+	static void Play()
+	{
+		GameObject floor = new GameObject("FloorCube");
+		floor.transform.position = new Vector3(0, -0.5f, 0);
+		floor.AddComponent<BoxCollider>().size = new Vector3(2000, 1, 2000);
+		new GameObject("DirectionalLight").AddComponent<Light>();
+		Controls();
+		GameObject cam = Camera("GameCamera");
+		cam.transform.position = new Vector3(0, 1.7f, -10);
+		cam.AddComponent<LevelMenu>();
 	}
 
 	/// The gamepad setup: its menu on the camera, with the controls.

@@ -120,6 +120,12 @@ public class Context : MonoBehaviour
     private GameObject gameCamera;
     public float rotSpeed = 20;
     public float lakeLevel = 0;
+    public float groundLevel = 0;
+    public float groundDistance = 0;
+    public float crashFlag = 0;
+    public float throttleHold = 0;
+    public float idleUp = 0;
+    public float fps = 50;
     public float lakeLevelStart = 0;
     public Vector3 sectorStartPos = Vector3.zero;
     private int activeWaterId = 0;
@@ -210,6 +216,7 @@ public class Context : MonoBehaviour
     void Update()
     {
         useTime += Time.unscaledDeltaTime;
+        fps += (1 / Time.unscaledDeltaTime - fps) * 0.1f;
         handControls();
         if (initState == 2 && loader.Finish()) {
             initState = 3;
@@ -597,19 +604,40 @@ public class Context : MonoBehaviour
         gType = gi.getParamNum("gType", 0) == GameItem.P_ERR ? G_DEFAULT : gi.getParamNum("gType", 0);
         lakeLevelStart = gi.getParamNum("lakeLevel", 0) == GameItem.P_ERR ? 0 : gi.getParamNum("lakeLevel", 0);
         lakeLevel = lakeLevelStart;
+        findGroundLevel();
     }
 
-    /// The current model into the scene: its body from the model file, and its ModelControl.
+    /// The height of the scene's ground (0 where there is none).
+    private void findGroundLevel()
+    {
+        RaycastHit hit;
+        groundLevel = Physics.Raycast(new Vector3(sectorStartPos.x, 1000, sectorStartPos.z), Vector3.down, out hit) ? hit.point.y : 0;
+    }
+
+    /// The current model into the scene, on the ground at the start: its body from the model file,
+    /// built into a whole by its ModelControl.
     public void instantiateModel()
     {
         GameItem gi = modelItems[curModel];
         mType = gi.mType;
-        modelObject = loadItemObject(gi, "ModelObject");
-        if (modelObject == null) return;
-        modelObject.AddComponent<ModelControl>();
+        GameObject body = loadItemObject(gi, "body");
+        if (body == null) return;
+        findGroundLevel();
+        modelObject = new GameObject("ModelObject");
+        body.transform.SetParent(modelObject.transform, false);
+        ModelControl mc = modelObject.AddComponent<ModelControl>();
+        bool stock = resourceTable.ContainsKey(gi.productIdentifier) && gi.importedContent == 0;
+        mc.init(gi, getAPath() + "/" + gi.productIdentifier, stock ? ((string)resourceTable[gi.productIdentifier]).TrimEnd('/') : null);
+        Bounds b = modelObject.GetComponent<BoxCollider>().bounds;
+        modelObject.transform.position = new Vector3(sectorStartPos.x, groundLevel + modelObject.transform.position.y - b.min.y, sectorStartPos.z);
         model = modelObject;
         mobj = modelObject;
     }
+
+    public ModelControl getModelControl() { return modelObject == null ? null : modelObject.GetComponent<ModelControl>(); }
+
+    /// The crashed form of a model that comes as an asset bundle.
+    public GameObject getModelC(int i) { return modelItems[i].gobj1; }
 
     /// Loads the item's model file, data/body (.ac or .obj), from its local folder.
     private GameObject loadItemObject(GameItem gi, string name)

@@ -62,7 +62,7 @@ public class SimGyro:SimPart
 
 	}
 
-	public float getNumberOfChannels()
+	public override float getNumberOfChannels()
 	{
 		return 1;
 	}
@@ -128,7 +128,7 @@ public class SimGyro:SimPart
 	}
 
 
-	public void FixedUpdate(float dt)
+	public override void FixedUpdate(float dt)
 	{
 
 
@@ -189,7 +189,7 @@ public class SimGyro:SimPart
 
 
 
-	public void Start()
+	public override void Start()
 	{
 		base.Start();
 

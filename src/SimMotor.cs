@@ -32,7 +32,7 @@ public class SimMotor : SimPart, GearBoxInterface {
     private float maxRPM1 = 2000f, startDelay = 1f;
 	/* read from file end */
 
-    public void Start()
+    public override void Start()
     {
         base.Start();
 
@@ -95,9 +95,8 @@ public class SimMotor : SimPart, GearBoxInterface {
 		maxRPM = pr.getParamNum(maxRPM, "maxRPM");
 		motorRotatingMass = pr.getParamNum(motorRotatingMass, "motorRotatingMass");
 		motorRotatingMassDiam = pr.getParamNum(motorRotatingMassDiam, "motorRotatingMassDiam");
-		// Replaces the default curve outright; readArray returns null when no entries exist, and
-		// the curve lookup then returns its normalised input.
-		powerCurveWatts = readArray(pr, "powerCurveWatts");
+		// Replaces the default curve when the key has entries.
+		powerCurveWatts = readArray(pr, "powerCurveWatts") ?? powerCurveWatts;
         // Overwrites what base.Start read, so the throttle-specific keys decide which part
         // controls this motor.
         inputName = inputThrotName;
@@ -134,7 +133,7 @@ public class SimMotor : SimPart, GearBoxInterface {
 	}
 
 
-	public void FixedUpdate(float fdt)
+	public override void FixedUpdate(float fdt)
     {
         timeWorking += fdt;
 
@@ -259,15 +258,15 @@ public class SimMotor : SimPart, GearBoxInterface {
         {
             float f = pr.getParamNum(s, i);
             if (f == (float)ParamsRecord.P_ERR)
-                if (i > 0)
+            {
+                if (i == 0) return null;
+                float[] fl = new float[i];
+                for (int j = 0; j < i; j++)
                 {
-                    float[] fl = new float[i];
-                    for (int j = 0; j < i; j++)
-                    {
-                        fl[j] = pr.getParamNum(s, j);
-                    }
-                    return fl;
+                    fl[j] = pr.getParamNum(s, j);
                 }
+                return fl;
+            }
         }
         return null;
     }

@@ -138,7 +138,7 @@ public class SimReceiver : SimPart
     {
     }
 
-    public void Start()
+    public override void Start()
     {
         base.Start();
 
@@ -307,7 +307,7 @@ public class SimReceiver : SimPart
     /// controlType is never initialised and defaults to 0, which equals HELI_CONTROL. A receiver
     /// that was never configured therefore runs the helicopter path.
     /// </summary>
-    public void FixedUpdate(float fdt)
+    public override void FixedUpdate(float fdt)
     {
         if (controlType == HELI_CONTROL)
         {

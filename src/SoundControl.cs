@@ -1,7 +1,5 @@
 using System;
 using UnityEngine;
-using Rigidbody1;
-using Utils;
 using UnityEngine.Profiling;
 
 /// <summary>

@@ -77,6 +77,7 @@ public class SoundResource {
 			// In mode 1 the source is ready at once, but it stays muted until muteSound(false) is
 			// called.
 			ready = true;
+			loadState = 3;
 		}
 	}
 
@@ -120,8 +121,8 @@ public class SoundResource {
 			}
 			if (www.isDone) {
 				error = www.error;
-				// A download error still reports ready, but loadState -1 keeps playSource from
-				// ever starting that source.
+				// A download error reports ready, but loadState -1 keeps playSource from ever
+				// starting that source.
 				if (!string.IsNullOrEmpty(www.error)) {
 					ready = true;
 					loadState = -1;
@@ -151,7 +152,8 @@ public class SoundResource {
 			loadState = 4;
 			ready = true;
 		} else {
-			ready = false;
+			// A loaded source, or one that failed, stays settled.
+			ready = loadState == 4 || loadState == -1;
 		}
 		return ready;
 	}

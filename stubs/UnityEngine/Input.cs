@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32 }
+	public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, L = 108 }
 
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
@@ -25,6 +25,8 @@ namespace UnityEngine
 
 		public static float GetAxis(string name) { return axes.TryGetValue(name, out float v) ? v : 0; }
 		public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
+		/// A key by its name ("l", "escape").
+		public static bool GetKeyDown(string name) { return keysDown.Contains((KeyCode)System.Enum.Parse(typeof(KeyCode), name, true)); }
 		public static int touchCount { get { return touches.Count; } }
 		public static Touch GetTouch(int i) { return touches[i]; }
 

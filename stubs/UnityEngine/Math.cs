@@ -27,6 +27,7 @@ namespace UnityEngine {
 		public static Vector3 zero => new Vector3(0f, 0f, 0f);
 		public static Vector3 one => new Vector3(1f, 1f, 1f);
 		public static Vector3 up => new Vector3(0f, 1f, 0f);
+		public static Vector3 down => new Vector3(0f, -1f, 0f);
 		public static Vector3 right => new Vector3(1f, 0f, 0f);
 		public static Vector3 forward => new Vector3(0f, 0f, 1f);
 
@@ -375,6 +376,8 @@ namespace UnityEngine {
 		public Vector3 center => c;
 		public Vector3 extents => e;
 		public Vector3 size => e * 2f;
+		public Vector3 min => c - e;
+		public Vector3 max => c + e;
 		/// Grows the box so that it holds point.
 		public void Encapsulate(Vector3 point) {
 			Vector3 lo = c - e, hi = c + e;

@@ -485,7 +485,7 @@ namespace UnityEngine
 				if (c && (!(c is Behaviour b) || b.enabled) && c.gameObject.activeInHierarchy) Invoke(c, "Start", null);
 				else if (c) starting.Add(c);
 			}
-			if (Time.timeScale > 0) Call("FixedUpdate", true);
+			if (Time.timeScale > 0) { Call("FixedUpdate", true); Physics.Step(Time.fixedDeltaTime); }
 			Call("Update", true);
 			foreach (Coroutine co in coroutines.ToArray()) {
 				if (!co.owner || !co.owner.gameObject.activeInHierarchy) { coroutines.Remove(co); continue; }

@@ -604,6 +604,14 @@ public class Context : MonoBehaviour
         gType = gi.getParamNum("gType", 0) == GameItem.P_ERR ? G_DEFAULT : gi.getParamNum("gType", 0);
         lakeLevelStart = gi.getParamNum("lakeLevel", 0) == GameItem.P_ERR ? 0 : gi.getParamNum("lakeLevel", 0);
         lakeLevel = lakeLevelStart;
+        // The field's "Water" object is a water volume (layer 15); its top is the lake level.
+        Transform water = landObject == null ? null : landObject.transform.Find("Water");
+        if (water != null) {
+            water.gameObject.layer = 15;
+            water.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+            water.gameObject.AddComponent<FluidVolume>();
+            lakeLevel = lakeLevelStart = water.GetComponent<BoxCollider>().bounds.max.y;
+        }
         findGroundLevel();
     }
 

@@ -52,6 +52,15 @@ public class ModelControl : MonoBehaviour
     public float curThrot;
     public float relativePropPitchDegree;
     public float propWaterCoef = 1;
+    public float scaleWaterCoef = 1;
+    public bool overWater = false;
+    public float liftCoef = 1;
+    public float dragCoef = 1;
+    public float inducedDragCoef = 1;
+    public float curSkill = 1;
+    // The model's switch channels from cbaseCar on: +1 a suspension flag, +2 the suspension travel.
+    public float[] sChan = { 0, 0, 1 };
+    public int cbaseCar = 0;
     public Vector3 localAngularVelocity;
     public float parkProp = 0;
     public float parkDegree = 0;
@@ -78,6 +87,11 @@ public class ModelControl : MonoBehaviour
     public float transBoatConv = 1;
     public float transCarConv = 1;
     public float transDroneConv = 1;
+    // The parts' names of the boat and car forms' conversions.
+    public float transHullConv { get { return transBoatConv; } }
+    public float transGearConv { get { return transCarConv; } }
+    // Seconds that a change of form takes.
+    public float transTime = 2;
     public float transHeliEngine = 1;
     public float transPlaneEngine = 1;
     public float transBoatEngine = 1;
@@ -102,6 +116,7 @@ public class ModelControl : MonoBehaviour
         if (modelType == GameItem.P_ERR) modelType = kindToType(gi.mType);
         planeType = gi.modelSubType;
         ctl = Context.getContext().ctl;
+        curSkill = Context.getContext().curSkill;
 
         // The model's own keys come before the first part.
         List<string> own = new List<string>();
@@ -129,6 +144,7 @@ public class ModelControl : MonoBehaviour
             addPart(w, new ParamsRecord(keys.ToArray()));
         }
         joinParts();
+        initForms();
 
         sound = new SoundControl();
         sound.setParams(soundFolder != null ? 1 : 0, this, soundFolder ?? folder, "", gameObject, modelType == MODELTYPE_HELI ? 0 : 1,
@@ -190,6 +206,11 @@ public class ModelControl : MonoBehaviour
             p.mctx = this;
             physicsParts.Add(p);
             t.GetMethod("Init")?.Invoke(p, null);
+        } else if (t == typeof(CarControl)) {
+            // The car's drive goes on the model's root, where its body is.
+            CarControl car = gameObject.AddComponent<CarControl>();
+            car.pr = ppr;
+            car.mctx = this;
         } else {
             SimPart s = (SimPart)Activator.CreateInstance(t, w[2], w[3]);
             s.pr = ppr;
@@ -233,9 +254,77 @@ public class ModelControl : MonoBehaviour
             if (typeof(ControlDataInterface).IsAssignableFrom(f.FieldType) && f.GetValue(s) is SimPart input) yield return input;
     }
 
+    // The forms of a transforming model by their bits: heli, plane, boat, car, drone.
+    private static readonly int[] formBits = { 1, 2, 4, 8, 16 };
+    private static readonly float[] wingForms = { TRANSFORM_HELI_WING, TRANSFORM_PLANE_WING, TRANSFORM_BOAT_WING, TRANSFORM_CAR_WING, TRANSFORM_DRONE_WING };
+    private static readonly float[] engineForms = { TRANSFORM_HELI_ENG, TRANSFORM_PLANE_ENG, TRANSFORM_BOAT_ENG, TRANSFORM_CAR_ENG, TRANSFORM_DRONE_ENG };
+
+    /// A model is transforming when its parts belong to forms: it has those forms, and starts in
+    /// the first of them, wholly converted.
+    private void initForms()
+    {
+        foreach (PhysicsPart p in physicsParts) addForm(p.transformType);
+        foreach (SimPart s in simParts) addForm(s.transformType);
+        Context.getContext().modelTransState = 0;
+        if (modelTransCapab == 0) return;
+        modelTransState = Array.Find(formBits, b => (modelTransCapab & b) != 0);
+        float[] conv = new float[5];
+        for (int i = 0; i < 5; i++) conv[i] = formBits[i] == modelTransState ? 1 : 0;
+        setForms(conv);
+        setSwitch(Array.IndexOf(formBits, (int)modelTransState), 1);
+        Context.getContext().modelTransState = modelTransState;
+    }
+
+    private void addForm(float transformType)
+    {
+        for (int i = 0; i < 5; i++)
+            if (transformType == wingForms[i] || transformType == engineForms[i]) modelTransCapab |= formBits[i];
+    }
+
+    private float[] getForms() { return new float[] { transHeliConv, transPlaneConv, transBoatConv, transCarConv, transDroneConv }; }
+
+    /// The conversions of the forms; each form's engine runs only in its whole form.
+    private void setForms(float[] c)
+    {
+        transHeliConv = c[0]; transPlaneConv = c[1]; transBoatConv = c[2]; transCarConv = c[3]; transDroneConv = c[4];
+        transHeliEngine = c[0] == 1 ? 1 : 0;
+        transPlaneEngine = c[1] == 1 ? 1 : 0;
+        transBoatEngine = c[2] == 1 ? 1 : 0;
+        transCarEngine = c[3] == 1 ? 1 : 0;
+        transDroneEngine = c[4] == 1 ? 1 : 0;
+    }
+
+    private float getSwitch(int i) { return new float[] { transHeliSwitch, transPlaneSwitch, transBoatSwitch, transCarSwitch, transDroneSwitch }[i]; }
+
+    private void setSwitch(int i, float v)
+    {
+        if (i == 0) transHeliSwitch = v;
+        if (i == 1) transPlaneSwitch = v;
+        if (i == 2) transBoatSwitch = v;
+        if (i == 3) transCarSwitch = v;
+        if (i == 4) transDroneSwitch = v;
+    }
+
+    /// A requested form (switch 2) becomes the model's form: the conversions move to it over
+    /// transTime, and its switch turns to 1 once it is reached.
+    private void updateForms(float dt)
+    {
+        for (int i = 0; i < 5; i++)
+            if (getSwitch(i) == 2 && (modelTransCapab & formBits[i]) != 0) modelTransState = formBits[i];
+        float[] conv = getForms();
+        for (int i = 0; i < 5; i++) conv[i] = Mathf.MoveTowards(conv[i], formBits[i] == modelTransState ? 1 : 0, dt / transTime);
+        setForms(conv);
+        int cur = Array.IndexOf(formBits, (int)modelTransState);
+        if (conv[cur] == 1 && getSwitch(cur) == 2) setSwitch(cur, 1);
+    }
+
     void FixedUpdate()
     {
         if (body == null) return;
+        if (modelTransCapab > 0) {
+            updateForms(Time.fixedDeltaTime);
+            Context.getContext().modelTransState = modelTransState;
+        }
         Context ctx = Context.getContext();
         throttleHold = ctx.throttleHold;
         idleUp = ctx.idleUp;

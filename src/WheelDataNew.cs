@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
-using Rigidbody1;
 using UnityStandardAssets.Utility;
-using Utils;
 
 /// <summary>
 /// Wires one wheel mesh to its "-col" UniversalWheel and its optional "-sph" visual. Values are

@@ -333,6 +333,10 @@ namespace UnityEngine {
 	}
 
 	public static class Mathf {
+		public static float MoveTowards(float current, float target, float maxDelta) {
+			if (Math.Abs(target - current) <= maxDelta) return target;
+			return current + Math.Sign(target - current) * maxDelta;
+		}
 		public const float PI = 3.14159274f;
 		public const float Deg2Rad = PI * 2f / 360f;
 		public const float Rad2Deg = 1f / Deg2Rad;

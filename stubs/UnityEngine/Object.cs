@@ -62,7 +62,7 @@ namespace UnityEngine
 			foreach (KeyValuePair<Object, Object> kv in map)
 				if (kv.Key is Component c && !(c is Transform)) CopyFields(c, (Component)kv.Value, map);
 			foreach (KeyValuePair<Object, Object> kv in map)
-				if (kv.Value is Component c && !(c is Transform)) PlayerLoop.Added(c);
+				if (kv.Value is Component c && !(c is Transform)) PlayerLoop.Added(c, false);
 			return copy;
 		}
 		static GameObject CloneObjects(GameObject o, Transform parent, Dictionary<Object, Object> map) {
@@ -442,8 +442,9 @@ namespace UnityEngine
 			foreach (Transform c in t.children) Add(c, l);
 		}
 
-		internal static void Added(Component c) {
-			c.OnAdded();
+		/// A component joins the scene: a new one fits itself to its object, a copy keeps its values.
+		internal static void Added(Component c, bool fresh = true) {
+			if (fresh) c.OnAdded();
 			if (c is MonoBehaviour) {
 				Invoke(c, "Awake", null);
 				starting.Add(c);

@@ -67,8 +67,8 @@ public static class Scenes
 		new GameObject("Controller").AddComponent<Controller>();
 	}
 
-	/// The play scene: the ground under the field, the light, the controls and the game camera
-	/// that carries the in-play menu.
+	/// The play scene: the ground under the field, the light, the controls with the in-play menu,
+	/// and the game camera.
 	static void Play()
 	{
 		GameObject floor = new GameObject("FloorCube");
@@ -76,9 +76,9 @@ public static class Scenes
 		floor.AddComponent<BoxCollider>().size = new Vector3(2000, 1, 2000);
 		new GameObject("DirectionalLight").AddComponent<Light>();
 		Controls();
-		GameObject cam = Camera("GameCamera");
-		cam.transform.position = new Vector3(0, 1.7f, -10);
-		cam.AddComponent<LevelMenu>();
+		Camera("GameCamera").transform.position = new Vector3(0, 1.7f, -10);
+		// The in-play menu is on the Controller's object, which the world's messages go up from.
+		GameObject.Find("Controller").AddComponent<LevelMenu>();
 	}
 
 	/// The gamepad setup: its menu on the camera, with the controls.

@@ -229,6 +229,12 @@ public class Context : MonoBehaviour
         }
     }
 
+    /// A crash pauses the game; every scene starts running again.
+    void OnLevelWasLoaded(int level)
+    {
+        Time.timeScale = 1;
+    }
+
     void OnApplicationQuit()
     {
         saveSettings();

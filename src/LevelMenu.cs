@@ -405,7 +405,7 @@ public class LevelMenu : MonoBehaviour
     /// </summary>
     private void afterCrashMenu(UIMenu uim)
     {
-        ui.CreateText(0.4f,0.5f,0.2f,0.1f, "crash", "Crash!");
+        uim.goList.Add(ui.CreateText(0.4f,0.5f,0.2f,0.1f, "crash", "Crash!"));
 
         uim.topMargin = 0.7f;
         uim.rMargin = 0.19f;
@@ -1453,6 +1453,7 @@ public class LevelMenu : MonoBehaviour
     {
         uim.goList.Add(ui.CreateText(uim.getHRect(2,1), "Speed", ""));
         uim.goList.Add(ui.CreateText(uim.getHRect(3,1), "Height", ""));
+        uim.goList.Add(ui.CreateText(uim.getHRect(4,1), "WSpeed", ""));
 
     }
 
@@ -2448,7 +2449,7 @@ public class LevelMenu : MonoBehaviour
             autoElevatorCoef = 0;
             planeHoverCoef = 25;
             propDampingCoef = 25;
-            cyclicGyroCoef = 1;
+            cyclicGyroCoef = 100;
         }
 
         y1 = 0.3f;

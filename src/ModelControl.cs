@@ -69,6 +69,8 @@ public class ModelControl : MonoBehaviour
     public float mainRotorCrash = 0;
     public float propCrash = 0;
     public float tailRotorCrash = 0;
+    // Speed of an impact (m/s) that crashes the model.
+    public float crashSpeed = 4;
     // Smoke: 0 off, 1 and 2 on.
     public float smokeFlag = 0;
     public ParticleSystem smoke1System;
@@ -337,6 +339,16 @@ public class ModelControl : MonoBehaviour
     {
         foreach (SimPart s in simParts) s.Update(Time.deltaTime);
         if (sound != null) sound.Update(Time.deltaTime);
+    }
+
+    /// A hard impact crashes the model: modelCrash 2 starts the crash sound, modelCrashFlag 1
+    /// tells the play scene.
+    void OnCollisionEnter(Collision collision)
+    {
+        if (modelCrashFlag == 0 && collision.relativeVelocity.magnitude > crashSpeed) {
+            modelCrash = 2;
+            modelCrashFlag = 1;
+        }
     }
 
     public Wind getWind() { return Context.getContext().wind; }

@@ -533,6 +533,8 @@ namespace UnityEngine
 			coroutines.RemoveAll(c => !c.owner);
 			Application.loadedLevel = level;
 			if (sceneBuilder != null && level >= 0) sceneBuilder(level);
+			foreach (GameObject g in AllObjects())
+				foreach (Component c in g.components.ToArray()) if (c is MonoBehaviour) Invoke(c, "OnLevelWasLoaded", level);
 		}
 	}
 }

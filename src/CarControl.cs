@@ -264,18 +264,18 @@ public class CarControl : MonoBehaviour
     	if (groundedL)
     	{
     		// Fraction of suspension travel. Contact depth below the wheel centre minus the
-    		// radius, divided by SuspensionTravel.
-    		travelL = (-WheelL.getCol().transform.InverseTransformPoint(hit.point).y - WheelL.getCol().radius) / WheelL.getCol().SuspensionTravel;
+    		// radius, divided by the suspension's full travel.
+    		travelL = (-WheelL.getCol().transform.InverseTransformPoint(hit.point).y - WheelL.getCol().radius) / WheelL.getCol().suspensionTravel;
     	}
     
     	bool groundedR = WheelR.getCol().GetGroundHit(out hit);
     	if (groundedR)
     	{
-    		travelR = (-WheelR.getCol().transform.InverseTransformPoint(hit.point).y - WheelR.getCol().radius) / WheelR.getCol().SuspensionTravel;
+    		travelR = (-WheelR.getCol().transform.InverseTransformPoint(hit.point).y - WheelR.getCol().radius) / WheelR.getCol().suspensionTravel;
     	}
       
     	float antiRollForce = (travelL - travelR) * AntiRoll;
-    	// A zero SuspensionTravel can give NaN or infinity. The force is then dropped instead of
+    	// A zero suspensionTravel can give NaN or infinity. The force is then dropped instead of
     	// being passed to the rigidbody.
     	if (float.IsNaN(antiRollForce))antiRollForce=0;
     	if (float.IsInfinity(antiRollForce))antiRollForce=0;

@@ -112,8 +112,8 @@ public class ModelControl : MonoBehaviour
     {
         appDataPath = folder;
         modelDirName = "";
-        model = transform.Find("body").gameObject;
-        fmodelObj = model;
+        model = gameObject;
+        fmodelObj = transform.Find("body").gameObject;
         modelType = (int)gi.getParamNum("modelType", 0);
         if (modelType == GameItem.P_ERR) modelType = kindToType(gi.mType);
         planeType = gi.modelSubType;
@@ -213,6 +213,15 @@ public class ModelControl : MonoBehaviour
             CarControl car = gameObject.AddComponent<CarControl>();
             car.pr = ppr;
             car.mctx = this;
+            // Each wheel's "<name>-col" rolls on a raycast wheel of its wheel mesh's radius.
+            foreach (string key in new string[] { "LFname", "RFname", "LBname", "RBname" }) {
+                string wn = ppr.getParamVal("Wheel", key, 0);
+                Transform col = findTransform(wn + "-col", transform), wheel = findTransform(wn, transform);
+                if (col == null || col.GetComponent<UniversalWheel>() != null) continue;
+                UniversalWheel uw = col.gameObject.AddComponent<UniversalWheel>();
+                MeshFilter mf = wheel == null ? null : wheel.GetComponent<MeshFilter>();
+                if (mf != null && mf.sharedMesh != null) uw.radius = mf.sharedMesh.bounds.extents.y;
+            }
         } else {
             SimPart s = (SimPart)Activator.CreateInstance(t, w[2], w[3]);
             s.pr = ppr;
@@ -341,11 +350,12 @@ public class ModelControl : MonoBehaviour
         if (sound != null) sound.Update(Time.deltaTime);
     }
 
-    /// A hard impact crashes the model: modelCrash 2 starts the crash sound, modelCrashFlag 1
-    /// tells the play scene.
+    /// A hard impact (the speed into the surface) crashes the model: modelCrash 2 starts the
+    /// crash sound, modelCrashFlag 1 tells the play scene.
     void OnCollisionEnter(Collision collision)
     {
-        if (modelCrashFlag == 0 && collision.relativeVelocity.magnitude > crashSpeed) {
+        float impact = collision.contacts.Length > 0 ? Mathf.Abs(Vector3.Dot(collision.relativeVelocity, collision.contacts[0].normal)) : 0;
+        if (modelCrashFlag == 0 && impact > crashSpeed) {
             modelCrash = 2;
             modelCrashFlag = 1;
         }

@@ -619,13 +619,15 @@ public class Context : MonoBehaviour
             lakeLevel = lakeLevelStart = water.GetComponent<BoxCollider>().bounds.max.y;
         }
         findGroundLevel();
+        // A model already in the scene stands on this field.
+        if (modelObject != null && modelObject.GetComponent<ModelControl>() != null) placeModel();
     }
 
-    /// The height of the scene's ground (0 where there is none).
+    /// The height of the scene's ground or water at the start, the model left out (0 where there is none).
     private void findGroundLevel()
     {
         RaycastHit hit;
-        groundLevel = Physics.Raycast(new Vector3(sectorStartPos.x, 1000, sectorStartPos.z), Vector3.down, out hit) ? hit.point.y : 0;
+        groundLevel = Physics.Raycast(new Vector3(sectorStartPos.x, 1000, sectorStartPos.z), Vector3.down, out hit, 2000, ~(1 << 12)) ? hit.point.y : 0;
     }
 
     /// The current model into the scene, on the ground at the start: its body from the model file,
@@ -636,16 +638,22 @@ public class Context : MonoBehaviour
         mType = gi.mType;
         GameObject body = loadItemObject(gi, "body");
         if (body == null) return;
-        findGroundLevel();
         modelObject = new GameObject("ModelObject");
         body.transform.SetParent(modelObject.transform, false);
         ModelControl mc = modelObject.AddComponent<ModelControl>();
         bool stock = resourceTable.ContainsKey(gi.productIdentifier) && gi.importedContent == 0;
         mc.init(gi, getAPath() + "/" + gi.productIdentifier, stock ? ((string)resourceTable[gi.productIdentifier]).TrimEnd('/') : null);
-        Bounds b = modelObject.GetComponent<BoxCollider>().bounds;
-        modelObject.transform.position = new Vector3(sectorStartPos.x, groundLevel + modelObject.transform.position.y - b.min.y, sectorStartPos.z);
+        placeModel();
         model = modelObject;
         mobj = modelObject;
+    }
+
+    /// The model stands on the ground (or the water) at the start.
+    private void placeModel()
+    {
+        findGroundLevel();
+        Bounds b = modelObject.GetComponent<BoxCollider>().bounds;
+        modelObject.transform.position = new Vector3(sectorStartPos.x, groundLevel + modelObject.transform.position.y - b.min.y, sectorStartPos.z);
     }
 
     public ModelControl getModelControl() { return modelObject == null ? null : modelObject.GetComponent<ModelControl>(); }

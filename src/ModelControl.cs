@@ -201,6 +201,9 @@ public class ModelControl : MonoBehaviour
                 Debug.Log("ModelControl: no object " + w[4] + " for part " + w[3]);
                 return;
             }
+            // A floater surface floats by the box of its first child.
+            if (ppr.pType == ppr.T_DUMMYSURFACE && host.childCount > 0 && host.GetChild(0).GetComponent<BoxCollider>() == null)
+                host.GetChild(0).gameObject.AddComponent<BoxCollider>();
             PhysicsPart p = (PhysicsPart)host.gameObject.AddComponent(t);
             p.type = w[2];
             p.name = w[3];
@@ -270,13 +273,15 @@ public class ModelControl : MonoBehaviour
     private static readonly float[] wingForms = { TRANSFORM_HELI_WING, TRANSFORM_PLANE_WING, TRANSFORM_BOAT_WING, TRANSFORM_CAR_WING, TRANSFORM_DRONE_WING };
     private static readonly float[] engineForms = { TRANSFORM_HELI_ENG, TRANSFORM_PLANE_ENG, TRANSFORM_BOAT_ENG, TRANSFORM_CAR_ENG, TRANSFORM_DRONE_ENG };
 
-    /// A model is transforming when its parts belong to forms: it has those forms, and starts in
-    /// the first of them, wholly converted.
+    /// A model is transforming when its parts belong to two forms or more: it has those forms, and
+    /// starts in the first of them, wholly converted.
     private void initForms()
     {
         foreach (PhysicsPart p in physicsParts) addForm(p.transformType);
         foreach (SimPart s in simParts) addForm(s.transformType);
         Context.getContext().modelTransState = 0;
+        // Parts of a single form make no transforming model.
+        if ((modelTransCapab & (modelTransCapab - 1)) == 0) modelTransCapab = 0;
         if (modelTransCapab == 0) return;
         modelTransState = Array.Find(formBits, b => (modelTransCapab & b) != 0);
         float[] conv = new float[5];

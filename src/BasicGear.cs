@@ -169,7 +169,9 @@ public class BasicGear : PhysicsPart
         }
   
 
+        // The wheel's brake holds the model while the throttle is closed and lets it roll under power.
         float thr = mctx.curThrot;
+        uw.axisBrake = thr > 0 ? 0 : 10;
 
     }
 

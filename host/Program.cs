@@ -43,6 +43,15 @@ public static class Program
 			}
 			if (Application.loadedLevel != level) Console.WriteLine("  level " + level + " did not load");
 			break;
+		case "wait":
+			// Frames at the engine's own pace for that many seconds, for what takes real time
+			// (downloads, requests).
+			System.Diagnostics.Stopwatch timer = System.Diagnostics.Stopwatch.StartNew();
+			while (timer.Elapsed.TotalSeconds < double.Parse(arg, System.Globalization.CultureInfo.InvariantCulture) && !Application.quitRequested) {
+				Frame();
+				System.Threading.Thread.Sleep((int)(Time.fixedDeltaTime * 1000));
+			}
+			break;
 		case "ui":
 			foreach (string s in HostUI.Describe()) Console.WriteLine("  " + s);
 			break;
@@ -81,7 +90,7 @@ public static class Program
 		case "quit":
 			return false;
 		default:
-			Console.WriteLine("  commands: frames N, wait-level N, ui, click NAME, slide NAME V, type NAME TEXT, key KEY, axis NAME V, touch X Y [ID], release [ID], state, quit");
+			Console.WriteLine("  commands: frames N, wait-level N, wait SECONDS, ui, click NAME, slide NAME V, type NAME TEXT, key KEY, axis NAME V, touch X Y [ID], release [ID], state, quit");
 			break;
 		}
 		return true;

@@ -10,6 +10,7 @@ public static class Scenes
 		case 0: Loading(); break;
 		case Context.LEVEL_MENU: Menu(); break;
 		case Context.LEVEL_PLAY: Play(); break;
+		case Context.LEVEL_PURCHASE: Store(); break;
 		case Context.LEVEL_CONTROLLER_SETUP: ControllerSetup(); break;
 		default: Debug.Log("Scene " + level + " is not built yet"); break;
 		}
@@ -79,6 +80,18 @@ public static class Scenes
 		Camera("GameCamera").transform.position = new Vector3(0, 1.7f, -10);
 		// The in-play menu is on the Controller's object, which the world's messages go up from.
 		GameObject.Find("Controller").AddComponent<LevelMenu>();
+	}
+
+	/// The store: its menu on the camera, which looks at the turning preview cube.
+	static void Store()
+	{
+		GameObject cube = new GameObject("Cube");
+		cube.transform.position = new Vector3(4, 0.15f, 0);
+		cube.AddComponent<MeshFilter>();
+		cube.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+		new GameObject("DirectionalLight").AddComponent<Light>();
+		GameObject cam = Camera("GameCamera");
+		cam.AddComponent<PurchaseMenu>();
 	}
 
 	/// The gamepad setup: its menu on the camera, with the controls.

@@ -3,6 +3,7 @@ using System.IO;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using ICSharpCode.SharpZipLib.Zip;
 
 /// <summary>
 /// The game's state, carried from scene to scene: the settings that the menus change (kept in
@@ -218,6 +219,8 @@ public class Context : MonoBehaviour
         useTime += Time.unscaledDeltaTime;
         fps += (1 / Time.unscaledDeltaTime - fps) * 0.1f;
         handControls();
+        lm.licenseTest(modelItems, landItems, Time.unscaledDeltaTime);
+        followDownloads();
         if (initState == 2 && loader.Finish()) {
             initState = 3;
             if (!noStart) Application.LoadLevel(LEVEL_MENU);
@@ -254,6 +257,7 @@ public class Context : MonoBehaviour
         controlMode = (int)PlayerPrefs.GetFloat("controlMode", controlMode);
         controlModeBoat = (int)PlayerPrefs.GetFloat("controlModeBoat", controlModeBoat);
         curSkill = PlayerPrefs.GetFloat("curSkill", curSkill);
+        totalPurchased = PlayerPrefs.GetString("purchased", "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Length;
         curTouch = PlayerPrefs.GetFloat("curTouch", curTouch);
         showInplaySticks = PlayerPrefs.GetFloat("showInplaySticks", showInplaySticks);
         cd.initCtlChans();
@@ -452,10 +456,13 @@ public class Context : MonoBehaviour
     private bool[] packOffer = new bool[0];
     private float[] packOfferFlag = new float[0];
 
-    /// Whether the content server answers.
+    private float internetCheckTime = -10;
+
+    /// Whether the content server answers (asked again at most every 2 s).
     public void checkInternet()
     {
-        internetConnectOld = internetConnect;
+        if (Time.unscaledTime - internetCheckTime < 2 && internetCheckTime >= 0) return;
+        internetCheckTime = Time.unscaledTime;
         internetConnect = FileUtils.readWebFileLines(webAddress + "/" + modelList) != null;
     }
 
@@ -491,15 +498,54 @@ public class Context : MonoBehaviour
             gi.title = info != null ? info[0] : id;
             gi.description = info != null ? string.Join("\n", info, 1, info.Length - 1) : "";
             gi.type = land ? APP_LANDSCAPE : 2;
-            gi.state = ST_IN_STORE;
             gi.loadMethod = 1;
-            gi.appDataPath = getAPath() + "/";
-            gi.modelDirName = id;
+            // Its cache: GameItem saves the download as appID/id/Archive.zip under persistentDataPath,
+            // unzips it in appDataPath + modelDirName and deletes appDataPath + that name.
+            gi.appDataPath = persistentDataPath + "/";
+            gi.modelDirName = appID + "/" + id;
+            gi.formattedPrice = "$0.99";
+            // A bought item is downloaded (or read from the cache); the others are in the store.
+            gi.purchasedState = isPurchased(id) ? 1 : 0;
+            gi.state = gi.purchasedState == 1 ? ST_WAITING_TO_DOWNLOAD : ST_IN_STORE;
             gi.paramLines = FileUtils.readWebFileLines(webAddress + "/" + gi.productLocation + "/params.txt");
             gi.loadParams();
             all.Add(gi);
         }
         return all.ToArray();
+    }
+
+    /// Starts the download of an item that waits for one (one at a time), unzips a downloaded item
+    /// that is selected, and reads the parameters of an item that its download made ready.
+    private void followDownloads()
+    {
+        foreach (GameItem gi in allItems()) {
+            if (gi.state == ST_WAITING_TO_DOWNLOAD && dStarted == 0) {
+                gi.state = ST_DOWNLOADING;
+                gi.productFormat = "z";
+                // The item's cache folder, where GameItem keeps what it downloads.
+                Directory.CreateDirectory(gi.appDataPath + gi.modelDirName);
+                StartCoroutine(gi.webDownloadOrLoadFile(webAddress, appID, "Archive.zip", 2));
+            }
+            if (gi.state == ST_UNZIPPING) {
+                string folder = gi.appDataPath + gi.modelDirName;
+                if (!Directory.Exists(folder + "/data")) new FastZip().ExtractZip(folder + "/Archive.zip", folder, null);
+                gi.paramLines = File.ReadAllLines(folder + "/params.txt");
+                gi.loadParams();
+                gi.state = 10;
+            }
+            if (gi.state == ST_READY && gi.paramLines == null && File.Exists(gi.appDataPath + gi.modelDirName + "/params.txt")) {
+                gi.paramLines = File.ReadAllLines(gi.appDataPath + gi.modelDirName + "/params.txt");
+                gi.loadParams();
+            }
+        }
+    }
+
+    private GameItem[] allItems()
+    {
+        GameItem[] all = new GameItem[modelItems.Length + landItems.Length];
+        modelItems.CopyTo(all, 0);
+        landItems.CopyTo(all, modelItems.Length);
+        return all;
     }
 
     public void resetOrderFlag(GameItem[] items)
@@ -568,11 +614,8 @@ public class Context : MonoBehaviour
     public void purchaseItem(GameItem gi)
     {
         gi.orderState = ORDER_PROGRESS;
-        if (AppStore.Purchase(gi.productIdentifier)) {
-            gi.purchasedState = 1;
-            gi.state = ST_WAITING_TO_DOWNLOAD;
-            totalPurchased++;
-        }
+        if (AppStore.Purchase(gi.productIdentifier)) bought(gi);
+        else Debug.Log("Purchase of " + gi.title + " not paid: it stays in the store");
         gi.orderState = 0;
     }
 
@@ -584,9 +627,24 @@ public class Context : MonoBehaviour
         string[] names = FileUtils.readWebFileLines(webAddress + "/Packages/" + id + ".txt");
         if (names == null) return;
         foreach (string n in names) {
-            GameItem gi = GameItem.getItemById(modelItems, n.Trim()) ?? GameItem.getItemById(landItems, n.Trim());
-            if (gi != null && gi.state == ST_IN_STORE) { gi.purchasedState = 1; gi.state = ST_WAITING_TO_DOWNLOAD; }
+            GameItem gi = GameItem.getItemById(allItems(), n.Trim());
+            if (gi != null && gi.state == ST_IN_STORE) bought(gi);
         }
+    }
+
+    /// A paid item: kept as bought (PlayerPrefs "purchased") and waiting for its download.
+    private void bought(GameItem gi)
+    {
+        gi.purchasedState = 1;
+        gi.state = ST_WAITING_TO_DOWNLOAD;
+        totalPurchased++;
+        PlayerPrefs.SetString("purchased", PlayerPrefs.GetString("purchased", "") + " " + gi.productIdentifier);
+        PlayerPrefs.Save();
+    }
+
+    private static bool isPurchased(string id)
+    {
+        return Array.IndexOf(PlayerPrefs.GetString("purchased", "").Split(' '), id) >= 0;
     }
 
     /// True once something was bought: there is nothing left to restore.

@@ -215,9 +215,11 @@ namespace UnityEngine
 		public T[] GetComponents<T>() { return go.GetComponents<T>(); }
 		public T GetComponentInChildren<T>() { T[] a = GetComponentsInChildren<T>(); return a.Length > 0 ? a[0] : default(T); }
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
+		/// The object's own components and those of its active children (all with includeInactive),
+		/// as the engine of this game searched them.
 		public T[] GetComponentsInChildren<T>(bool includeInactive) {
-			List<T> l = new List<T>();
-			Collect(transform, l, includeInactive);
+			List<T> l = new List<T>(GetComponents<T>());
+			foreach (Transform c in transform.children) Collect(c, l, includeInactive);
 			return l.ToArray();
 		}
 		static void Collect<T>(Transform t, List<T> l, bool includeInactive) {

@@ -87,10 +87,15 @@ public static class Program
 		case "state":
 			State();
 			break;
+		case "update-products":
+			// The developer tool: the stock items' productId files (under Assets/Resources of the
+			// working folder) take the ids of the server's lists.
+			new UpdateProducts().update(Context.getContext());
+			break;
 		case "quit":
 			return false;
 		default:
-			Console.WriteLine("  commands: frames N, wait-level N, wait SECONDS, ui, click NAME, slide NAME V, type NAME TEXT, key KEY, axis NAME V, touch X Y [ID], release [ID], state, quit");
+			Console.WriteLine("  commands: frames N, wait-level N, wait SECONDS, ui, click NAME, slide NAME V, type NAME TEXT, key KEY, axis NAME V, touch X Y [ID], release [ID], state, update-products, quit");
 			break;
 		}
 		return true;

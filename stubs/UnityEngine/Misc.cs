@@ -174,6 +174,7 @@ namespace UnityEngine
 	public class WWW : IDisposable
 	{
 		static readonly HttpClient client = new HttpClient();
+		readonly System.Threading.CancellationTokenSource cancel = new System.Threading.CancellationTokenSource();
 		readonly Task task;
 		readonly WWWForm form;
 		byte[] data;
@@ -194,9 +195,9 @@ namespace UnityEngine
 			try {
 				if (url.StartsWith("file://")) data = File.ReadAllBytes(new Uri(url).LocalPath);
 				else {
-					HttpResponseMessage r = form == null ? await client.GetAsync(url)
-						: await client.PostAsync(url, new FormUrlEncodedContent(form.fields));
-					data = await r.Content.ReadAsByteArrayAsync();
+					HttpResponseMessage r = form == null ? await client.GetAsync(url, cancel.Token)
+						: await client.PostAsync(url, new FormUrlEncodedContent(form.fields), cancel.Token);
+					data = await r.Content.ReadAsByteArrayAsync(cancel.Token);
 					if (!r.IsSuccessStatusCode) error = (int)r.StatusCode + " " + r.ReasonPhrase;
 				}
 			} catch (Exception e) {
@@ -209,7 +210,8 @@ namespace UnityEngine
 		public string text { get { task.Wait(); return error == null ? System.Text.Encoding.UTF8.GetString(data) : ""; } }
 		public void LoadImageIntoTexture(Texture2D tex) { tex.LoadImage(bytes); }
 		public AudioClip GetAudioClip(bool threeD) { task.Wait(); return new AudioClip { name = Path.GetFileName(url) }; }
-		public void Dispose() { }
+		/// A request still running is aborted: it ends with an error.
+		public void Dispose() { if (!task.IsCompleted) cancel.Cancel(); }
 	}
 
 	public enum AudioRolloffMode { Logarithmic = 0, Linear = 1, Custom = 2 }

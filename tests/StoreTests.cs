@@ -115,6 +115,23 @@ public class StoreTests
 	}
 
 	[Fact]
+	public void DeleteRemovesAnImportedItemsFolderAndEntry()
+	{
+		Sim.Start();
+		string folder = Path.Combine(Sim.dataPath, "UserModels", "MyHeli");
+		Directory.CreateDirectory(Path.Combine(folder, "data"));
+		GameItem mine = new GameItem { productIdentifier = "user.myheli", title = "My Heli", description = "", importedContent = 1,
+			mType = ModelControl.M_HELI, state = Context.ST_READY, productLocation = folder };
+		Sim.Ctx.modelItems = Sim.Ctx.modelItems.Concat(new[] { mine }).ToArray();
+		Sim.Run("click Model: Trainer Heli", "frames 2", "click Next");
+		Assert.True(Sim.Shows("My Heli") && Sim.Shows("Delete"));
+		Sim.Run("click Delete", "frames 2");
+		Assert.False(Directory.Exists(folder));
+		Assert.DoesNotContain(mine, Sim.Ctx.modelItems);
+		Assert.Equal(Context.LEVEL_PURCHASE, Application.loadedLevel);
+	}
+
+	[Fact]
 	public void NextAndPreviousWrapRoundWithinTheCategory()
 	{
 		GameItem heli = new GameItem { mType = ModelControl.M_HELI }, plane = new GameItem { mType = ModelControl.M_PLANE };

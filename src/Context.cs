@@ -304,6 +304,7 @@ public class Context : MonoBehaviour
     {
         try {
             optionLines = readResourceText("options");
+            membersFlag = optionValue("membersFlag", membersFlag);
             modelItems = loadItems(aPath, "models/list", false);
             landItems = loadItems(aPath, "landscapes/list", true);
             if (modelItems.Length == 0 || landItems.Length == 0) {
@@ -318,6 +319,18 @@ public class Context : MonoBehaviour
             Debug.Log("Context: preload failed " + e);
             noStart = true;
         }
+    }
+
+    /// The value of an option line "key value", or the default.
+    private float optionValue(string key, float dflt)
+    {
+        if (optionLines == null) return dflt;
+        foreach (string line in optionLines) {
+            string[] w = line.Trim().Split(' ');
+            float f;
+            if (w.Length > 1 && w[0] == key && float.TryParse(w[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out f)) return f;
+        }
+        return dflt;
     }
 
     private static int indexOf(GameItem[] items, string id)

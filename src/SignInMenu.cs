@@ -152,6 +152,8 @@ public class SignInMenu : MonoBehaviour
 			code=ctx.lm.login(ctx.webAddress);
 			if(code == 0){
 				Application.LoadLevel (Context.LEVEL_MENU);
+			} else {
+				uim.getTextObject("lab2").text = ctx.lm.getLoginMsg();
 			}
 		}));
 		uim.goList.Add (ui.CreateButton (0.55f, 0.7f, 0.25f, 0.07f, "bt2", "Go Back", delegate() {
@@ -159,7 +161,7 @@ public class SignInMenu : MonoBehaviour
 		}));
 		uim.goList.Add (ui.CreateText (0.2f, 0.8f, 0.6f, 0.08f, "lab2", ""));
 		// code keeps the last login result across redraws, so a failed sync shows its message in
-		// "lab2" when the menu is built again.
+		// "lab2" again when the menu is built again.
 		if (code > 0) {
 			Text text = uim.getTextObject("lab2");
 			text.text = ctx.lm.getLoginMsg();

@@ -93,6 +93,16 @@ public class Context : MonoBehaviour
     public int appType = APP_IAP;
     public int modelType = APP_ALL;
     public int totalPurchased = 0;
+    public float importIsFree = 0;
+    public string appIdentifier { get { return Application.identifier; } }
+    public string modelAndAppType { get { return "modelType=" + modelType + " appType=" + appType; } }
+    // The import field's test commands set these; nothing reads them here.
+    public int test = 0;
+    public int totalPurchasedTest = 0;
+    public int totalPurchasedValue = 0;
+    public int addTest = 0;
+    public float addTestTotalTime = 0;
+    public float addTestTotalPurch = 0;
     public bool purchaseEnabled = true;
     public bool internetConnect = false;
     public bool internetConnectOld = false;
@@ -305,6 +315,8 @@ public class Context : MonoBehaviour
         try {
             optionLines = readResourceText("options");
             membersFlag = optionValue("membersFlag", membersFlag);
+            appType = (int)optionValue("appType", appType);
+            importIsFree = optionValue("importIsFree", importIsFree);
             modelItems = loadItems(aPath, "models/list", false);
             landItems = loadItems(aPath, "landscapes/list", true);
             if (modelItems.Length == 0 || landItems.Length == 0) {
@@ -312,6 +324,7 @@ public class Context : MonoBehaviour
                 noStart = true;
                 return;
             }
+            loadDownloadedModels();
             curModel = indexOf(modelItems, PlayerPrefs.GetString("curModel", ""));
             curLandscape = indexOf(landItems, PlayerPrefs.GetString("curLandscape", ""));
             getProperLandscape();
@@ -561,6 +574,38 @@ public class Context : MonoBehaviour
         return all;
     }
 
+    /// The user's imported models (each a folder of persistentDataPath/userModels with its
+    /// params.txt) join the model list, ready; a folder already listed is not added again.
+    public void loadDownloadedModels()
+    {
+        string root = persistentDataPath + "/" + userModels + "/";
+        if (!Directory.Exists(root)) return;
+        List<GameItem> all = new List<GameItem>(modelItems);
+        string[] dirs = Directory.GetDirectories(root);
+        Array.Sort(dirs, StringComparer.Ordinal);
+        foreach (string dir in dirs) {
+            string name = Path.GetFileName(dir);
+            if (!File.Exists(dir + "/params.txt") || GameItem.getItemById(modelItems, userModels + "." + name) != null) continue;
+            GameItem gi = new GameItem();
+            gi.productIdentifier = userModels + "." + name;
+            gi.productLocation = dir;
+            gi.title = name;
+            gi.description = "Imported model";
+            gi.type = 3;
+            gi.importedContent = 1;
+            gi.localContent = 1;
+            gi.purchasedState = 1;
+            gi.state = ST_READY;
+            gi.loadMethod = 1;
+            gi.appDataPath = root;
+            gi.modelDirName = name;
+            gi.paramLines = File.ReadAllLines(dir + "/params.txt");
+            gi.loadParams();
+            all.Add(gi);
+        }
+        modelItems = all.ToArray();
+    }
+
     public void resetOrderFlag(GameItem[] items)
     {
         foreach (GameItem gi in items) gi.orderState = 0;
@@ -713,7 +758,7 @@ public class Context : MonoBehaviour
         body.transform.SetParent(modelObject.transform, false);
         ModelControl mc = modelObject.AddComponent<ModelControl>();
         bool stock = resourceTable.ContainsKey(gi.productIdentifier) && gi.importedContent == 0;
-        mc.init(gi, getAPath() + "/" + gi.productIdentifier, stock ? ((string)resourceTable[gi.productIdentifier]).TrimEnd('/') : null);
+        mc.init(gi, gi.appDataPath + gi.modelDirName, stock ? ((string)resourceTable[gi.productIdentifier]).TrimEnd('/') : null);
         placeModel();
         model = modelObject;
         mobj = modelObject;
@@ -736,7 +781,7 @@ public class Context : MonoBehaviour
     private GameObject loadItemObject(GameItem gi, string name)
     {
         string file = "data/body";
-        string folder = getAPath() + "/" + gi.productIdentifier + "/";
+        string folder = gi.appDataPath + gi.modelDirName + "/";
         ModelLoader ml = new ModelLoader();
         GameObject go = ml.loadModelFile(folder + Path.GetDirectoryName(file) + "/", Path.GetFileName(file));
         if (go == null) {

@@ -7,10 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using ICSharpCode.SharpZipLib.Zip;
 
-using com.evnero.loaders.serialized;
 using com.evnero.loaders.ac3d;
-using com.evnero.utils;
-using com.evnero.vehicle;
 
 
 //!!!!!!!!!!!!!!!
@@ -442,7 +439,9 @@ public class Job : ThreadedJob
                 {
                     Log("Model zip file URL=" + url);
 
-                    loadZip(webDir, zipFileName);
+                    // The zip must hold a model folder with its params.txt.
+                    string[] names = loadZip(webDir, zipFileName);
+                    if (names == null || Array.FindIndex(names, n => n.EndsWith("/params.txt")) < 0) retCode = 1;
                     return;
                 }
 
@@ -459,7 +458,11 @@ public class Job : ThreadedJob
                     {
                         Debug.Log("reading web file=" + url + " failed - not found");
                     }
-                    if (words == null) return;
+                    if (words == null)
+                    {
+                        retCode = 4f;
+                        return;
+                    }
                     for (int j = 0; j < words.Length; j++)
                     {
                         Log("Line #" + j + " line=" + words[j]);
@@ -626,10 +629,12 @@ public class Job : ThreadedJob
         public string[] Unzip(string path, string zipFileName)
         {
             ZipFile zf = new ZipFile(zipFileName);
+            List<string> names = new List<string>();
             try
             {
                 foreach (ZipEntry entry in zf)
                 {
+                    names.Add(entry.Name);
                     if (!IsInsideFolder(path, entry.Name))
                     {
                         Log("*** Error 5: Unzip invalid entry name " + entry.Name);
@@ -645,7 +650,8 @@ public class Job : ThreadedJob
             FastZip fz = new FastZip();
             fz.CreateEmptyDirectories = true;
 
-            return fz.ExtractZip(zipFileName, path, null);
+            fz.ExtractZip(zipFileName, path, null);
+            return names.ToArray();
         }
 
         //it will write the downloaded file to destinationFileName

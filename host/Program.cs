@@ -84,6 +84,11 @@ public static class Program
 		case "release":
 			Input.ReleaseTouch(arg.Length > 0 ? int.Parse(arg) : 0);
 			break;
+		case "tilt":
+			// The device's acceleration (in g) as it is tilted: x y z.
+			string[] a = arg.Split(' ');
+			Input.acceleration = new Vector3(float.Parse(a[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(a[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(a[2], System.Globalization.CultureInfo.InvariantCulture));
+			break;
 		case "state":
 			State();
 			break;
@@ -95,7 +100,7 @@ public static class Program
 		case "quit":
 			return false;
 		default:
-			Console.WriteLine("  commands: frames N, wait-level N, wait SECONDS, ui, click NAME, slide NAME V, type NAME TEXT, key KEY, axis NAME V, touch X Y [ID], release [ID], state, update-products, quit");
+			Console.WriteLine("  commands: frames N, wait-level N, wait SECONDS, ui, click NAME, slide NAME V, type NAME TEXT, key KEY, axis NAME V, touch X Y [ID], release [ID], tilt X Y Z, state, update-products, quit");
 			break;
 		}
 		return true;
@@ -127,6 +132,11 @@ public static class Program
 		if (ctx.ctl != null)
 			Console.WriteLine("  sticks aileron=" + ctx.ctl.getAxis(Const.CH_AL).ToString("F2") + " elevator=" + ctx.ctl.getAxis(Const.CH_EL).ToString("F2")
 				+ " throttle=" + ctx.ctl.getAxis(Const.CH_THR).ToString("F2") + " rudder=" + ctx.ctl.getAxis(Const.CH_RUD).ToString("F2"));
+		WorldControl wc = ctx.getGX().getWorldControl();
+		if (wc != null && wc.curLevel != null && wc.curLevel.curSector != null)
+			Console.WriteLine("  track sector=" + wc.getSectorInd() + " tile=" + (wc.curentTile == null ? "none" : wc.curentTile.tile.name) + " waterLevel=" + ctx.lakeLevel.ToString("F2")
+				+ " sectorCompleted=" + wc.curLevel.curSector.sectorCompleted + " levelCompleted=" + wc.curLevel.levelCompleted
+				+ " fly=" + ctx.ctl.getAxis(6).ToString("F2") + " dive=" + ctx.ctl.getAxis(7).ToString("F2"));
 		if (ctx.modelObject != null) {
 			Transform t = ctx.modelObject.transform;
 			Rigidbody rb = ctx.modelObject.GetComponent<Rigidbody>();

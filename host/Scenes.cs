@@ -82,6 +82,15 @@ public static class Scenes
 		Camera("GameCamera").transform.position = new Vector3(0, 1.7f, -10);
 		// The in-play menu is on the Controller's object, which the world's messages go up from.
 		GameObject.Find("Controller").AddComponent<LevelMenu>();
+		// A field of the track game builds its course of tiles as the model goes, with the swipe
+		// and tilt helper.
+		Context ctx = Context.getContext();
+		if (ctx.getLandGameItem(ctx.curLandscape).getParamNum("gType", 0) == Context.G_BALPOP2) {
+			GameObject world = new GameObject("WorldControl");
+			world.AddComponent<WorldControl>();
+			world.AddComponent<SwipeControl>();
+			world.AddComponent<AutoPilot>();
+		}
 	}
 
 	/// The store: its menu on the camera, which looks at the turning preview cube.

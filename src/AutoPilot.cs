@@ -69,6 +69,7 @@ public class AutoPilot : MonoBehaviour
         if (ctx.getGX().getSwipeControl() == null) return;
 
         ctx.getGX().getWorldControl().setAutoPilot(this);
+        CheckSwipe();
         dir = ctx.model.GetComponent<Rigidbody>().velocity;
         // Below 1 unit/s the heading is unreliable, so no axes are written at all that step.
         if ( dir.magnitude < 1f) return;

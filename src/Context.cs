@@ -367,6 +367,7 @@ public class Context : MonoBehaviour
             gi.title = info[0];
             gi.description = string.Join("\n", info, 1, info.Length - 1);
             gi.productLocation = res.TrimEnd('/');
+            gi.path = gi.productLocation;
             gi.type = land ? APP_LANDSCAPE : 2;
             gi.localContent = 1;
             gi.importedContent = 0;

@@ -338,6 +338,8 @@ public class Joystick : MonoBehaviour {
             return;
         }
         
+        // The game's Tilt control source leaves the other channels to the tilt.
+        tiltModeOn = Context.getContext() != null && Context.getContext().getGX().getControlSource() == 2f;
         if (this.tiltModeOn == false) {
             ctl.setAxis(xChannel, position.x);
             ctl.setAxis(yChannel, position.y);

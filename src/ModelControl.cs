@@ -345,6 +345,10 @@ public class ModelControl : MonoBehaviour
         throttleHold = ctx.throttleHold;
         idleUp = ctx.idleUp;
         ctx.groundDistance = getGroundDistance(transform.position);
+        // The object under a boat or a car: the track game finds the model's tile by it.
+        RaycastHit hit;
+        if ((ctx.mType == M_BOAT || ctx.mType == M_CAR) && Physics.Raycast(transform.position, Vector3.down, out hit, 1000, ~(1 << 12)))
+            ctx.getGX().setWatObject(hit.collider.gameObject);
         localAngularVelocity = transform.InverseTransformDirection(body.angularVelocity);
         foreach (SimPart s in simParts) s.FixedUpdate(Time.fixedDeltaTime);
     }

@@ -298,7 +298,7 @@ public class SectorObject
 
         // The tile is found by the name of the water object's grandparent. The last matching slot
         // wins, and the search stops at the first empty slot.
-        GameObject watObj = waterObject.transform.parent.gameObject;
+        GameObject watObj = waterObject.transform.parent == null ? null : waterObject.transform.parent.gameObject;
         if (watObj != null)
         {
             if (watObj.transform.parent != null)

@@ -534,9 +534,9 @@ public class TileObject
                 to = new TileObject[numTiles];
                 // The first child starts at the origin, and every later child is placed at the
                 // exit of the child before it. Children get this scale before loading, so scale
-                // lines from the Custom file apply to them. The first child is loaded without it
-                // and keeps the default scale.
+                // lines from the Custom file apply to them.
                 to[0] = new TileObject(tn[0]);
+                to[0].scaleVector = scaleVector;
                 if (to[0].load(path) < 0)
                 {
                     tileState = (int)TileState.ERR_COMP;

@@ -36,7 +36,7 @@ public class StoreTests
 			// A field where a car may go comes with it.
 			Assert.True(Sim.Shows("Field: Flying Field"));
 			Sim.Run("click Field: Flying Field", "frames 2", "click Next");
-			Assert.True(Sim.Shows("Flying Field"));
+			Assert.True(Sim.Shows("Water Track"));
 		}
 	}
 

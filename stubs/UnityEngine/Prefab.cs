@@ -11,7 +11,7 @@
 // Values: numbers, true/false, enum names, "quoted strings" (\n for a new line), Vector2/3/4, Rect and
 // Color as numbers separated by spaces, RectOffset as left right top bottom, @PATH for an object of the
 // prefab (@ alone is the root; a component field gets that object's component of its type),
-// res:PATH for a resource (Resources.Load), null; arrays and lists as items separated by ';'.
+// res:PATH for a resource (Resources.Load), Cube for the built-in cube mesh, null; arrays and lists as items separated by ';'.
 // A .sprite file (texture res:PATH, rect x y w h) and a .mat file (color r g b a, mainTexture res:PATH,
 // renderQueue N) are KEY VALUE lines of a Sprite and a Material; an image asked for as a Sprite is a
 // Sprite of the whole image.
@@ -248,6 +248,17 @@ namespace UnityEngine
 			throw new FormatException(target.GetType().Name + " has no field or property " + key);
 		}
 
+		/// The engine's built-in cube mesh: 1 m a side, centred on the origin.
+		static Mesh Cube() {
+			Vector3[] v = new Vector3[8];
+			for (int i = 0; i < 8; i++) v[i] = new Vector3((i & 1) - 0.5f, ((i >> 1) & 1) - 0.5f, ((i >> 2) & 1) - 0.5f);
+			Mesh m = new Mesh { name = "Cube", vertices = v };
+			m.triangles = new[] { 0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6, 0, 1, 4, 1, 5, 4, 2, 6, 3, 3, 6, 7, 0, 4, 2, 2, 4, 6, 1, 3, 5, 3, 7, 5 };
+			m.RecalculateBounds();
+			m.RecalculateNormals();
+			return m;
+		}
+
 		/// A value of the text form as the type t.
 		internal static object Convert(string s, Type t, GameObject root) {
 			if (t == typeof(string)) return Unquote(s);
@@ -284,6 +295,7 @@ namespace UnityEngine
 			}
 			if (t == typeof(RectOffset)) { float[] f = Floats(s, 4, 4); return new RectOffset((int)f[0], (int)f[1], (int)f[2], (int)f[3]); }
 			if (t == typeof(Shader)) return Shader.Find(Unquote(s));
+			if (t == typeof(Mesh) && s == "Cube") return Cube();
 			if (typeof(Object).IsAssignableFrom(t)) {
 				if (s == "null" || s.Length == 0) return null;
 				if (s.StartsWith("res:")) {

@@ -77,9 +77,33 @@ public static class Scenes
 		GameObject floor = new GameObject("FloorCube");
 		floor.transform.position = new Vector3(0, -0.5f, 0);
 		floor.AddComponent<BoxCollider>().size = new Vector3(2000, 1, 2000);
+		// The grass that the game camera moves and scales with its range.
+		GameObject grass = new GameObject("GrassFloor");
+		grass.AddComponent<MeshFilter>();
+		grass.AddComponent<MeshRenderer>();
 		new GameObject("DirectionalLight").AddComponent<Light>();
+		// The windsock, and the inset camera that looks at its arm.
+		Transform t = new GameObject("winsock").transform;
+		t.position = new Vector3(5, 0, 0);
+		foreach (string part in new[] { "ver_mov", "ver_rot", "arm" }) {
+			GameObject g = new GameObject(part);
+			g.transform.SetParent(t, false);
+			t = g.transform;
+		}
+		t.localPosition = new Vector3(0, 3, 0);
+		GameObject sock = new GameObject("SockCam");
+		sock.transform.position = new Vector3(0, 1.7f, -10);
+		sock.AddComponent<Camera>().enabled = false;
+		sock.AddComponent<WinsockCam>();
+		// The frame-rate text.
+		GameObject fps = new GameObject("FPS");
+		fps.AddComponent<GUIText>();
+		fps.AddComponent<ShowFPS>();
 		Controls();
-		Camera("GameCamera").transform.position = new Vector3(0, 1.7f, -10);
+		GameObject cam = Camera("GameCamera");
+		cam.transform.position = new Vector3(0, 1.7f, -10);
+		cam.AddComponent<LookAtCamera>();
+		cam.AddComponent<ScreenShot>();
 		// The in-play menu is on the Controller's object, which the world's messages go up from.
 		GameObject.Find("Controller").AddComponent<LevelMenu>();
 		// A field of the track game builds its course of tiles as the model goes, with the swipe

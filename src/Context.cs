@@ -40,6 +40,10 @@ public class Context : MonoBehaviour
     public const int G_BALPOP1 = 1;
     public const int G_BALPOP2 = 2;
 
+    // Kinds of a field's ground (lType): a plain field, or a course of tiles.
+    public const int L_DEFAULT = 0;
+    public const int L_CUSTOM = 1;
+
     // App kinds (appType), the app's content (modelType) and the item kind of a field.
     public const int APP_IAP = 0;
     public const int APP_FULL = 1;
@@ -126,6 +130,7 @@ public class Context : MonoBehaviour
     public GameObject model;
     public GameObject modelObject;
     public GameObject landObject;
+    public GameObject landscape;    // far scenery that the game camera carries along (none here)
     public GameObject skyDome;
     public GameObject mobj;
     private GameObject gameCamera;
@@ -137,6 +142,10 @@ public class Context : MonoBehaviour
     public float throttleHold = 0;
     public float idleUp = 0;
     public float fps = 50;
+    public float timeleft = 0;      // what is left of the frame-rate interval
+    private float fpsAccum = 0;
+    private int fpsFrames = 0;
+    public float lType = L_DEFAULT;
     public float lakeLevelStart = 0;
     public Vector3 sectorStartPos = Vector3.zero;
     private int activeWaterId = 0;
@@ -227,7 +236,16 @@ public class Context : MonoBehaviour
     void Update()
     {
         useTime += Time.unscaledDeltaTime;
-        fps += (1 / Time.unscaledDeltaTime - fps) * 0.1f;
+        // The frame rate, averaged over half a second.
+        timeleft -= Time.unscaledDeltaTime;
+        fpsAccum += 1 / Time.unscaledDeltaTime;
+        fpsFrames++;
+        if (timeleft <= 0) {
+            fps = fpsAccum / fpsFrames;
+            timeleft = 0.5f;
+            fpsAccum = 0;
+            fpsFrames = 0;
+        }
         handControls();
         lm.licenseTest(modelItems, landItems, Time.unscaledDeltaTime);
         followDownloads();
@@ -725,6 +743,7 @@ public class Context : MonoBehaviour
         GameItem gi = landItems[curLandscape];
         landObject = loadItemObject(gi, "Landscape");
         gType = gi.getParamNum("gType", 0) == GameItem.P_ERR ? G_DEFAULT : gi.getParamNum("gType", 0);
+        lType = gi.getParamNum("lType", 0) == GameItem.P_ERR ? L_DEFAULT : gi.getParamNum("lType", 0);
         lakeLevelStart = gi.getParamNum("lakeLevel", 0) == GameItem.P_ERR ? 0 : gi.getParamNum("lakeLevel", 0);
         lakeLevel = lakeLevelStart;
         // The field's "Water" object is a water volume (layer 15); its top is the lake level.
@@ -758,11 +777,14 @@ public class Context : MonoBehaviour
         modelObject = new GameObject("ModelObject");
         body.transform.SetParent(modelObject.transform, false);
         ModelControl mc = modelObject.AddComponent<ModelControl>();
+        modelObject.AddComponent<Shadow>();
         bool stock = resourceTable.ContainsKey(gi.productIdentifier) && gi.importedContent == 0;
         mc.init(gi, gi.appDataPath + gi.modelDirName, stock ? ((string)resourceTable[gi.productIdentifier]).TrimEnd('/') : null);
         placeModel();
         model = modelObject;
         mobj = modelObject;
+        // The close-up camera zooms on this model.
+        if (ctl != null && ctl.closeUpCam != null) ctl.closeUpCam.model = modelObject;
     }
 
     /// The model stands on the ground (or the water) at the start.

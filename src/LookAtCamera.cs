@@ -393,7 +393,7 @@ public class LookAtCamera : MonoBehaviour
         Vector3 fc;
         if (ctx.mobj != null && floorCube != null && floorCube1 != null)
         {
-            fc = ctx.mobj.transform.localToWorldMatrix.MultiplyPoint(ctx.mobj.transform.localPosition);
+            fc = ctx.mobj.transform.position;
             
             fc.y = floorCube.transform.localPosition.y;
             // When the model comes within 25 units of the floor cube's edge, the cube is
@@ -414,7 +414,7 @@ public class LookAtCamera : MonoBehaviour
             }
             if (chaseMode == 0f && ctx.mType != ModelControl.M_CAR)
             {
-                fc = ctx.mobj.transform.localToWorldMatrix.MultiplyPoint(ctx.mobj.transform.localPosition);
+                fc = ctx.mobj.transform.position;
                 float sceneScale = fc.magnitude;
 
                 // The distance from the world origin sets the far plane and landscape scale, with
@@ -435,8 +435,8 @@ public class LookAtCamera : MonoBehaviour
 
         if (ctx.mobj != null)
         {
-            mposFollow = ctx.mobj.transform.localToWorldMatrix.MultiplyPoint(ctx.mobj.transform.localPosition+followPoint);
-            mposLookAt = ctx.mobj.transform.localToWorldMatrix.MultiplyPoint(ctx.mobj.transform.localPosition+lookAtPoint);
+            mposFollow = ctx.mobj.transform.TransformPoint(followPoint);
+            mposLookAt = ctx.mobj.transform.TransformPoint(lookAtPoint);
             mpos = ctx.mobj.transform.position;
 
             float delta = 0f;

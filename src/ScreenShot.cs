@@ -38,6 +38,7 @@ public class ScreenShot : MonoBehaviour
             Destroy(rt);
             byte[] bytes = screenShot.EncodeToPNG();
             string filename = ScreenShotName(this.resWidth, this.resHeight);
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(filename));
             FileUtils.WriteAllBytes("", "", filename, bytes);
             if ( Context.debugFlag ) Debug.Log(string.Format("Took screenshot to: {0}", filename));
             this.takeHiResShot = false;

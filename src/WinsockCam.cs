@@ -81,13 +81,10 @@ public class WinsockCam : MonoBehaviour {
 
 		if (windSock != null) {
 			if (target != null) {
-				Vector3 v = target.transform.localPosition;
-				// The arm's local position is passed through its own TransformPoint, not its
-				// parent's.
-				v = target.transform.TransformPoint (v);
+				Vector3 v = target.transform.position;
 				transform.LookAt (v);
 			} else {
-				transform.LookAt (windSock.transform.localPosition);
+				transform.LookAt (windSock.transform.position);
 			}
 		} else {
 			if(Context.debugFlag)Debug.Log("windSock is NULL-------------------y");

@@ -89,6 +89,21 @@ namespace UnityEngine
 
 		/// Draws nothing.
 		public void Render() { }
+
+		public int pixelWidth { get { return (int)(Screen.width * rect.width); } }
+		public int pixelHeight { get { return (int)(Screen.height * rect.height); } }
+
+		/// A point of the world on the screen (pixels), its z the distance in front of the camera.
+		public Vector3 WorldToScreenPoint(Vector3 p) {
+			Vector3 l = transform.InverseTransformPoint(p);
+			float h = (float)System.Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) * l.z;
+			return new Vector3((l.x / (h * aspect) + 1) * 0.5f * pixelWidth, (l.y / h + 1) * 0.5f * pixelHeight, l.z);
+		}
+		/// The point of the world at a screen point (pixels), z in front of the camera.
+		public Vector3 ScreenToWorldPoint(Vector3 s) {
+			float h = (float)System.Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) * s.z;
+			return transform.TransformPoint(new Vector3((s.x / pixelWidth * 2 - 1) * h * aspect, (s.y / pixelHeight * 2 - 1) * h, s.z));
+		}
 	}
 
 	public class RenderTexture : Texture

@@ -132,6 +132,11 @@ public static class Program
 		if (ctx.ctl != null)
 			Console.WriteLine("  sticks aileron=" + ctx.ctl.getAxis(Const.CH_AL).ToString("F2") + " elevator=" + ctx.ctl.getAxis(Const.CH_EL).ToString("F2")
 				+ " throttle=" + ctx.ctl.getAxis(Const.CH_THR).ToString("F2") + " rudder=" + ctx.ctl.getAxis(Const.CH_RUD).ToString("F2"));
+		GameObject cam = GameObject.Find("GameCamera");
+		GameObject close = GameObject.Find("CloseUpCam"), sock = GameObject.Find("SockCam");
+		if (cam != null)
+			Console.WriteLine("  camera position=" + cam.transform.position + " looking=" + cam.transform.forward + " fov=" + cam.GetComponent<Camera>().fieldOfView.ToString("F1")
+				+ " closeUp=" + (close != null && close.GetComponent<Camera>().enabled) + " windsockCam=" + (sock != null && sock.GetComponent<Camera>().enabled) + " fps=" + ctx.fps.ToString("F1"));
 		WorldControl wc = ctx.getGX().getWorldControl();
 		if (wc != null && wc.curLevel != null && wc.curLevel.curSector != null)
 			Console.WriteLine("  track sector=" + wc.getSectorInd() + " tile=" + (wc.curentTile == null ? "none" : wc.curentTile.tile.name) + " waterLevel=" + ctx.lakeLevel.ToString("F2")

@@ -26,7 +26,7 @@ public static class Scenes
 		return cam;
 	}
 
-	/// The loading scene: a turning cube, and the Context that preloads the content.
+	/// The loading scene: a turning cube, and the Context that preloads the content, with the sky dome.
 	static void Loading()
 	{
 		Camera("Main Camera").transform.position = new Vector3(0, 0, -5);
@@ -34,7 +34,9 @@ public static class Scenes
 		cube.AddComponent<MeshFilter>();
 		cube.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
 		cube.AddComponent<RotCube>();
-		new GameObject("Context").AddComponent<Context>();
+		GameObject context = new GameObject("Context");
+		new GameObject("Sky Dome").AddComponent<TOD_Sky>().transform.SetParent(context.transform, false);
+		context.AddComponent<Context>();
 	}
 
 	/// The touch sticks (left: rudder and throttle, right: aileron and elevator, in the lower left

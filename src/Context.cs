@@ -218,6 +218,9 @@ public class Context : MonoBehaviour
     {
         context = this;
         DontDestroyOnLoad(gameObject);
+        // The sky dome goes with the Context from scene to scene; the cameras carry it along.
+        Transform sky = transform.Find("Sky Dome");
+        if (sky != null) skyDome = sky.gameObject;
         string wa = Environment.GetEnvironmentVariable("SIM_WEB_ADDRESS");
         if (!string.IsNullOrEmpty(wa)) webAddress = wa;
         lm = new LicenseManager(this);

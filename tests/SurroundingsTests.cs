@@ -23,6 +23,9 @@ public class SurroundingsTests
 		// The pilot's view stays where the pilot stands and turns to the model.
 		Assert.Equal(new Vector3(0, 1.7f, -10), Cam.position);
 		Assert.Equal(1, Vector3.Dot(Cam.forward, (Model.position - Cam.position).normalized), 3);
+		// The sky dome stays centred on the camera, just inside its far plane.
+		Assert.Equal(Cam.position, Sim.Ctx.skyDome.transform.position);
+		Assert.Equal(0.95f * Cam.GetComponent<Camera>().farClipPlane, Sim.Ctx.skyDome.transform.localScale.x, 2);
 		// On board: at the car's eye height, going with it.
 		Sim.Ctx.camMode = 7;
 		Sim.Run("frames 20");

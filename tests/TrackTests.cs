@@ -189,4 +189,16 @@ public class TrackTests
 		}
 		Sim.Quit();
 	}
+
+	[Fact]
+	public void ForACarTheCourseWaterIsSolidGround()
+	{
+		Sim.Start("controllerType\t2", "curModel\tcom.example.rcsim.car1", "curLandscape\tcom.example.rcsim.track1");
+		Sim.Run("click Start", "frames 60");
+		WorldControl wc = Sim.Ctx.getGX().getWorldControl();
+		DriveUntil(() => wc.curentTile == wc.curLevel.curSector.to[1].getAllTileObjects()[1]);
+		Assert.Equal(2, Model.position.y, 1);
+		Assert.False(wc.curentTile.tile.transform.Find("Tile/Water").GetComponent<FluidVolume>().enabled);
+		Sim.Quit();
+	}
 }

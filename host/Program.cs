@@ -61,7 +61,7 @@ public static class Program
 			break;
 		case "slide":
 			string[] sv = Split2(arg);
-			if (!HostUI.Slide(sv[0], float.Parse(sv[1], System.Globalization.CultureInfo.InvariantCulture))) Console.WriteLine("  no such slider: " + sv[0]);
+			if (!HostUI.Slide(sv[0], Number(sv[1]))) Console.WriteLine("  no such slider: " + sv[0]);
 			Frame();
 			break;
 		case "type":
@@ -75,11 +75,11 @@ public static class Program
 			break;
 		case "axis":
 			string[] av = Split2(arg);
-			Input.SetAxis(av[0], float.Parse(av[1], System.Globalization.CultureInfo.InvariantCulture));
+			Input.SetAxis(av[0], Number(av[1]));
 			break;
 		case "touch":
 			string[] xy = arg.Split(' ');
-			Input.SetTouch(xy.Length > 2 ? int.Parse(xy[2]) : 0, new Vector2(float.Parse(xy[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(xy[1], System.Globalization.CultureInfo.InvariantCulture)));
+			Input.SetTouch(xy.Length > 2 ? int.Parse(xy[2]) : 0, new Vector2(Number(xy[0]), Number(xy[1])));
 			break;
 		case "release":
 			Input.ReleaseTouch(arg.Length > 0 ? int.Parse(arg) : 0);
@@ -87,7 +87,7 @@ public static class Program
 		case "tilt":
 			// The device's acceleration (in g) as it is tilted: x y z.
 			string[] a = arg.Split(' ');
-			Input.acceleration = new Vector3(float.Parse(a[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(a[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(a[2], System.Globalization.CultureInfo.InvariantCulture));
+			Input.acceleration = new Vector3(Number(a[0]), Number(a[1]), Number(a[2]));
 			break;
 		case "state":
 			State();
@@ -105,6 +105,8 @@ public static class Program
 		}
 		return true;
 	}
+
+	static float Number(string s) { return float.Parse(s, System.Globalization.CultureInfo.InvariantCulture); }
 
 	static string[] Split2(string s)
 	{

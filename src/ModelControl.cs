@@ -344,11 +344,10 @@ public class ModelControl : MonoBehaviour
         Context ctx = Context.getContext();
         throttleHold = ctx.throttleHold;
         idleUp = ctx.idleUp;
-        ctx.groundDistance = getGroundDistance(transform.position);
-        // The object under a boat or a car: the track game finds the model's tile by it.
         RaycastHit hit;
-        if ((ctx.mType == M_BOAT || ctx.mType == M_CAR) && Physics.Raycast(transform.position, Vector3.down, out hit, 1000, ~(1 << 12)))
-            ctx.getGX().setWatObject(hit.collider.gameObject);
+        ctx.groundDistance = getGroundDistance(transform.position, out hit);
+        // The object under a boat or a car: the track game finds the model's tile by it.
+        if ((ctx.mType == M_BOAT || ctx.mType == M_CAR) && hit.collider != null) ctx.getGX().setWatObject(hit.collider.gameObject);
         localAngularVelocity = transform.InverseTransformDirection(body.angularVelocity);
         foreach (SimPart s in simParts) s.FixedUpdate(Time.fixedDeltaTime);
     }
@@ -376,6 +375,12 @@ public class ModelControl : MonoBehaviour
     public float getGroundDistance(Vector3 p)
     {
         RaycastHit hit;
+        return getGroundDistance(p, out hit);
+    }
+
+    /// The same, with what lies under the point (no collider over nothing).
+    private float getGroundDistance(Vector3 p, out RaycastHit hit)
+    {
         if (Physics.Raycast(p, Vector3.down, out hit, 1000, ~(1 << 12))) return hit.distance;
         return 1000;
     }

@@ -22,6 +22,13 @@ static class Sim
 		Restart();
 	}
 
+	/// A first start with these preferences, then Start from the main menu into the play scene.
+	public static void Play(params string[] prefs)
+	{
+		Start(prefs);
+		Run("click Start", "frames 60");
+	}
+
 	/// The program started again, on the data of the last run.
 	public static void Restart()
 	{

@@ -9,16 +9,10 @@ public class SurroundingsTests
 	static Transform Model { get { return Sim.Ctx.modelObject.transform; } }
 	static Transform Cam { get { return GameObject.Find("GameCamera").transform; } }
 
-	static void Play(params string[] prefs)
-	{
-		Sim.Start(prefs);
-		Sim.Run("click Start", "frames 60");
-	}
-
 	[Fact]
 	public void CameraModesPlaceTheCameraAndFollowTheModel()
 	{
-		Play("controllerType\t2", "curModel\tcom.example.rcsim.car1");
+		Sim.Play("controllerType\t2", "curModel\tcom.example.rcsim.car1");
 		Sim.Run("axis Throttle1NG 1", "frames 50");
 		// The pilot's view stays where the pilot stands and turns to the model.
 		Assert.Equal(new Vector3(0, 1.7f, -10), Cam.position);
@@ -41,7 +35,7 @@ public class SurroundingsTests
 	[Fact]
 	public void WindsockCloseUpShadowFrameRateAndScreenshotOfAFlight()
 	{
-		Play("controllerType\t2", "showCloseCam\t1", "curWind\t3");
+		Sim.Play("controllerType\t2", "showCloseCam\t1", "curWind\t3");
 		Sim.Run("axis Throttle1NG 1", "frames 150");
 		Assert.True(Model.position.y > 1, "" + Model.position);
 		// The close-up camera zooms on the helicopter from the pilot's place.
@@ -75,7 +69,7 @@ public class SurroundingsTests
 	[Fact]
 	public void WindsockCameraGoesOffForGoodOnceTheFrameRateDrops()
 	{
-		Play("curWind\t3");
+		Sim.Play("curWind\t3");
 		Camera sock = GameObject.Find("SockCam").GetComponent<Camera>();
 		Assert.True(sock.enabled);
 		Sim.Ctx.fps = 20;
@@ -89,7 +83,7 @@ public class SurroundingsTests
 	[Fact]
 	public void CourseWaterIsDrawnOnlyWhileTheModelIsOnTheCourse()
 	{
-		Play("controllerType\t2", "curModel\tcom.example.rcsim.boat1", "curLandscape\tcom.example.rcsim.track1");
+		Sim.Play("controllerType\t2", "curModel\tcom.example.rcsim.boat1", "curLandscape\tcom.example.rcsim.track1");
 		UnityStandardAssets.Water.Water water = GameObject.Find("WaterTiles").GetComponent<UnityStandardAssets.Water.Water>();
 		Assert.True(water.enabled);
 		// Off the end of the course the boat is on the ground.
@@ -102,7 +96,7 @@ public class SurroundingsTests
 	[Fact]
 	public void ChosenWindBlowsAtTheModelAsItsCurvesSayAndCalmGivesNone()
 	{
-		Play("curWind\t5", "windDir\t90");
+		Sim.Play("curWind\t5", "windDir\t90");
 		Vector3 p = Model.position + Vector3.up;
 		float min = 100, max = 0;
 		for (int i = 0; i < 20; i++) {
@@ -123,7 +117,7 @@ public class SurroundingsTests
 	[Fact]
 	public void EachCameraModeGivesItsViewAndChase()
 	{
-		Play();
+		Sim.Play();
 		LookAtCamera look = Cam.GetComponent<LookAtCamera>();
 		// camMode: viewMode, chaseMode
 		float[,] modes = { { 1, 0, 0 }, { 2, 3, 0 }, { 3, 998, 3 }, { 4, 0, 1 }, { 5, 4, 1 }, { 6, 4, 1 }, { 7, 998, 2 } };

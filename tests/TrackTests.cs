@@ -7,8 +7,7 @@ public class TrackTests
 {
 	static WorldControl Start()
 	{
-		Sim.Start("controllerType\t2", "curModel\tcom.example.rcsim.boat1", "curLandscape\tcom.example.rcsim.track1");
-		Sim.Run("click Start", "frames 60");
+		Sim.Play("controllerType\t2", "curModel\tcom.example.rcsim.boat1", "curLandscape\tcom.example.rcsim.track1");
 		return Sim.Ctx.getGX().getWorldControl();
 	}
 
@@ -70,8 +69,7 @@ public class TrackTests
 	[Fact]
 	public void TiltSteersAndSwipesGiveFlyDiveAndTurn()
 	{
-		Sim.Start("curModel\tcom.example.rcsim.boat1", "curLandscape\tcom.example.rcsim.track1");
-		Sim.Run("click Start", "frames 60");
+		Sim.Play("curModel\tcom.example.rcsim.boat1", "curLandscape\tcom.example.rcsim.track1");
 		// Full throttle on the left touch stick (it stays), then the helper's first pulse runs out.
 		Sim.Run("touch 200 150 1", "frames 1", "touch 200 210 1", "frames 1", "release 1", "frames 150");
 		Assert.True(Model.GetComponent<Rigidbody>().velocity.magnitude > 1);
@@ -193,8 +191,7 @@ public class TrackTests
 	[Fact]
 	public void ForACarTheCourseWaterIsSolidGround()
 	{
-		Sim.Start("controllerType\t2", "curModel\tcom.example.rcsim.car1", "curLandscape\tcom.example.rcsim.track1");
-		Sim.Run("click Start", "frames 60");
+		Sim.Play("controllerType\t2", "curModel\tcom.example.rcsim.car1", "curLandscape\tcom.example.rcsim.track1");
 		WorldControl wc = Sim.Ctx.getGX().getWorldControl();
 		DriveUntil(() => wc.curentTile == wc.curLevel.curSector.to[1].getAllTileObjects()[1]);
 		Assert.Equal(2, Model.position.y, 1);

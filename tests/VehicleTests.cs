@@ -7,9 +7,8 @@ public class VehicleTests
 {
 	static ModelControl Drive(string model, string field = null)
 	{
-		if (field == null) Sim.Start("controllerType\t2", "curModel\tcom.example.rcsim." + model);
-		else Sim.Start("controllerType\t2", "curModel\tcom.example.rcsim." + model, "curLandscape\tcom.example.rcsim." + field);
-		Sim.Run("click Start", "frames 60");
+		if (field == null) Sim.Play("controllerType\t2", "curModel\tcom.example.rcsim." + model);
+		else Sim.Play("controllerType\t2", "curModel\tcom.example.rcsim." + model, "curLandscape\tcom.example.rcsim." + field);
 		return Sim.Ctx.getModelControl();
 	}
 

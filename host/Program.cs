@@ -9,8 +9,11 @@ public static class Program
 {
 	public static int Main(string[] args)
 	{
+		// "--scene NAME" starts one of the test scenes (UITest2, Test1, Test2) instead of the game.
+		string scene = args.Length > 1 && args[0] == "--scene" ? args[1] : null;
+		if (scene != null) args = args[2..];
 		TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
-		PlayerLoop.sceneBuilder = Scenes.Build;
+		PlayerLoop.sceneBuilder = scene == null ? Scenes.Build : level => Scenes.Test(scene);
 		PlayerLoop.LoadNow(0);
 		string line;
 		while (!Application.quitRequested && (line = input.ReadLine()) != null) {
@@ -148,7 +151,7 @@ public static class Program
 			Transform t = ctx.modelObject.transform;
 			Rigidbody rb = ctx.modelObject.GetComponent<Rigidbody>();
 			ModelControl mc = ctx.modelObject.GetComponent<ModelControl>();
-			Console.WriteLine("  model position=" + t.position + " rotation=" + t.eulerAngles + (rb != null ? " velocity=" + rb.velocity : "")
+			Console.WriteLine("  model position=" + t.position + " rotation=" + t.eulerAngles + (rb != null ? " velocity=" + rb.velocity : "") + " moved=" + ctx.modelUseTime.ToString("F1") + "s"
 				+ (mc != null ? " rpm=" + mc.rpm.ToString("F2") + " rpmSec=" + mc.rpmSec.ToString("F0") + " throttle=" + mc.curThrot.ToString("F2") : ""));
 		}
 	}

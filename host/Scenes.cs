@@ -18,6 +18,15 @@ public static class Scenes
 		}
 	}
 
+	/// A test scene: UITest2's menus on a camera, or an object with Test1 or Test2.
+	public static void Test(string name)
+	{
+		if (name == "UITest2") Camera("Main Camera").AddComponent<UITest2>();
+		else if (name == "Test1") new GameObject("Test1").AddComponent<Test1>();
+		else if (name == "Test2") new GameObject("Test2").AddComponent<Test2>();
+		else Debug.Log("No test scene " + name);
+	}
+
 	static GameObject Camera(string name)
 	{
 		GameObject cam = new GameObject(name);

@@ -112,6 +112,7 @@ public class Context : MonoBehaviour
     public bool internetConnectOld = false;
     public int dStarted = 0;
     public ArrayList bundleList = new ArrayList();
+    public string bundleName = "model.unity3d";     // the file of a bundle model on the server
     /// The content and members server; the setting SIM_WEB_ADDRESS, else the stand-in on this machine.
     public string webAddress = "http://127.0.0.1:8765";
 
@@ -124,6 +125,10 @@ public class Context : MonoBehaviour
     public int erasePurchases = 0;
     public int demoMode = 0;
     public bool deleteCache = false;
+    // A bundle model reads its parameters again when it starts (from Resources or its params.txt).
+    public bool forceLoadParams = false;
+    // With crashTest any touch of the main rotor crashes the arcade helicopter, not just the floor.
+    public bool crashTest = false;
     public bool standAloneRun = false;
 
     // The scene.
@@ -139,6 +144,9 @@ public class Context : MonoBehaviour
     public float groundLevel = 0;
     public float groundDistance = 0;
     public float crashFlag = 0;
+    public GameItem curItem;
+    public bool fire = false;       // the arcade helicopter fires once when this is set
+    public float modelUseTime = 0;  // seconds that the current model has moved
     public float throttleHold = 0;
     public float idleUp = 0;
     public float fps = 50;
@@ -192,7 +200,7 @@ public class Context : MonoBehaviour
     public float controllerDataExist = 0;
     public int controlMode = 2;
     public int controlModeBoat = 6;
-    public float curSkill = 1;
+    public int curSkill = 1;
     public float curTouch = 2;
     public string sName1 = "Beginner";
     public string sName2 = "Intermediate";
@@ -287,7 +295,7 @@ public class Context : MonoBehaviour
         controllerType = PlayerPrefs.GetFloat("controllerType", controllerType);
         controlMode = (int)PlayerPrefs.GetFloat("controlMode", controlMode);
         controlModeBoat = (int)PlayerPrefs.GetFloat("controlModeBoat", controlModeBoat);
-        curSkill = PlayerPrefs.GetFloat("curSkill", curSkill);
+        curSkill = (int)PlayerPrefs.GetFloat("curSkill", curSkill);
         totalPurchased = PlayerPrefs.GetString("purchased", "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Length;
         curTouch = PlayerPrefs.GetFloat("curTouch", curTouch);
         showInplaySticks = PlayerPrefs.GetFloat("showInplaySticks", showInplaySticks);
@@ -546,7 +554,6 @@ public class Context : MonoBehaviour
             gi.title = info != null ? info[0] : id;
             gi.description = info != null ? string.Join("\n", info, 1, info.Length - 1) : "";
             gi.type = land ? APP_LANDSCAPE : 2;
-            gi.loadMethod = 1;
             // Its cache: GameItem saves the download as appID/id/Archive.zip under persistentDataPath,
             // unzips it in appDataPath + modelDirName and deletes appDataPath + that name.
             gi.appDataPath = persistentDataPath + "/";
@@ -557,6 +564,8 @@ public class Context : MonoBehaviour
             gi.state = gi.purchasedState == 1 ? ST_WAITING_TO_DOWNLOAD : ST_IN_STORE;
             gi.paramLines = FileUtils.readWebFileLines(webAddress + "/" + gi.productLocation + "/params.txt");
             gi.loadParams();
+            // A model whose params say "loadMethod 0" comes as an asset bundle; the others as a zip.
+            gi.loadMethod = gi.getParamNum("loadMethod", 0) == 0 ? 0 : 1;
             all.Add(gi);
         }
         return all.ToArray();
@@ -569,11 +578,13 @@ public class Context : MonoBehaviour
         foreach (GameItem gi in allItems()) {
             if (gi.state == ST_WAITING_TO_DOWNLOAD && dStarted == 0) {
                 gi.state = ST_DOWNLOADING;
-                gi.productFormat = "z";
+                gi.productFormat = gi.loadMethod == 0 ? "a" : "z";
                 // The item's cache folder, where GameItem keeps what it downloads.
                 Directory.CreateDirectory(gi.appDataPath + gi.modelDirName);
-                StartCoroutine(gi.webDownloadOrLoadFile(webAddress, appID, "Archive.zip", 2));
+                StartCoroutine(gi.webDownloadOrLoadFile(webAddress, appID, gi.loadMethod == 0 ? bundleName : "Archive.zip", 2));
             }
+            // A bundle downloaded (8) or read from the cache gives its prefabs and is ready.
+            if (gi.loadMethod == 0 && (gi.state == 8 || gi.state == ST_DOWNLOADED)) gi.loadGameObject();
             if (gi.state == ST_UNZIPPING) {
                 string folder = gi.appDataPath + gi.modelDirName;
                 if (!Directory.Exists(folder + "/data")) new FastZip().ExtractZip(folder + "/Archive.zip", folder, null);
@@ -759,7 +770,7 @@ public class Context : MonoBehaviour
         }
         findGroundLevel();
         // A model already in the scene stands on this field.
-        if (modelObject != null && modelObject.GetComponent<ModelControl>() != null) placeModel();
+        if (modelObject != null) placeModel();
     }
 
     /// The height of the scene's ground or water at the start, the model left out (0 where there is none).
@@ -770,19 +781,31 @@ public class Context : MonoBehaviour
     }
 
     /// The current model into the scene, on the ground at the start: its body from the model file,
-    /// built into a whole by its ModelControl.
+    /// built into a whole by its ModelControl, or a bundle's "Prefab" with its own components.
     public void instantiateModel()
     {
         GameItem gi = modelItems[curModel];
         mType = gi.mType;
-        GameObject body = loadItemObject(gi, "body");
-        if (body == null) return;
-        modelObject = new GameObject("ModelObject");
-        body.transform.SetParent(modelObject.transform, false);
-        ModelControl mc = modelObject.AddComponent<ModelControl>();
+        modelUseTime = 0;
+        if (gi.loadMethod == 0) {
+            if (gi.gobj == null) return;
+            modelObject = (GameObject)Instantiate(gi.gobj);
+            modelObject.name = "ModelObject";
+            ModelContext mcx = modelObject.GetComponent<ModelContext>();
+            if (mcx != null) {
+                mcx.setMyGameItem(gi);
+                mcx.setMType(gi.mType);
+            }
+        } else {
+            GameObject body = loadItemObject(gi, "body");
+            if (body == null) return;
+            modelObject = new GameObject("ModelObject");
+            body.transform.SetParent(modelObject.transform, false);
+            ModelControl mc = modelObject.AddComponent<ModelControl>();
+            bool stock = resourceTable.ContainsKey(gi.productIdentifier) && gi.importedContent == 0;
+            mc.init(gi, gi.appDataPath + gi.modelDirName, stock ? ((string)resourceTable[gi.productIdentifier]).TrimEnd('/') : null);
+        }
         modelObject.AddComponent<Shadow>();
-        bool stock = resourceTable.ContainsKey(gi.productIdentifier) && gi.importedContent == 0;
-        mc.init(gi, gi.appDataPath + gi.modelDirName, stock ? ((string)resourceTable[gi.productIdentifier]).TrimEnd('/') : null);
         placeModel();
         model = modelObject;
         mobj = modelObject;
@@ -796,6 +819,12 @@ public class Context : MonoBehaviour
         findGroundLevel();
         Bounds b = modelObject.GetComponent<BoxCollider>().bounds;
         modelObject.transform.position = new Vector3(sectorStartPos.x, groundLevel + modelObject.transform.position.y - b.min.y, sectorStartPos.z);
+    }
+
+    /// A bundle model's step: the time that it moves counts as its use.
+    public void updateModelUse(float dt, Rigidbody body)
+    {
+        if (body != null && body.velocity.magnitude > 0.1f) modelUseTime += dt;
     }
 
     public ModelControl getModelControl() { return modelObject == null ? null : modelObject.GetComponent<ModelControl>(); }

@@ -340,10 +340,16 @@ public class ModelContext : MonoBehaviour
 			rbWheel = defWheel;
 		}
 
-		LFWheel = new WheelData("LFWheel", lfWheel, myGA);
-		RFWheel = new WheelData("RFWheel", rfWheel, myGA);
-		LBWheel = new WheelData("LBWheel", lbWheel, myGA);
-		RBWheel = new WheelData("RBWheel", rbWheel, myGA);
+		// WheelDataNew finds the wheels under the model's "body" through a ModelControl that holds
+		// the model and the car's switch channels.
+		ModelControl wheelCtl = gameObject.AddComponent<ModelControl>();
+		wheelCtl.model = gameObject;
+		wheelCtl.modelType = ModelControl.MODELTYPE_CAR;
+		ParamsRecord pr = new ParamsRecord(myGA.paramLines);
+		LFWheel = new WheelDataNew(true, lfWheel, "LFWheel", wheelCtl, pr, mass);
+		RFWheel = new WheelDataNew(false, rfWheel, "RFWheel", wheelCtl, pr, mass);
+		LBWheel = new WheelDataNew(true, lbWheel, "LBWheel", wheelCtl, pr, mass);
+		RBWheel = new WheelDataNew(false, rbWheel, "RBWheel", wheelCtl, pr, mass);
 
 		// Any wheel failing init sets carComplete negative, and the later failure's code wins (RB
 		// gives -4).
@@ -436,8 +442,8 @@ public class ModelContext : MonoBehaviour
 	}
 		
 	private float carComplete = 0;
-	private WheelData LFWheel, LBWheel;
-	private WheelData RFWheel, RBWheel;
+	private WheelDataNew LFWheel, LBWheel;
+	private WheelDataNew RFWheel, RBWheel;
 	private GameObject cgo;
 	private float steer = 0;
 	private float pedal = 0;
@@ -549,7 +555,7 @@ public class ModelContext : MonoBehaviour
 
 	}
 
-	private void antiRollBar(WheelData WheelL, WheelData WheelR, float AntiRoll){
+	private void antiRollBar(WheelDataNew WheelL, WheelDataNew WheelR, float AntiRoll){
 		RaycastHit hit;
 
 		float travelL = 1.0f;

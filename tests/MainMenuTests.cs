@@ -152,4 +152,19 @@ public class MainMenuTests
 		m.update(5);
 		Assert.Equal("cudc", calls);
 	}
+
+	[Fact]
+	public void UITest2SceneShowsItsMenusAndTheirButtonsToggleThem()
+	{
+		PlayerLoop.Reset();
+		PlayerLoop.sceneBuilder = level => Scenes.Test("UITest2");
+		PlayerLoop.LoadNow(0);
+		Sim.Run("frames 2");
+		Assert.True(Sim.Shows("Testing New UI 1") && Sim.Shows("Menu3"));
+		Assert.False(Sim.Shows("Testing New UI 2"));
+		Sim.Run("click Menu1", "frames 1");
+		Assert.False(Sim.Shows("Testing New UI 1"));
+		Sim.Run("click Menu3", "frames 1");
+		Assert.True(Sim.Shows("Testing New UI 1") && Sim.Shows("Testing New UI 2") && Sim.Shows("Menu2"));
+	}
 }

@@ -190,6 +190,13 @@ namespace UnityEngine
 			return null;
 		}
 
+		/// The active objects of the scene with that tag.
+		public static GameObject[] FindGameObjectsWithTag(string tag) {
+			List<GameObject> l = new List<GameObject>();
+			foreach (GameObject g in PlayerLoop.AllObjects()) if (g.tag == tag && g.activeInHierarchy) l.Add(g);
+			return l.ToArray();
+		}
+
 		internal override void OnDestroyed() {
 			if (destroyed) return;
 			base.OnDestroyed();
@@ -213,6 +220,7 @@ namespace UnityEngine
 		public T GetComponent<T>() { return go.GetComponent<T>(); }
 		public Component GetComponent(string type) { return go.GetComponent(type); }
 		public T[] GetComponents<T>() { return go.GetComponents<T>(); }
+		public Component[] GetComponents(Type t) { return Array.FindAll(go.GetComponents<Component>(), c => t.IsInstanceOfType(c)); }
 		public T GetComponentInChildren<T>() { T[] a = GetComponentsInChildren<T>(); return a.Length > 0 ? a[0] : default(T); }
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 		/// The object's own components and those of its active children (all with includeInactive),
@@ -410,10 +418,13 @@ namespace UnityEngine
 		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
 		/// Turns by an angle (degrees) about an axis of the object's own frame.
 		public void Rotate(Vector3 axis, float angle) { localRotation = localRotation * Quaternion.AngleAxis(angle, axis); }
+		/// The engine's older form: an angle in radians about an axis of the object's own frame.
+		public void RotateAroundLocal(Vector3 axis, float angle) { Rotate(axis, angle * Mathf.Rad2Deg); }
 
 		public Vector3 TransformPoint(Vector3 p) { return localToWorldMatrix.MultiplyPoint3x4(p); }
 		public Vector3 InverseTransformPoint(Vector3 p) { return worldToLocalMatrix.MultiplyPoint3x4(p); }
 		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
+		public Vector3 TransformDirection(float x, float y, float z) { return TransformDirection(new Vector3(x, y, z)); }
 		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 		public Vector3 TransformVector(Vector3 v) { return localToWorldMatrix.MultiplyVector(v); }
 		public Vector3 InverseTransformVector(Vector3 v) { return worldToLocalMatrix.MultiplyVector(v); }
@@ -518,6 +529,7 @@ namespace UnityEngine
 			pendingLevel = -1;
 			Application.quitRequested = false;
 			Time.timeScale = 1;
+			Time.fixedDeltaTime = 0.02f;
 			Input.Reset();
 			PlayerPrefs.Reload();
 		}

@@ -11,7 +11,8 @@
 // Values: numbers, true/false, enum names, "quoted strings" (\n for a new line), Vector2/3/4, Rect and
 // Color as numbers separated by spaces, RectOffset as left right top bottom, @PATH for an object of the
 // prefab (@ alone is the root; a component field gets that object's component of its type),
-// res:PATH for a resource (Resources.Load), Cube for the built-in cube mesh, null; arrays and lists as items separated by ';'.
+// res:PATH for a resource (Resources.Load), bundle:NAME for an asset of an earlier section of the same
+// bundle, Cube for the built-in cube mesh, null; arrays and lists as items separated by ';'.
 // A .sprite file (texture res:PATH, rect x y w h) and a .mat file (color r g b a, mainTexture res:PATH,
 // renderQueue N) are KEY VALUE lines of a Sprite and a Material; an image asked for as a Sprite is a
 // Sprite of the whole image.
@@ -303,6 +304,11 @@ namespace UnityEngine
 					if (o == null) throw new FormatException("no resource " + s.Substring(4) + " of type " + t.Name);
 					return o;
 				}
+				if (s.StartsWith("bundle:")) {
+					Object o = AssetBundle.loading == null ? null : AssetBundle.loading.LoadAsset(s.Substring(7), t);
+					if (o == null) throw new FormatException("no asset " + s.Substring(7) + " of type " + t.Name + " before it in the bundle");
+					return o;
+				}
 				if (s.StartsWith("@")) {
 					if (root == null) throw new FormatException("@ references are for prefabs only");
 					string path = s.Substring(1).Trim();
@@ -345,6 +351,7 @@ namespace UnityEngine
 	public class AssetBundle : Object
 	{
 		readonly Dictionary<string, Object> assets = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
+		[ThreadStatic] internal static AssetBundle loading;     // the bundle whose sections are being read
 
 		/// The bundle in these bytes; null (and an error in the log) when they are not a bundle.
 		public static AssetBundle LoadFromMemory(byte[] binary) {
@@ -353,6 +360,7 @@ namespace UnityEngine
 				return null;
 			}
 			AssetBundle b = new AssetBundle { name = "" };
+			loading = b;
 			string kind = null, section = null;
 			StringBuilder text = new StringBuilder();
 			foreach (string raw in Encoding.UTF8.GetString(binary).Split('\n')) {
@@ -368,10 +376,12 @@ namespace UnityEngine
 					text.Append(raw).Append('\n');
 				} else if (line.Length > 0 && line[0] != '#') {
 					Debug.LogError("AssetBundle: the data is not an asset bundle (it must start with: prefab NAME)");
+					loading = null;
 					return null;
 				}
 			}
 			b.Add(kind, section, text.ToString());
+			loading = null;
 			return b;
 		}
 

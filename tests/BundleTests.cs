@@ -1,0 +1,132 @@
+using System.IO;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+/// The models that come as asset bundles from the server stand-in, downloaded in the store,
+/// selected and flown from the start with the keyboard.
+public class BundleTests
+{
+	static string Www { get { return Path.GetFullPath("../../../../stubs/server/www"); } }
+
+	/// A first start that has bought the item: the store downloads it, Select and Start fly it.
+	static GameItem Play(string id, string category, string title, params string[] prefs)
+	{
+		Sim.Start(prefs.Concat(new[] { "purchased\t " + id }).ToArray());
+		Sim.Run("click Model: Trainer Heli", "frames 2", "click " + category);
+		for (int i = 0; i < 10 && !Sim.Shows(title); i++) Sim.Run("click Next");
+		GameItem gi = Sim.Ctx.modelItems.First(g => g.productIdentifier == id);
+		for (int i = 0; i < 500 && gi.state != Context.ST_READY; i++) { Sim.Run("frames 1"); Thread.Sleep(20); }
+		Sim.Run("click Select", "frames 3", "click Start", "frames 30");
+		return gi;
+	}
+
+	static GameObject Model { get { return Sim.Ctx.modelObject; } }
+	static Rigidbody Body { get { return Model.GetComponent<Rigidbody>(); } }
+	static float Angle(float a) { return ((a % 360) + 540) % 360 - 180; }
+
+	[Fact]
+	public void ArcadeHeliDownloadsAsABundleAndFliesWithTheSticks()
+	{
+		using (new Server(Www)) {
+			GameItem gi = Play("com.example.rcsim.heli3", "Helis/Quads", "Arcade Heli", "controllerType\t2");
+			Assert.True(File.Exists(Path.Combine(Sim.dataPath, "rcsim", gi.productIdentifier, "model.unity3d")));
+			Assert.NotNull(Model.GetComponent<HeliController>());
+			// Collective above half climbs; half holds the height (thrust 0.5 x 2 x g = the weight).
+			Sim.Run("axis Throttle1NG 0.6", "frames 100");
+			Assert.True(Model.transform.position.y > 1, "" + Model.transform.position);
+			Sim.Run("axis Throttle1NG 0.5", "frames 200");
+			Assert.Equal(0, Body.velocity.y, 1);
+			Transform rotor = Model.transform.Find("body/rotorBlades_mov/rotorBlades_rot");
+			Quaternion spin = rotor.localRotation;
+			Sim.Run("frames 1");
+			Assert.NotEqual(spin, rotor.localRotation);
+			// Forward cyclic lowers the nose (+X) and it flies forward; right cyclic rolls it to its
+			// right (-Z); right rudder turns it clockwise.
+			Sim.Run("axis Elevator1 1", "frames 20");
+			Assert.True(Angle(Model.transform.eulerAngles.z) < -10 && Body.velocity.x > 0.3f, Model.transform.eulerAngles + " " + Body.velocity);
+			Sim.Run("axis Elevator1 0", "frames 100", "axis Aileron1 1", "frames 20");
+			Assert.True(Body.velocity.z < -0.3f, "" + Body.velocity);
+			Sim.Run("axis Aileron1 0", "axis Rudder1 1", "frames 20");
+			Assert.True(Body.angularVelocity.y > 1, "" + Body.angularVelocity);
+			// Centred, the flybar and the coning bring it back level.
+			Sim.Run("axis Rudder1 0", "frames 300");
+			Assert.InRange(Angle(Model.transform.eulerAngles.x), -5, 5);
+			Assert.InRange(Angle(Model.transform.eulerAngles.z), -5, 5);
+		}
+	}
+
+	[Fact]
+	public void ArcadeHeliFiresARocketAndARotorStrikeSwapsInItsCrashedForm()
+	{
+		using (new Server(Www)) {
+			// On the touch sticks; a touch control on the fire channel fires once and is reset.
+			Play("com.example.rcsim.heli3", "Helis/Quads", "Arcade Heli");
+			Sim.Ctx.ctl.setAxis(5, 1);
+			Sim.Run("frames 1");
+			GameObject rocket = GameObject.Find("Rocket");
+			Assert.Equal(0, Sim.Ctx.ctl.getAxis(5));
+			Assert.Equal(Mathf.Sqrt(15 * 15 + 2 * 2), rocket.GetComponent<Rigidbody>().velocity.magnitude, 0);
+			// Full right cyclic rolls it over on the ground and the main rotor hits the floor.
+			Sim.Run("touch 600 150", "frames 1", "touch 680 150", "frames 200");
+			Assert.Equal(2, Sim.Ctx.crashFlag);
+			GameObject crashed = GameObject.Find("ModelObject");
+			Assert.Null(crashed.GetComponent<HeliController>());
+			Assert.NotNull(crashed.transform.Find("body/blade"));
+			Sim.Run("frames 150");
+			Assert.True(Sim.Shows("Crash!"));
+		}
+	}
+
+	[Fact]
+	public void ArcadeHeliDriftsWithTheWind()
+	{
+		using (new Server(Www)) {
+			Play("com.example.rcsim.heli3", "Helis/Quads", "Arcade Heli", "controllerType\t2", "curWind\t6");
+			Sim.Run("axis Throttle1NG 0.6", "frames 100", "axis Throttle1NG 0.5", "frames 200");
+			Assert.True(new Vector2(Body.velocity.x, Body.velocity.z).magnitude > 0.5f, "" + Body.velocity);
+		}
+	}
+
+	[Fact]
+	public void ParkFlyerPullsWithItsPropellerAndItsWingsLiftIt()
+	{
+		using (new Server(Www)) {
+			Play("com.example.rcsim.plane3", "Planes", "Park Flyer", "controllerType\t2");
+			Propeller1 prop = Model.GetComponentInChildren<Propeller1>();
+			Transform blades = Model.transform.Find("propeller1/blades");
+			// Idle: no thrust. At rest the thrust is thrustZero times the throttle (half stick: half).
+			Assert.Equal(0, prop.thrust, 1);
+			Sim.Run("axis Throttle1NG 0.01", "frames 2");
+			Assert.Equal(4, prop.thrust, 0);
+			Quaternion turn = blades.localRotation;
+			Sim.Run("axis Throttle1NG 1", "frames 2");
+			Assert.NotEqual(turn, blades.localRotation);
+			// The thrust rises to thrustOpt towards optSpeed, and the wings lift the plane off.
+			Sim.Run("frames 120");
+			Assert.True(prop.thrust > 9 && Body.velocity.z > 8, prop.thrust + " " + Body.velocity);
+			Sim.Run("frames 120");
+			Assert.True(Model.transform.position.y > 0.3f && Body.velocity.y > 1, "" + Model.transform.position);
+			// The elevator's servo turns it by the skill's angle.
+			Sim.Run("axis Elevator1 1", "frames 1");
+			Assert.Equal(4, Model.transform.Find("elevator").localEulerAngles.x, 1);
+		}
+	}
+
+	[Fact]
+	public void StreetCarDrivesAndSteersOnItsWheels()
+	{
+		using (new Server(Www)) {
+			Play("com.example.rcsim.car3", "Cars", "Street Car", "controllerType\t2");
+			Sim.Run("axis Throttle1NG 0.6", "frames 400");
+			// 80% power: the target speed is 8 m/s, along the car's nose (-X).
+			Assert.Equal(-8, Body.velocity.x, 0);
+			Sim.Run("axis Aileron1 1", "frames 20");
+			// Skill 1 steers 40% of 25 degrees; the inner wheel (right) gets 5 more.
+			Assert.Equal(-75, Angle(Model.transform.Find("body/wheelRF-col").localEulerAngles.y), 1);
+			Assert.Equal(-80, Angle(Model.transform.Find("body/wheelLF-col").localEulerAngles.y), 1);
+			Assert.True(Body.angularVelocity.y > 0.5f, "" + Body.angularVelocity);
+		}
+	}
+}

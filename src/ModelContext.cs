@@ -565,20 +565,20 @@ public class ModelContext : MonoBehaviour
 			return;
 		}
 
- 		// travel is the suspension compression as a fraction of SuspensionTravel; an airborne
+ 		// travel is the suspension compression as a fraction of the full suspensionTravel; an airborne
  		// wheel keeps 1.0.
  		bool groundedL = WheelL.getCol().GetGroundHit(out hit);
 
 		if (groundedL) {
-			travelL = (-WheelL.getCol().transform.InverseTransformPoint(hit.point).y - WheelL.getCol().radius) / WheelL.getCol().SuspensionTravel;
+			travelL = (-WheelL.getCol().transform.InverseTransformPoint(hit.point).y - WheelL.getCol().radius) / WheelL.getCol().suspensionTravel;
 		}
 		bool groundedR = WheelR.getCol().GetGroundHit(out hit);
 		if (groundedR) {
-			travelR = (-WheelR.getCol().transform.InverseTransformPoint(hit.point).y - WheelR.getCol().radius) / WheelR.getCol().SuspensionTravel;
+			travelR = (-WheelR.getCol().transform.InverseTransformPoint(hit.point).y - WheelR.getCol().radius) / WheelR.getCol().suspensionTravel;
 		}
 
 		float antiRollForce = (travelL - travelR) * AntiRoll;
-		// A zero SuspensionTravel can yield NaN or infinity, so both reduce to no force.
+		// A zero suspensionTravel can yield NaN or infinity, so both reduce to no force.
 		if(float.IsNaN(antiRollForce)){
 			antiRollForce = 0;
 		}

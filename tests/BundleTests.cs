@@ -114,6 +114,38 @@ public class BundleTests
 		}
 	}
 
+	/// The force on a new copy of the model (as an acceleration) held at this velocity and attitude
+	/// high in the air: its wings read their airspeed from its last step.
+	static Vector3 Accel(Vector3 v, Vector3 euler)
+	{
+		GameObject plane = Object.Instantiate(Sim.Ctx.getModelGameItem(Sim.Ctx.curModel).gobj, new Vector3(0, 30, 0), Quaternion.Euler(euler));
+		Rigidbody body = plane.GetComponent<Rigidbody>();
+		for (int i = 0; i < 6; i++) {
+			plane.transform.rotation = Quaternion.Euler(euler);
+			body.velocity = v;
+			body.angularVelocity = Vector3.zero;
+			Sim.Run("frames 1");
+		}
+		Vector3 a = (body.velocity - v) / Time.fixedDeltaTime - Physics.gravity;
+		Object.Destroy(plane);
+		return a;
+	}
+
+	[Fact]
+	public void WingsLiftByTheSignOfTheirAngleAndDragMostSideOn()
+	{
+		using (new Server(Www)) {
+			Play("com.example.rcsim.plane3", "Planes", "Park Flyer", "controllerType\t2");
+			Vector3 noseUp = Accel(new Vector3(0, 0, 10), new Vector3(-10, 0, 0));
+			Vector3 noseDown = Accel(new Vector3(0, 0, 10), new Vector3(10, 0, 0));
+			Vector3 flatFall = Accel(new Vector3(0, -10, 0), Vector3.zero);
+			Assert.True(noseUp.y > 2 && noseDown.y < -2, noseUp + " " + noseDown);
+			// Drag holds it back, and falling flat (90 degrees) it is largest.
+			Assert.True(noseUp.z < 0 && noseDown.z < 0, noseUp + " " + noseDown);
+			Assert.True(flatFall.y > noseUp.magnitude && Mathf.Abs(flatFall.z) < flatFall.y / 10, "" + flatFall);
+		}
+	}
+
 	[Fact]
 	public void StreetCarDrivesAndSteersOnItsWheels()
 	{
@@ -127,6 +159,9 @@ public class BundleTests
 			Assert.Equal(-75, Angle(Model.transform.Find("body/wheelRF-col").localEulerAngles.y), 1);
 			Assert.Equal(-80, Angle(Model.transform.Find("body/wheelLF-col").localEulerAngles.y), 1);
 			Assert.True(Body.angularVelocity.y > 0.5f, "" + Body.angularVelocity);
+			// In the turn the anti-roll bars hold it nearly level.
+			Sim.Run("axis Throttle1NG 1", "frames 100");
+			Assert.InRange(Mathf.Abs(Angle(Model.transform.eulerAngles.x)), 0, 1);
 		}
 	}
 }

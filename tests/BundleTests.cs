@@ -10,12 +10,14 @@ public class BundleTests
 {
 	static string Www { get { return Path.GetFullPath("../../../../stubs/server/www"); } }
 
-	/// A first start that has bought the item: the store downloads it, Select and Start fly it.
+	/// A first start that buys the item (the test pays): the store downloads it, Select and Start fly it.
 	static GameItem Play(string id, string category, string title, params string[] prefs)
 	{
-		Sim.Start(prefs.Concat(new[] { "purchased\t " + id }).ToArray());
+		Sim.Start(prefs);
 		Sim.Run("click Model: Trainer Heli", "frames 2", "click " + category);
 		for (int i = 0; i < 10 && !Sim.Shows(title); i++) Sim.Run("click Next");
+		AppStore.PayForTest(true);
+		try { Sim.Run("click Purchase"); } finally { AppStore.PayForTest(false); }
 		GameItem gi = Sim.Ctx.modelItems.First(g => g.productIdentifier == id);
 		for (int i = 0; i < 500 && gi.state != Context.ST_READY; i++) { Sim.Run("frames 1"); Thread.Sleep(20); }
 		Sim.Run("click Select", "frames 3", "click Start", "frames 30");
@@ -108,6 +110,10 @@ public class BundleTests
 			Assert.True(prop.thrust > 9 && Body.velocity.z > 8, prop.thrust + " " + Body.velocity);
 			Sim.Run("frames 120");
 			Assert.True(Model.transform.position.y > 0.3f && Body.velocity.y > 1, "" + Model.transform.position);
+			// A boat's propeller pulls only in the water: 0.1 over it, it gives nothing.
+			Model.GetComponent<ModelContext>().setMType(ModelControl.M_BOAT);
+			Sim.Run("frames 1");
+			Assert.Equal(0, prop.thrust, 1);
 			// The elevator's servo turns it by the skill's angle.
 			Sim.Run("axis Elevator1 1", "frames 1");
 			Assert.Equal(4, Model.transform.Find("elevator").localEulerAngles.x, 1);

@@ -768,6 +768,11 @@ public class Context : MonoBehaviour
             water.gameObject.AddComponent<FluidVolume>();
             lakeLevel = lakeLevelStart = water.GetComponent<BoxCollider>().bounds.max.y;
         }
+        // The field's objects for air models (for a boat, its water objects), as the balloons of the
+        // balloon game: from its bundle, else from its resource folder.
+        GameObject objects = mType == ModelControl.M_BOAT ? gi.intObjWater : gi.intObjAir;
+        if (objects == null && gi.path != null) objects = Resources.Load<GameObject>(gi.path + (mType == ModelControl.M_BOAT ? "/ObjectsWater" : "/ObjectsAir"));
+        if (objects != null) Instantiate(objects).name = objects.name;
         findGroundLevel();
         // A model already in the scene stands on this field.
         if (modelObject != null) placeModel();

@@ -13,6 +13,12 @@ public class BundleTests
 	/// A first start that buys the item (the test pays): the store downloads it, Select and Start fly it.
 	static GameItem Play(string id, string category, string title, params string[] prefs)
 	{
+		return PlayOn(null, id, category, title, prefs);
+	}
+
+	/// The same, on the field of that title when one is given.
+	static GameItem PlayOn(string field, string id, string category, string title, params string[] prefs)
+	{
 		Sim.Start(prefs);
 		Sim.Run("click Model: Trainer Heli", "frames 2", "click " + category);
 		for (int i = 0; i < 10 && !Sim.Shows(title); i++) Sim.Run("click Next");
@@ -20,7 +26,13 @@ public class BundleTests
 		try { Sim.Run("click Purchase"); } finally { AppStore.PayForTest(false); }
 		GameItem gi = Sim.Ctx.modelItems.First(g => g.productIdentifier == id);
 		for (int i = 0; i < 500 && gi.state != Context.ST_READY; i++) { Sim.Run("frames 1"); Thread.Sleep(20); }
-		Sim.Run("click Select", "frames 3", "click Start", "frames 30");
+		Sim.Run("click Select", "frames 3");
+		if (field != null) {
+			Sim.Run("click Field: Flying Field", "frames 2");
+			for (int i = 0; i < 10 && !Sim.Shows(field); i++) Sim.Run("click Next");
+			Sim.Run("click Select", "frames 3");
+		}
+		Sim.Run("click Start", "frames 30");
 		return gi;
 	}
 
@@ -120,6 +132,54 @@ public class BundleTests
 		}
 	}
 
+	[Fact]
+	public void BalloonGameCountsDownPopsTheBalloonsAndTimesTheLap()
+	{
+		using (new Server(Www)) {
+			PlayOn("Balloon Field", "com.example.rcsim.heli3", "Helis/Quads", "Arcade Heli", "controllerType\t2");
+			// Three seconds with the throttle held at idle, counting down.
+			Sim.Run("axis Throttle1NG 0.6", "frames 1");
+			Assert.True(Sim.Shows("Start: 3") && Sim.Shows("Pop all balloons"));
+			Assert.Equal(-1, Sim.Ctx.ctl.getAxis(Const.CH_THR));
+			Sim.Run("frames 150");
+			Assert.True(Sim.Shows("Balloons=5"));
+			Assert.Equal(0.6f, Sim.Ctx.ctl.getAxis(Const.CH_THR), 2);
+			// Each balloon that the model touches pops; the last one stops the clock.
+			GameObject[] balloons = Enumerable.Range(1, 5).Select(i => GameObject.Find("Balloon" + i)).ToArray();
+			foreach (GameObject b in balloons.Take(4)) { Model.transform.position = b.transform.position; Sim.Run("frames 2"); }
+			Assert.True(Sim.Shows("Balloons=1"));
+			Model.transform.position = balloons[4].transform.position;
+			Sim.Run("frames 2");
+			Assert.True(Sim.Shows("Your time=") && Sim.Shows("Best time="));
+		}
+	}
+
+	[Fact]
+	public void TrackHudCountsDownSwitchesControlsAndCamerasAndTimesTheLevel()
+	{
+		using (new Server(Www)) {
+			PlayOn("Water Track", "com.example.rcsim.car3", "Cars", "Street Car", "controllerType\t2");
+			WorldControl wc = Sim.Ctx.getGX().getWorldControl();
+			Assert.True(Sim.Shows("Hit all targets to finish the sector") && Sim.Shows("Start: "));
+			Sim.Run("click Jstk");
+			Assert.True(Sim.Shows("Tilt") && Sim.Ctx.getGX().getControlSource() == 2);
+			Sim.Run("click Tilt");
+			Assert.Equal(0, Sim.Ctx.getGX().getControlSource());
+			Sim.Run("click Cam:1");
+			Assert.True(Sim.Shows("Cam:2") && Sim.Ctx.camMode == 5);
+			// After the countdown (3 s at the car's 120 steps a second) there are no targets left:
+			// each sector is done at its right gate.
+			Sim.Run("frames 380");
+			Assert.True(Sim.Shows("Sector1 Targets: 0"));
+			Assert.True(wc.curLevel.curSector.sectorCompleted);
+			Sim.Run("axis Throttle1NG 1");
+			for (int i = 0; i < 1500 && !wc.curLevel.levelCompleted; i++) Sim.Run("frames 1");
+			Assert.Equal(2, wc.getSectorInd());
+			Sim.Run("frames 2");
+			Assert.True(Sim.Shows("Completed. Time="));
+		}
+	}
+
 	/// The force on a new copy of the model (as an acceleration) held at this velocity and attitude
 	/// high in the air: its wings read their airspeed from its last step.
 	static Vector3 Accel(Vector3 v, Vector3 euler)
@@ -158,8 +218,8 @@ public class BundleTests
 		using (new Server(Www)) {
 			Play("com.example.rcsim.car3", "Cars", "Street Car", "controllerType\t2");
 			Sim.Run("axis Throttle1NG 0.6", "frames 400");
-			// 80% power: the target speed is 8 m/s, along the car's nose (-X).
-			Assert.Equal(-8, Body.velocity.x, 0);
+			// 80% power: the target speed is 8 m/s.
+			Assert.Equal(8, Body.velocity.z, 0);
 			Sim.Run("axis Aileron1 1", "frames 20");
 			// Skill 1 steers 40% of 25 degrees; the inner wheel (right) gets 5 more.
 			Assert.Equal(-75, Angle(Model.transform.Find("body/wheelRF-col").localEulerAngles.y), 1);
@@ -167,7 +227,7 @@ public class BundleTests
 			Assert.True(Body.angularVelocity.y > 0.5f, "" + Body.angularVelocity);
 			// In the turn the anti-roll bars hold it nearly level.
 			Sim.Run("axis Throttle1NG 1", "frames 100");
-			Assert.InRange(Mathf.Abs(Angle(Model.transform.eulerAngles.x)), 0, 1);
+			Assert.InRange(Mathf.Abs(Angle(Model.transform.eulerAngles.z)), 0, 1);
 		}
 	}
 }

@@ -390,6 +390,10 @@ namespace UnityEngine {
 			e = (hi - lo) * 0.5f;
 			c = lo + e;
 		}
+		/// True when the two boxes overlap (touching counts).
+		public bool Intersects(Bounds b) {
+			return min.x <= b.max.x && max.x >= b.min.x && min.y <= b.max.y && max.y >= b.min.y && min.z <= b.max.z && max.z >= b.min.z;
+		}
 		static float Min(float a, float b) => a < b ? a : b;
 		static float Max(float a, float b) => a > b ? a : b;
 	}

@@ -238,8 +238,9 @@ namespace UnityEngine
 		public void SendMessage(string method) { go.SendMessage(method, null); }
 		public void SendMessage(string method, object value) { go.SendMessage(method, value); }
 		/// The message to this object and each of its parents.
-		public void SendMessageUpwards(string method) {
-			for (Transform t = transform; t != null; t = t.parent) t.gameObject.SendMessage(method, null);
+		public void SendMessageUpwards(string method) { SendMessageUpwards(method, null); }
+		public void SendMessageUpwards(string method, object value) {
+			for (Transform t = transform; t != null; t = t.parent) t.gameObject.SendMessage(method, value);
 		}
 
 		internal virtual void OnAdded() { }

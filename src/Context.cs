@@ -826,10 +826,14 @@ public class Context : MonoBehaviour
         modelObject.transform.position = new Vector3(sectorStartPos.x, groundLevel + modelObject.transform.position.y - b.min.y, sectorStartPos.z);
     }
 
-    /// A bundle model's step: the time that it moves counts as its use.
+    /// A bundle model's step: the time that it moves counts as its use, and its height over what
+    /// lies under it (its own layer left out) is kept for the readouts.
     public void updateModelUse(float dt, Rigidbody body)
     {
-        if (body != null && body.velocity.magnitude > 0.1f) modelUseTime += dt;
+        if (body == null) return;
+        if (body.velocity.magnitude > 0.1f) modelUseTime += dt;
+        RaycastHit hit;
+        groundDistance = Physics.Raycast(body.transform.position, Vector3.down, out hit, 1000, ~(1 << 12)) ? hit.distance : 1000;
     }
 
     public ModelControl getModelControl() { return modelObject == null ? null : modelObject.GetComponent<ModelControl>(); }

@@ -50,6 +50,7 @@ public class BundleTests
 			// Collective above half climbs; half holds the height (thrust 0.5 x 2 x g = the weight).
 			Sim.Run("axis Throttle1NG 0.6", "frames 100");
 			Assert.True(Model.transform.position.y > 1, "" + Model.transform.position);
+			Assert.InRange(Sim.Ctx.groundDistance, Model.transform.position.y - 0.2f, Model.transform.position.y + 0.2f);
 			Sim.Run("axis Throttle1NG 0.5", "frames 200");
 			Assert.Equal(0, Body.velocity.y, 1);
 			Transform rotor = Model.transform.Find("body/rotorBlades_mov/rotorBlades_rot");
@@ -122,6 +123,7 @@ public class BundleTests
 			Assert.True(prop.thrust > 9 && Body.velocity.z > 8, prop.thrust + " " + Body.velocity);
 			Sim.Run("frames 120");
 			Assert.True(Model.transform.position.y > 0.3f && Body.velocity.y > 1, "" + Model.transform.position);
+			Assert.InRange(Sim.Ctx.groundDistance, Model.transform.position.y - 0.2f, Model.transform.position.y + 0.2f);
 			// A boat's propeller pulls only in the water: 0.1 over it, it gives nothing.
 			Model.GetComponent<ModelContext>().setMType(ModelControl.M_BOAT);
 			Sim.Run("frames 1");

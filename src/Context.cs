@@ -770,8 +770,9 @@ public class Context : MonoBehaviour
         }
         // The field's objects for air models (for a boat, its water objects), as the balloons of the
         // balloon game: from its bundle, else from its resource folder.
-        GameObject objects = mType == ModelControl.M_BOAT ? gi.intObjWater : gi.intObjAir;
-        if (objects == null && gi.path != null) objects = Resources.Load<GameObject>(gi.path + (mType == ModelControl.M_BOAT ? "/ObjectsWater" : "/ObjectsAir"));
+        bool forBoat = mType == ModelControl.M_BOAT;
+        GameObject objects = forBoat ? gi.intObjWater : gi.intObjAir;
+        if (objects == null && gi.path != null) objects = Resources.Load<GameObject>(gi.path + (forBoat ? "/ObjectsWater" : "/ObjectsAir"));
         if (objects != null) Instantiate(objects).name = objects.name;
         findGroundLevel();
         // A model already in the scene stands on this field.
@@ -833,7 +834,7 @@ public class Context : MonoBehaviour
         if (body == null) return;
         if (body.velocity.magnitude > 0.1f) modelUseTime += dt;
         RaycastHit hit;
-        groundDistance = Physics.Raycast(body.transform.position, Vector3.down, out hit, 1000, ~(1 << 12)) ? hit.distance : 1000;
+        groundDistance = ModelControl.getGroundDistance(body.transform.position, out hit);
     }
 
     public ModelControl getModelControl() { return modelObject == null ? null : modelObject.GetComponent<ModelControl>(); }

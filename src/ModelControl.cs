@@ -378,8 +378,8 @@ public class ModelControl : MonoBehaviour
         return getGroundDistance(p, out hit);
     }
 
-    /// The same, with what lies under the point (no collider over nothing).
-    private float getGroundDistance(Vector3 p, out RaycastHit hit)
+    /// The same, with what lies under the point (no collider over nothing); a bundle model's step uses it too.
+    internal static float getGroundDistance(Vector3 p, out RaycastHit hit)
     {
         if (Physics.Raycast(p, Vector3.down, out hit, 1000, ~(1 << 12))) return hit.distance;
         return 1000;

@@ -11,7 +11,7 @@ public static class Scenes
 		case Context.LEVEL_MENU: Menu(); break;
 		case Context.LEVEL_PLAY: Play(); break;
 		case Context.LEVEL_PURCHASE: Store(); break;
-		case Context.LEVEL_IMPORT: Camera("GameCamera").AddComponent<ImportMenu>(); break;
+		case Context.LEVEL_IMPORT: new GameObject("DirectionalLight").AddComponent<Light>(); Camera("GameCamera").AddComponent<ImportMenu>(); break;
 		case Context.LEVEL_SIGNIN: Camera("GameCamera").AddComponent<SignInMenu>(); break;
 		case Context.LEVEL_CONTROLLER_SETUP: ControllerSetup(); break;
 		default: Debug.Log("Scene " + level + " is not built yet"); break;

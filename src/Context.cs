@@ -259,7 +259,7 @@ public class Context : MonoBehaviour
         }
         handControls();
         lm.licenseTest(modelItems, landItems, Time.unscaledDeltaTime);
-        followDownloads();
+        if (initState == 3) followDownloads();
         if (initState == 2 && loader.Finish()) {
             initState = 3;
             if (!noStart) Application.LoadLevel(LEVEL_MENU);
@@ -558,7 +558,7 @@ public class Context : MonoBehaviour
             // unzips it in appDataPath + modelDirName and deletes appDataPath + that name.
             gi.appDataPath = persistentDataPath + "/";
             gi.modelDirName = appID + "/" + id;
-            gi.formattedPrice = "$0.99";
+            gi.formattedPrice = AppStore.Price(id);
             // A bought item is downloaded (or read from the cache); the others are in the store.
             gi.purchasedState = isPurchased(id) ? 1 : 0;
             gi.state = gi.purchasedState == 1 ? ST_WAITING_TO_DOWNLOAD : ST_IN_STORE;

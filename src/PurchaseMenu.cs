@@ -611,9 +611,11 @@ public class PurchaseMenu : MonoBehaviour {
         uim.getTextObject("descr").alignment = TextAnchor.UpperCenter;
 
         // Removes the entry at curInd by shifting later items down. With 5 items and curInd 2,
-        // temp gets old 0,1,3,4. The level is then reloaded to rebuild the UI with the shorter
-        // list.
+        // temp gets old 0,1,3,4. The selection stays on its item, or, when that was the deleted
+        // one, goes to a ready model that fits the field; the level is then reloaded on it to
+        // rebuild the UI with the shorter list.
         uim.goList.Add(ui.CreateButton(new Rect(getX(0.79f), getY(0.01f), getX(0.2f), getY(0.08f)), delBtName, "Delete", delegate() {
+            GameItem sel = ctx.modelItems[ctx.curModel];
             FileUtils.DeleteDir(gItems[curInd].productLocation, "");
             int tempLen = ctx.modelItems.Length-1;
             GameItem[] temp = new GameItem[tempLen];
@@ -626,7 +628,10 @@ public class PurchaseMenu : MonoBehaviour {
                 }
             }
             ctx.modelItems = temp;
+            ctx.curModel = Math.Max(Array.IndexOf(temp, sel), 0);
+            ctx.getProperModel();
             gItems = ctx.modelItems;
+            curInd = gInd = ctx.curModel;
             Application.LoadLevel(Context.LEVEL_PURCHASE);
         }));
 

@@ -7,6 +7,9 @@ public static class AppStore
 	/// For tests only: whether the next purchases are paid.
 	public static void PayForTest(bool pay) { pays = pay; }
 
+	/// The store's price of a product, as it shows it.
+	public static string Price(string productId) { return "$0.99"; }
+
 	/// Asks the store to buy a product; true when it was paid.
 	public static bool Purchase(string productId)
 	{

@@ -30,6 +30,9 @@ public class ImportTests
 		Sim.Run("frames 2");
 	}
 
+	/// The preferences of a user who bought a store model: the import is enabled.
+	const string Bought = "purchased\t com.example.rcsim.heli2";
+
 	static string UserModels { get { return Path.Combine(Sim.dataPath, "UserModels"); } }
 
 	[Fact]
@@ -38,7 +41,7 @@ public class ImportTests
 		Server[] server = new Server[1];
 		string address = Root(server);
 		using (server[0]) {
-			Sim.Start();
+			Sim.Start(Bought);
 			Sim.Run("click User Content", "frames 3");
 			Import(address + "/user/MyHeli.zip");
 			Assert.Equal(Context.LEVEL_PURCHASE, Application.loadedLevel);
@@ -62,7 +65,7 @@ public class ImportTests
 		Server[] server = new Server[1];
 		string address = Root(server);
 		using (server[0]) {
-			Sim.Start();
+			Sim.Start(Bought);
 			Sim.Run("click User Content", "frames 3");
 			Import(address + "/user/models.lst");
 			Assert.Equal(Context.LEVEL_PURCHASE, Application.loadedLevel);
@@ -78,7 +81,7 @@ public class ImportTests
 		Server[] server = new Server[1];
 		string address = Root(server);
 		using (server[0]) {
-			Sim.Start();
+			Sim.Start(Bought);
 			Sim.Run("click User Content", "frames 3");
 			// An empty field is no URL.
 			Sim.Run("click Import");
@@ -95,15 +98,21 @@ public class ImportTests
 	}
 
 	[Fact]
-	public void ListverShowsItsDiagnosticsAndAnUnpaidAppMayNotImport()
+	public void ListverShowsItsDiagnostics()
 	{
 		Sim.Start();
 		Sim.Run("click User Content", "frames 3", "type SliderObject5 listver", "click Import");
 		Assert.True(Sim.Shows("App identifier=" + Application.identifier));
-		// The in-app-purchase app with nothing bought, import not free: refused.
+	}
+
+	[Fact]
+	public void WithNothingBoughtTheImportIsRefused()
+	{
 		Sim.Start();
-		Sim.Ctx.importIsFree = 0;
 		Sim.Run("click User Content", "frames 3");
 		Assert.True(Sim.Shows("Import User Models Disabled"));
+		Sim.Run("type SliderObject5 http://127.0.0.1:1/user/MyHeli.zip", "click Import", "frames 5");
+		Assert.True(Sim.Shows("Import Disabled. Any stock model purchase fully enables Import User Models."));
+		Assert.False(Directory.Exists(UserModels));
 	}
 }

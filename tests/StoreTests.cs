@@ -114,8 +114,8 @@ public class StoreTests
 		}
 	}
 
-	[Fact]
-	public void DeleteRemovesAnImportedItemsFolderAndEntry()
+	/// A first start with an imported heli, My Heli, at the end of the model list.
+	static GameItem StartWithMyHeli()
 	{
 		Sim.Start();
 		string folder = Path.Combine(Sim.dataPath, "UserModels", "MyHeli");
@@ -123,12 +123,31 @@ public class StoreTests
 		GameItem mine = new GameItem { productIdentifier = "user.myheli", title = "My Heli", description = "", importedContent = 1,
 			mType = ModelControl.M_HELI, state = Context.ST_READY, productLocation = folder };
 		Sim.Ctx.modelItems = Sim.Ctx.modelItems.Concat(new[] { mine }).ToArray();
+		return mine;
+	}
+
+	[Fact]
+	public void DeleteRemovesAnImportedItemsFolderAndEntry()
+	{
+		GameItem mine = StartWithMyHeli();
 		Sim.Run("click Model: Trainer Heli", "frames 2", "click Next");
 		Assert.True(Sim.Shows("My Heli") && Sim.Shows("Delete"));
 		Sim.Run("click Delete", "frames 2");
-		Assert.False(Directory.Exists(folder));
+		Assert.False(Directory.Exists(mine.productLocation));
 		Assert.DoesNotContain(mine, Sim.Ctx.modelItems);
 		Assert.Equal(Context.LEVEL_PURCHASE, Application.loadedLevel);
+	}
+
+	[Fact]
+	public void DeletingTheSelectedModelSelectsAReadyOneThatFitsTheField()
+	{
+		StartWithMyHeli();
+		Sim.Run("click Model: Trainer Heli", "frames 2", "click Next", "click Select", "frames 3", "click Model: My Heli", "frames 2");
+		Sim.Run("click Delete", "frames 2", "click Home", "frames 3");
+		Assert.True(Sim.Shows("Model: Trainer Heli"));
+		Sim.Run("click Start", "frames 10");
+		Assert.Equal(Context.LEVEL_PLAY, Application.loadedLevel);
+		Assert.DoesNotContain("Exception", Sim.log.ToString());
 	}
 
 	[Fact]

@@ -124,13 +124,15 @@ public class BundleTests
 			Sim.Run("frames 120");
 			Assert.True(Model.transform.position.y > 0.3f && Body.velocity.y > 1, "" + Model.transform.position);
 			Assert.InRange(Sim.Ctx.groundDistance, Model.transform.position.y - 0.2f, Model.transform.position.y + 0.2f);
+			// Right rudder yaws it clockwise; elevator +1 pitches the nose (+z) down.
+			Sim.Run("axis Rudder1 1", "frames 10");
+			Assert.True(Body.angularVelocity.y > 0.1f, "" + Body.angularVelocity);
+			Sim.Run("axis Rudder1 0", "frames 20", "axis Elevator1 1", "frames 10");
+			Assert.True(Body.angularVelocity.x > 0.1f, "" + Body.angularVelocity);
 			// A boat's propeller pulls only in the water: 0.1 over it, it gives nothing.
 			Model.GetComponent<ModelContext>().setMType(ModelControl.M_BOAT);
 			Sim.Run("frames 1");
 			Assert.Equal(0, prop.thrust, 1);
-			// The elevator's servo turns it by the skill's angle.
-			Sim.Run("axis Elevator1 1", "frames 1");
-			Assert.Equal(4, Model.transform.Find("elevator").localEulerAngles.x, 1);
 		}
 	}
 

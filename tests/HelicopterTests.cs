@@ -56,10 +56,11 @@ public class HelicopterTests
 		Sim.Run("axis Throttle1NG 0.26", "frames 400");
 		Assert.True(Heli.position.y > 0.5f, "" + Heli.position.y);
 		Sim.Run("axis Aileron1 0.5", "frames 50");
-		Assert.True(Delta(0, Heli.eulerAngles.z) < -2, "bank " + Heli.eulerAngles.z);
-		Assert.True(Body.velocity.x > 0.5f, "" + Body.velocity);
-		Sim.Run("axis Aileron1 0", "axis Elevator1 0.5", "frames 50");
+		// The nose is -x, the right side +z.
+		Assert.True(Delta(0, Heli.eulerAngles.x) > 2, "bank " + Heli.eulerAngles.x);
 		Assert.True(Body.velocity.z > 0.5f, "" + Body.velocity);
+		Sim.Run("axis Aileron1 0", "axis Elevator1 0.5", "frames 50");
+		Assert.True(Body.velocity.x < -0.5f, "" + Body.velocity);
 		Sim.Run("axis Elevator1 0", "frames 400");
 		Assert.Equal(0, Body.velocity.magnitude, 0);
 		// The rudder turns it; the tail rotor's pitch follows the rudder through the gyro.
@@ -78,6 +79,17 @@ public class HelicopterTests
 		Assert.True(Mathf.Abs(Delta(held, Heading())) > 3, held + " " + Heading());
 		Sim.Run("frames 150");
 		Assert.Equal(0, Delta(held, Heading()), 0);
+	}
+
+	[Fact]
+	public void BeginnerAutopilotStopsItWithTheSticksCentred()
+	{
+		Fly();
+		Sim.Run("axis Throttle1NG 0.3", "frames 300", "axis Elevator1 0.5", "frames 100", "axis Elevator1 0");
+		Assert.True(Body.velocity.magnitude > 1, "" + Body.velocity);
+		Sim.Run("click AP: Off", "click Beginner", "click Set On", "axis Throttle1NG 0.01", "frames 300");
+		Assert.True(Heli.position.y > 1, "" + Heli.position);
+		Assert.Equal(0, Body.velocity.magnitude, 1);
 	}
 
 	[Fact]

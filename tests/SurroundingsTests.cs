@@ -20,14 +20,15 @@ public class SurroundingsTests
 		// The sky dome stays centred on the camera, just inside its far plane.
 		Assert.Equal(Cam.position, Sim.Ctx.skyDome.transform.position);
 		Assert.Equal(0.95f * Cam.GetComponent<Camera>().farClipPlane, Sim.Ctx.skyDome.transform.localScale.x, 2);
-		// On board: at the car's eye height, going with it.
+		// On board: at the car's eye height, going with it and looking ahead (its nose is -x).
 		Sim.Ctx.camMode = 7;
 		Sim.Run("frames 20");
 		Assert.InRange((Model.position + new Vector3(0, 0.9f, 0) - Cam.position).magnitude, 0, 0.3f);
+		Assert.InRange(Vector3.Dot(Cam.forward, -Model.right), 0.9f, 1);
 		// Chase: it follows behind the moving car, 2 m up.
 		Sim.Ctx.camMode = 4;
 		Sim.Run("frames 100");
-		Assert.InRange(Model.position.z - Cam.position.z, 5, 20);
+		Assert.InRange(Cam.position.x - Model.position.x, 5, 20);
 		Assert.Equal(Model.position.y + 2, Cam.position.y, 1);
 		Sim.Quit();
 	}

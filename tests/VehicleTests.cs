@@ -57,7 +57,7 @@ public class VehicleTests
 		Assert.Equal(0, Body.velocity.magnitude, 1);
 		Assert.Equal(0, Mathf.Abs(((Model.eulerAngles.z % 360) + 540) % 360 - 180), 0);
 		Sim.Run("axis Throttle1NG 1", "frames 200");
-		Assert.True(Body.velocity.z > 4, "" + Body.velocity);
+		Assert.True(Body.velocity.x < -4, "" + Body.velocity);
 		Assert.Equal(Sim.Ctx.lakeLevel, Model.position.y, 1);
 		Sim.Run("axis Aileron1 1", "frames 50");
 		Assert.True(Body.angularVelocity.y > 0.3f, "" + Body.angularVelocity);

@@ -29,9 +29,11 @@ public class CreateCollider {
         /// </summary>
         public void addColliders(Transform t) {
 
-        // Traverse children recursively
-        for(int i=0; i<t.childCount; i++) 
-            addColliders(t.GetChild(i));
+        // Traverse children recursively; they are set apart while t's frame is fitted, so they keep their place
+        Transform[] kids = new Transform[t.childCount];
+        for(int i=0; i<kids.Length; i++)
+            addColliders(kids[i] = t.GetChild(i));
+        foreach (Transform k in kids) k.SetParent(null, true);
 
         // Perform slighthly cleaner mesh
         cleanMesh(t);
@@ -41,6 +43,7 @@ public class CreateCollider {
 
         // Create collider
         createColFromBlob(t);	
+        foreach (Transform k in kids) k.SetParent(t, true);
 
 
         }

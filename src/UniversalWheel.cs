@@ -31,9 +31,9 @@ public class UniversalWheel : MonoBehaviour
     // 0.89, the sideways one (FrictionCurve's own defaults) at 2.68; both fall off slowly beyond.
     static readonly FrictionCurve forwardCurve = new FrictionCurve(new Vector4(1.5f, 1.5f, 1f, -1f));
     static readonly FrictionCurve sidewayCurve = new FrictionCurve(new Vector4(0.714f, 1.4f, 1f, -0.2f));
-    static readonly float forwardPeak = PeakSlip(forwardCurve), sidewayPeak = PeakSlip(sidewayCurve);
-    const int ModelLayer = 12, Sweeps = 10;
-    const float Learn = 0.1f;
+    static readonly float forwardPeak = peakSlip(forwardCurve), sidewayPeak = peakSlip(sidewayCurve);
+    const int modelLayer = 12, sweeps = 10;
+    const float learn = 0.1f;
 
     /// <summary>
     /// Shared by the wheels of one body: its velocities as the step began, their change predicted so
@@ -61,13 +61,13 @@ public class UniversalWheel : MonoBehaviour
 
     void FixedUpdate()
     {
-        if (rigidBody == null) rigidBody = ParentBody();
+        if (rigidBody == null) rigidBody = parentBody();
         if (rigidBody == null || radius <= 0f) return;
         float dt = Time.fixedDeltaTime;
         // The first wheel of a body to run in a step solves all of them; each applies its own.
-        if (step.time != Time.time) SolveBody(dt);
+        if (step.time != Time.time) solveBody(dt);
         if (contact) rigidBody.AddForceAtPosition(normal * (impulse / dt) + tyreForce, hit.point);
-        spin = contact ? nextSpin : FreeSpin(dt);
+        spin = contact ? nextSpin : freeSpin(dt);
         // At most 100 m/s at the tread, so that an unloaded wheel under a large torque stays finite.
         spin = Mathf.Clamp(spin, -100f / radius, 100f / radius);
     }
@@ -89,30 +89,30 @@ public class UniversalWheel : MonoBehaviour
         visualWheel.rotation = transform.rotation * Quaternion.AngleAxis(spinAngle, Vector3.right) * restRot;
     }
 
-    Rigidbody ParentBody()
+    Rigidbody parentBody()
     {
         Transform t = transform;
         while (t != null && t.gameObject.GetComponent<Rigidbody>() == null) t = t.parent;
         return t == null ? null : t.gameObject.GetComponent<Rigidbody>();
     }
 
-    float Inertia() { return 0.5f * Mathf.Max(mass, 1e-4f) * radius * radius; }
+    float getInertia() { return 0.5f * Mathf.Max(mass, 1e-4f) * radius * radius; }
 
     /// <summary>The spin after a step off the ground (or unloaded): driven, then braked towards 0.</summary>
-    float FreeSpin(float dt) { return Mathf.MoveTowards(spin + axisTorque * dt / Inertia(), 0f, axisBrake * dt / Inertia()); }
+    float freeSpin(float dt) { return Mathf.MoveTowards(spin + axisTorque * dt / getInertia(), 0f, axisBrake * dt / getInertia()); }
 
     /// <summary>
     /// Casts the ray, skipping layer 12 (the model's own colliders) and triggers, and measures the
     /// compression and its speed: from the last step while in contact, else from the body's motion.
     /// </summary>
-    void Sense(float dt, Vector3 com)
+    void sense(float dt, Vector3 com)
     {
         bool was = contact;
         Vector3 up = transform.up, from = transform.position;
         float left = radius + suspensionTravel, done = 0f;
         RaycastHit h;
         contact = false;
-        while (left > 0f && Physics.Raycast(from, -up, out h, left, ~(1 << ModelLayer)))
+        while (left > 0f && Physics.Raycast(from, -up, out h, left, ~(1 << modelLayer)))
         {
             if (!h.collider.isTrigger) { h.distance += done; hit = h; contact = true; break; }
             float past = h.distance + 1e-4f;
@@ -123,7 +123,7 @@ public class UniversalWheel : MonoBehaviour
         normal = hit.normal;
         r = hit.point - com;
         arm = Vector3.Cross(r, normal);
-        turn = Turn(arm);
+        turn = getTurn(arm);
         float x = radius + suspensionTravel - hit.distance, most = (radius + suspensionTravel) / dt;
         Vector3 v = rigidBody.velocity + Vector3.Cross(rigidBody.angularVelocity, r);
         rate = Mathf.Clamp(was ? (x - compression) / dt : -Vector3.Dot(v, normal), -most, most);
@@ -139,14 +139,14 @@ public class UniversalWheel : MonoBehaviour
     /// pulls; at rest it equals the wheel's load. The tyre forces are then found from the slips at
     /// the end of the step, and the springs and tyres once more with each other.
     /// </summary>
-    void SolveBody(float dt)
+    void solveBody(float dt)
     {
         Rigidbody rb = rigidBody;
         BodyStep st = step;
         if (Mathf.Abs(Time.time - st.time - dt) < 0.5f * dt)
         {
-            st.extV += (rb.velocity - st.v0 - st.dv) * Learn;
-            st.extW += (rb.angularVelocity - st.w0 - st.dw) * Learn;
+            st.extV += (rb.velocity - st.v0 - st.dv) * learn;
+            st.extW += (rb.angularVelocity - st.w0 - st.dw) * learn;
         }
         else st.extV = st.extW = Vector3.zero;
         st.time = Time.time;
@@ -161,14 +161,14 @@ public class UniversalWheel : MonoBehaviour
         foreach (UniversalWheel w in ws)
         {
             w.step = st;
-            w.Sense(dt, com);
+            w.sense(dt, com);
             st.dv += (w.normal * w.impulse + w.tyreForce * dt) * im;
-            st.dw += w.turn * w.impulse + Turn(Vector3.Cross(w.r, w.tyreForce)) * dt;
+            st.dw += w.turn * w.impulse + getTurn(Vector3.Cross(w.r, w.tyreForce)) * dt;
         }
         ws.RemoveAll(w => !w.contact);
         for (int pass = 0; pass < 2; pass++)
         {
-            for (int s = 0; s < Sweeps; s++)
+            for (int s = 0; s < sweeps; s++)
                 foreach (UniversalWheel w in ws)
                 {
                     // u: the contact's speed off the ground at the end of the step; the spring and
@@ -186,9 +186,9 @@ public class UniversalWheel : MonoBehaviour
                 }
             foreach (UniversalWheel w in ws)
             {
-                Vector3 f = w.Tyre(dt, im) - w.tyreForce;
+                Vector3 f = w.tyre(dt, im) - w.tyreForce;
                 st.dv += f * (dt * im);
-                st.dw += Turn(Vector3.Cross(w.r, f)) * dt;
+                st.dw += getTurn(Vector3.Cross(w.r, f)) * dt;
                 w.tyreForce += f;
             }
         }
@@ -198,27 +198,27 @@ public class UniversalWheel : MonoBehaviour
     /// This step's tyre force and the spin that goes with it (nextSpin), from the slips at the end of
     /// the step that the forces found so far give.
     /// </summary>
-    Vector3 Tyre(float dt, float im)
+    Vector3 tyre(float dt, float im)
     {
-        float load = impulse / dt, inertia = Inertia();
+        float load = impulse / dt, inertia = getInertia();
         Vector3 fwd = transform.forward - normal * Vector3.Dot(transform.forward, normal);
-        nextSpin = FreeSpin(dt);
+        nextSpin = freeSpin(dt);
         if (load <= 0f || fwd.magnitude < 1e-3f) return Vector3.zero;
         fwd.Normalize();
         Vector3 side = Vector3.Cross(normal, fwd);
         // The contact's speed at the end of the step, without this tyre's own force.
         Vector3 v = step.v0 + step.dv + Vector3.Cross(step.w0 + step.dw, r);
-        v -= (tyreForce * im + Vector3.Cross(Turn(Vector3.Cross(r, tyreForce)), r)) * dt;
+        v -= (tyreForce * im + Vector3.Cross(getTurn(Vector3.Cross(r, tyreForce)), r)) * dt;
         float vF = Vector3.Dot(v, fwd), vS = Vector3.Dot(v, side);
         // The slip speed that a friction coefficient of 1 takes away in one step: load·dt over the
         // mass that the body shows at the contact along that way (the spin adds radius²/inertia).
-        float kFwd = load * dt * InverseMass(fwd, im), kSpin = load * dt * radius * radius / inertia;
+        float kFwd = load * dt * inverseMass(fwd, im), kSpin = load * dt * radius * radius / inertia;
         float torque = axisTorque, fx = 0f, spin1 = 0f;
         bool locked = false;
         if (axisBrake > 0f)
         {
             // Held still, the tyre slides at -vF; the brake holds it if it can take that torque.
-            fx = Friction(forwardCurve, forwardPeak, -vF, kFwd, forwardFrictionCoef, forwardSlipCoef, load);
+            fx = friction(forwardCurve, forwardPeak, -vF, kFwd, forwardFrictionCoef, forwardSlipCoef, load);
             float hold = inertia * spin / dt + axisTorque - fx * radius;
             locked = Mathf.Abs(hold) <= axisBrake;
             if (!locked) torque -= axisBrake * Mathf.Sign(hold);
@@ -226,9 +226,9 @@ public class UniversalWheel : MonoBehaviour
         if (!locked)
         {
             spin1 = spin + torque * dt / inertia;
-            fx = Friction(forwardCurve, forwardPeak, spin1 * radius - vF, kFwd + kSpin, forwardFrictionCoef, forwardSlipCoef, load);
+            fx = friction(forwardCurve, forwardPeak, spin1 * radius - vF, kFwd + kSpin, forwardFrictionCoef, forwardSlipCoef, load);
         }
-        float fy = -Friction(sidewayCurve, sidewayPeak, vS, load * dt * InverseMass(side, im), sidewayFrictionCoef, sidewaySlipCoef, load);
+        float fy = -friction(sidewayCurve, sidewayPeak, vS, load * dt * inverseMass(side, im), sidewayFrictionCoef, sidewaySlipCoef, load);
         // Together the two stay within the friction ellipse.
         float ex = forwardFrictionCoef > 0f ? fx / (load * forwardFrictionCoef) : 0f;
         float ey = sidewayFrictionCoef > 0f ? fy / (load * sidewayFrictionCoef) : 0f;
@@ -243,22 +243,22 @@ public class UniversalWheel : MonoBehaviour
     /// solves s = s0 − k·μ(s), with μ(s) = coef·curve(|s|·slipCoef); the force is load·(s0 − s)/k,
     /// so it never carries the slip past zero. Where the wheel could grip or spin, it grips.
     /// </summary>
-    static float Friction(FrictionCurve c, float peak, float s0, float k, float coef, float slipCoef, float load)
+    static float friction(FrictionCurve c, float peak, float s0, float k, float coef, float slipCoef, float load)
     {
         float a = Mathf.Abs(s0);
         if (a == 0f || k <= 0f || coef <= 0f || slipCoef <= 0f) return 0f;
         float lo = 0f, hi = a, p = peak / slipCoef;
-        if (p < a && p + k * Mu(c, p, coef, slipCoef) >= a) hi = p;
+        if (p < a && p + k * mu(c, p, coef, slipCoef) >= a) hi = p;
         for (int i = 0; i < 24; i++)
         {
             float m = 0.5f * (lo + hi);
-            if (m + k * Mu(c, m, coef, slipCoef) < a) lo = m; else hi = m;
+            if (m + k * mu(c, m, coef, slipCoef) < a) lo = m; else hi = m;
         }
         return Mathf.Sign(s0) * load * (a - hi) / k;
     }
 
     /// <summary>The friction coefficient at a slip speed, read between the table's 0.01 steps.</summary>
-    static float Mu(FrictionCurve c, float s, float coef, float slipCoef)
+    static float mu(FrictionCurve c, float s, float coef, float slipCoef)
     {
         // Entry i is read at slip (i + 0.5)·0.01, so that rounding cannot pick its neighbour.
         float x = s * slipCoef * 100f, i = Mathf.Floor(x);
@@ -266,7 +266,7 @@ public class UniversalWheel : MonoBehaviour
         return coef * (a + (b - a) * (x - i));
     }
 
-    static float PeakSlip(FrictionCurve c)
+    static float peakSlip(FrictionCurve c)
     {
         int best = 0;
         for (int i = 1; i < 1000; i++) if (c.GetFriction((i + 0.5f) * 0.01f) > c.GetFriction((best + 0.5f) * 0.01f)) best = i;
@@ -274,7 +274,7 @@ public class UniversalWheel : MonoBehaviour
     }
 
     /// <summary>The body's change of turn rate per unit of angular impulse t (world).</summary>
-    Vector3 Turn(Vector3 t)
+    Vector3 getTurn(Vector3 t)
     {
         Quaternion q = rigidBody.transform.rotation * rigidBody.inertiaTensorRotation;
         Vector3 it = rigidBody.inertiaTensor, l = Quaternion.Inverse(q) * t;
@@ -282,9 +282,9 @@ public class UniversalWheel : MonoBehaviour
     }
 
     /// <summary>The body's speed change at the contact along d per unit of impulse there along d.</summary>
-    float InverseMass(Vector3 d, float im)
+    float inverseMass(Vector3 d, float im)
     {
         Vector3 a = Vector3.Cross(r, d);
-        return im + Vector3.Dot(a, Turn(a));
+        return im + Vector3.Dot(a, getTurn(a));
     }
 }

@@ -83,6 +83,9 @@ public class BundleTests
 			GameObject rocket = GameObject.Find("Rocket");
 			Assert.Equal(0, Sim.Ctx.ctl.getAxis(5));
 			Assert.Equal(Mathf.Sqrt(15 * 15 + 2 * 2), rocket.GetComponent<Rigidbody>().velocity.magnitude, 0);
+			// The rocket (a Sphere) removes itself after its 100 s.
+			Sim.Run("frames 5050");
+			Assert.Null(GameObject.Find("Rocket"));
 			// Full right cyclic rolls it over on the ground and the main rotor hits the floor.
 			Sim.Run("touch 600 150", "frames 1", "touch 680 150", "frames 200");
 			Assert.Equal(2, Sim.Ctx.crashFlag);

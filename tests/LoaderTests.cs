@@ -224,8 +224,12 @@ d 0.5
 		string d = Folder();
 		File.WriteAllText(Path.Combine(d, "car.ac"), Ac3d);
 		GameObject go = new AC3DLoader().load(Path.Combine(d, "car.ac")).createGameObject();
+		Transform wheel = go.transform.Find("body/wheel");
+		Vector3 tip = wheel.TransformPoint(MeshOf(wheel).vertices[1]);
 		go.AddComponent<CreateCollider1>();
 		PlayerLoop.Frame();
+		// The body's mesh is refitted to its box's frame, and the wheel's mesh under it stays in place.
+		Assert.Contains(MeshOf(wheel).vertices, v => (wheel.TransformPoint(v) - tip).magnitude < 1e-4f);
 		BoxCollider box = go.transform.Find("body").GetComponent<BoxCollider>();
 		Assert.NotNull(box);
 		// The box is fitted to the body's mesh, rewritten in the box's own frame.

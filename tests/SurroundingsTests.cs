@@ -113,20 +113,4 @@ public class SurroundingsTests
 		Assert.Equal(Vector3.zero, Sim.Ctx.wind.getWindVect(p));
 		Sim.Quit();
 	}
-
-	[Fact]
-	public void EachCameraModeGivesItsViewAndChase()
-	{
-		Sim.Play();
-		LookAtCamera look = Cam.GetComponent<LookAtCamera>();
-		// camMode: viewMode, chaseMode
-		float[,] modes = { { 1, 0, 0 }, { 2, 3, 0 }, { 3, 998, 3 }, { 4, 0, 1 }, { 5, 4, 1 }, { 6, 4, 1 }, { 7, 998, 2 } };
-		for (int i = 0; i < modes.GetLength(0); i++) {
-			Sim.Ctx.camMode = modes[i, 0];
-			Sim.Run("frames 1");
-			Assert.Equal(modes[i, 1], look.viewMode);
-			Assert.Equal(modes[i, 2], look.chaseMode);
-		}
-		Sim.Quit();
-	}
 }

@@ -117,9 +117,16 @@ public static class Scenes
 		cam.AddComponent<ScreenShot>();
 		// The in-play menu is on the Controller's object, which the world's messages go up from.
 		GameObject.Find("Controller").AddComponent<LevelMenu>();
+		// A bundle helicopter (its HeliController) fires a rocket when ctx.fire is set: its button.
+		Context ctx = Context.getContext();
+		GameItem gi = ctx.getModelGameItem(ctx.curModel);
+		if (gi.loadMethod == 0 && gi.mType == ModelControl.M_HELI) {
+			UIUtil ui = new UIUtil();
+			ui.CreateUI();
+			ui.CreateButton(0.85f, 0.45f, 0.12f, 0.1f, "Fire", "Fire", () => Context.getContext().fire = true);
+		}
 		// A field of the track game builds its course of tiles as the model goes, with the swipe
 		// and tilt helper.
-		Context ctx = Context.getContext();
 		if (ctx.getLandGameItem(ctx.curLandscape).getParamNum("gType", 0) == Context.G_BALPOP2) {
 			GameObject world = new GameObject("WorldControl");
 			world.AddComponent<WorldControl>();

@@ -207,7 +207,9 @@ public class Controller : UnityEngine.MonoBehaviour {
             ch2[Const.CH_EL] = (float)Input.GetAxis("Elevator1");
         }
         else if (this.controlMode == 1 || this.controlMode == 3) {
-            ch2[Const.CH_EL] = (float)Input.GetAxis("Elevator1NG");
+            // Modes 1 and 3 swap elevator and throttle below, so this axis is their throttle.
+            if (Input.GetAxis("Elevator1NG") != 0)
+                ch2[Const.CH_EL] = (float)Input.GetAxis("Elevator1NG");
         }
         if (this.controlMode == 2 || this.controlMode == 4) {
             // A zero throttle reading is skipped so the last keyboard throttle stays held when the
@@ -216,8 +218,7 @@ public class Controller : UnityEngine.MonoBehaviour {
                 ch2[Const.CH_THR] = Input.GetAxis("Throttle1NG");
         }
         else if (this.controlMode == 1 || this.controlMode == 3) {
-            if (Input.GetAxis("Throttle1") != 0)
-                ch2[Const.CH_THR] = Input.GetAxis("Throttle1");
+            ch2[Const.CH_THR] = Input.GetAxis("Throttle1");
         }
         ch2[Const.CH_RUD] = (float)Input.GetAxis("Rudder1");
         ch2[6] = -1;

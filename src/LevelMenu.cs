@@ -237,6 +237,9 @@ public class LevelMenu : MonoBehaviour
 
 
         mc = ctx.model.GetComponent<ModelControl>();
+        // A stock model's sounds start muted (the main menu keeps its turning model so); in play
+        // they are heard from the start.
+        if(mc != null) mc.muteSound(false);
         // loadMethod > 0 means the model has a ModelControl-driven setup. A value of 0 takes the
         // generic branch, where the game type picks the challenge layout.
         if(ctx.getModelGameItem(ctx.curModel).loadMethod > 0)

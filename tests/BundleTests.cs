@@ -76,12 +76,11 @@ public class BundleTests
 	public void ArcadeHeliFiresARocketAndARotorStrikeSwapsInItsCrashedForm()
 	{
 		using (new Server(Www)) {
-			// On the touch sticks; a touch control on the fire channel fires once and is reset.
+			// On the touch sticks; the play scene's Fire button fires a rocket from the helicopter.
 			Play("com.example.rcsim.heli3", "Helis/Quads", "Arcade Heli");
-			Sim.Ctx.ctl.setAxis(5, 1);
-			Sim.Run("frames 1");
+			Sim.Run("click Fire");
 			GameObject rocket = GameObject.Find("Rocket");
-			Assert.Equal(0, Sim.Ctx.ctl.getAxis(5));
+			Assert.InRange((rocket.transform.position - Model.transform.position).magnitude, 0, 1);
 			Assert.Equal(Mathf.Sqrt(15 * 15 + 2 * 2), rocket.GetComponent<Rigidbody>().velocity.magnitude, 0);
 			// The rocket (a Sphere) removes itself after its 100 s.
 			Sim.Run("frames 5050");

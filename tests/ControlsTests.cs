@@ -44,6 +44,13 @@ public class ControlsTests
 		Assert.Equal(Controller.calcExpo(-0.25f, -0.5f), Axis(Const.CH_RUD), 3);
 		Sim.Run("axis Throttle1NG 0", "frames 1");
 		Assert.Equal(0.6f, Axis(Const.CH_THR), 3);
+		// Stick mode 1 swaps elevator and throttle: the throttle's axis is Elevator1NG, and it stays.
+		Sim.Ctx.controlMode = 1;
+		Sim.Run("axis Throttle1 0.6", "axis Elevator1NG 0.5", "frames 1");
+		Assert.Equal(0.5f, Axis(Const.CH_THR), 3);
+		Sim.Run("axis Throttle1 0", "axis Elevator1NG 0", "frames 1");
+		Assert.Equal(0.5f, Axis(Const.CH_THR), 3);
+		Assert.Equal(0f, Axis(Const.CH_EL), 3);
 	}
 
 	static void Hold(string axis, string value)

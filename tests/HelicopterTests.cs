@@ -93,9 +93,14 @@ public class HelicopterTests
 	}
 
 	[Fact]
-	public void TheSoundFollowsTheRotorRpm()
+	public void TheSoundIsHeardInPlayNotInTheMenuAndFollowsTheRotorRpm()
 	{
-		ModelControl mc = Fly();
+		Sim.Start("controllerType\t2");
+		AudioSource[] inMenu = Sim.Ctx.modelObject.GetComponentsInChildren<AudioSource>();
+		Assert.NotEmpty(inMenu);
+		Assert.All(inMenu, a => Assert.True(a.mute));
+		Sim.Run("click Start", "frames 5");
+		ModelControl mc = Sim.Ctx.getModelControl();
 		Sim.Run("axis Throttle1NG 0.2", "frames 100");
 		AudioSource[] sounds = Sim.Ctx.modelObject.GetComponentsInChildren<AudioSource>();
 		float slow = 0;
@@ -104,6 +109,6 @@ public class HelicopterTests
 		float fast = 0;
 		foreach (AudioSource a in sounds) fast += a.pitch * a.volume;
 		Assert.True(fast > slow && slow > 0, slow + " " + fast);
-		Assert.Contains(sounds, a => a.isPlaying);
+		Assert.Contains(sounds, a => a.isPlaying && !a.mute);
 	}
 }

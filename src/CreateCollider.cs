@@ -464,18 +464,11 @@ public class CreateCollider {
         }
 
         /// <summary>
-        /// Assumes the upper 3x3 is an orthonormal rotation. Each component takes its magnitude
-        /// from the diagonal and its sign from the off-diagonal difference.
+        /// Assumes the upper 3x3 is an orthonormal rotation.
         /// </summary>
         public static Quaternion QuaternionFromMatrix(Matrix4x4 m) {
-        Quaternion q;;
-        q.w = Mathf.Sqrt( Mathf.Max( 0, 1 + m[0,0] + m[1,1] + m[2,2] ) ) / 2; 
-        q.x = Mathf.Sqrt( Mathf.Max( 0, 1 + m[0,0] - m[1,1] - m[2,2] ) ) / 2; 
-        q.y = Mathf.Sqrt( Mathf.Max( 0, 1 - m[0,0] + m[1,1] - m[2,2] ) ) / 2; 
-        q.z = Mathf.Sqrt( Mathf.Max( 0, 1 - m[0,0] - m[1,1] + m[2,2] ) ) / 2; 
-        q.x *= Mathf.Sign( q.x * ( m[2,1] - m[1,2] ) );
-        q.y *= Mathf.Sign( q.y * ( m[0,2] - m[2,0] ) );
-        q.z *= Mathf.Sign( q.z * ( m[1,0] - m[0,1] ) );
-        return q;
+        // The frame's z and y columns give it whole; signs taken from the off-diagonal differences
+        // are lost at a half turn, where those are all zero, and the mesh would move.
+        return Quaternion.LookRotation(m.GetColumn(2), m.GetColumn(1));
         }   
 }

@@ -123,7 +123,7 @@ public static class Scenes
 		if (gi.loadMethod == 0 && gi.mType == ModelControl.M_HELI) {
 			UIUtil ui = new UIUtil();
 			ui.CreateUI();
-			ui.CreateButton(0.85f, 0.45f, 0.12f, 0.1f, "Fire", "Fire", () => Context.getContext().fire = true);
+			ui.CreateButton(0.85f, 0.45f, 0.12f, 0.1f, "Fire", "Fire", () => ctx.fire = true);
 		}
 		// A field of the track game builds its course of tiles as the model goes, with the swipe
 		// and tilt helper.

@@ -819,10 +819,12 @@ public class Context : MonoBehaviour
         if (ctl != null && ctl.closeUpCam != null) ctl.closeUpCam.model = modelObject;
     }
 
-    /// The model stands on the ground (or the water) at the start.
+    /// The model stands on the ground (or the water) at the start. On a track game's field a model
+    /// built from its files (nose -x) is turned to follow the course (+z), as a bundle model faces.
     private void placeModel()
     {
         findGroundLevel();
+        if (modelItems[curModel].loadMethod > 0) modelObject.transform.rotation = Quaternion.Euler(0, gType == G_BALPOP2 ? 90 : 0, 0);
         Bounds b = modelObject.GetComponent<BoxCollider>().bounds;
         modelObject.transform.position = new Vector3(sectorStartPos.x, groundLevel + modelObject.transform.position.y - b.min.y, sectorStartPos.z);
     }

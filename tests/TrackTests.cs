@@ -8,13 +8,8 @@ public class TrackTests
 	static WorldControl Start()
 	{
 		Sim.Play("controllerType\t2", "curModel\tcom.example.rcsim.boat1", "curLandscape\tcom.example.rcsim.track1");
-		AlongTheCourse();
 		return Sim.Ctx.getGX().getWorldControl();
 	}
-
-	/// The course runs along +z, the way that the track game's bundle models face; a stock model
-	/// (nose -x) is turned along it.
-	static void AlongTheCourse() { Model.rotation = Quaternion.Euler(0, 90, 0); }
 
 	static Transform Model { get { return Sim.Ctx.modelObject.transform; } }
 
@@ -75,7 +70,6 @@ public class TrackTests
 	public void TiltSteersAndSwipesGiveFlyDiveAndTurn()
 	{
 		Sim.Play("curModel\tcom.example.rcsim.boat1", "curLandscape\tcom.example.rcsim.track1");
-		AlongTheCourse();
 		// Full throttle on the left touch stick (it stays), then the helper's first pulse runs out.
 		Sim.Run("touch 200 150 1", "frames 1", "touch 200 210 1", "frames 1", "release 1", "frames 150");
 		Assert.True(Model.GetComponent<Rigidbody>().velocity.magnitude > 1);
@@ -198,7 +192,6 @@ public class TrackTests
 	public void ForACarTheCourseWaterIsSolidGround()
 	{
 		Sim.Play("controllerType\t2", "curModel\tcom.example.rcsim.car1", "curLandscape\tcom.example.rcsim.track1");
-		AlongTheCourse();
 		WorldControl wc = Sim.Ctx.getGX().getWorldControl();
 		DriveUntil(() => wc.curentTile == wc.curLevel.curSector.to[1].getAllTileObjects()[1]);
 		Assert.Equal(2, Model.position.y, 1);

@@ -96,9 +96,8 @@ public class AutoPilot : MonoBehaviour
         if (acc1 < -1f) acc1 = -1f;
         acc2 = acc1 * 100f;
 
-        // Halfway point of what remains, recomputed every step from the current flyTime rather
-        // than from flyTime1.
-        float flyStart = flyTime/2;
+        // Halfway point of the pulse, as for the dive below.
+        float flyStart = flyTime1/2;
         // execute FORWARD
         flyTime -= Time.fixedDeltaTime;
         if (flyTime > flyStart)

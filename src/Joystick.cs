@@ -59,14 +59,14 @@ public class Joystick : MonoBehaviour {
         if (gui != null) {
             guiInset = gui.pixelInset;
         }
-        tmprect = guiInset;
-        tmprect.x = guiCenter.x + guiInset.x;
-        tmprect.y = guiCenter.y + guiInset.y;
-        gui.pixelInset = tmprect;
         // Transform position is read as screen fractions, then zeroed so only pixelInset places
         // the texture.
         guiCenter.x = base.transform.position.x * Screen.width;
         guiCenter.y = base.transform.position.y * Screen.height;
+        tmprect = guiInset;
+        tmprect.x = guiCenter.x + guiInset.x;
+        tmprect.y = guiCenter.y + guiInset.y;
+        gui.pixelInset = tmprect;
         base.transform.position = base.transform.position * 0F;
         diagSize = getDiagSize();
         setTouchSizes();
@@ -216,9 +216,9 @@ public class Joystick : MonoBehaviour {
 
             touchPos2 = curTouch.position;
             if (touchzoneInset.Contains(curTouch.position)) {
-                // A new touch inside the zone takes over the stick, and its origin is either the
-                // stick center or the touch point.
-                if (lastFingerId == -1 || lastFingerId != curTouch.fingerId) {
+                // A touch inside the zone takes over the stick while no finger holds it, and its
+                // origin is either the stick center or the touch point.
+                if (lastFingerId == -1) {
                     lastFingerId = curTouch.fingerId;
                     if (this.fixedStickPosition) {
                         touchPos1.x = guiCenter.x;

@@ -65,6 +65,9 @@ public class SwipeControl : MonoBehaviour
 		gui = (GUITexture)GetComponent(typeof(GUITexture));
 		if(gui != null)
 			guiInset = gui.pixelInset;
+		// Calculate the center in real pixels
+		guiCenter.x = transform.position.x * Screen.width;
+		guiCenter.y = transform.position.y * Screen.height;
 		tmprect = guiInset;
 		tmprect.x = guiCenter.x + guiInset.x;
 		tmprect.y = guiCenter.y + guiInset.y;
@@ -73,10 +76,6 @@ public class SwipeControl : MonoBehaviour
 		// These overwrite the inspector values with half the screen width and the full height.
 		touchzoneMaxMoveX = Screen.width/2;
 		touchzoneMaxMoveY = Screen.height;
-		
-		// Calculate the center in real pixels
-		guiCenter.x = transform.position.x * Screen.width;
-		guiCenter.y = transform.position.y * Screen.height;
 		
 		// Move the transform so it's a constant distance from the center
 		transform.position = transform.position * 0;
@@ -193,9 +192,9 @@ public class SwipeControl : MonoBehaviour
 			Touch t = Input.GetTouch (i);
 			touchPos2 = t.position;
 				
-			// A new finger becomes the tracked one and its position is the drag origin, so offsets
-			// are measured from where it touched down.
-			if (lastFingerId == -1 || lastFingerId != t.fingerId) {
+			// A new finger becomes the tracked one while no other is tracked, and its position is the
+			// drag origin, so offsets are measured from where it touched down.
+			if (lastFingerId == -1) {
 				lastFingerId = t.fingerId;
 				touchPos1.x = t.position.x;
 				touchPos1.y = t.position.y;

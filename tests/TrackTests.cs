@@ -81,13 +81,14 @@ public class TrackTests
 		Assert.True(Model.GetComponent<Rigidbody>().angularVelocity.y > 0.3f, "" + Model.GetComponent<Rigidbody>().angularVelocity);
 		Sim.Run("tilt 0 0 -1", "frames 2");
 		Assert.Equal(0f, Sim.Ctx.ctl.getAxis(Const.CH_RUD), 2);
-		// A swipe up gives a fly pulse on channel 6, a swipe down a dive on 7.
+		// A swipe up gives a fly pulse on channel 6 (held for half of its second), a swipe down a
+		// dive on 7, also while another finger rests on the screen.
 		Assert.Equal(-1f, Sim.Ctx.ctl.getAxis(6));
 		Sim.Run("touch 400 300", "frames 1", "touch 400 360", "frames 2", "release", "frames 1");
 		Assert.Equal(Controller.calcExpo(-0.25f, 0.4f - 1f), Sim.Ctx.ctl.getAxis(6), 2);
-		Sim.Run("frames 60");
+		Sim.Run("frames 30");
 		Assert.Equal(-1f, Sim.Ctx.ctl.getAxis(6));
-		Sim.Run("touch 400 300", "frames 1", "touch 400 240", "frames 2", "release", "frames 1");
+		Sim.Run("touch 400 300", "frames 1", "touch 100 500 2", "frames 1", "touch 400 240", "frames 2", "release", "release 2", "frames 1");
 		Assert.Equal(0f, Sim.Ctx.ctl.getAxis(7), 2);
 		Sim.Quit();
 	}

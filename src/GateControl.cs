@@ -129,8 +129,9 @@ public class GateControl : MonoBehaviour {
         getGates();
         if (rGate == null) return;
         if(Context.debugFlag) Debug.Log("----- Open RGate ------------");
-        // Saves the world position before moving, so closeRGate can restore it.
-        rGatePos = rGate.transform.position;
+        // Saves the world position before moving, so closeRGate can restore it; an open gate keeps
+        // the saved one.
+        if (rGate.transform.localPosition.y != -4.0f) rGatePos = rGate.transform.position;
 
         Vector3 pos1 = rGate.transform.localPosition;
         // The open position is a fixed local height, not an offset from where the gate stands.
@@ -149,7 +150,7 @@ public class GateControl : MonoBehaviour {
     {
         getGates();
         if (lGate == null) return;
-        lGatePos = lGate.transform.position;
+        if (lGate.transform.localPosition.y != -4.0f) lGatePos = lGate.transform.position;
         Vector3 pos1 = lGate.transform.localPosition;
         pos1.y = -4.0f;
         lGate.transform.localPosition = pos1;

@@ -372,6 +372,8 @@ public class SectorObject
             }
         }
 
+        // The previous sector's combined mesh goes with it.
+        UnityEngine.Object.Destroy(to.transform.GetComponent<MeshFilter>().mesh);
         to.transform.GetComponent<MeshFilter>().mesh = new Mesh();
         to.transform.GetComponent<MeshFilter>().mesh.CombineMeshes(combine);
         to.transform.gameObject.active = true;

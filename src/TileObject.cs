@@ -34,7 +34,7 @@ public class TileObject
         {
             try
             {
-                this.stepY = float.Parse(w[1]);
+                this.stepY = float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture);
             }
             catch (Exception)
             {
@@ -434,8 +434,8 @@ public class TileObject
     }
 
     /// <summary>
-    /// Flattens the tree into tileObjects and fixes wall materials. It stops after the first tile
-    /// whose name contains "Gate", so tiles after it are neither fixed nor scanned.
+    /// Flattens the tree into tileObjects and fixes wall materials of every tile. The first tile
+    /// whose name contains "Gate" is the gate object.
     /// </summary>
     public void organize()
     {
@@ -446,10 +446,9 @@ public class TileObject
         {
             fixWallMaterial(tileObjects[i].tile);
 
-            if (tileObjects[i].name.Contains("Gate"))
+            if (gateObject == null && tileObjects[i].name.Contains("Gate"))
             {
                 gateObject = tileObjects[i].tile;
-                break;
             }
         }
     }
@@ -609,7 +608,8 @@ public class TileObject
             // The code assumes a FluidVolume exists whenever "Tile/Water" exists.
             if (Context.getContext().mType == ModelControl.M_CAR)
             {
-                GameObject waterNews = tile.transform.Find("Tile/Water").gameObject;
+                Transform water = tile.transform.Find("Tile/Water");
+                GameObject waterNews = water == null ? null : water.gameObject;
                 if (waterNews != null)
                 {
                     BoxCollider bc = waterNews.GetComponent<BoxCollider>();
@@ -924,8 +924,7 @@ public class TileObject
     {
         if (composite)
         {
-            // This also uses the last child, not the first as getEntryPos does.
-            return to[numTiles - 1].getEntryAxis();
+            return to[0].getEntryAxis();
         }
 
         Vector3 axisX = new Vector3(1f, 0f, 0f);
@@ -1192,9 +1191,9 @@ public class TileObject
                     float z = 0f;
                     try
                     {
-                        x = float.Parse(sc[0]);
-                        y = float.Parse(sc[1]);
-                        z = float.Parse(sc[2]);
+                        x = float.Parse(sc[0], System.Globalization.CultureInfo.InvariantCulture);
+                        y = float.Parse(sc[1], System.Globalization.CultureInfo.InvariantCulture);
+                        z = float.Parse(sc[2], System.Globalization.CultureInfo.InvariantCulture);
                         scaleVector = new Vector3(x, y, z);
                     }
                     catch (Exception)

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -114,6 +116,14 @@ public class TrackTests
 		Assert.Equal(1f, corner.getCamMode());
 		Assert.Equal((int)TileObject.TileType.BAD, new TileObject("XX-Water1").type);
 		Assert.Equal("BD_none", new TileObject("ab").name);
+		// A step reads with its dot where the decimal separator is a comma.
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		try {
+			Assert.Equal(-0.2f, new TileObject("DU-Water1 -0.2").stepY);
+		} finally {
+			System.Globalization.CultureInfo.CurrentCulture = culture;
+		}
 	}
 
 	[Fact]
@@ -148,6 +158,36 @@ public class TrackTests
 		// A file with no gate lines keeps the default gates.
 		Assert.Equal(0, new TileObject("LR-CustomGateL").load(Tiles));
 		Assert.Equal("LR-CustomGateR", new TileObject("LR-CustomGateL").getRGateName());
+		Sim.Quit();
+	}
+
+	[Fact]
+	public void ForACarACustomFileOfAGateThenADryTileLoadsWithEveryTileFixedAndEntersAsItsFirst()
+	{
+		Sim.Start();
+		Sim.Ctx.mType = ModelControl.M_CAR;
+		// A copy of the course's tiles with a tile that has no water, whose floor has the default material.
+		string res = Path.Combine(Path.GetTempPath(), "simtest-res-" + Path.GetRandomFileName());
+		Directory.CreateDirectory(Path.Combine(res, "Common", "WallMaterials"));
+		Directory.CreateDirectory(Path.Combine(res, "Tiles"));
+		File.Copy(Path.Combine(Resources.root, Tiles, "Gate1.prefab"), Path.Combine(res, "Tiles", "Gate1.prefab"));
+		File.Copy(Path.Combine(Resources.root, "Common", "WallMaterials", "WallMaterial.mat"), Path.Combine(res, "Common", "WallMaterials", "WallMaterial.mat"));
+		File.WriteAllText(Path.Combine(res, "Tiles", "Default.mat"), "color 1 1 1 1\n");
+		File.WriteAllText(Path.Combine(res, "Tiles", "Dry1.prefab"), "object Dry1\nchild Tile\nchild Tile/Floor1x1sq\nscale 5 0.1 5\n"
+			+ "component MeshFilter\nsharedMesh Cube\ncomponent MeshRenderer\nsharedMaterial res:Tiles/Default\nchild TileObjects\n");
+		File.WriteAllText(Path.Combine(res, "Tiles", "CustomGateDry.txt"), "DU-Gate1\nLR-Dry1\n");
+		Environment.SetEnvironmentVariable("UNITY_RESOURCES", res);
+		try {
+			TileObject t = new TileObject("DU-CustomGateDry");
+			Assert.Equal(0, t.load("Tiles"));
+			t.organize();
+			Assert.Same(t.getAllTileObjects()[0].tile, t.getGateObject());
+			Assert.Equal("WallMaterial", t.getAllTileObjects()[1].tile.transform.Find("Tile/Floor1x1sq").GetComponent<Renderer>().sharedMaterial.name);
+			// It is entered as its gate is, from -z: its entry edge lies along x.
+			Assert.Equal(new Vector3(1, 0, 0), t.getEntryAxis());
+		} finally {
+			Environment.SetEnvironmentVariable("UNITY_RESOURCES", null);
+		}
 		Sim.Quit();
 	}
 

@@ -32,7 +32,7 @@ public class Sphere : MonoBehaviour
 	void OnCollisionEnter(Collision collision){
 		ContactPoint contact = collision.contacts[0];
 		// Only colliders named as spawned sphere clones count as hits.
-		if((contact.thisCollider).name.Equals ("Sphere(Clone)")){
+		if((contact.otherCollider).name.Equals ("Sphere(Clone)")){
 			hit+=1;
 			double f=time;
 		}

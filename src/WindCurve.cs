@@ -271,6 +271,8 @@ public class WindCurve
 			}
 		}
 
+		// The level ramp runs over the whole period, e.g. x=4 of duration 10 is 0.4 of the way.
+		float x01 = x/duration;
 		// Rescales to child time, e.g. duration 10 with children summing to 5 turns x=4 into 2.
 		x = x*compoundDuration/duration;
 
@@ -289,9 +291,7 @@ public class WindCurve
 			}
 		}
 
-		// The level ramp uses x in child time, not a 0..1 fraction, so the ramp goes past the 0..1
-		// span when compoundDuration is not 1.
-		v = startLevel+(endLevel-startLevel)*x+amplitude*v;
+		v = startLevel+(endLevel-startLevel)*x01+amplitude*v;
 		return (v);
 	}
 
@@ -1078,12 +1078,12 @@ public class WindCurve
 				s1 = (string)al[i];
 				num[i] = 0;
 				try {
-					// A trailing "f" suffix is accepted; float.Parse follows the current culture.
+					// A trailing "f" suffix is accepted; the decimal point is a dot in any culture.
 					if (s1.EndsWith("f"))
 					{
 						s1 = s1.Substring(0,s1.Length-1);
 					}
-					num[i] = float.Parse(s1);
+					num[i] = float.Parse(s1, System.Globalization.CultureInfo.InvariantCulture);
 				}
 				catch(Exception e)
 				{

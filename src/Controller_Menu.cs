@@ -397,7 +397,6 @@ public class ControllerMenu : MonoBehaviour
 
         if (Input.GetKeyDown(KeyCode.Escape))
         {
-            GUI.skin.GetStyle("Label").normal.textColor = new Color(1f, 1f, 1f, 1f);
             if (ctx.winFlag > 0f) ctx.controllerType = 2f;
             else ctx.controllerType = 0f;
             Application.LoadLevel(Context.LEVEL_MENU);
@@ -407,11 +406,12 @@ public class ControllerMenu : MonoBehaviour
     void OnGUI()
     {
 
-        if (ctx == null) return;
+        if (ctx == null || mn == null) return;
         GUI.matrix = Matrix4x4.TRS(new Vector3(0f, 0f, 0f), Quaternion.identity,
        new Vector3(Screen.width / Context.getDesignWidth(),
        Screen.height / Context.getDesignHeight(), 1f));
         ctx.setGUIStyle();
+        GUI.skin.GetStyle("Label").normal.textColor = new Color(1f, 1f, 1f, 1f);
         ctx.updateResolution();
         // Each menu is drawn every GUI pass; a UIMenu is given the current stage to decide whether
         // it shows.

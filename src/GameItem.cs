@@ -321,7 +321,8 @@ public class GameItem
                         Context ctx = Context.getContext();
                         saveToCache(Application.persistentDataPath, "", fileName, download);
                         assetFileName = FileUtils.getStoredFileName(ctx.persistentDataPath, "", fileName);
-                        download.Dispose();
+                        // A bundle's download is kept: loadGameObject reads its asset bundle.
+                        if (productFormat == "z") download.Dispose();
                         download = null;
                         // Format "z" is a zip archive unpacked into the model folder; an existing
                         // data folder means it was already unpacked and extraction is skipped.

@@ -485,7 +485,11 @@ public class Job : ThreadedJob
                                 fld = words1[0].Substring(ind + 1);
                                 Log("Loading model zip url=" + webDir + " zip name=" + fld);
                                 dirFileName1 = loadZip(webDir, fld);
-                                if (dirFileName1 == null) return;
+                                if (dirFileName1 == null)
+                                {
+                                    retCode = 1f;
+                                    return;
+                                }
 
                                 //newly loaded dirs and last folder
                                 int p = -1;
@@ -553,6 +557,7 @@ public class Job : ThreadedJob
                         }
                     }
                 }
+                else retCode = 1;
             }
             catch (System.Exception e)
             {

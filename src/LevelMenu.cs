@@ -296,6 +296,7 @@ public class LevelMenu : MonoBehaviour
         {
             init();
         }
+        if(inited == 0) return;
         
 
         recButtonFlag = 0;

@@ -462,29 +462,29 @@ public class MainMenu: MonoBehaviour {
 
             // The server endpoint is read from a text file first. The comment is posted only if
             // that read succeeds.
-            WWW www = new WWW(ctx.webAddress+"/absoluteSimServerEndPoint.txt");
-            string serverURL = null;
-            // Busy-waits on the request inside the button callback, so the UI thread blocks until
-            // the request is done.
-            do { 
-            } while (!www.isDone);
+            IEnumerator send() {
+                WWW www = new WWW(ctx.webAddress+"/absoluteSimServerEndPoint.txt");
+                string serverURL = null;
+                // The requests are waited for in a coroutine of the Context, so the menu runs on.
+                yield return www;
 
-            if (www.error == null) {
-                string a = www.text;
-                serverURL = a.Trim();
-            }
-            if (serverURL != null) {
-                Debug.Log("server url="+serverURL);
-                www = new WWW(serverURL,form);
-                do {
-                } while (!www.isDone);
                 if (www.error == null) {
-                    Debug.Log("comment sent");
+                    string a = www.text;
+                    serverURL = a.Trim();
                 }
-                else {
-                    Debug.Log("failed to send a comment");
+                if (serverURL != null) {
+                    Debug.Log("server url="+serverURL);
+                    www = new WWW(serverURL,form);
+                    yield return www;
+                    if (www.error == null) {
+                        Debug.Log("comment sent");
+                    }
+                    else {
+                        Debug.Log("failed to send a comment");
+                    }
                 }
             }
+            ctx.StartCoroutine(send());
 
             menuState = Context.LEVEL_MENU;
         }));

@@ -245,7 +245,7 @@ public class PurchaseMenu : MonoBehaviour {
             }
         }
 
-        mn[0].update(mainMenuFlag);
+        if (mn != null) mn[0].update(mainMenuFlag);
     }
 
     private void mainMenuUpdate(UIMenu uim) {
@@ -611,27 +611,36 @@ public class PurchaseMenu : MonoBehaviour {
         uim.getTextObject("descr").alignment = TextAnchor.UpperCenter;
 
         // Removes the entry at curInd by shifting later items down. With 5 items and curInd 2,
-        // temp gets old 0,1,3,4. The selection stays on its item, or, when that was the deleted
-        // one, goes to a ready model that fits the field; the level is then reloaded on it to
-        // rebuild the UI with the shorter list.
+        // temp gets old 0,1,3,4, of the screen's list (models, or fields for type 1). The selection
+        // stays on its item, or, when that was the deleted one, goes to a ready model that fits the
+        // field (a field that fits the model); the level is then reloaded on it to rebuild the UI
+        // with the shorter list.
         uim.goList.Add(ui.CreateButton(new Rect(getX(0.79f), getY(0.01f), getX(0.2f), getY(0.08f)), delBtName, "Delete", delegate() {
-            GameItem sel = ctx.modelItems[ctx.curModel];
+            GameItem[] items = type == 1 ? ctx.landItems : ctx.modelItems;
+            GameItem sel = items[type == 1 ? ctx.curLandscape : ctx.curModel];
             FileUtils.DeleteDir(gItems[curInd].productLocation, "");
-            int tempLen = ctx.modelItems.Length-1;
+            int tempLen = items.Length-1;
             GameItem[] temp = new GameItem[tempLen];
             for(int i=0; i<tempLen; i++) {
                 if (i < curInd) {
-                    temp[i] = ctx.modelItems[i];
+                    temp[i] = items[i];
                 }
                 else {
-                    temp[i] = ctx.modelItems[i+1];
+                    temp[i] = items[i+1];
                 }
             }
-            ctx.modelItems = temp;
-            ctx.curModel = Math.Max(Array.IndexOf(temp, sel), 0);
-            ctx.getProperModel();
-            gItems = ctx.modelItems;
-            curInd = gInd = ctx.curModel;
+            if (type == 1) {
+                ctx.landItems = temp;
+                ctx.curLandscape = Math.Max(Array.IndexOf(temp, sel), 0);
+                ctx.getProperLandscape();
+                curInd = gInd = ctx.curLandscape;
+            } else {
+                ctx.modelItems = temp;
+                ctx.curModel = Math.Max(Array.IndexOf(temp, sel), 0);
+                ctx.getProperModel();
+                curInd = gInd = ctx.curModel;
+            }
+            gItems = temp;
             Application.LoadLevel(Context.LEVEL_PURCHASE);
         }));
 

@@ -71,6 +71,7 @@ public class SignInMenu : MonoBehaviour
 	/// </summary>
 	void OnGUI(){
 		ctx=Context.getContext();
+		if(mn == null) return;
 		// menuState is a float truncated here, so 1.9 selects the sign-out menu.
 		mn[0].update((int)menuState);
 		mn[1].update((int)menuState);

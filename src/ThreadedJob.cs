@@ -59,6 +59,7 @@ public class ThreadedJob
         if (IsRunning)
             return;
         IsRunning = true;
+        IsDone = false;
         isAborted=false;
         OnStart();
         m_Thread = new Thread(Run);

@@ -324,7 +324,7 @@ public class UIMenu
         if (bInd < 1) bInd = 1;
         // pos 0 puts the column on the left, 1 on the right; any other value leaves x at 0.
         if (pos == 0) x = lMargin;
-        if (pos == 1) x = 1.0f - lMargin - vbXSize;
+        if (pos == 1) x = 1.0f - rMargin - vbXSize;
 
         // Each index steps by vbYSize + vbSpace = 0.075, so bInd 3 starts at 0.16.
         y = topMargin + (bInd - 1) * (vbYSize + vbSpace);

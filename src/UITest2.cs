@@ -22,7 +22,7 @@ public class UITest2 : MonoBehaviour
         }
         mn = new UIMenu[menuNum];
         // Menu ids are 1, 3 and 5; each menu shows while its own onFlag equals its id.
-        mn[0] = new UIMenu(1, createMenu1, updateMenu1, destroyMenu);
+        mn[0] = new UIMenu(1, createMenu1, updateMenu1, destroyMenu1);
         mn[1] = new UIMenu(3, createMenu2, updateMenu, destroyMenu);
         // Null update and destroy callbacks are skipped by UIMenu.
         mn[2] = new UIMenu(5, createMenu3, null, null);

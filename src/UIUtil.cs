@@ -437,6 +437,7 @@ public class UIUtil
 	public GameObject CreatePanel(float x, float y, float w, float h,
 		string name, string prefabPanelName)
 	{
+		if(state>0) return null;
 
 		GameObject go = new GameObject();
 

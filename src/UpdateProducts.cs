@@ -55,8 +55,8 @@ public class UpdateProducts
                     string v=(string)list[s];
                     if (v != null) {
                         int i = v.IndexOf("/");
-                        v = v.Substring(i + 2);
-                        v = "l" + v + "/productId.txt";
+                        v = v.Substring(i + 1);
+                        v = "landscapes/" + v;
                         if (FileUtils.ReadAllLines("", basePath + v, "productId.txt") != null) {
                             FileUtils.WriteAllLines("", basePath + v, "productId.txt", new string[] { s, "\n" });
                             Debug.Log("*** local landscape " + basePath + v + " ===>productID set to " + s);

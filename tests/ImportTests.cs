@@ -9,7 +9,7 @@ using Xunit;
 public class ImportTests
 {
 	/// A copy of the server's folder, its list pointing at the server's own port, with a zip
-	/// without params.txt and a zip whose entry leaves the folder.
+	/// without params.txt, a zip whose entry leaves the folder and a list of that zip.
 	static string Root(Server[] holder)
 	{
 		string root = Path.Combine(Path.GetTempPath(), "simtest-www-" + Path.GetRandomFileName());
@@ -20,6 +20,7 @@ public class ImportTests
 		using (ZipArchive z = ZipFile.Open(Path.Combine(root, "user", "Slip.zip"), ZipArchiveMode.Create)) z.CreateEntry("../Slip/params.txt");
 		holder[0] = new Server(root);
 		File.WriteAllText(Path.Combine(root, "user", "models.lst"), holder[0].address + "/user/OtherHeli.zip modelMass 1.8\n");
+		File.WriteAllText(Path.Combine(root, "user", "slip.lst"), holder[0].address + "/user/Slip.zip\n");
 		return holder[0].address;
 	}
 
@@ -86,7 +87,7 @@ public class ImportTests
 			// An empty field is no URL.
 			Sim.Run("click Import");
 			Assert.True(Sim.Shows("Malformed URL"));
-			foreach (string url in new[] { address + "/user/NoParams.zip", address + "/user/Absent.zip", address + "/user/Slip.zip", "http://127.0.0.1:1/x.lst" }) {
+			foreach (string url in new[] { address + "/user/NoParams.zip", address + "/user/Absent.zip", address + "/user/Slip.zip", "http://127.0.0.1:1/x.lst", address + "/user/slip.lst", address + "/user/MyHeli.txt" }) {
 				Import(url);
 				Assert.Equal(Context.LEVEL_IMPORT, Application.loadedLevel);
 				Assert.True(Sim.Shows("Error loading"), url);

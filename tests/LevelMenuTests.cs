@@ -69,6 +69,9 @@ public class LevelMenuTests
 		string line = PlayerPrefs.GetString("AutoPilotcom.example.rcsim.plane1").Trim();
 		Assert.StartsWith("1 ", line);
 		Assert.True(Sim.Shows("AP: On"));
+		// Opened again on the Expert preset, the panel restores its 3D gyro.
+		Sim.Run("click AP: On", "click Expert", "click Set On", "click AP: On");
+		Assert.True(Sim.Shows("3D Gyro: 100"));
 	}
 
 	[Fact]

@@ -1,6 +1,11 @@
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -85,9 +90,27 @@ public class MainMenuTests
 			Assert.True(Sim.Shows("Do you love"));
 			Sim.Run("click No", "type SliderObject6 More boats, please!", "click Submit");
 			Assert.True(Sim.Shows("Start"));
-			for (int i = 0; i < 50 && !server.Log().Contains("comment: More boats, please!"); i++) Thread.Sleep(100);
+			for (int i = 0; i < 50 && !server.Log().Contains("comment: More boats, please!"); i++) { Sim.Run("frames 1"); Thread.Sleep(100); }
 			Assert.Contains("comment: More boats, please!", server.Log());
 		}
+	}
+
+	[Fact]
+	public void FeedbackSubmitLeavesTheMenuRunningWhileTheServerAnswers()
+	{
+		// A server that holds the request for its endpoint a second and a half, then has none.
+		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+		l.Start();
+		Task.Run(() => { try { using (TcpClient c = l.AcceptTcpClient()) { Thread.Sleep(1500); c.GetStream().Write(Encoding.ASCII.GetBytes("HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\n\r\n")); } } catch { } });
+		try {
+			Sim.Start("Review1\t 1 1 1800");
+			Sim.Ctx.webAddress = "http://127.0.0.1:" + ((IPEndPoint)l.LocalEndpoint).Port;
+			Sim.Run("frames 100", "click No", "type SliderObject6 Faster boats");
+			Stopwatch sw = Stopwatch.StartNew();
+			Sim.Run("click Submit");
+			Assert.True(sw.ElapsedMilliseconds < 1000, "" + sw.ElapsedMilliseconds);
+			Assert.True(Sim.Shows("Start"));
+		} finally { l.Stop(); }
 	}
 
 	[Fact]

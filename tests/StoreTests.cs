@@ -151,6 +151,44 @@ public class StoreTests
 	}
 
 	[Fact]
+	public void DeleteOnTheFieldScreenRemovesTheImportedFieldNotAModel()
+	{
+		Sim.Start();
+		string folder = Path.Combine(Sim.dataPath, "UserModels", "MyField");
+		Directory.CreateDirectory(folder);
+		GameItem mine = new GameItem { productIdentifier = "user.myfield", title = "My Field", description = "", importedContent = 1,
+			landPlaneFlag = 1, landHeliFlag = 1, landCarFlag = 1, state = Context.ST_READY, productLocation = folder };
+		Sim.Ctx.landItems = Sim.Ctx.landItems.Concat(new[] { mine }).ToArray();
+		GameItem[] models = Sim.Ctx.modelItems;
+		Sim.Run("click Field: Flying Field", "frames 2");
+		for (int i = 0; i < 10 && !Sim.Shows("My Field"); i++) Sim.Run("click Next");
+		Sim.Run("click Delete", "frames 2");
+		Assert.False(Directory.Exists(folder));
+		Assert.DoesNotContain(mine, Sim.Ctx.landItems);
+		Assert.Equal(models, Sim.Ctx.modelItems);
+		Assert.True(Sim.Shows("Flying Field"));
+	}
+
+	[Fact]
+	public void UpdateProductsGivesTheStockModelsAndFieldsTheServersIds()
+	{
+		string work = Path.Combine(Path.GetTempPath(), "simtest-wd-" + Path.GetRandomFileName());
+		string[] items = { "models/heli1", "landscapes/field1" };
+		foreach (string item in items) {
+			Directory.CreateDirectory(Path.Combine(work, "Assets/Resources", item));
+			File.WriteAllText(Path.Combine(work, "Assets/Resources", item, "productId.txt"), "old\n");
+		}
+		string cwd = Directory.GetCurrentDirectory();
+		using (new Server(Www)) {
+			Sim.Start();
+			Directory.SetCurrentDirectory(work);
+			try { Sim.Run("update-products"); } finally { Directory.SetCurrentDirectory(cwd); }
+		}
+		foreach (string item in items)
+			Assert.Equal("com.example.rcsim." + Path.GetFileName(item), File.ReadAllLines(Path.Combine(work, "Assets/Resources", item, "productId.txt"))[0]);
+	}
+
+	[Fact]
 	public void NextAndPreviousWrapRoundWithinTheCategory()
 	{
 		GameItem heli = new GameItem { mType = ModelControl.M_HELI }, plane = new GameItem { mType = ModelControl.M_PLANE };

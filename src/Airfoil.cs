@@ -186,7 +186,7 @@ public class Airfoil
 
         if (f1 != null && f2 != null)
         {
-            checkNumbers(f1, f2);
+            checkNumbers(ref f1, ref f2);
             if (f1 == null) return;
             if (f2 == null) return;
 
@@ -205,7 +205,7 @@ public class Airfoil
 
         if (f1 != null && f2 != null)
         {
-            checkNumbers(f1, f2);
+            checkNumbers(ref f1, ref f2);
             if (f1 == null) return;
             if (f2 == null) return;
 
@@ -225,8 +225,9 @@ public class Airfoil
 
         if (f1 != null && f2 != null)
         {
-            // The file gives negative-side values as positive numbers; both angle and lift are
-            // negated here and the caller's arrays are changed in place.
+            // The file gives negative-side angles (0 to -180) and lift with their signs; both are
+            // negated here, so the angles rise to 180 as checkNumbers asks, and the caller's arrays
+            // are changed in place.
             for (int t = 0; t < f1.Length; t++)
             {
                 f1[t] = -f1[t];
@@ -234,7 +235,7 @@ public class Airfoil
             }
 
 
-            checkNumbers(f1, f2);
+            checkNumbers(ref f1, ref f2);
 
             if (f1 == null) return;
             if (f2 == null) return;
@@ -260,7 +261,7 @@ public class Airfoil
                 f1[t] = -f1[t];
             }
 
-            checkNumbers(f1, f2);
+            checkNumbers(ref f1, ref f2);
 
             if (f1 == null) return;
             if (f2 == null) return;
@@ -277,10 +278,9 @@ public class Airfoil
 
 
     /// <summary>
-    /// Assigning null to the parameters only changes local copies, so the setters' null checks
-    /// after this call never see a rejection from here.
+    /// A rejected table comes back as null in both arrays, so the setter keeps its default.
     /// </summary>
-    private void checkNumbers(float[] index, float[] data)
+    private void checkNumbers(ref float[] index, ref float[] data)
     {
         if (index == null)
         {
@@ -345,9 +345,8 @@ public class Airfoil
         {
             try
             {
-                // float.Parse uses the current culture, so a decimal comma or point in the file
-                // has to match the device locale.
-                data[t] = float.Parse(sa[t]);
+                // Read with a decimal point, whatever the device locale.
+                data[t] = float.Parse(sa[t], System.Globalization.CultureInfo.InvariantCulture);
 
             }
             catch (Exception e)

@@ -141,10 +141,18 @@ public class VehicleTests
 		System.IO.Directory.CreateDirectory(dir + "/m");
 		System.IO.File.Copy("../../../../Assets/Resources/models/plane1/ClarkY.txt", dir + "/m/ClarkY.txt");
 		Airfoil clark = new Airfoil();
-		clark.readAirfoils(dir + "/", "m", "ClarkY");
+		// Its numbers have decimal points, on a device with a decimal comma too.
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		try { clark.readAirfoils(dir + "/", "m", "ClarkY"); }
+		finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
 		Assert.Equal(3, clark.getAirfoilIndex());
 		Assert.Equal(0.36f, clark.getLiftCoefV4(0, 3), 2);
 		Assert.True(clark.getLiftCoefV4(-12, 3) < 0 && clark.getLiftCoefV4(12, 3) > 1);
 		Assert.True(clark.getDragCoefV4(-12, 3) > clark.getDragCoefV4(0, 3));
+		// A file whose angles do not rise is refused: the tables stay as they were.
+		System.IO.File.WriteAllLines(dir + "/m/Bad.txt", new[] { "0 90 45 180", "1 1 1 1" });
+		new Airfoil().readAirfoils(dir + "/", "m", "Bad");
+		Assert.Equal(0.36f, clark.getLiftCoefV4(0, 3), 2);
 	}
 }

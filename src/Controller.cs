@@ -124,6 +124,13 @@ public class Controller : UnityEngine.MonoBehaviour {
         }
         
         //there are only in effect on BOAT model during game
+        // The boat modes below lock an axis of each stick; any other mode or model frees them.
+        if (this.jsL && this.jsR) {
+            this.jsL.lockX = false;
+            this.jsL.lockY = false;
+            this.jsR.lockX = false;
+            this.jsR.lockY = false;
+        }
 
         //modes for boats - move to front
         if (!this.transModel && this.demoMode == Const.DEMO_OFF) {

@@ -127,6 +127,9 @@ public class ControlsTests
 			for (int slot = 1; slot <= 4; slot++) ctl.setAxis(slot, slot / 10f);
 			for (int ch = 1; ch <= 4; ch++) Assert.Equal(slots[like][ch - 1] / 10f, ctl.getAxis(ch), 3);
 		}
+		// Mode 6 after 5: the left stick drives the throttle (mode 5's lock on it is gone).
+		Sim.Run("click Controls Setup", "touch 200 150 1", "frames 1", "touch 200 180 1", "frames 1");
+		Assert.Equal(30f / 59f, ctl.getAxis(Const.CH_THR), 2);
 		// A locked throttle gives the locked value.
 		ctl.LockThrottle(-0.5f, 1);
 		Assert.Equal(-0.5f, ctl.getAxis(Const.CH_THR));

@@ -95,6 +95,7 @@ public class SimMotor : SimPart, GearBoxInterface {
 		maxRPM = pr.getParamNum(maxRPM, "maxRPM");
 		motorRotatingMass = pr.getParamNum(motorRotatingMass, "motorRotatingMass");
 		motorRotatingMassDiam = pr.getParamNum(motorRotatingMassDiam, "motorRotatingMassDiam");
+		motorMI = computeMI(.5f, motorRotatingMass, motorRotatingMassDiam);
 		// Replaces the default curve when the key has entries.
 		powerCurveWatts = readArray(pr, "powerCurveWatts") ?? powerCurveWatts;
         // Overwrites what base.Start read, so the throttle-specific keys decide which part

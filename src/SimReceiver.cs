@@ -194,7 +194,7 @@ public class SimReceiver : SimPart
         autoDriftCtlZoneCoef = pr.getParamNum(autoDriftCtlZoneCoef, "autoDriftCtlZoneCoef");
         autoLevel = pr.getParamNum(autoLevel, "autoLevel");
 
-        autoHover = pr.getParamNum(autoLevel, "autoHover");
+        autoHover = pr.getParamNum(autoHover, "autoHover");
 
         setPIDGain();
 
@@ -471,7 +471,7 @@ public class SimReceiver : SimPart
 
              // Hover assist only acts while both reference angles are under 45 degrees. Outside
              // that cone the pilot's elevator and rudder pass unchanged.
-             if ((dLeftVer<45.0f)&& (dFwdHor < 45.0f))
+             if ((Math.Abs(dLeftVer)<45.0f)&& (Math.Abs(dFwdHor) < 45.0f))
              {
                 xPID.iGain = 0.0f;
                 xPID.dGain = 0.2f;
@@ -1033,7 +1033,7 @@ public class SimReceiver : SimPart
 
         // Only channels 1, 2, 3, 4 and 6 are replaced by the computed outputs. Every other channel
         // still passes straight through.
-        if (controlMode == 1.0f)
+        else if (controlMode == 1.0f)
         {
             f1 = controllingPart.getControlData(channel);
             if (channel == 1.0f) { f1 = aCtl; }

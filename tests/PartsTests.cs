@@ -76,6 +76,17 @@ public class PartsTests
 			d.FixedUpdate(0.02f);
 		}
 		Assert.True(rpm > 100, "rpm " + rpm);
+		// The motor's own rotating mass slows its spin-up.
+		SimMotor heavy = Motor(s, "maxRPM 1600", "inputThrotChanel 3", "motorRotatingMass 100", "motorRotatingMassDiam 10");
+		d = Motor(s, "maxRPM 1600", "inputThrotChanel 3");
+		float light = 0;
+		for (int i = 0; i < 50; i++) {
+			rpm = heavy.getDrifeshaftRPM(1, 0.05f, 0.01f, 0.02f);
+			light = d.getDrifeshaftRPM(1, 0.05f, 0.01f, 0.02f);
+			heavy.FixedUpdate(0.02f);
+			d.FixedUpdate(0.02f);
+		}
+		Assert.True(rpm < light / 2, rpm + " " + light);
 	}
 
 	[Fact]
@@ -126,6 +137,13 @@ public class PartsTests
 		rx.FixedUpdate(0.02f);
 		Assert.Equal(0.5f, rx.getControlData(1), 3);
 		Assert.Equal(0.2f, rx.getControlData(3), 3);
+		// A plane's hover assist acts near the vertical only: upside down in level flight the
+		// elevator passes.
+		go.transform.rotation = Quaternion.Euler(180, 0, 0);
+		tx.ch[2] = 0.4f;
+		rx.setPlaneAP(1, 0, 0, 1, 0, 0);
+		rx.FixedUpdate(0.02f);
+		Assert.Equal(0.4f, rx.getControlData(2), 3);
 		// No source: neutral sticks and the throttle closed.
 		SimReceiver lone = new SimReceiver("receiver", "rx2") { pr = Pr(), mctx = mc };
 		lone.Start();

@@ -346,7 +346,7 @@ public class HeliController : MonoBehaviour
             delta = 0.016f;
         }
 
-        // Velocity is old minus new position, so speedVect points opposite the motion. Subtracting
+        // Velocity is old minus new position, so speedVect points opposite the motion. Adding the
         // wind and pushing along it as drag therefore opposes travel through the air.
         speedVect.x = (oldPos.x - heliPos.x) / delta;
         speedVect.y = (oldPos.y - heliPos.y) / delta;
@@ -356,7 +356,7 @@ public class HeliController : MonoBehaviour
 
         if (ctx.wind != null)
         {
-            speedVect = speedVect - ctx.wind.getWindVect(heliPos);
+            speedVect = speedVect + ctx.wind.getWindVect(heliPos);
             airSpeed = speedVect.magnitude;
             worldDragVect = speedVect;
             worldDragVect.Normalize();

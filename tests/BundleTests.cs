@@ -103,6 +103,9 @@ public class BundleTests
 			Play("com.example.rcsim.heli3", "Helis/Quads", "Arcade Heli", "controllerType\t2", "curWind\t6");
 			Sim.Run("axis Throttle1NG 0.6", "frames 100", "axis Throttle1NG 0.5", "frames 200");
 			Assert.True(new Vector2(Body.velocity.x, Body.velocity.z).magnitude > 0.5f, "" + Body.velocity);
+			// Downwind.
+			Vector3 wind = Sim.Ctx.wind.getWindVect(Model.transform.position);
+			Assert.True(Vector3.Dot(Body.velocity, wind) > 0, Body.velocity + " " + wind);
 		}
 	}
 

@@ -67,9 +67,7 @@ public class BasicGear : PhysicsPart
         tailGearFriction = pr.getParamNum(tailGearFriction, "tailGearFriction");
         tailGearFrictionOrt = pr.getParamNum(tailGearFrictionOrt, "tailGearFrictionOrt");
         tailGearSpring = pr.getParamNum(tailGearSpring, "tailGearSpring");
-        // The tail turn ratio is read with the tail spring value as its default, so with no saved
-        // parameter it becomes 100.
-        tailGearTurnRatio = pr.getParamNum(tailGearSpring, "tailGearTurnRatio");
+        tailGearTurnRatio = pr.getParamNum(tailGearTurnRatio, "tailGearTurnRatio");
         noseGearBounce = pr.getParamNum(noseGearBounce, "noseGearBounce");
         noseGearControlChannel = pr.getParamNum(noseGearControlChannel, "noseGearControlChannel");
         noseGearFriction = pr.getParamNum(noseGearFriction, "noseGearFriction");

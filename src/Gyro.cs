@@ -97,7 +97,7 @@ public class Gyro {
         if (oldRot == -999.0f) oldRot = curRot;
         // The change in rotation since the previous call; divided by dt it becomes a rate. A dt of
         // zero would divide by zero.
-        holdRot = oldRot - curRot;
+        holdRot = curRot - oldRot;
         oldRot = curRot;
 
         //スティック位置とドリフトの位置のずれ量を計測

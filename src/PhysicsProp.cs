@@ -33,10 +33,8 @@ public class PhysicsProp: PhysicsPart {
 		// Provisional inertia from the default mass and diameter. computePropRPM later replaces it
 		// with computeMI from the values read below.
 		propMI=propMass*propDiamInch*propDiamInch*.5f*.5f*.5f;
-		// Reads waterDist with debug as the fallback, so an absent key gives the current debug
-		// value, not waterDist's own default.
-		waterDist=pr.getParamNum (debug,"waterDist");
-		waterCoef=pr.getParamNum (debug,"waterCoef");
+		waterDist=pr.getParamNum (waterDist,"waterDist");
+		waterCoef=pr.getParamNum (waterCoef,"waterCoef");
 
 		transformType = pr.getParamNum (transformType,"transformType");
 
@@ -1119,7 +1117,7 @@ public class PhysicsProp: PhysicsPart {
 				(propRPM/propMaxRPM);
 						
 				// involvement of rotational axis
-		f=mctx.body.angularVelocity.z;
+		f=mctx.localAngularVelocity.z;
 		f=(f/(float)(Math.PI))*180.0f;
 		// Outside ±degSecLimit the rate is multiplied by zero, so a very fast roll on this axis
 		// gives no precession force at all rather than the capped maximum.
@@ -1283,9 +1281,7 @@ public class PhysicsProp: PhysicsPart {
 				mctx.body.AddForceAtPosition (tPos1, tPos);
 				
 				t.Set (0, 0, -1);
-				// This half of the x couple uses propDampCoef rather than dampCoef2, so the two
-				// forces are equal and opposite only when dampCoef2 equals propDampCoef.
-				t1.Set (0, -tPos2.x * xRotDampCoef * propDampCoef * 0.5f * mctx.rpm * eco, 0);
+				t1.Set (0, -tPos2.x * xRotDampCoef * dampCoef2 * 0.5f * mctx.rpm * eco, 0);
 				tPos = mctx.body.transform.TransformPoint (t);
 				tPos1 = mctx.body.transform.TransformDirection (t1);
 				mctx.body.AddForceAtPosition (tPos1, tPos);

@@ -63,6 +63,12 @@ public class VehicleTests
 		Assert.True(Body.angularVelocity.y > 0.3f, "" + Body.angularVelocity);
 		Sim.Run("axis Aileron1 -1", "frames 100");
 		Assert.True(Body.angularVelocity.y < -0.3f, "" + Body.angularVelocity);
+		// A propeller whose params leave out waterCoef takes its default and pushes as well.
+		Sim.Start("controllerType\t2", "curModel\tcom.example.rcsim.boat1", "curLandscape\tcom.example.rcsim.lake1");
+		GameItem gi = Sim.Ctx.getModelGameItem(Sim.Ctx.curModel);
+		gi.paramLines = System.Array.FindAll(gi.paramLines, l => !l.StartsWith("waterCoef"));
+		Sim.Run("click Start", "frames 200", "axis Throttle1NG 1", "frames 200");
+		Assert.True(Body.velocity.x < -4, "" + Body.velocity);
 	}
 
 	[Fact]
@@ -98,6 +104,27 @@ public class VehicleTests
 		Assert.Equal(0f, mc.transHeliConv);
 		Assert.Equal(1f, mc.transPlaneEngine);
 		Assert.Equal(1f, mc.transPlaneSwitch);
+	}
+
+	[Fact]
+	public void TailWheelSteersByItsTurnRatio()
+	{
+		Sim.Start("controllerType\t2");
+		GameItem gi = new GameItem { productIdentifier = "taildragger", paramLines = new[] {
+			"modelMass 1", "",
+			"part SimTransmitter transmitter tx",
+			"part SimReceiver receiver rx", "inputName tx", "inputType transmitter", "controlMode 0",
+			"part BasicGear gear tailgear tailgear" } };
+		gi.loadParams();
+		GameObject root = new GameObject("ModelObject");
+		GameObject body = new GameObject("body"), pivot = new GameObject("tailpivot");
+		body.transform.SetParent(root.transform, false);
+		pivot.transform.SetParent(body.transform, false);
+		new GameObject("tailgear").transform.SetParent(pivot.transform, false);
+		root.AddComponent<ModelControl>().init(gi, Sim.dataPath, null);
+		// With no tailGearTurnRatio in its params, the wheel turns by the rudder times 1 degree.
+		Sim.Run("axis Rudder1 0.5", "frames 5");
+		Assert.Equal(Controller.calcExpo(-0.25f, 0.5f), Yaw(pivot.transform), 2);
 	}
 
 	[Fact]

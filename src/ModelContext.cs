@@ -374,9 +374,9 @@ public class ModelContext : MonoBehaviour
 		cgo = GameObject.Find("CG");
 		if(cgo != null){
 			// The first term is always zero, so the centre of mass becomes the CG marker's offset
-			// from the model plus CG.
+			// from the model, in the model's own axes, plus CG.
 			gameObject.GetComponent<Rigidbody>().centerOfMass = (gameObject.transform.position - gameObject.transform.position) 
-			                                  + (cgo.transform.position - gameObject.transform.position) + CG;
+			                                  + gameObject.transform.InverseTransformDirection(cgo.transform.position - gameObject.transform.position) + CG;
 		}
 
         gameObject.GetComponent<Rigidbody>().inertiaTensor = inertiaTensor;

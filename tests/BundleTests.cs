@@ -222,6 +222,20 @@ public class BundleTests
 	}
 
 	[Fact]
+	public void StreetCarTurnedInItsBundleTakesItsCentreOfMassFromItsCgMarker()
+	{
+		string www = Path.Combine(Path.GetTempPath(), "simtest-www-" + Path.GetRandomFileName());
+		SignInTests.CopyDir(Www, www);
+		string bundle = Path.Combine(www, "store/car3/model.unity3d");
+		File.WriteAllText(bundle, File.ReadAllText(bundle).Replace("object ModelObject\n", "object ModelObject\nrotation 0 90 0\n")
+			.Replace("\nprefab PrefabCrashed", "child CG\nposition 0.1 0 0\n\nprefab PrefabCrashed"));
+		using (new Server(www)) {
+			Play("com.example.rcsim.car3", "Cars", "Street Car", "controllerType\t2");
+			Assert.True((Body.centerOfMass - new Vector3(0.1f, 0.04f, 0)).magnitude < 0.001f, "" + Body.centerOfMass);
+		}
+	}
+
+	[Fact]
 	public void StreetCarDrivesAndSteersOnItsWheels()
 	{
 		using (new Server(Www)) {

@@ -28,7 +28,7 @@ public class SignInTests
 		Sim.Run("click Sign In", "frames 3");
 	}
 
-	static void CopyDir(string from, string to)
+	internal static void CopyDir(string from, string to)
 	{
 		Directory.CreateDirectory(to);
 		foreach (string f in Directory.GetFiles(from)) File.Copy(f, Path.Combine(to, Path.GetFileName(f)));

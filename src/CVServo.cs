@@ -60,7 +60,7 @@ public class CVServo {
         if(curPos>stickPos)sign=-1.0f;
         
         // fast down
-        if(Math.Abs(curPos-stickPos)<dt/servoSpeed)sign*=10*(Math.Abs(curPos-stickPos));
+        if(Math.Abs(curPos-stickPos)<dt/servoSpeed)sign*=Math.Abs(curPos-stickPos)*servoSpeed/dt;
         curPos+=sign*dt/servoSpeed;
         
         if(curPos>1.0f)curPos=1.0f;

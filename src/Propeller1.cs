@@ -136,20 +136,21 @@ public class Propeller1 : MonoBehaviour
 			speedY = 2 * maxSpeed1;
 		}
 
-		// Up to the throttled max the curve runs from thrustZero at rest to thrustOpt at optSpeed
-		// and to 0 at maxSpeed; above it, the excess runs the same curve, reversed and halved.
+		// Up to the throttled max the curve runs from thrustZero at rest to thrustOpt at the
+		// throttled optSpeed and to 0 at the throttled maxSpeed; above it, the excess runs the same
+		// curve, reversed and halved.
 		if(speedY <= maxSpeed1){
-			if(speedY <= optSpeed){
-				thrust = linValue(0f, optSpeed, thrustZero, thrustOpt, speedY);
+			if(speedY <= optSpeed1){
+				thrust = linValue(0f, optSpeed1, thrustZero, thrustOpt, speedY);
 			} else {
-				thrust = linValue(optSpeed, maxSpeed, thrustOpt, 0f , speedY);
+				thrust = linValue(optSpeed1, maxSpeed1, thrustOpt, 0f , speedY);
 			}
 		} else {
 			speedY = speedY - maxSpeed1;
-			if(speedY <= optSpeed){
-				thrust = linValue(0f, optSpeed, thrustZero, thrustOpt, speedY);
+			if(speedY <= optSpeed1){
+				thrust = linValue(0f, optSpeed1, thrustZero, thrustOpt, speedY);
 			} else {
-				thrust = linValue(optSpeed, maxSpeed, thrustOpt, 0f , speedY);
+				thrust = linValue(optSpeed1, maxSpeed1, thrustOpt, 0f , speedY);
 			}
 			thrust = -thrust * 0.5f;
 		}

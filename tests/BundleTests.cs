@@ -103,6 +103,9 @@ public class BundleTests
 			Play("com.example.rcsim.heli3", "Helis/Quads", "Arcade Heli", "controllerType\t2", "curWind\t6");
 			Sim.Run("axis Throttle1NG 0.6", "frames 100", "axis Throttle1NG 0.5", "frames 200");
 			Assert.True(new Vector2(Body.velocity.x, Body.velocity.z).magnitude > 0.5f, "" + Body.velocity);
+			// Downwind.
+			Vector3 wind = Sim.Ctx.wind.getWindVect(Model.transform.position);
+			Assert.True(Vector3.Dot(Body.velocity, wind) > 0, Body.velocity + " " + wind);
 		}
 	}
 
@@ -215,6 +218,20 @@ public class BundleTests
 			// Drag holds it back, and falling flat (90 degrees) it is largest.
 			Assert.True(noseUp.z < 0 && noseDown.z < 0, noseUp + " " + noseDown);
 			Assert.True(flatFall.y > noseUp.magnitude && Mathf.Abs(flatFall.z) < flatFall.y / 10, "" + flatFall);
+		}
+	}
+
+	[Fact]
+	public void StreetCarTurnedInItsBundleTakesItsCentreOfMassFromItsCgMarker()
+	{
+		string www = Path.Combine(Path.GetTempPath(), "simtest-www-" + Path.GetRandomFileName());
+		SignInTests.CopyDir(Www, www);
+		string bundle = Path.Combine(www, "store/car3/model.unity3d");
+		File.WriteAllText(bundle, File.ReadAllText(bundle).Replace("object ModelObject\n", "object ModelObject\nrotation 0 90 0\n")
+			.Replace("\nprefab PrefabCrashed", "child CG\nposition 0.1 0 0\n\nprefab PrefabCrashed"));
+		using (new Server(www)) {
+			Play("com.example.rcsim.car3", "Cars", "Street Car", "controllerType\t2");
+			Assert.True((Body.centerOfMass - new Vector3(0.1f, 0.04f, 0)).magnitude < 0.001f, "" + Body.centerOfMass);
 		}
 	}
 

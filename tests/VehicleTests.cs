@@ -63,6 +63,12 @@ public class VehicleTests
 		Assert.True(Body.angularVelocity.y > 0.3f, "" + Body.angularVelocity);
 		Sim.Run("axis Aileron1 -1", "frames 100");
 		Assert.True(Body.angularVelocity.y < -0.3f, "" + Body.angularVelocity);
+		// A propeller whose params leave out waterCoef takes its default and pushes as well.
+		Sim.Start("controllerType\t2", "curModel\tcom.example.rcsim.boat1", "curLandscape\tcom.example.rcsim.lake1");
+		GameItem gi = Sim.Ctx.getModelGameItem(Sim.Ctx.curModel);
+		gi.paramLines = System.Array.FindAll(gi.paramLines, l => !l.StartsWith("waterCoef"));
+		Sim.Run("click Start", "frames 200", "axis Throttle1NG 1", "frames 200");
+		Assert.True(Body.velocity.x < -4, "" + Body.velocity);
 	}
 
 	[Fact]
@@ -98,6 +104,27 @@ public class VehicleTests
 		Assert.Equal(0f, mc.transHeliConv);
 		Assert.Equal(1f, mc.transPlaneEngine);
 		Assert.Equal(1f, mc.transPlaneSwitch);
+	}
+
+	[Fact]
+	public void TailWheelSteersByItsTurnRatio()
+	{
+		Sim.Start("controllerType\t2");
+		GameItem gi = new GameItem { productIdentifier = "taildragger", paramLines = new[] {
+			"modelMass 1", "",
+			"part SimTransmitter transmitter tx",
+			"part SimReceiver receiver rx", "inputName tx", "inputType transmitter", "controlMode 0",
+			"part BasicGear gear tailgear tailgear" } };
+		gi.loadParams();
+		GameObject root = new GameObject("ModelObject");
+		GameObject body = new GameObject("body"), pivot = new GameObject("tailpivot");
+		body.transform.SetParent(root.transform, false);
+		pivot.transform.SetParent(body.transform, false);
+		new GameObject("tailgear").transform.SetParent(pivot.transform, false);
+		root.AddComponent<ModelControl>().init(gi, Sim.dataPath, null);
+		// With no tailGearTurnRatio in its params, the wheel turns by the rudder times 1 degree.
+		Sim.Run("axis Rudder1 0.5", "frames 5");
+		Assert.Equal(Controller.calcExpo(-0.25f, 0.5f), Yaw(pivot.transform), 2);
 	}
 
 	[Fact]
@@ -141,10 +168,18 @@ public class VehicleTests
 		System.IO.Directory.CreateDirectory(dir + "/m");
 		System.IO.File.Copy("../../../../Assets/Resources/models/plane1/ClarkY.txt", dir + "/m/ClarkY.txt");
 		Airfoil clark = new Airfoil();
-		clark.readAirfoils(dir + "/", "m", "ClarkY");
+		// Its numbers have decimal points, on a device with a decimal comma too.
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		try { clark.readAirfoils(dir + "/", "m", "ClarkY"); }
+		finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
 		Assert.Equal(3, clark.getAirfoilIndex());
 		Assert.Equal(0.36f, clark.getLiftCoefV4(0, 3), 2);
 		Assert.True(clark.getLiftCoefV4(-12, 3) < 0 && clark.getLiftCoefV4(12, 3) > 1);
 		Assert.True(clark.getDragCoefV4(-12, 3) > clark.getDragCoefV4(0, 3));
+		// A file whose angles do not rise is refused: the tables stay as they were.
+		System.IO.File.WriteAllLines(dir + "/m/Bad.txt", new[] { "0 90 45 180", "1 1 1 1" });
+		new Airfoil().readAirfoils(dir + "/", "m", "Bad");
+		Assert.Equal(0.36f, clark.getLiftCoefV4(0, 3), 2);
 	}
 }

@@ -190,8 +190,6 @@ public class CreateCollider {
         Y=-Y;
         Z=-Z;
 
-            X=Y1;Y=X1;Z=Z1;
-
         X1 = O;
         X2 = O+X ;
         Y1 = O;
@@ -237,8 +235,8 @@ public class CreateCollider {
         if(s.z<=0)s.z=0.001f;
         bc.size = s;
         
-        t.localPosition = m.MultiplyPoint(new Vector3());
-        t.localRotation = q;
+        t.localPosition += t.localRotation * Vector3.Scale(t.localScale, m.MultiplyPoint(new Vector3()));
+        t.localRotation *= q;
         
         return 0;
         }
@@ -338,6 +336,7 @@ public class CreateCollider {
 
         X = Vector3.Cross(Y, Z);
         X.Normalize();
+        O = cor;
         
         X1 = O;
         X2 = O+X ;
@@ -369,7 +368,9 @@ public class CreateCollider {
             }
         }
         ms.vertices = v;
-
+        // The frame is joined to t's own, so the mesh stays in place whichever collider it gets.
+        t.localPosition += t.localRotation * Vector3.Scale(t.localScale, m.MultiplyPoint(new Vector3()));
+        t.localRotation *= q;
         
         ms.RecalculateBounds();
         ms_size=ms.bounds.size;
@@ -394,9 +395,6 @@ public class CreateCollider {
         if(s.y<=0)s.y=0.001f;
         if(s.z<=0)s.z=0.001f;
         bc.size = s;
-        
-        t.localPosition = m.MultiplyPoint(new Vector3());
-        t.localRotation = q;
         
         return 0;
         }	

@@ -241,6 +241,31 @@ d 0.5
 	}
 
 	[Fact]
+	public void ColliderFittingKeepsTurnedAndSetOffMeshesInPlace() {
+		// A nearly cubic mesh (it gets a sphere) and the same stretched (a box), each set off and turned.
+		Vector3[] cube = { new Vector3(-0.5f, -0.5f, -0.5f), new Vector3(0.5f, -0.5f, -0.5f), new Vector3(0.5f, 0.5f, -0.5f), new Vector3(-0.5f, 0.5f, -0.5f),
+			new Vector3(-0.5f, -0.5f, 0.5f), new Vector3(0.5f, -0.5f, 0.5f), new Vector3(0.5f, 0.5f, 0.5f), new Vector3(-0.2f, 0.5f, 0.7f) };
+		GameObject root = new GameObject("objects");
+		Transform[] parts = new Transform[2];
+		Vector3[][] before = new Vector3[2][];
+		for (int i = 0; i < 2; i++) {
+			parts[i] = new GameObject("part" + i).transform;
+			parts[i].parent = root.transform;
+			parts[i].localPosition = new Vector3(i, 1, 0);
+			parts[i].localRotation = Quaternion.Euler(0, 30, 0);
+			parts[i].gameObject.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = System.Array.ConvertAll(cube, v => Vector3.Scale(v, new Vector3(1 + 2 * i, 1, 1))) };
+			before[i] = System.Array.ConvertAll(MeshOf(parts[i]).vertices, parts[i].TransformPoint);
+		}
+		root.AddComponent<CreateCollider1>();
+		PlayerLoop.Frame();
+		Assert.NotNull(parts[0].GetComponent<SphereCollider>());
+		Assert.NotNull(parts[1].GetComponent<BoxCollider>());
+		for (int i = 0; i < 2; i++)
+			foreach (Vector3 p in before[i])
+				Assert.Contains(MeshOf(parts[i]).vertices, v => (parts[i].TransformPoint(v) - p).magnitude < 1e-4f);
+	}
+
+	[Fact]
 	public void LeftHandedConversionMirrorsZAndKeepsTheFrontFace() {
 		string d = Folder();
 		File.WriteAllText(Path.Combine(d, "car.ac"), Ac3d);

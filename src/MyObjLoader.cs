@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Collections;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.IO;
 using UnityEngine;
@@ -15,8 +16,8 @@ public class MyObjLoader
     public static bool clearXYZ = true;
     private static MyObjLoader _instance = null;
     /// <summary>
-    /// Filled by insertRotNodes with "&lt;name&gt;_rot" nodes; loadModel hands out this same table
-    /// on every call.
+    /// Filled by insertRotNodes with "&lt;name&gt;_rot" nodes; organizeModel starts a new table for
+    /// each model, which loadModel hands out.
     /// </summary>
     public Hashtable ht = new Hashtable();
     private Hashtable htNames;
@@ -57,6 +58,7 @@ public class MyObjLoader
     /// </summary>
     public GameObject organizeModel(GameObject go)
     {
+        ht = new Hashtable();
         cleanupNames(go);
         nestObjects(go);
         transformObjects(go);
@@ -254,8 +256,7 @@ public class MyObjLoader
                 goChash.transform.parent = t;
 
                 // Add throws on a name already present, and the exception is ignored, so the first
-                // node with that name stays registered. ht belongs to the shared instance and is
-                // never cleared, so names from earlier loads still count.
+                // node of the model with that name stays registered.
                 try
                 {
                     ht.Add(goChash.name, goChash);
@@ -926,11 +927,11 @@ public class MyObjLoader
     /// </summary>
     private Vector3 ParseVectorFromCMPS(string[] cmps)
     {
-        float x = float.Parse(cmps[1]);
-        float y = float.Parse(cmps[2]);
+        float x = float.Parse(cmps[1], CultureInfo.InvariantCulture);
+        float y = float.Parse(cmps[2], CultureInfo.InvariantCulture);
         if (cmps.Length == 4)
         {
-            float z = float.Parse(cmps[3]);
+            float z = float.Parse(cmps[3], CultureInfo.InvariantCulture);
 
             Vector3 vec = new Vector3(x, y, z);
             if (convertLeftHanded)
@@ -944,9 +945,9 @@ public class MyObjLoader
 
     private Color ParseColorFromCMPS(string[] cmps, float scalar = 1.0f)
     {
-        float r = float.Parse(cmps[1]) * scalar;
-        float g = float.Parse(cmps[2]) * scalar;
-        float b = float.Parse(cmps[3]) * scalar;
+        float r = float.Parse(cmps[1], CultureInfo.InvariantCulture) * scalar;
+        float g = float.Parse(cmps[2], CultureInfo.InvariantCulture) * scalar;
+        float b = float.Parse(cmps[3], CultureInfo.InvariantCulture) * scalar;
 
         return new Color(r, g, b);
     }
@@ -1046,7 +1047,7 @@ public class MyObjLoader
                 // Only d below 1 changes the material. The alpha is written into the current
                 // _Color, so a later Kd line, which sets alpha 1, undoes it. The settings below
                 // switch the Standard shader to its transparent mode with render queue 3000.
-                float d = float.Parse(items[1]);
+                float d = float.Parse(items[1], CultureInfo.InvariantCulture);
                 if (d < 1)
                 {
                     Color c = curMaterial.color;
@@ -1066,7 +1067,7 @@ public class MyObjLoader
             {
                 // Example: Ns 250 gives a glossiness of 0.25, and values above 1000 give more than
                 // 1.
-                float n = float.Parse(items[1]);
+                float n = float.Parse(items[1], CultureInfo.InvariantCulture);
                 n = n / 1000;
                 curMaterial.SetFloat("_Glossiness", n);
             }
@@ -1262,6 +1263,11 @@ public class MyObjLoader
                         newFace.indexes = new int[] { facesFounded[0], facesFounded[1], facesFounded[2] };
                     }
                     newFace.meshName = splitByMaterial ? tmpString : currentObjName;
+                    // Faces before the first "g"/"o" line (or usemtl line) build a mesh of their own.
+                    if (!allMeshes.Contains(newFace.meshName))
+                    {
+                        allMeshes.Add(newFace.meshName);
+                    }
                     allTriangleFaces.Add(newFace);
 
                     if (facesFounded.Length > 3)

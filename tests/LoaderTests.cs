@@ -176,8 +176,9 @@ d 0.5
 		Assert.Equal(3, m.GetTriangles(1).Length);
 		Assert.Equal(m.vertexCount, m.uv.Length);
 		Material[] mats = body.GetComponent<MeshRenderer>().sharedMaterials;
-		Assert.Equal(new Color(1, 0, 0, 0), mats[0].color);
-		Assert.Equal(new Color(0, 0, 1, 0), mats[1].color);
+		// trans 0: opaque.
+		Assert.Equal(new Color(1, 0, 0, 1), mats[0].color);
+		Assert.Equal(new Color(0, 0, 1, 1), mats[1].color);
 		Assert.Equal(4, mats[0].mainTexture.width);
 		Assert.Equal(3, MeshOf(body.Find("wheel")).vertexCount);
 		AssertPivot(go, model.ht);
@@ -205,6 +206,40 @@ d 0.5
 		Assert.Equal(2, mats[1].mainTexture.height);
 		Assert.Equal(new Color(0, 0, 1, 0.5f), mats[2].color);
 		AssertPivot(go, ht);
+	}
+
+	[Fact]
+	public void ObjModelLoadedAgainHandsOutItsOwnPivots() {
+		string d = Folder();
+		File.WriteAllText(Path.Combine(d, "car.obj"), Obj);
+		Hashtable ht;
+		MyObjLoader.Instance.loadModel(Path.Combine(d, "car.obj"), out ht);
+		GameObject go = MyObjLoader.Instance.loadModel(Path.Combine(d, "car.obj"), out ht);
+		Assert.Same(go.transform.Find("door_mov/door_rot").gameObject, ht["door_rot"]);
+	}
+
+	[Fact]
+	public void ObjFacesBeforeTheFirstGroupMakeAMeshOfTheirOwn() {
+		string f = Path.Combine(Folder(), "car.obj");
+		File.WriteAllText(f, "v 0 0 0\nv 1 0 0\nv 0 1 0\nv 0 0 1\nf 1 2 3\no wing\nf 1 2 4\n");
+		GameObject go = MyObjLoader.Instance.LoadObjFile(f);
+		Assert.Equal(3, MeshOf(go.transform.Find("default")).GetTriangles(0).Length);
+		Assert.Equal(3, MeshOf(go.transform.Find("wing")).GetTriangles(0).Length);
+	}
+
+	[Fact]
+	public void LoadersReadDecimalPointsUnderACommaCulture() {
+		string d = Folder();
+		File.WriteAllText(Path.Combine(d, "car.ac"), Ac3d.Replace("\n0 0 2\n", "\n0 0 2.5\n"));
+		File.WriteAllText(Path.Combine(d, "car.obj"), Obj.Replace("v 0 0 2\n", "v 0 0 2.5\n"));
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		try {
+			Assert.Contains(MeshOf(new AC3DLoader().load(Path.Combine(d, "car.ac")).createGameObject().transform.Find("body")).vertices, v => v == new Vector3(0, 0, -2.5f));
+			Assert.Contains(MeshOf(MyObjLoader.Instance.LoadObjFile(Path.Combine(d, "car.obj")).transform.Find("body")).vertices, v => v == new Vector3(0, 0, -2.5f));
+		} finally {
+			System.Globalization.CultureInfo.CurrentCulture = culture;
+		}
 	}
 
 	[Fact]

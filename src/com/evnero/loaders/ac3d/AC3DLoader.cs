@@ -12,6 +12,7 @@ namespace com.evnero.loaders.ac3d
 	using LoadFailedException = com.evnero.loaders.LoadFailedException;
 	using com.evnero.util;
 
+	using CultureInfo = System.Globalization.CultureInfo;
 	using File = System.IO.File;
 	using StreamReader = System.IO.StreamReader;
 	using TextReader = System.IO.TextReader;
@@ -68,7 +69,7 @@ namespace com.evnero.loaders.ac3d
 			 int indexBS = modelFilename.LastIndexOf("\\");
 			 int indexFS = modelFilename.LastIndexOf("/");
 			 texturePath = "";
-			 if (indexFS >= 0)
+			 if (indexFS > indexBS)
 			 {
 				indexBS = indexFS;
 			 }
@@ -99,6 +100,7 @@ namespace com.evnero.loaders.ac3d
 			 AC3DHeader header = loadHeader();
 			 if (header == null)
 			 {
+			   reader.Close();
 			   return model;
 			 }
 			 model.header = header;
@@ -235,44 +237,44 @@ namespace com.evnero.loaders.ac3d
 		  }
 
 		  //get RGB
-		  float R = System.Convert.ToSingle(tokens.nextToken());
-		  float G = System.Convert.ToSingle(tokens.nextToken());
-		  float B = System.Convert.ToSingle(tokens.nextToken());
+		  float R = System.Convert.ToSingle(tokens.nextToken(), CultureInfo.InvariantCulture);
+		  float G = System.Convert.ToSingle(tokens.nextToken(), CultureInfo.InvariantCulture);
+		  float B = System.Convert.ToSingle(tokens.nextToken(), CultureInfo.InvariantCulture);
 		  col = new Color(R, G, B);
 
 		  //ignore amb token
 		  tokens.nextToken();
 
-		  R = System.Convert.ToSingle(tokens.nextToken());
-		  G = System.Convert.ToSingle(tokens.nextToken());
-		  B = System.Convert.ToSingle(tokens.nextToken());
+		  R = System.Convert.ToSingle(tokens.nextToken(), CultureInfo.InvariantCulture);
+		  G = System.Convert.ToSingle(tokens.nextToken(), CultureInfo.InvariantCulture);
+		  B = System.Convert.ToSingle(tokens.nextToken(), CultureInfo.InvariantCulture);
 		  amb = new Color(R, G, B);
 
 		  //ignore emis token
 		  tokens.nextToken();
 
-		  R = System.Convert.ToSingle(tokens.nextToken());
-		  G = System.Convert.ToSingle(tokens.nextToken());
-		  B = System.Convert.ToSingle(tokens.nextToken());
+		  R = System.Convert.ToSingle(tokens.nextToken(), CultureInfo.InvariantCulture);
+		  G = System.Convert.ToSingle(tokens.nextToken(), CultureInfo.InvariantCulture);
+		  B = System.Convert.ToSingle(tokens.nextToken(), CultureInfo.InvariantCulture);
 		  emis = new Color(R, G, B);
 
 		  //ignore spec token
 		  tokens.nextToken();
 
-		  R = System.Convert.ToSingle(tokens.nextToken());
-		  G = System.Convert.ToSingle(tokens.nextToken());
-		  B = System.Convert.ToSingle(tokens.nextToken());
+		  R = System.Convert.ToSingle(tokens.nextToken(), CultureInfo.InvariantCulture);
+		  G = System.Convert.ToSingle(tokens.nextToken(), CultureInfo.InvariantCulture);
+		  B = System.Convert.ToSingle(tokens.nextToken(), CultureInfo.InvariantCulture);
 		  spec = new Color(R, G, B);
 
 		  //ignore shi token
 		  tokens.nextToken();
 
-		  shi = System.Convert.ToSingle(tokens.nextToken());
+		  shi = System.Convert.ToSingle(tokens.nextToken(), CultureInfo.InvariantCulture);
 
 		  //ignore trans token
 		  tokens.nextToken();
 
-		  trans = System.Convert.ToSingle(tokens.nextToken());
+		  trans = System.Convert.ToSingle(tokens.nextToken(), CultureInfo.InvariantCulture);
 
 		  return new AC3DMaterial(materialIndex, name, col, amb, emis, spec, shi, trans);
 	   }
@@ -367,21 +369,21 @@ namespace com.evnero.loaders.ac3d
 			 else if (token.Equals("texoff"))
 			 {
 				//read texture offsets
-				textOffsetX = System.Convert.ToSingle(nextToken.nextToken());
-				textOffsetY = System.Convert.ToSingle(nextToken.nextToken());
+				textOffsetX = System.Convert.ToSingle(nextToken.nextToken(), CultureInfo.InvariantCulture);
+				textOffsetY = System.Convert.ToSingle(nextToken.nextToken(), CultureInfo.InvariantCulture);
 			 }
 			 else if (token.Equals("texrep"))
 			 {
 				//read texture repeat
-				repX = System.Convert.ToSingle(nextToken.nextToken());
-				repY = System.Convert.ToSingle(nextToken.nextToken());
+				repX = System.Convert.ToSingle(nextToken.nextToken(), CultureInfo.InvariantCulture);
+				repY = System.Convert.ToSingle(nextToken.nextToken(), CultureInfo.InvariantCulture);
 			 }
 			 else if (token.Equals("rot"))
 			 {
 				//read rotation
 				for (int i = 0; i < 9; i++)
 				{
-				   rot[i] = System.Convert.ToSingle(nextToken.nextToken());
+				   rot[i] = System.Convert.ToSingle(nextToken.nextToken(), CultureInfo.InvariantCulture);
 				}
 			 }
 			 else if (token.Equals("loc"))
@@ -389,12 +391,12 @@ namespace com.evnero.loaders.ac3d
 				//read location of origin
 				for (int i = 0; i < 3; i++)
 				{
-				   loc[i] = System.Convert.ToSingle(nextToken.nextToken()) * AC3DLoader.scale;
+				   loc[i] = System.Convert.ToSingle(nextToken.nextToken(), CultureInfo.InvariantCulture) * AC3DLoader.scale;
 				}
 			 }
 			 else if (token.Equals("crease"))
 			 {
-				crease = System.Convert.ToSingle(nextToken.nextToken());
+				crease = System.Convert.ToSingle(nextToken.nextToken(), CultureInfo.InvariantCulture);
 			 }
 			 else if (token.Equals("url"))
 			 {
@@ -409,9 +411,9 @@ namespace com.evnero.loaders.ac3d
 				{
 				   line = reader.ReadLine();
 				   nextToken = new StringTokenizer(line, " ");
-				   vertices[i][0] = System.Convert.ToSingle(nextToken.nextToken()) * AC3DLoader.scale;
-				   vertices[i][1] = System.Convert.ToSingle(nextToken.nextToken()) * AC3DLoader.scale;
-				   vertices[i][2] = System.Convert.ToSingle(nextToken.nextToken()) * AC3DLoader.scale;
+				   vertices[i][0] = System.Convert.ToSingle(nextToken.nextToken(), CultureInfo.InvariantCulture) * AC3DLoader.scale;
+				   vertices[i][1] = System.Convert.ToSingle(nextToken.nextToken(), CultureInfo.InvariantCulture) * AC3DLoader.scale;
+				   vertices[i][2] = System.Convert.ToSingle(nextToken.nextToken(), CultureInfo.InvariantCulture) * AC3DLoader.scale;
 				}
 			 }
 			 else if (token.Equals("numsurf"))
@@ -576,8 +578,8 @@ namespace com.evnero.loaders.ac3d
 			 nextToken = new StringTokenizer(reader.ReadLine(), " ");
 			 int vertNum = (int) System.Convert.ToInt32(nextToken.nextToken());
 			 surfVert[i] = vertNum;
-			 textC[i][0] = System.Convert.ToSingle(nextToken.nextToken());
-			 textC[i][1] = System.Convert.ToSingle(nextToken.nextToken());
+			 textC[i][0] = System.Convert.ToSingle(nextToken.nextToken(), CultureInfo.InvariantCulture);
+			 textC[i][1] = System.Convert.ToSingle(nextToken.nextToken(), CultureInfo.InvariantCulture);
 		  }
 
 		  return new AC3DSurface(flags, doubleSided, illuminated, material, surfVert, textC);

@@ -18,8 +18,8 @@ namespace com.evnero.loaders.ac3d
 		  this.index_Renamed = index;
 		  this.name = name;
 
-	//Used to set the translucency of the object here:
-		  this.colour_Renamed = new UnityEngine.Color(colour.r, colour.g, colour.b, translucency);
+	//Used to set the translucency of the object here (alpha is the opacity):
+		  this.colour_Renamed = new UnityEngine.Color(colour.r, colour.g, colour.b, 1 - translucency);
 
 		  this.amb = new UnityEngine.Color(ambient.r, ambient.g, ambient.b);
 		  this.emis = new UnityEngine.Color(emissive.r, emissive.g, emissive.b);

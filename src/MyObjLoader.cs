@@ -1362,6 +1362,10 @@ public class MyObjLoader
 
                 fList.Add(subFaceIndex);
             }
+            if (vList.Count > 65535)
+            {
+                theMesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
+            }
             theMesh.vertices = vList.ToArray();
             theMesh.normals = nList.ToArray();
             theMesh.uv = uvList.ToArray();

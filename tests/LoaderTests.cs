@@ -243,6 +243,27 @@ d 0.5
 	}
 
 	[Fact]
+	public void LoadersBuildAMeshOfMoreThan65535Vertices() {
+		int n = 21846; // triangles with corners of their own: 65538 vertices
+		System.Text.StringBuilder obj = new System.Text.StringBuilder(), ac = new System.Text.StringBuilder("AC3Db\nOBJECT world\nkids 1\nOBJECT poly\nname \"big\"\nnumvert " + 3 * n + "\n");
+		for (int i = 0; i < 3 * n; i++) {
+			string v = i / 3 + " " + i % 3 + " " + i % 3 / 2 + "\n";
+			obj.Append("v " + v);
+			ac.Append(v);
+		}
+		ac.Append("numsurf " + n + "\n");
+		for (int i = 0; i < n; i++) {
+			obj.Append("f " + (3 * i + 1) + " " + (3 * i + 2) + " " + (3 * i + 3) + "\n");
+			ac.Append("SURF 0x20\nrefs 3\n" + 3 * i + " 0 0\n" + (3 * i + 1) + " 0 0\n" + (3 * i + 2) + " 0 0\n");
+		}
+		string d = Folder();
+		File.WriteAllText(Path.Combine(d, "big.obj"), obj.ToString());
+		File.WriteAllText(Path.Combine(d, "big.ac"), ac + "kids 0\n");
+		Assert.Equal(3 * n, MeshOf(MyObjLoader.Instance.LoadObjFile(Path.Combine(d, "big.obj")).transform.Find("default")).vertexCount);
+		Assert.Equal(3 * n, MeshOf(new AC3DLoader().load(Path.Combine(d, "big.ac")).createGameObject().transform.Find("big")).vertexCount);
+	}
+
+	[Fact]
 	public void ModelLoaderPrefersTheAc3dFile() {
 		string d = Folder() + "/";
 		File.WriteAllText(d + "car.obj", Obj);

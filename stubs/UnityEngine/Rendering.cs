@@ -24,9 +24,13 @@ namespace UnityEngine
 
 		public Mesh() { name = ""; }
 
+		/// With 16-bit indices (the default) a mesh takes at most 65535 vertices; the engine refuses more.
+		public Rendering.IndexFormat indexFormat;
+
 		public Vector3[] vertices {
 			get { return (Vector3[])verts.Clone(); }
 			set {
+				if (indexFormat == Rendering.IndexFormat.UInt16 && value.Length > 65535) { Debug.LogError("Mesh.vertices is too large. A mesh may not have more than 65000 vertices."); return; }
 				verts = (Vector3[])value.Clone();
 				if (normals.Length != verts.Length) Array.Resize(ref normals, normals.Length == 0 ? 0 : verts.Length);
 				if (uv.Length != verts.Length) Array.Resize(ref uv, uv.Length == 0 ? 0 : verts.Length);
@@ -318,5 +322,6 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
+	public enum IndexFormat { UInt16 = 0, UInt32 = 1 }
 	public enum BlendMode { Zero = 0, One = 1, DstColor = 2, SrcColor = 3, OneMinusDstColor = 4, SrcAlpha = 5, OneMinusSrcColor = 6, DstAlpha = 7, OneMinusDstAlpha = 8, SrcAlphaSaturate = 9, OneMinusSrcAlpha = 10 }
 }

@@ -636,6 +636,8 @@ namespace com.evnero.loaders.ac3d
 
 			organizeUV(pObj);
 
+			if (pObj.vertices.Length > 65535)
+				m.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
 			m.vertices = pObj.vertices;
 			m.triangles = pObj.triangles;
 			m.uv = pObj.uv;

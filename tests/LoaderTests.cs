@@ -176,8 +176,9 @@ d 0.5
 		Assert.Equal(3, m.GetTriangles(1).Length);
 		Assert.Equal(m.vertexCount, m.uv.Length);
 		Material[] mats = body.GetComponent<MeshRenderer>().sharedMaterials;
-		Assert.Equal(new Color(1, 0, 0, 0), mats[0].color);
-		Assert.Equal(new Color(0, 0, 1, 0), mats[1].color);
+		// trans 0: opaque.
+		Assert.Equal(new Color(1, 0, 0, 1), mats[0].color);
+		Assert.Equal(new Color(0, 0, 1, 1), mats[1].color);
 		Assert.Equal(4, mats[0].mainTexture.width);
 		Assert.Equal(3, MeshOf(body.Find("wheel")).vertexCount);
 		AssertPivot(go, model.ht);
@@ -205,6 +206,61 @@ d 0.5
 		Assert.Equal(2, mats[1].mainTexture.height);
 		Assert.Equal(new Color(0, 0, 1, 0.5f), mats[2].color);
 		AssertPivot(go, ht);
+	}
+
+	[Fact]
+	public void ObjModelLoadedAgainHandsOutItsOwnPivots() {
+		string d = Folder();
+		File.WriteAllText(Path.Combine(d, "car.obj"), Obj);
+		Hashtable ht;
+		MyObjLoader.Instance.loadModel(Path.Combine(d, "car.obj"), out ht);
+		GameObject go = MyObjLoader.Instance.loadModel(Path.Combine(d, "car.obj"), out ht);
+		Assert.Same(go.transform.Find("door_mov/door_rot").gameObject, ht["door_rot"]);
+	}
+
+	[Fact]
+	public void ObjFacesBeforeTheFirstGroupMakeAMeshOfTheirOwn() {
+		string f = Path.Combine(Folder(), "car.obj");
+		File.WriteAllText(f, "v 0 0 0\nv 1 0 0\nv 0 1 0\nv 0 0 1\nf 1 2 3\no wing\nf 1 2 4\n");
+		GameObject go = MyObjLoader.Instance.LoadObjFile(f);
+		Assert.Equal(3, MeshOf(go.transform.Find("default")).GetTriangles(0).Length);
+		Assert.Equal(3, MeshOf(go.transform.Find("wing")).GetTriangles(0).Length);
+	}
+
+	[Fact]
+	public void LoadersReadDecimalPointsUnderACommaCulture() {
+		string d = Folder();
+		File.WriteAllText(Path.Combine(d, "car.ac"), Ac3d.Replace("\n0 0 2\n", "\n0 0 2.5\n"));
+		File.WriteAllText(Path.Combine(d, "car.obj"), Obj.Replace("v 0 0 2\n", "v 0 0 2.5\n"));
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		try {
+			Assert.Contains(MeshOf(new AC3DLoader().load(Path.Combine(d, "car.ac")).createGameObject().transform.Find("body")).vertices, v => v == new Vector3(0, 0, -2.5f));
+			Assert.Contains(MeshOf(MyObjLoader.Instance.LoadObjFile(Path.Combine(d, "car.obj")).transform.Find("body")).vertices, v => v == new Vector3(0, 0, -2.5f));
+		} finally {
+			System.Globalization.CultureInfo.CurrentCulture = culture;
+		}
+	}
+
+	[Fact]
+	public void LoadersBuildAMeshOfMoreThan65535Vertices() {
+		int n = 21846; // triangles with corners of their own: 65538 vertices
+		System.Text.StringBuilder obj = new System.Text.StringBuilder(), ac = new System.Text.StringBuilder("AC3Db\nOBJECT world\nkids 1\nOBJECT poly\nname \"big\"\nnumvert " + 3 * n + "\n");
+		for (int i = 0; i < 3 * n; i++) {
+			string v = i / 3 + " " + i % 3 + " " + i % 3 / 2 + "\n";
+			obj.Append("v " + v);
+			ac.Append(v);
+		}
+		ac.Append("numsurf " + n + "\n");
+		for (int i = 0; i < n; i++) {
+			obj.Append("f " + (3 * i + 1) + " " + (3 * i + 2) + " " + (3 * i + 3) + "\n");
+			ac.Append("SURF 0x20\nrefs 3\n" + 3 * i + " 0 0\n" + (3 * i + 1) + " 0 0\n" + (3 * i + 2) + " 0 0\n");
+		}
+		string d = Folder();
+		File.WriteAllText(Path.Combine(d, "big.obj"), obj.ToString());
+		File.WriteAllText(Path.Combine(d, "big.ac"), ac + "kids 0\n");
+		Assert.Equal(3 * n, MeshOf(MyObjLoader.Instance.LoadObjFile(Path.Combine(d, "big.obj")).transform.Find("default")).vertexCount);
+		Assert.Equal(3 * n, MeshOf(new AC3DLoader().load(Path.Combine(d, "big.ac")).createGameObject().transform.Find("big")).vertexCount);
 	}
 
 	[Fact]
@@ -238,6 +294,31 @@ d 0.5
 			Assert.True(Mathf.Abs(off.x) <= box.size.x / 2 + 1e-4f && Mathf.Abs(off.y) <= box.size.y / 2 + 1e-4f && Mathf.Abs(off.z) <= box.size.z / 2 + 1e-4f);
 		}
 		Assert.NotNull(go.transform.Find("door_mov/door_rot/panel").GetComponent<Collider>());
+	}
+
+	[Fact]
+	public void ColliderFittingKeepsTurnedAndSetOffMeshesInPlace() {
+		// A nearly cubic mesh (it gets a sphere) and the same stretched (a box), each set off and turned.
+		Vector3[] cube = { new Vector3(-0.5f, -0.5f, -0.5f), new Vector3(0.5f, -0.5f, -0.5f), new Vector3(0.5f, 0.5f, -0.5f), new Vector3(-0.5f, 0.5f, -0.5f),
+			new Vector3(-0.5f, -0.5f, 0.5f), new Vector3(0.5f, -0.5f, 0.5f), new Vector3(0.5f, 0.5f, 0.5f), new Vector3(-0.2f, 0.5f, 0.7f) };
+		GameObject root = new GameObject("objects");
+		Transform[] parts = new Transform[2];
+		Vector3[][] before = new Vector3[2][];
+		for (int i = 0; i < 2; i++) {
+			parts[i] = new GameObject("part" + i).transform;
+			parts[i].parent = root.transform;
+			parts[i].localPosition = new Vector3(i, 1, 0);
+			parts[i].localRotation = Quaternion.Euler(0, 30, 0);
+			parts[i].gameObject.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = System.Array.ConvertAll(cube, v => Vector3.Scale(v, new Vector3(1 + 2 * i, 1, 1))) };
+			before[i] = System.Array.ConvertAll(MeshOf(parts[i]).vertices, parts[i].TransformPoint);
+		}
+		root.AddComponent<CreateCollider1>();
+		PlayerLoop.Frame();
+		Assert.NotNull(parts[0].GetComponent<SphereCollider>());
+		Assert.NotNull(parts[1].GetComponent<BoxCollider>());
+		for (int i = 0; i < 2; i++)
+			foreach (Vector3 p in before[i])
+				Assert.Contains(MeshOf(parts[i]).vertices, v => (parts[i].TransformPoint(v) - p).magnitude < 1e-4f);
 	}
 
 	[Fact]

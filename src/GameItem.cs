@@ -148,7 +148,7 @@ public class GameItem
         float v = 0;
         try
         {
-            v = float.Parse(value[ind]);
+            v = float.Parse(value[ind], System.Globalization.CultureInfo.InvariantCulture);
         }
         catch (Exception e) { v = dfl; }
         return v;
@@ -174,9 +174,9 @@ public class GameItem
         float vx; float vy; float vz;
         try
         {
-            vx = float.Parse(value[ind * 3 + 0]);
-            vy = float.Parse(value[ind * 3 + 1]);
-            vz = float.Parse(value[ind * 3 + 2]);
+            vx = float.Parse(value[ind * 3 + 0], System.Globalization.CultureInfo.InvariantCulture);
+            vy = float.Parse(value[ind * 3 + 1], System.Globalization.CultureInfo.InvariantCulture);
+            vz = float.Parse(value[ind * 3 + 2], System.Globalization.CultureInfo.InvariantCulture);
         }
         catch (Exception e) { return noFoundVect; }
         return new Vector3(vx, vy, vz);

@@ -230,14 +230,10 @@ public class BundleTests
 		File.WriteAllText(bundle, File.ReadAllText(bundle).Replace("object ModelObject\n", "object ModelObject\nrotation 0 90 0\n")
 			.Replace("\nprefab PrefabCrashed", "child CG\nposition 0.1 0 0\n\nprefab PrefabCrashed"));
 		// On a device whose locale writes a decimal comma, the params' CG (0 0.04 0) is still read with its point.
-		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
-		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-		try {
-			using (new Server(www)) {
-				Play("com.example.rcsim.car3", "Cars", "Street Car", "controllerType\t2");
-				Assert.True((Body.centerOfMass - new Vector3(0.1f, 0.04f, 0)).magnitude < 0.001f, "" + Body.centerOfMass);
-			}
-		} finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+		using (new Server(www)) {
+			Sim.WithDecimalComma(() => Play("com.example.rcsim.car3", "Cars", "Street Car", "controllerType\t2"));
+			Assert.True((Body.centerOfMass - new Vector3(0.1f, 0.04f, 0)).magnitude < 0.001f, "" + Body.centerOfMass);
+		}
 	}
 
 	[Fact]

@@ -232,14 +232,10 @@ d 0.5
 		string d = Folder();
 		File.WriteAllText(Path.Combine(d, "car.ac"), Ac3d.Replace("\n0 0 2\n", "\n0 0 2.5\n"));
 		File.WriteAllText(Path.Combine(d, "car.obj"), Obj.Replace("v 0 0 2\n", "v 0 0 2.5\n"));
-		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
-		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-		try {
+		Sim.WithDecimalComma(() => {
 			Assert.Contains(MeshOf(new AC3DLoader().load(Path.Combine(d, "car.ac")).createGameObject().transform.Find("body")).vertices, v => v == new Vector3(0, 0, -2.5f));
 			Assert.Contains(MeshOf(MyObjLoader.Instance.LoadObjFile(Path.Combine(d, "car.obj")).transform.Find("body")).vertices, v => v == new Vector3(0, 0, -2.5f));
-		} finally {
-			System.Globalization.CultureInfo.CurrentCulture = culture;
-		}
+		});
 	}
 
 	[Fact]

@@ -58,6 +58,14 @@ static class Sim
 	public static bool Shows(string text) { return Ui().Any(l => l.Contains(text)); }
 
 	public static Context Ctx { get { return Context.getContext(); } }
+
+	/// Runs the action as on a device whose locale writes a decimal comma (de-DE), then restores the culture.
+	public static void WithDecimalComma(Action action)
+	{
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		try { action(); } finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+	}
 }
 
 /// The content and members server stand-in, run on a free port of this machine.

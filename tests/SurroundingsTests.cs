@@ -118,14 +118,8 @@ public class SurroundingsTests
 	[Fact]
 	public void WindCurvesReadTheirDotsUnderAnyCultureAndACompoundRampsOverItsWholePeriod()
 	{
-		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
-		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-		try {
-			// gust1 is at 0.6 a quarter into its period.
-			Assert.Equal(0.6f, WindCurve.load(WindCurve.windPath, "gust1", 0, 1, 1, 0, 0).getValue(0.25f), 3);
-		} finally {
-			System.Globalization.CultureInfo.CurrentCulture = culture;
-		}
+		// gust1 is at 0.6 a quarter into its period.
+		Sim.WithDecimalComma(() => Assert.Equal(0.6f, WindCurve.load(WindCurve.windPath, "gust1", 0, 1, 1, 0, 0).getValue(0.25f), 3));
 		// A flat child of 2 s played over 4 s while the level rises from 0 to 1: halfway it is 0.5.
 		WindCurve c = new WindCurve();
 		c.baseCurves = new[] { WindCurve.load(WindCurve.windPath, "const", 0, 0, 2, 0, 0) };

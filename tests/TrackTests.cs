@@ -117,13 +117,7 @@ public class TrackTests
 		Assert.Equal((int)TileObject.TileType.BAD, new TileObject("XX-Water1").type);
 		Assert.Equal("BD_none", new TileObject("ab").name);
 		// A step reads with its dot where the decimal separator is a comma.
-		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
-		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-		try {
-			Assert.Equal(-0.2f, new TileObject("DU-Water1 -0.2").stepY);
-		} finally {
-			System.Globalization.CultureInfo.CurrentCulture = culture;
-		}
+		Sim.WithDecimalComma(() => Assert.Equal(-0.2f, new TileObject("DU-Water1 -0.2").stepY));
 	}
 
 	[Fact]

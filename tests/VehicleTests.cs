@@ -169,10 +169,7 @@ public class VehicleTests
 		System.IO.File.Copy("../../../../Assets/Resources/models/plane1/ClarkY.txt", dir + "/m/ClarkY.txt");
 		Airfoil clark = new Airfoil();
 		// Its numbers have decimal points, on a device with a decimal comma too.
-		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
-		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-		try { clark.readAirfoils(dir + "/", "m", "ClarkY"); }
-		finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+		Sim.WithDecimalComma(() => clark.readAirfoils(dir + "/", "m", "ClarkY"));
 		Assert.Equal(3, clark.getAirfoilIndex());
 		Assert.Equal(0.36f, clark.getLiftCoefV4(0, 3), 2);
 		Assert.True(clark.getLiftCoefV4(-12, 3) < 0 && clark.getLiftCoefV4(12, 3) > 1);

@@ -133,8 +133,8 @@ public class AxisGyro
 
         // Rate damping fades as the stick nears full deflection, e.g. a stick of 0.8 keeps 20% of
         // rateGain.
-        float rateMixC = 1 - (float)Math.Abs(xControl);
-        float hhMixC = 1 - (float)Math.Abs(hheadingSignal); 
+        float rateMixC = 1 - Math.Abs(xControl);
+        float hhMixC = 1 - Math.Abs(hheadingSignal); 
 
         if (hhGain == 0) 
             hhMixC = 1;
@@ -213,10 +213,10 @@ public class AxisGyro
 
 		float hheadingSignal = (fbRotDistance - rotDistance) / xAngleMax;
 
-		float rateMixC = 1f - (float)Math.Abs(xControl);
+		float rateMixC = 1f - Math.Abs(xControl);
         // Heading-hold gain fades with stick deflection here, not with the heading error as in
         // version 1.
-        float hhMixC = 1f - (float)Math.Abs(xControl);
+        float hhMixC = 1f - Math.Abs(xControl);
 
         if (enableControlMix == 0f)
 		{

@@ -678,7 +678,7 @@ public class HeliController : MonoBehaviour
     {
         Quaternion rotation = Quaternion.identity;
         Vector3 position = new Vector3(0f, -1f, 0f);
-        GameObject rm = Instantiate(rocket, transform.position, transform.rotation) as GameObject;
+        GameObject rm = Instantiate(rocket, transform.position, transform.rotation);
         if (Context.debugFlag == true) Debug.Log("==fire========");
         GameObject[] heli =
             GameObject.FindGameObjectsWithTag("tag1");
@@ -724,7 +724,7 @@ public class HeliController : MonoBehaviour
         foreach (Transform tf in t)
         {
 
-            if (Context.debugFlag == true) Debug.Log("" + s + "Transform=" + tf.name + " object=" + ((Component)tf).gameObject.name);
+            if (Context.debugFlag == true) Debug.Log("" + s + "Transform=" + tf.name + " object=" + tf.gameObject.name);
 
             printMeshes(tf);
 

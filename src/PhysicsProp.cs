@@ -889,7 +889,7 @@ public class PhysicsProp: PhysicsPart {
 		float coef = 1;
 		// Squared sideways speed is capped at translationalMaxSpeedMs, so thrust gains up to (1 +
 		// translationalThrustCoef) times.
-		coef = (float)Math.Abs (localSpeedVect.x*localSpeedVect.x + localSpeedVect.z*localSpeedVect.z);
+		coef = Math.Abs (localSpeedVect.x*localSpeedVect.x + localSpeedVect.z*localSpeedVect.z);
 		if (coef > translationalMaxSpeedMs)
 			coef = translationalMaxSpeedMs;
 		coef = 1 + (coef / translationalMaxSpeedMs) * translationalThrustCoef;
@@ -1067,7 +1067,7 @@ public class PhysicsProp: PhysicsPart {
 			multiple=1;
 
 		// adjust engine torque according to speed
-		float coef = (float)Math.Abs (frontalSpeedMs);
+		float coef = Math.Abs (frontalSpeedMs);
 		if (propTorqMaxSpeed > 0) {
 			if (coef > propTorqMaxSpeed)
 				coef = propTorqMaxSpeed;

@@ -33,7 +33,7 @@ public class PhysicsTailRotor : PhysicsProp
     public override void Init()
     {
         base.Init();
-        inputPitchChanel = (float)pr.getParamNum(inputPitchChanel, "inputPitchChanel");
+        inputPitchChanel = pr.getParamNum(inputPitchChanel, "inputPitchChanel");
         inputPitchName = pr.getParamVal(inputPitchName, "inputPitchName");
         inputPitchType = pr.getParamVal(inputPitchType, "inputPitchType");
         if (debug == 1) Debug.Log("PhysicsTailRotor: Init " + name);

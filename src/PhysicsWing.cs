@@ -356,7 +356,7 @@ public class PhysicsWing : PhysicsPart {
                 wgo.transform.localEulerAngles = new Vector3(0f,90f,0f);
 
 
-                uw = wgo.AddComponent<UniversalWheel>() as UniversalWheel;
+                uw = wgo.AddComponent<UniversalWheel>();
                 Debug.Log("name="+name+" UniversalWheel added");
 
                 wheelSphereCollider = wgo.AddComponent<SphereCollider>();
@@ -1044,10 +1044,10 @@ public class PhysicsWing : PhysicsPart {
                         if(dist>waterDist){
                             dist=waterDist;
                         }
-                        waterCoef1=(float) dist/waterDist*waterCoef;
+                        waterCoef1=dist/waterDist*waterCoef;
                         waterCoef1*=mctx.scaleWaterCoef;
                         if(debug==5f){
-                            Debug.Log("name="+name+" dist="+dist+" coef="+(float)dist/waterDist+" waterCoef1="+waterCoef1);
+                            Debug.Log("name="+name+" dist="+dist+" coef="+dist/waterDist+" waterCoef1="+waterCoef1);
                         }
                     }
                     
@@ -1197,8 +1197,8 @@ public class PhysicsWing : PhysicsPart {
         // Indices 0..2 use built-in symmetric tables looked up by |alfa90|, with the lift sign
         // restored from alfaDeg; index 3 uses file data over the full attackAngle range.
         if(airfoilIndex<3f){
-            cLift=af.getLiftCoefV3((float) System.Math.Abs(alfa90),(int)airfoilIndex)*System.Math.Sign(alfaDeg);
-            cDrag=af.getDragCoefV3((float) System.Math.Abs(alfa90),(int)airfoilIndex);
+            cLift=af.getLiftCoefV3(System.Math.Abs(alfa90),(int)airfoilIndex)*System.Math.Sign(alfaDeg);
+            cDrag=af.getDragCoefV3(System.Math.Abs(alfa90),(int)airfoilIndex);
             if(debug==2f){
                 Debug.Log("111 cLift="+cLift+" cDrag="+cDrag+" attackAngle="+attackAngle+" airfoilIndex="+airfoilIndex);
             }

@@ -69,7 +69,7 @@ public class PropRender : MonoBehaviour {
 
 	public void setTransp(float t){
 		try {
-			Component p = gameObject.GetComponent<MeshFilter> () as Component;
+			Component p = gameObject.GetComponent<MeshFilter> ();
 			Color c = p.GetComponent<Renderer>().material.color;
 			c.a = t;
 			p.GetComponent<Renderer>().material.SetColor("_Color", c);

@@ -171,12 +171,12 @@ public class SimMotor : SimPart, GearBoxInterface {
 
 		// RPM is normalised by maxRPM1, e.g. 1000/2000 maps to the middle of the curve; with the
 		// default six points that is 145 W.
-		currentMaxPowerWatts = getCurveValue1NL((float)currentRPM1 / maxRPM1, powerCurveWatts);
-        currentPowerWatts = (float)currentMaxPowerWatts * (throtControl + 1f) / 2f;
+		currentMaxPowerWatts = getCurveValue1NL(currentRPM1 / maxRPM1, powerCurveWatts);
+        currentPowerWatts = currentMaxPowerWatts * (throtControl + 1f) / 2f;
 
 		// Ratio of RPM to throttle fraction; power fades linearly to zero as it goes from 0.95 to
 		// 1.05, which acts as a governor per throttle position.
-		float t = (float)Math.Abs(currentRPM1) / maxRPM1 / ((throtControl + 1f) / 2f);
+		float t = Math.Abs(currentRPM1) / maxRPM1 / ((throtControl + 1f) / 2f);
 		t = 1f - getPropValue(t, 0.95f, 1.05f);
 		currentPowerWatts *= t;
 
@@ -197,7 +197,7 @@ public class SimMotor : SimPart, GearBoxInterface {
             totalRotMI += motorMI;
 
         // Watts to horsepower, then torque = hp*5252/rpm; e.g. 746 W at 5252 rpm gives 1.
-        currentTorque = currentPowerWatts / 746f * 5252f / (float)Math.Abs(currentRPM1);
+        currentTorque = currentPowerWatts / 746f * 5252f / Math.Abs(currentRPM1);
 
 		if (debug == 2f)
 			UnityEngine.Debug.Log("1currentTorque=" + currentTorque + " currentRPM1=" + currentRPM1 + " totalRotMI=" + totalRotMI);
@@ -205,11 +205,11 @@ public class SimMotor : SimPart, GearBoxInterface {
 		// With no drive power, braking torque is proportional to the available curve power at this
 		// RPM.
 		if (currentTorque ==0f && currentRPM1 >= 1f)
-            currentTorque = -engineBrakingCoef * (currentMaxPowerWatts / 746f) * 5252f / (float)currentRPM1;
+            currentTorque = -engineBrakingCoef * (currentMaxPowerWatts / 746f) * 5252f / currentRPM1;
 
 		// Internal RPM runs on the maxRPM1 scale, so torque is scaled by maxRPM1/maxRPM and
 		// referred through the gear of shaft sid1.
-		float acc = (currentTorque * ((float)maxRPM1 / maxRPM) / gearRatio[sid1] - totalAppliedTorque) / totalRotMI;
+		float acc = (currentTorque * (maxRPM1 / maxRPM) / gearRatio[sid1] - totalAppliedTorque) / totalRotMI;
 
 		if (debug == 2f)
 			UnityEngine.Debug.Log("acc=" + acc);
@@ -258,7 +258,7 @@ public class SimMotor : SimPart, GearBoxInterface {
         for (int i = 0; i < 100; i++)
         {
             float f = pr.getParamNum(s, i);
-            if (f == (float)ParamsRecord.P_ERR)
+            if (f == ParamsRecord.P_ERR)
             {
                 if (i == 0) return null;
                 float[] fl = new float[i];
@@ -382,7 +382,7 @@ public class SimMotor : SimPart, GearBoxInterface {
     private static float computeMI(float k, float mass, float diam)
     {
         // Pounds to kg and inch diameter to metre radius; returns m·r² scaled by k.
-        float m = (float)k * mass * 0.45359f;
+        float m = k * mass * 0.45359f;
         float r = diam * 0.0254f / 2f;
         return m * r * r;
     }
@@ -440,10 +440,10 @@ public class SimMotor : SimPart, GearBoxInterface {
             in1 = -1f;
 
         if (curve == null)
-            return (float)in1;
+            return in1;
         int crvLen = curve.Length;
         if (crvLen == 0)
-            return (float)in1;
+            return in1;
 
         if (crvLen == 1)
         {
@@ -453,15 +453,15 @@ public class SimMotor : SimPart, GearBoxInterface {
         {
             // Maps -1..1 across the curve's points; e.g. 0 on 6 points gives x = 2.5, halfway
             // between points 2 and 3.
-            float x = (in1 + 1f)/ 2f * ((float)crvLen - 1f);
+            float x = (in1 + 1f)/ 2f * (crvLen - 1f);
             int intX = (int)Mathf.Floor(x);
             // At input 1 the index is the last point, so there is no next point to interpolate
             // toward.
             if (intX == crvLen - 1f) 
                 in1 = curve[crvLen - 1];
             else
-                in1 = (curve[intX] + (curve[intX + 1] - curve[intX]) * (float)(x - intX));
+                in1 = (curve[intX] + (curve[intX + 1] - curve[intX]) * (x - intX));
         }
-        return (float)in1;
+        return in1;
     }
 }

@@ -291,7 +291,7 @@ public class PropCalc
 
 		// The base force grows with rpm squared and diameter to the fourth power, so it is the
 		// same for either spin direction; the sign is restored afterwards.
-		float propThrust = (float)(propLiftAdjustment * 5.0835492E-11f * rpm * rpm * diamInch * diamInch * diamInch * diamInch);
+		float propThrust = propLiftAdjustment * 5.0835492E-11f * rpm * rpm * diamInch * diamInch * diamInch * diamInch;
 
 		float prp = PropCalc.getPropPitchInch(propSpeedMs, rpm);
 		float prd = PropCalc.getPitchDegree(diamInch, prp);
@@ -338,7 +338,7 @@ public class PropCalc
 		diamInch = diamInch * 0.75f;
 
 
-		float force = (float)(propDragAdjustment * 5.0835492E-11f * rpm * rpm * diamInch * diamInch * diamInch * diamInch);
+		float force = propDragAdjustment * 5.0835492E-11f * rpm * rpm * diamInch * diamInch * diamInch * diamInch;
 
 		float prp = PropCalc.getPropPitchInch(propSpeedMs, rpm);
 		float prd = PropCalc.getPitchDegree(diamInch, prp);

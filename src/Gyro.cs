@@ -5,12 +5,12 @@ using UnityEngine;
 
 //ヘリのジャイロ制御プログラム
 public class Gyro {
-    private float    PI = 3.1415927f;
+    private float    PI = Mathf.PI;
     private float gain = 2f; //ゲインの扱い
     /// <summary>
     /// 4π radians per second, so full stick asks for two turns per second.
     /// </summary>
-    private float maxRotRate = 2.0f*2.0f*3.1415927f ; //秒間の回転量
+    private float maxRotRate = 2.0f*2.0f*Mathf.PI ; //秒間の回転量
     private float curPos;
     private float targetPos;
     private float dir;

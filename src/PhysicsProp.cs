@@ -786,9 +786,9 @@ public class PhysicsProp: PhysicsPart {
 		else
 			propPosition+=propVelocity*fdt;
 	    if (propPosition>2*Mathf.PI)
-			propPosition-=(float)2*(float)Math.PI;
+			propPosition-=2*Mathf.PI;
 		if (propPosition<0) 
-			propPosition+=(float)2*(float)Math.PI;
+			propPosition+=2*Mathf.PI;
 		
 		propEnergy=0.5f*propMI*propVelocity*propVelocity;
 		
@@ -819,7 +819,7 @@ public class PhysicsProp: PhysicsPart {
 
 	internal static float computeEnergyJ1 (float k,float mass, float diam, float rpm) {
 
-		float rpms = rpm/60f*2f*3.1415927f;
+		float rpms = rpm/60f*2f*Mathf.PI;
 		// energygivenbydiametermassrotationspeed
 		float j1=computeMI(k,mass,diam);
 		return 0.5f*j1*rpms*rpms;

@@ -131,7 +131,7 @@ public class PhysicsWing : PhysicsPart {
 
     private float s1=0f;
     private float attackAngle=0f;
-    private float oneDeg = 0.017453292f;
+    private float oneDeg = Mathf.Deg2Rad;
 
     private float variableLiftCoef1=1f;
     private float variableDragCoef1=1f;
@@ -730,7 +730,7 @@ public class PhysicsWing : PhysicsPart {
         }
 
         // wspd is worked out but not used below.
-        float wspd=uw.radius*3.1415927f*2*(uw.RPM/60f);
+        float wspd=uw.radius*Mathf.PI*2*(uw.RPM/60f);
         if(wspd<0){
             wspd=-wspd;
         }

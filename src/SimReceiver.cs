@@ -110,7 +110,7 @@ public class SimReceiver : SimPart
     float levelTime1 = 0.0f;
 
 
-    float pi2 = (3.1415927f) * 2;
+    float pi2 = Mathf.PI * 2;
     AxisGyro gyroX = new AxisGyro("X-Axis");
     AxisGyro gyroY = new AxisGyro("Y-Axis");
     AxisGyro gyroZ = new AxisGyro("Z-Axis");

@@ -143,7 +143,7 @@ public class PropCalc
 	{
 		// Maps 0 .. PI/2 onto 0 .. 1; angles outside that range are clamped, so negative angles
 		// read the first curve point.
-		inp = (inp * 2f) / 3.1415927f;
+		inp = (inp * 2f) / Mathf.PI;
 
 		if (inp > 1f)
 		{

@@ -181,96 +181,96 @@ public class Airfoil
     }
 
 
-    public void setCustomLift180Pos(float[] f1, float[] f2)
+    public void setCustomLift180Pos(float[] index, float[] data)
     {
 
-        if (f1 != null && f2 != null)
+        if (index != null && data != null)
         {
-            checkNumbers(ref f1, ref f2);
-            if (f1 == null) return;
-            if (f2 == null) return;
+            checkNumbers(ref index, ref data);
+            if (index == null) return;
+            if (data == null) return;
 
-            customLiftIndex180Pos = new float[f1.Length];
-            customLiftData180Pos = new float[f1.Length];
-            for (int t = 0; t < f1.Length; t++)
+            customLiftIndex180Pos = new float[index.Length];
+            customLiftData180Pos = new float[index.Length];
+            for (int t = 0; t < index.Length; t++)
             {
-                customLiftIndex180Pos[t] = f1[t];
-                customLiftData180Pos[t] = f2[t];
+                customLiftIndex180Pos[t] = index[t];
+                customLiftData180Pos[t] = data[t];
             }
         }
     }
 
-    public void setCustomDrag180Pos(float[] f1, float[] f2)
+    public void setCustomDrag180Pos(float[] index, float[] data)
     {
 
-        if (f1 != null && f2 != null)
+        if (index != null && data != null)
         {
-            checkNumbers(ref f1, ref f2);
-            if (f1 == null) return;
-            if (f2 == null) return;
+            checkNumbers(ref index, ref data);
+            if (index == null) return;
+            if (data == null) return;
 
-            customDragIndex180Pos = new float[f1.Length];
-            customDragData180Pos = new float[f1.Length];
-            for (int t = 0; t < f1.Length; t++)
+            customDragIndex180Pos = new float[index.Length];
+            customDragData180Pos = new float[index.Length];
+            for (int t = 0; t < index.Length; t++)
             {
-                customDragIndex180Pos[t] = f1[t];
-                customDragData180Pos[t] = f2[t];
+                customDragIndex180Pos[t] = index[t];
+                customDragData180Pos[t] = data[t];
             }
         }
 
     }
 
-    public void setCustomLift180Neg(float[] f1, float[] f2)
+    public void setCustomLift180Neg(float[] index, float[] data)
     {
 
-        if (f1 != null && f2 != null)
+        if (index != null && data != null)
         {
             // The file gives negative-side angles (0 to -180) and lift with their signs; both are
             // negated here, so the angles rise to 180 as checkNumbers asks, and the caller's arrays
             // are changed in place.
-            for (int t = 0; t < f1.Length; t++)
+            for (int t = 0; t < index.Length; t++)
             {
-                f1[t] = -f1[t];
-                f2[t] = -f2[t];
+                index[t] = -index[t];
+                data[t] = -data[t];
             }
 
 
-            checkNumbers(ref f1, ref f2);
+            checkNumbers(ref index, ref data);
 
-            if (f1 == null) return;
-            if (f2 == null) return;
-            customLiftIndex180Neg = new float[f1.Length];
-            customLiftData180Neg = new float[f1.Length];
-            for (int t = 0; t < f1.Length; t++)
+            if (index == null) return;
+            if (data == null) return;
+            customLiftIndex180Neg = new float[index.Length];
+            customLiftData180Neg = new float[index.Length];
+            for (int t = 0; t < index.Length; t++)
             {
-                customLiftIndex180Neg[t] = f1[t];
-                customLiftData180Neg[t] = f2[t];
+                customLiftIndex180Neg[t] = index[t];
+                customLiftData180Neg[t] = data[t];
             }
         }
 
 
     }
-    public void setCustomDrag180Neg(float[] f1, float[] f2)
+    public void setCustomDrag180Neg(float[] index, float[] data)
     {
 
-        if (f1 != null && f2 != null)
+        if (index != null && data != null)
         {
             // Only angles are negated for drag, since drag keeps its sign on both sides.
-            for (int t = 0; t < f1.Length; t++)
+            for (int t = 0; t < index.Length; t++)
             {
-                f1[t] = -f1[t];
+                index[t] = -index[t];
             }
 
-            checkNumbers(ref f1, ref f2);
+            checkNumbers(ref index, ref data);
 
-            if (f1 == null) return;
-            if (f2 == null) return;
-            customDragIndex180Neg = new float[f1.Length];
-            customDragData180Neg = new float[f1.Length];
-            for (int t = 0; t < f1.Length; t++)
+            if (index == null) return;
+            if (data == null) return;
+            customDragIndex180Neg = new float[index.Length];
+            customDragData180Neg = new float[index.Length];
+            for (int t = 0; t < index.Length; t++)
             {
-                customDragIndex180Neg[t] = f1[t];
-                customDragData180Neg[t] = f2[t];
+                customDragIndex180Neg[t] = index[t];
+                customDragData180Neg[t] = data[t];
             }
         }
 
@@ -446,8 +446,7 @@ public class Airfoil
             {
                 float cf = (lData[t] - lData[t - 1]) / (lInd[t] - lInd[t - 1]);
                 f = lData[t - 1] + (angle - lInd[t - 1]) * cf;
-                float answer = f * sign;
-                return answer;
+                return f * sign;
             }
         }
         return f * sign;

@@ -1179,13 +1179,13 @@ public class PhysicsProp: PhysicsPart {
 		Vector3 t1=new Vector3();
 		Vector3 tPos=new Vector3();
 		Vector3 tPos1=new Vector3();
-		Vector3 tPos2=new Vector3();
+		Vector3 localAngVel=new Vector3();
 				
 		float cAngleVert=Vector3.Angle (transform.InverseTransformDirection (Vector3.up),Vector3.up);
 		
-		// tPos2 is still the zero vector here, so cRotationDegreeSec starts at 0 and the rotation
+		// localAngVel is still the zero vector here, so cRotationDegreeSec starts at 0 and the rotation
 		// factor becomes 1 whenever dampRotRS is positive or negative.
-		float cRotationDegreeSec= tPos2.magnitude;
+		float cRotationDegreeSec= localAngVel.magnitude;
 
 		float cSpeedMS=mctx.body.velocity.magnitude;
 		if (dampRotRS > 0) {
@@ -1240,20 +1240,20 @@ public class PhysicsProp: PhysicsPart {
 			float eco =1-Math.Abs (ailControl);
 			float eco1=1-Math.Abs (elevControl);
 
-			tPos2 = mctx.body.angularVelocity;
-			tPos2 = mctx.body.transform.InverseTransformDirection (tPos2);
+			localAngVel = mctx.body.angularVelocity;
+			localAngVel = mctx.body.transform.InverseTransformDirection (localAngVel);
 
 			// z axis
 			if (zRotDampCoef > 0) {
 				
 				t.Set (1, 0, 0);
-				t1.Set (0, -tPos2.z * zRotDampCoef * dampCoef2 * mctx.rpm * eco1 * 0.5f, 0);
+				t1.Set (0, -localAngVel.z * zRotDampCoef * dampCoef2 * mctx.rpm * eco1 * 0.5f, 0);
 				tPos = mctx.body.transform.TransformPoint (t);
 				tPos1 = mctx.body.transform.TransformDirection (t1);
 				mctx.body.AddForceAtPosition (tPos1, tPos);
 				
 				t.Set (-1, 0, 0);
-				t1.Set (0, tPos2.z * zRotDampCoef * dampCoef2 * mctx.rpm * eco1 * 0.5f, 0);
+				t1.Set (0, localAngVel.z * zRotDampCoef * dampCoef2 * mctx.rpm * eco1 * 0.5f, 0);
 				tPos = mctx.body.transform.TransformPoint (t);
 				tPos1 = mctx.body.transform.TransformDirection (t1);
 				mctx.body.AddForceAtPosition (tPos1, tPos);
@@ -1261,13 +1261,13 @@ public class PhysicsProp: PhysicsPart {
 			// y axis
 			if (yRotDampCoef > 0) {
 				t.Set (1, 0, 0);
-				t1.Set (0, 0, tPos2.y * yRotDampCoef * dampCoef2 * mctx.rpm * 0.5f);
+				t1.Set (0, 0, localAngVel.y * yRotDampCoef * dampCoef2 * mctx.rpm * 0.5f);
 				tPos = mctx.body.transform.TransformPoint (t);
 				tPos1 = mctx.body.transform.TransformDirection (t1);
 				mctx.body.AddForceAtPosition (tPos1, tPos);
 				
 				t.Set (-1, 0, 0);
-				t1.Set (0, 0, -tPos2.y * yRotDampCoef * dampCoef2 * mctx.rpm * 0.5f);
+				t1.Set (0, 0, -localAngVel.y * yRotDampCoef * dampCoef2 * mctx.rpm * 0.5f);
 				tPos = mctx.body.transform.TransformPoint (t);
 				tPos1 = mctx.body.transform.TransformDirection (t1);
 				mctx.body.AddForceAtPosition (tPos1, tPos);
@@ -1275,13 +1275,13 @@ public class PhysicsProp: PhysicsPart {
 			// x axis
 			if (xRotDampCoef != 0) {
 				t.Set (0, 0, 1);
-				t1.Set (0, tPos2.x * xRotDampCoef * dampCoef2 * 0.5f * mctx.rpm * eco, 0);
+				t1.Set (0, localAngVel.x * xRotDampCoef * dampCoef2 * 0.5f * mctx.rpm * eco, 0);
 				tPos = mctx.body.transform.TransformPoint (t);
 				tPos1 = mctx.body.transform.TransformDirection (t1);
 				mctx.body.AddForceAtPosition (tPos1, tPos);
 				
 				t.Set (0, 0, -1);
-				t1.Set (0, -tPos2.x * xRotDampCoef * dampCoef2 * 0.5f * mctx.rpm * eco, 0);
+				t1.Set (0, -localAngVel.x * xRotDampCoef * dampCoef2 * 0.5f * mctx.rpm * eco, 0);
 				tPos = mctx.body.transform.TransformPoint (t);
 				tPos1 = mctx.body.transform.TransformDirection (t1);
 				mctx.body.AddForceAtPosition (tPos1, tPos);

@@ -1132,13 +1132,13 @@ public class PhysicsWing : PhysicsPart {
         alfaDeg = -(float) System.Math.Asin(localSpeedVectNorml.y) / oneDeg;
         // The larger of the local X and Z components picks the flow direction along the surface,
         // so a wing hit sideways is still treated as front- or back-flow.
-        float ccc=localSpeedVect.z;
+        float inPlaneSpeed=localSpeedVect.z;
         if(System.Math.Abs(localSpeedVect.x)>System.Math.Abs(localSpeedVect.z)){
-            ccc=localSpeedVect.x;
+            inPlaneSpeed=localSpeedVect.x;
         }
         // With flow from behind, the angle is mirrored past 90 degrees so alfaDeg covers the full
         // -180..180 range. Example: 30 degrees from behind becomes 150, and -30 becomes -150.
-        if(System.Math.Sign(ccc)<0){
+        if(System.Math.Sign(inPlaneSpeed)<0){
             if(alfaDeg>0){
                 alfaDeg=90f+(90f-alfaDeg);
             }else{

@@ -171,16 +171,16 @@ public class SimGyro:SimPart
 
 		if (debug == 1)
 			{
-				string failed="";
+				string inputStatus="";
 				if(controllingPart1 != null)
 				{
-					failed = "Found:";
+					inputStatus = "Found:";
 				}
 				else
 				{
-					failed = "Not Found:";
+					inputStatus = "Not Found:";
 				}
-				Debug.Log("gyro "+name+" input="+controlData1+" output: "+controlSignal+" Input: "+failed+" "+input1Name+" "+input1Type+" "+gyroAxisVal);
+				Debug.Log("gyro "+name+" input="+controlData1+" output: "+controlSignal+" Input: "+inputStatus+" "+input1Name+" "+input1Type+" "+gyroAxisVal);
 			}
 
 

@@ -132,7 +132,7 @@ public class SimReceiver : SimPart
     /// giving a centre dead band.
     /// </summary>
     float[] msPts = new float[] { -1f, -0.25f, -0.1f, 0.1f, 0.25f, 1f };
-    float f1;
+    float channelValue;
 
     public SimReceiver(string t, string n) : base(t, n)
     {
@@ -1008,43 +1008,43 @@ public class SimReceiver : SimPart
         if (controllingPart == null)
         {
 
-            if (channel == 1) { f1 = 0.0f; }
-            if (channel == 2) { f1 = 0.0f; }
-            if (channel == 3) { f1 = -1.0f; }
-            if (channel == 4) { f1 = 0.0f; }
-            if (channel == 6) { f1 = 0.0f; }
+            if (channel == 1) { channelValue = 0.0f; }
+            if (channel == 2) { channelValue = 0.0f; }
+            if (channel == 3) { channelValue = -1.0f; }
+            if (channel == 4) { channelValue = 0.0f; }
+            if (channel == 6) { channelValue = 0.0f; }
 
             if (debug == 1)
             {
-                Debug.Log("SimReceiver " + name + " ch=" + channel + " controllingPart is NULL return=" + f1);
+                Debug.Log("SimReceiver " + name + " ch=" + channel + " controllingPart is NULL return=" + channelValue);
             }
 
-            return f1;
+            return channelValue;
         }
 
-        f1 = 0.0f;
+        channelValue = 0.0f;
 
         // Cars and boats always get the raw channels, whatever controlMode is. For other model
         // types, a controlMode other than 0 or 1 makes every channel read 0.
         if ((controlMode == 0.0f) || (mctx.modelType == ModelControl.MODELTYPE_CAR) || (mctx.modelType == ModelControl.MODELTYPE_BOAT))
         {
-            f1 = controllingPart.getControlData(channel);
+            channelValue = controllingPart.getControlData(channel);
         }
 
         // Only channels 1, 2, 3, 4 and 6 are replaced by the computed outputs. Every other channel
         // still passes straight through.
         else if (controlMode == 1.0f)
         {
-            f1 = controllingPart.getControlData(channel);
-            if (channel == 1.0f) { f1 = aCtl; }
-            if (channel == 2.0f) { f1 = eCtl; }
-            if (channel == 3.0f) { f1 = tCtl; }
-            if (channel == 4.0f) { f1 = rCtl; }
-            if (channel == 6.0f) { f1 = pCtl; }
+            channelValue = controllingPart.getControlData(channel);
+            if (channel == 1.0f) { channelValue = aCtl; }
+            if (channel == 2.0f) { channelValue = eCtl; }
+            if (channel == 3.0f) { channelValue = tCtl; }
+            if (channel == 4.0f) { channelValue = rCtl; }
+            if (channel == 6.0f) { channelValue = pCtl; }
         }
 
 
-        return f1;
+        return channelValue;
     }
 
 }

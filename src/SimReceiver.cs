@@ -366,10 +366,10 @@ public class SimReceiver : SimPart
         }
         //normal mode
 
-        controlDataA = controllingPart.getControlData(1);
-        controlDataE = controllingPart.getControlData(2);
-        controlDataT = controllingPart.getControlData(3);
-        controlDataR = controllingPart.getControlData(4);
+        controlDataA = controllingPart.getControlData(Const.CH_AL);
+        controlDataE = controllingPart.getControlData(Const.CH_EL);
+        controlDataT = controllingPart.getControlData(Const.CH_THR);
+        controlDataR = controllingPart.getControlData(Const.CH_RUD);
         controlDataP = controllingPart.getControlData(6);
 
 
@@ -681,10 +681,10 @@ public class SimReceiver : SimPart
         }
         //normal mode
 
-        controlDataA = controllingPart.getControlData(1);
-        controlDataE = controllingPart.getControlData(2);
-        controlDataT = controllingPart.getControlData(3);
-        controlDataR = controllingPart.getControlData(4);
+        controlDataA = controllingPart.getControlData(Const.CH_AL);
+        controlDataE = controllingPart.getControlData(Const.CH_EL);
+        controlDataT = controllingPart.getControlData(Const.CH_THR);
+        controlDataR = controllingPart.getControlData(Const.CH_RUD);
         controlDataP = controllingPart.getControlData(6);
 
         // Keeps the blend weight in 0..1. Outside that range, the stick term in the blend below
@@ -1008,10 +1008,10 @@ public class SimReceiver : SimPart
         if (controllingPart == null)
         {
 
-            if (channel == 1) { channelValue = 0.0f; }
-            if (channel == 2) { channelValue = 0.0f; }
-            if (channel == 3) { channelValue = -1.0f; }
-            if (channel == 4) { channelValue = 0.0f; }
+            if (channel == Const.CH_AL) { channelValue = 0.0f; }
+            if (channel == Const.CH_EL) { channelValue = 0.0f; }
+            if (channel == Const.CH_THR) { channelValue = -1.0f; }
+            if (channel == Const.CH_RUD) { channelValue = 0.0f; }
             if (channel == 6) { channelValue = 0.0f; }
 
             if (debug == 1)
@@ -1036,10 +1036,10 @@ public class SimReceiver : SimPart
         else if (controlMode == 1.0f)
         {
             channelValue = controllingPart.getControlData(channel);
-            if (channel == 1.0f) { channelValue = aCtl; }
-            if (channel == 2.0f) { channelValue = eCtl; }
-            if (channel == 3.0f) { channelValue = tCtl; }
-            if (channel == 4.0f) { channelValue = rCtl; }
+            if (channel == Const.CH_AL) { channelValue = aCtl; }
+            if (channel == Const.CH_EL) { channelValue = eCtl; }
+            if (channel == Const.CH_THR) { channelValue = tCtl; }
+            if (channel == Const.CH_RUD) { channelValue = rCtl; }
             if (channel == 6.0f) { channelValue = pCtl; }
         }
 

@@ -151,9 +151,9 @@ public class CarControl : MonoBehaviour
 
 		// Torque and roll-bar stiffness are rescaled per physics step. For example, maxTork 100 at
 		// 120 FPS gives 100*100/120 ≈ 83.3.
-		maxTork=(float)((float)maxTork*100.0)/physicsFPS;
-		fRollBarForce=(float)((float)fRollBarForce*100.0)/physicsFPS;
-		bRollBarForce=(float)((float)bRollBarForce*100.0)/physicsFPS;
+		maxTork=(float)(maxTork*100.0)/physicsFPS;
+		fRollBarForce=(float)(fRollBarForce*100.0)/physicsFPS;
+		bRollBarForce=(float)(bRollBarForce*100.0)/physicsFPS;
 
 		// Skill 1 cuts steering to 40% and skill 2 to 70%.
 		if(mctx.curSkill==1)steerAngle*=0.4f;
@@ -176,9 +176,9 @@ public class CarControl : MonoBehaviour
 			pitchCoefMin=0.2f;
 			// Pitch follows the pedal mapped to 0..1. Pedal -1 gives 0.2 and pedal 1 gives 0.2+0.6
 			// = 0.8.
-			gameObject.GetComponent<AudioSource>().pitch=pitchCoefMin+(((float)pedal+(float)1.0)/(float)2.0)*pitchCoefMax;
+			gameObject.GetComponent<AudioSource>().pitch=pitchCoefMin+((pedal+1.0f)/2.0f)*pitchCoefMax;
 			// Mutes when the mapped throttle is at or below 0.05, that is, pedal at or below -0.9.
-			if((pedal+(float)1.0)/(float)2.0>(float)0.05)
+			if((pedal+1.0f)/2.0f>0.05f)
 				gameObject.GetComponent<AudioSource>().mute = false;
 			else gameObject.GetComponent<AudioSource>().mute = true;
 		}

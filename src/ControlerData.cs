@@ -62,10 +62,10 @@ public class ControlerData {
             if (sarr.Length == 5 * ind) {
                 for (int i = 0; i < ind; i++) {
                     ctlChanInd[i] = int.Parse(sarr[i * 5]);
-                    ctlChanDir[i] = (float)(float.Parse(sarr[i * 5 + 1]));
-                    ctlChanPosCoef[i] = (float)(float.Parse(sarr[i * 5 + 2]));
-                    ctlChanNegCoef[i] = (float)(float.Parse(sarr[i * 5 + 3]));
-                    ctlChanCenter[i] = (float)(float.Parse(sarr[i * 5 + 4]));
+                    ctlChanDir[i] = float.Parse(sarr[i * 5 + 1]);
+                    ctlChanPosCoef[i] = float.Parse(sarr[i * 5 + 2]);
+                    ctlChanNegCoef[i] = float.Parse(sarr[i * 5 + 3]);
+                    ctlChanCenter[i] = float.Parse(sarr[i * 5 + 4]);
                 }
                 // Axis names are rebuilt from the stored index, so a loaded index of 2 reads the
                 // Unity axis "X3" rather than the "*X" names set by initCtlChans.

@@ -42,9 +42,9 @@ public class Controller : UnityEngine.MonoBehaviour {
 
         GameObject go;
         go = GameObject.Find("LStick");
-        jsL = (Joystick)go.GetComponent<Joystick>();
+        jsL = go.GetComponent<Joystick>();
         go = GameObject.Find("RStick");
-        jsR = (Joystick)go.GetComponent<Joystick>();
+        jsR = go.GetComponent<Joystick>();
         jsL.lockX = false;
         jsL.lockY = false;
         jsR.lockX = false;
@@ -53,7 +53,7 @@ public class Controller : UnityEngine.MonoBehaviour {
         goCamLJS = GameObject.Find("CamLJS");
         goCamRJS = GameObject.Find("CamRJS");
         if (goCamLJS != null) {
-            camStickLJS = (CamStickControl)goCamLJS.GetComponent<CamStickControl>();
+            camStickLJS = goCamLJS.GetComponent<CamStickControl>();
             camStickLJS.ch1 = 4;
             camStickLJS.ch2 = 3;
             camStickLJS.deg1 = 30.0f;
@@ -61,7 +61,7 @@ public class Controller : UnityEngine.MonoBehaviour {
             camStickLJS.ctl = this;
         }
         if (goCamRJS != null) {
-            camStickRJS = (CamStickControl)goCamRJS.GetComponent<CamStickControl>();
+            camStickRJS = goCamRJS.GetComponent<CamStickControl>();
             camStickRJS.ch1 = 1;
             camStickRJS.ch2 = 2;
             camStickRJS.deg1 = -30.0f;
@@ -70,7 +70,7 @@ public class Controller : UnityEngine.MonoBehaviour {
         }
         goCloseUpCam = GameObject.Find("CloseUpCam");
         if (goCloseUpCam != null) {
-            this.closeUpCam = (CloseUpCam)goCloseUpCam.GetComponent<CloseUpCam>();
+            this.closeUpCam = goCloseUpCam.GetComponent<CloseUpCam>();
             if (closeUpCam != null) {
                 this.closeUpCam.ctl = this;
             }
@@ -209,14 +209,14 @@ public class Controller : UnityEngine.MonoBehaviour {
         ch1[7] = -1;
 
         //axis for electriplane mostly
-        ch2[Const.CH_AL] = (float)Input.GetAxis("Aileron1");
+        ch2[Const.CH_AL] = Input.GetAxis("Aileron1");
         if (this.controlMode == 2 || this.controlMode == 4) {
-            ch2[Const.CH_EL] = (float)Input.GetAxis("Elevator1");
+            ch2[Const.CH_EL] = Input.GetAxis("Elevator1");
         }
         else if (this.controlMode == 1 || this.controlMode == 3) {
             // Modes 1 and 3 swap elevator and throttle below, so this axis is their throttle.
             if (Input.GetAxis("Elevator1NG") != 0)
-                ch2[Const.CH_EL] = (float)Input.GetAxis("Elevator1NG");
+                ch2[Const.CH_EL] = Input.GetAxis("Elevator1NG");
         }
         if (this.controlMode == 2 || this.controlMode == 4) {
             // A zero throttle reading is skipped so the last keyboard throttle stays held when the
@@ -227,7 +227,7 @@ public class Controller : UnityEngine.MonoBehaviour {
         else if (this.controlMode == 1 || this.controlMode == 3) {
             ch2[Const.CH_THR] = Input.GetAxis("Throttle1");
         }
-        ch2[Const.CH_RUD] = (float)Input.GetAxis("Rudder1");
+        ch2[Const.CH_RUD] = Input.GetAxis("Rudder1");
         ch2[6] = -1;
         ch2[7] = -1;
 

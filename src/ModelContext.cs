@@ -133,7 +133,7 @@ public class ModelContext : MonoBehaviour
 			return;
 		}
 
-		MeshFilter mf = go.GetComponent<MeshFilter>() as MeshFilter;
+		MeshFilter mf = go.GetComponent<MeshFilter>();
 		if(mf != null){
 			if(mf.sharedMesh != null){
 				mf.sharedMesh.RecalculateBounds();

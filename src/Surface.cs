@@ -151,7 +151,7 @@ public class Surface : MonoBehaviour
 
 		// side factor mult {		
 		
-		float s = (float)(1-Math.Abs(this.alfa90) / 90);
+		float s = 1-Math.Abs(this.alfa90) / 90;
 		
 
 		float siX  = s;

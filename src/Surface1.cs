@@ -184,7 +184,7 @@ public class Surface1 : MonoBehaviour
 
 		this.localDragVect = this.localSpeedVect;
 
-		float s = (float)(1-Math.Abs(this.alfa90) / 90);
+		float s = 1-Math.Abs(this.alfa90) / 90;
 
 		float siX  = s;
 		if (this.liftPosXLocked == 1) siX = 1;
@@ -282,7 +282,7 @@ public class Surface1 : MonoBehaviour
 
 		this.localDragVect = this.localSpeedVect;
 
-		float s = (float)(1-Math.Abs(this.alfa90) / 90);
+		float s = 1-Math.Abs(this.alfa90) / 90;
 
 		float siX  = s;
 		if (this.liftPosXLocked == 1) siX = 1;

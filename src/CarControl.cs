@@ -202,7 +202,7 @@ public class CarControl : MonoBehaviour
 			mctx.body.angularDrag = 0;
 		}
 
-		steer=mctx.ctl.getAxis(4);
+		steer=mctx.ctl.getAxis(ControlContext.C_STEER);
 		if(mctx.transGearConv==0)steer=0;
 		// The outer wheel turns further. For example, with steer 1, 45° and extra 10°, the right
 		// wheel gets 55° and the left 45°.
@@ -219,7 +219,7 @@ public class CarControl : MonoBehaviour
         antiRollBar(LBWheel, RBWheel, bRollBarForce);
     }	
 	private void setTorque(float frontCoef,float backCoef){
-		pedal=mctx.ctl.getAxis(3);
+		pedal=mctx.ctl.getAxis(ControlContext.C_PEDAL);
 		
 		// The first reading is stored. Any later reading exactly equal to it is treated as a
 		// released pedal (-1).

@@ -54,16 +54,16 @@ public class Controller : UnityEngine.MonoBehaviour {
         goCamRJS = GameObject.Find("CamRJS");
         if (goCamLJS != null) {
             camStickLJS = goCamLJS.GetComponent<CamStickControl>();
-            camStickLJS.ch1 = 4;
-            camStickLJS.ch2 = 3;
+            camStickLJS.ch1 = Const.CH_RUD;
+            camStickLJS.ch2 = Const.CH_THR;
             camStickLJS.deg1 = 30.0f;
             camStickLJS.deg2 = 30.0f;
             camStickLJS.ctl = this;
         }
         if (goCamRJS != null) {
             camStickRJS = goCamRJS.GetComponent<CamStickControl>();
-            camStickRJS.ch1 = 1;
-            camStickRJS.ch2 = 2;
+            camStickRJS.ch1 = Const.CH_AL;
+            camStickRJS.ch2 = Const.CH_EL;
             camStickRJS.deg1 = -30.0f;
             camStickRJS.deg2 = -30.0f;
             camStickRJS.ctl = this;

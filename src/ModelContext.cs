@@ -490,7 +490,7 @@ public class ModelContext : MonoBehaviour
 			return;
 		}
 
-		steer = ctx.ctl.getAxis(4);
+		steer = ctx.ctl.getAxis(ControlContext.C_STEER);
 		// The wheel on the outside of the turn gets the extra angle: at steer 1 with the defaults,
 		// RF turns 55 and LF 45 degrees.
 		if(steer >= 0){ //right

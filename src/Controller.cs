@@ -159,7 +159,7 @@ public class Controller : UnityEngine.MonoBehaviour {
         }
     }
     void Update() {
-        j++;
+        frameCount++;
         // Reapplied every frame because mode, model type and demo state can change at runtime.
         setJoystickParams();
     }
@@ -488,7 +488,7 @@ public class Controller : UnityEngine.MonoBehaviour {
 
     public int demoMode = 0;
 
-    private int j;
+    private int frameCount;
 
     public float deadBand;
     public int mType = 0;

@@ -212,8 +212,8 @@ public class ModelContext : MonoBehaviour
 
 	}
 
-	int i = 0;
-	int k = 0;
+	int frameCount = 0;
+	int collisionStayCount = 0;
 
 	// Update is called once per frame
 	void Update () 
@@ -232,10 +232,10 @@ public class ModelContext : MonoBehaviour
 
 		setWind(ctx.wind);
 
-		i++;
+		frameCount++;
 
 		// Runs only on the first frame, repeating the hide done in Awake once the scene is up.
-		if(i == 1){
+		if(frameCount == 1){
 			hideGO(false, GameObject.Find("fmodel"));
 		}
 
@@ -294,7 +294,7 @@ public class ModelContext : MonoBehaviour
 			return;
 		}
 		
-		k++;
+		collisionStayCount++;
 		for (int i = 0; i < collision.contacts.Length; ++i) {
 			var contact = collision.contacts[i];
 			// Any contact touching a collider named "prop1", on either side, counts as a prop

@@ -30,7 +30,7 @@ public class Surface : MonoBehaviour
 	Vector3 pt;	
 	private ModelContext mctx;		
 	
-	private int i = 0;	
+	private int stepCount = 0;	
 	
 	private Vector3 worldSpeedVect;
 	private Vector3 localSpeedVect;
@@ -68,7 +68,7 @@ public class Surface : MonoBehaviour
 
 	void FixedUpdate () {	
 		if (mctx == null) return;
-		i++;
+		stepCount++;
 		updateForces();			
 	}
 

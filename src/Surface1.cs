@@ -32,7 +32,7 @@ public class Surface1 : MonoBehaviour
 	Vector3 pt;	
 	private ModelContext mctx;		
 	
-	private int i = 0;	
+	private int stepCount = 0;	
 	
 	private Vector3 worldSpeedVect;
 	private Vector3 localSpeedVect;
@@ -85,7 +85,7 @@ public class Surface1 : MonoBehaviour
 
 	void FixedUpdate () {	
 		if (mctx == null) return;
-		i++;
+		stepCount++;
 
 		// Re-resolving every step picks up a propeller created after Start, at the cost of a scene
 		// search each physics step.
@@ -97,7 +97,7 @@ public class Surface1 : MonoBehaviour
 		// A missing propeller is only logged in debug mode; updatePropForces skips itself in that
 		// case.
 		if (prop == null && Context.debugFlag) {
-			Debug.Log("name " + gameObject.name + " prop is null !!!" + i);
+			Debug.Log("name " + gameObject.name + " prop is null !!!" + stepCount);
 		}
 
 		updateForces();

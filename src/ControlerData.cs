@@ -6,14 +6,14 @@ using System;
 /// separate positive and negative scale, and a center offset.
 /// </summary>
 public class ControlerData {
-    static int ind = 4;
+    static int chanCount = 4;
 
-    public int[] ctlChanInd = new int[ind];
-    public float[] ctlChanDir = new float[ind];
-    public float[] ctlChanPosCoef = new float[ind];
-    public float[] ctlChanNegCoef = new float[ind];
-    public float[] ctlChanCenter = new float[ind];
-    public string[] ctlChanName = new string[ind];
+    public int[] ctlChanInd = new int[chanCount];
+    public float[] ctlChanDir = new float[chanCount];
+    public float[] ctlChanPosCoef = new float[chanCount];
+    public float[] ctlChanNegCoef = new float[chanCount];
+    public float[] ctlChanCenter = new float[chanCount];
+    public string[] ctlChanName = new string[chanCount];
     public float ctlConnected=0;
 
     public void initCtlChans() {
@@ -31,7 +31,7 @@ public class ControlerData {
     }
     public void debug() {
         String s = "";
-        for (int i = 0; i < ind; i++) {
+        for (int i = 0; i < chanCount; i++) {
             s = " " + ctlChanInd[i] + " " + ctlChanDir[i] + " " + ctlChanPosCoef[i] + " " + ctlChanNegCoef[i] + " " + ctlChanCenter[i] + " " + ctlChanName[i];
             if (Context.debugFlag)
             Debug.Log("ControlerData[" + i + "]=" + s);
@@ -42,7 +42,7 @@ public class ControlerData {
     /// </summary>
     public String toString() {
         String s = "";
-        for (int i = 0; i < ind; i++) {
+        for (int i = 0; i < chanCount; i++) {
             s = s + " " + ctlChanInd[i] + " " + ctlChanDir[i] + " " + ctlChanPosCoef[i] + " " + ctlChanNegCoef[i] + " " + ctlChanCenter[i];
         }
         debug();
@@ -59,8 +59,8 @@ public class ControlerData {
         try {
             s = s.Trim();
             String[] sarr = s.Split(' ');
-            if (sarr.Length == 5 * ind) {
-                for (int i = 0; i < ind; i++) {
+            if (sarr.Length == 5 * chanCount) {
+                for (int i = 0; i < chanCount; i++) {
                     ctlChanInd[i] = int.Parse(sarr[i * 5]);
                     ctlChanDir[i] = float.Parse(sarr[i * 5 + 1]);
                     ctlChanPosCoef[i] = float.Parse(sarr[i * 5 + 2]);
@@ -69,7 +69,7 @@ public class ControlerData {
                 }
                 // Axis names are rebuilt from the stored index, so a loaded index of 2 reads the
                 // Unity axis "X3" rather than the "*X" names set by initCtlChans.
-                for (int i = 0; i < ind; i++) {
+                for (int i = 0; i < chanCount; i++) {
                     ctlChanName[i] = "X" + (ctlChanInd[i] + 1);
                 }
             }

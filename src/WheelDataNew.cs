@@ -76,8 +76,8 @@ public class WheelDataNew {
 			Debug.Log("============= transform t is null for " + mctx.model.transform.name + " Colliders");
 			return -14;
 		}
-		Transform t1 = mctx.findTransform(name, t);
-		if(t1 == null) {
+		Transform tWheel = mctx.findTransform(name, t);
+		if(tWheel == null) {
 			Debug.Log("============= transform t1 is null " + t.name + " " + name);
 			return -14;
 		}
@@ -88,7 +88,7 @@ public class WheelDataNew {
 			Debug.Log("============= transform t1 is null " + t.name + " name=" + colName);
 			return -21;
 		}
-		wheel = t1.gameObject;
+		wheel = tWheel.gameObject;
 		if(wheel == null) {
 			Debug.Log("NOT found: game object " + name);
 			return -2;
@@ -101,7 +101,7 @@ public class WheelDataNew {
 		if(tSph == null) {
 			Debug.Log("============= transform t1 is null " + t.name + " name=" + sphName);
 		}
-		wheel = t1.gameObject;
+		wheel = tWheel.gameObject;
 		if(wheel == null) {
 			Debug.Log("NOT found: game object " + name);
 			return -2;

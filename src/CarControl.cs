@@ -230,27 +230,27 @@ public class CarControl : MonoBehaviour
 		// A crash flag forces the pedal to released.
 		if(mctx.modelCrashFlag>0)pedal=-1;
 		
-		float f1=1;
-		float b1=1;
+		float leftCoef=1;
+		float rightCoef=1;
 		float st=steer;
 		if(st>1)st=1;
 		else if(st<-1)st=-1;
-		// Torque split by steering. For example, steer 0.5 with steerDiff 0.9 gives f1 1.45 (left
-		// wheels) and b1 0.55 (right wheels), each clamped at 0.
+		// Torque split by steering. For example, steer 0.5 with steerDiff 0.9 gives leftCoef 1.45 (left
+		// wheels) and rightCoef 0.55 (right wheels), each clamped at 0.
 		st*=steerDiff;
-		f1=1f+st;
-		b1=1f-st;
-		if(f1<0)f1=0;
-		if(b1<0)b1=0;
+		leftCoef=1f+st;
+		rightCoef=1f-st;
+		if(leftCoef<0)leftCoef=0;
+		if(rightCoef<0)rightCoef=0;
 
 		// Maps pedal -1..1 to a target speed fraction of 0..1. This value is also fed to rpm.
 		float targetSpeed=((pedal+1.0f)/2.0f);
 		if(mctx.transCarEngine==1)mctx.rpm=targetSpeed;
 
-		LFWheel.setTargetSpeed(targetSpeed, maxSpeed, deltaSpeed,(maxTork)*frontCoef*f1*crashCoef,groundSpeed );
-		RFWheel.setTargetSpeed(targetSpeed, maxSpeed, deltaSpeed,(maxTork)*frontCoef*b1*crashCoef,groundSpeed );
-		LBWheel.setTargetSpeed(targetSpeed, maxSpeed, deltaSpeed,(maxTork)*backCoef*f1*crashCoef,groundSpeed );
-		RBWheel.setTargetSpeed(targetSpeed, maxSpeed, deltaSpeed,(maxTork)*backCoef*b1*crashCoef,groundSpeed );
+		LFWheel.setTargetSpeed(targetSpeed, maxSpeed, deltaSpeed,(maxTork)*frontCoef*leftCoef*crashCoef,groundSpeed );
+		RFWheel.setTargetSpeed(targetSpeed, maxSpeed, deltaSpeed,(maxTork)*frontCoef*rightCoef*crashCoef,groundSpeed );
+		LBWheel.setTargetSpeed(targetSpeed, maxSpeed, deltaSpeed,(maxTork)*backCoef*leftCoef*crashCoef,groundSpeed );
+		RBWheel.setTargetSpeed(targetSpeed, maxSpeed, deltaSpeed,(maxTork)*backCoef*rightCoef*crashCoef,groundSpeed );
 	}
 	/// <summary>
 	/// Pushes the more compressed side down and the other side up by the difference in suspension

@@ -151,9 +151,9 @@ public class CarControl : MonoBehaviour
 
 		// Torque and roll-bar stiffness are rescaled per physics step. For example, maxTork 100 at
 		// 120 FPS gives 100*100/120 ≈ 83.3.
-		maxTork=(float)((float)maxTork*100.0)/physicsFPS;
-		fRollBarForce=(float)((float)fRollBarForce*100.0)/physicsFPS;
-		bRollBarForce=(float)((float)bRollBarForce*100.0)/physicsFPS;
+		maxTork=(float)(maxTork*100.0)/physicsFPS;
+		fRollBarForce=(float)(fRollBarForce*100.0)/physicsFPS;
+		bRollBarForce=(float)(bRollBarForce*100.0)/physicsFPS;
 
 		// Skill 1 cuts steering to 40% and skill 2 to 70%.
 		if(mctx.curSkill==1)steerAngle*=0.4f;
@@ -176,9 +176,9 @@ public class CarControl : MonoBehaviour
 			pitchCoefMin=0.2f;
 			// Pitch follows the pedal mapped to 0..1. Pedal -1 gives 0.2 and pedal 1 gives 0.2+0.6
 			// = 0.8.
-			gameObject.GetComponent<AudioSource>().pitch=pitchCoefMin+(((float)pedal+(float)1.0)/(float)2.0)*pitchCoefMax;
+			gameObject.GetComponent<AudioSource>().pitch=pitchCoefMin+((pedal+1.0f)/2.0f)*pitchCoefMax;
 			// Mutes when the mapped throttle is at or below 0.05, that is, pedal at or below -0.9.
-			if((pedal+(float)1.0)/(float)2.0>(float)0.05)
+			if((pedal+1.0f)/2.0f>0.05f)
 				gameObject.GetComponent<AudioSource>().mute = false;
 			else gameObject.GetComponent<AudioSource>().mute = true;
 		}
@@ -202,7 +202,7 @@ public class CarControl : MonoBehaviour
 			mctx.body.angularDrag = 0;
 		}
 
-		steer=mctx.ctl.getAxis(4);
+		steer=mctx.ctl.getAxis(ControlContext.C_STEER);
 		if(mctx.transGearConv==0)steer=0;
 		// The outer wheel turns further. For example, with steer 1, 45° and extra 10°, the right
 		// wheel gets 55° and the left 45°.
@@ -219,7 +219,7 @@ public class CarControl : MonoBehaviour
         antiRollBar(LBWheel, RBWheel, bRollBarForce);
     }	
 	private void setTorque(float frontCoef,float backCoef){
-		pedal=mctx.ctl.getAxis(3);
+		pedal=mctx.ctl.getAxis(ControlContext.C_PEDAL);
 		
 		// The first reading is stored. Any later reading exactly equal to it is treated as a
 		// released pedal (-1).
@@ -230,27 +230,27 @@ public class CarControl : MonoBehaviour
 		// A crash flag forces the pedal to released.
 		if(mctx.modelCrashFlag>0)pedal=-1;
 		
-		float f1=1;
-		float b1=1;
+		float leftCoef=1;
+		float rightCoef=1;
 		float st=steer;
 		if(st>1)st=1;
 		else if(st<-1)st=-1;
-		// Torque split by steering. For example, steer 0.5 with steerDiff 0.9 gives f1 1.45 (left
-		// wheels) and b1 0.55 (right wheels), each clamped at 0.
+		// Torque split by steering. For example, steer 0.5 with steerDiff 0.9 gives leftCoef 1.45 (left
+		// wheels) and rightCoef 0.55 (right wheels), each clamped at 0.
 		st*=steerDiff;
-		f1=1f+st;
-		b1=1f-st;
-		if(f1<0)f1=0;
-		if(b1<0)b1=0;
+		leftCoef=1f+st;
+		rightCoef=1f-st;
+		if(leftCoef<0)leftCoef=0;
+		if(rightCoef<0)rightCoef=0;
 
 		// Maps pedal -1..1 to a target speed fraction of 0..1. This value is also fed to rpm.
 		float targetSpeed=((pedal+1.0f)/2.0f);
 		if(mctx.transCarEngine==1)mctx.rpm=targetSpeed;
 
-		LFWheel.setTargetSpeed(targetSpeed, maxSpeed, deltaSpeed,(maxTork)*frontCoef*f1*crashCoef,groundSpeed );
-		RFWheel.setTargetSpeed(targetSpeed, maxSpeed, deltaSpeed,(maxTork)*frontCoef*b1*crashCoef,groundSpeed );
-		LBWheel.setTargetSpeed(targetSpeed, maxSpeed, deltaSpeed,(maxTork)*backCoef*f1*crashCoef,groundSpeed );
-		RBWheel.setTargetSpeed(targetSpeed, maxSpeed, deltaSpeed,(maxTork)*backCoef*b1*crashCoef,groundSpeed );
+		LFWheel.setTargetSpeed(targetSpeed, maxSpeed, deltaSpeed,(maxTork)*frontCoef*leftCoef*crashCoef,groundSpeed );
+		RFWheel.setTargetSpeed(targetSpeed, maxSpeed, deltaSpeed,(maxTork)*frontCoef*rightCoef*crashCoef,groundSpeed );
+		LBWheel.setTargetSpeed(targetSpeed, maxSpeed, deltaSpeed,(maxTork)*backCoef*leftCoef*crashCoef,groundSpeed );
+		RBWheel.setTargetSpeed(targetSpeed, maxSpeed, deltaSpeed,(maxTork)*backCoef*rightCoef*crashCoef,groundSpeed );
 	}
 	/// <summary>
 	/// Pushes the more compressed side down and the other side up by the difference in suspension

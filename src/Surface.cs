@@ -30,7 +30,7 @@ public class Surface : MonoBehaviour
 	Vector3 pt;	
 	private ModelContext mctx;		
 	
-	private int i = 0;	
+	private int stepCount = 0;	
 	
 	private Vector3 worldSpeedVect;
 	private Vector3 localSpeedVect;
@@ -68,7 +68,7 @@ public class Surface : MonoBehaviour
 
 	void FixedUpdate () {	
 		if (mctx == null) return;
-		i++;
+		stepCount++;
 		updateForces();			
 	}
 
@@ -151,7 +151,7 @@ public class Surface : MonoBehaviour
 
 		// side factor mult {		
 		
-		float s = (float)(1-Math.Abs(this.alfa90) / 90);
+		float s = 1-Math.Abs(this.alfa90) / 90;
 		
 
 		float siX  = s;

@@ -23,12 +23,12 @@ public class Wind
     internal float timeTurbOn;
     internal float turbSpeed;
     public float loadFlag = 0;
-    public float oneDeg = 0.0174532924f;
+    public float oneDeg = Mathf.Deg2Rad;
     public string windPath = "wind";
     public string windScriptName = "SummerDay3";
     public WindScript ws;
     public float windCoef = 1.0f;
-    private Vector3 windVect_Renamed = new Vector3(0f, 0f, 0f);
+    private Vector3 windVect = new Vector3(0f, 0f, 0f);
     private Vector3 windVectAbs = new Vector3(0f, 0f, 0f);
     internal Vector3 zeroVect = new Vector3(0f, 0f, 0f);
     public float windDir = 0;
@@ -103,22 +103,22 @@ public class Wind
 
             // windDir is in degrees and rotXYZ takes radians, so 90 becomes 1.5708 and rotXYZ
             // turns it back into 90 degrees about Y.
-            windRot = rotXYZ(windRot, new Vector3(0f, 0.0174532924f * windDir, 0f));
+            windRot = rotXYZ(windRot, new Vector3(0f, Mathf.Deg2Rad * windDir, 0f));
 
-            Vector3 vector3 = new Vector3(pos.x, pos.y, pos.z);
+            Vector3 dirPos = new Vector3(pos.x, pos.y, pos.z);
 
-            vector3 = windRot.MultiplyPoint(vector3);
+            dirPos = windRot.MultiplyPoint(dirPos);
 
-            float num = 0f;
-            float num2 = 0f;
-            float num3 = 0f;
-            float num4 = 0f;
-            float num5 = 0f;
-            float num6 = 1f;
-            float num7 = 1f;
-            float num8 = 1f;
-            Vector3 vector4 = new Vector3(0f, 0f, 0f);
-            Vector3 vector5 = new Vector3(0f, 0f, 0f);
+            float distShift = 0f;
+            float genSpeed = 0f;
+            float verAngle = 0f;
+            float horAngle = 0f;
+            float angle = 0f;
+            float maskX = 1f;
+            float maskY = 1f;
+            float maskZ = 1f;
+            Vector3 windSum = new Vector3(0f, 0f, 0f);
+            Vector3 layerWind = new Vector3(0f, 0f, 0f);
 
             for (int i = 0; i < ws.winDef.Length; i++)
             {
@@ -130,14 +130,14 @@ public class Wind
                     windRot2 = Matrix4x4.identity;
 
                     windRot2 = rotXYZ(windRot2, ws.winDef[i].windRotVec);
-                    Vector3 vector6 = new Vector3(vector3.x, vector3.y, vector3.z);
-                    vector6.x -= ws.winDef[i].windPos.x;
-                    vector6.y -= ws.winDef[i].windPos.y;
-                    vector6.z -= ws.winDef[i].windPos.z;
+                    Vector3 localPos = new Vector3(dirPos.x, dirPos.y, dirPos.z);
+                    localPos.x -= ws.winDef[i].windPos.x;
+                    localPos.y -= ws.winDef[i].windPos.y;
+                    localPos.z -= ws.winDef[i].windPos.z;
 
-                    vector6 = windRot2.MultiplyPoint(vector6);
+                    localPos = windRot2.MultiplyPoint(localPos);
 
-                    num = 0f;
+                    distShift = 0f;
 
                     if (ws.winDef[i].winDist != null)
                     {
@@ -146,12 +146,12 @@ public class Wind
                             // The distance curves are sampled at the z of the direction-rotated
                             // point, not the layer-local point. Their sum then shifts the x at
                             // which the angle curves are sampled.
-                            num += ws.winDef[i].winDist[j].getValue(vector3.z);
+                            distShift += ws.winDef[i].winDist[j].getValue(dirPos.z);
                         }
                     }
 
-                    num *= ws.winDef[i].winDistScale;
-                    num2 = 0f;
+                    distShift *= ws.winDef[i].winDistScale;
+                    genSpeed = 0f;
 
                     if (ws.winDef[i].winGen != null)
                     {
@@ -159,17 +159,17 @@ public class Wind
                         {
                             // The gust curves are sampled at 0, so they depend only on their own
                             // state, not on position.
-                            num2 += ws.winDef[i].winGen[k].getValue(0f) * ws.winDef[i].winGenSpeed;
+                            genSpeed += ws.winDef[i].winGen[k].getValue(0f) * ws.winDef[i].winGenSpeed;
                         }
                     }
 
-                    num5 = 0f;
+                    angle = 0f;
 
                     if (ws.winDef[i].winVer != null)
                     {
                         for (int l = 0; l < ws.winDef[i].winVer.Length; l++)
                         {
-                            num5 += ws.winDef[i].winVer[l].getValue(vector3.x + num);
+                            angle += ws.winDef[i].winVer[l].getValue(dirPos.x + distShift);
                         }
                     }
 
@@ -178,61 +178,61 @@ public class Wind
                     // 30/180*pi = 0.5236. A clip of zero or less gives no angle.
                     if (ws.winDef[i].winVerClip > 0f)
                     {
-                        if (num5 > ws.winDef[i].winVerClip)
+                        if (angle > ws.winDef[i].winVerClip)
                         {
-                            num5 = ws.winDef[i].winVerClip;
+                            angle = ws.winDef[i].winVerClip;
                         }
 
-                        if (num5 < -ws.winDef[i].winVerClip)
+                        if (angle < -ws.winDef[i].winVerClip)
                         {
-                            num5 = -ws.winDef[i].winVerClip;
+                            angle = -ws.winDef[i].winVerClip;
                         }
 
-                        num5 /= ws.winDef[i].winVerClip;
-                        num5 = ws.winDef[i].winVerDeg / 180f * (num5 * 3.14159274f);
+                        angle /= ws.winDef[i].winVerClip;
+                        angle = ws.winDef[i].winVerDeg / 180f * (angle * Mathf.PI);
                     }
                     else
                     {
-                        num5 = 0f;
+                        angle = 0f;
                     }
 
-                    num3 = num5;
-                    num5 = 0f;
+                    verAngle = angle;
+                    angle = 0f;
 
                     if (ws.winDef[i].winHor != null)
                     {
                         for (int m = 0; m < ws.winDef[i].winHor.Length; m++)
                         {
-                            num5 += ws.winDef[i].winHor[m].getValue(vector3.x + num);
+                            angle += ws.winDef[i].winHor[m].getValue(dirPos.x + distShift);
                         }
                     }
 
                     if (ws.winDef[i].winHorClip > 0f)
                     {
-                        if (num5 > ws.winDef[i].winHorClip)
+                        if (angle > ws.winDef[i].winHorClip)
                         {
-                            num5 = ws.winDef[i].winHorClip;
+                            angle = ws.winDef[i].winHorClip;
                         }
 
-                        if (num5 < -ws.winDef[i].winHorClip)
+                        if (angle < -ws.winDef[i].winHorClip)
                         {
-                            num5 = -ws.winDef[i].winHorClip;
+                            angle = -ws.winDef[i].winHorClip;
                         }
 
-                        num5 /= ws.winDef[i].winHorClip;
-                        num5 = ws.winDef[i].winHorDeg / 180f * (num5 * 3.14159274f);
+                        angle /= ws.winDef[i].winHorClip;
+                        angle = ws.winDef[i].winHorDeg / 180f * (angle * Mathf.PI);
                     }
                     else
                     {
-                        num5 = 0f;
+                        angle = 0f;
                     }
 
-                    num4 = num5;
+                    horAngle = angle;
                     // The horizontal angle turns about Y and the vertical angle about Z.
-                    Vector3 rot = new Vector3(0f, num4, num3);
-                    num6 = 1f;
-                    num7 = 1f;
-                    num8 = 1f;
+                    Vector3 rot = new Vector3(0f, horAngle, verAngle);
+                    maskX = 1f;
+                    maskY = 1f;
+                    maskZ = 1f;
 
                     // Masks 0, 1 and 2 scale by local x, y and z. A missing mask stays 1. If a
                     // mask throws, factors read before it are kept and the rest stay 1.
@@ -242,17 +242,17 @@ public class Wind
                         {
                             if (ws.winDef[i].winMask.Length != 0)
                             {
-                                num6 = ws.winDef[i].winMask[0].getValue(vector6.x);
+                                maskX = ws.winDef[i].winMask[0].getValue(localPos.x);
                             }
 
                             if (ws.winDef[i].winMask.Length > 1)
                             {
-                                num7 = ws.winDef[i].winMask[1].getValue(vector6.y);
+                                maskY = ws.winDef[i].winMask[1].getValue(localPos.y);
                             }
 
                             if (ws.winDef[i].winMask.Length > 2)
                             {
-                                num8 = ws.winDef[i].winMask[2].getValue(vector6.z);
+                                maskZ = ws.winDef[i].winMask[2].getValue(localPos.z);
                             }
                         }
                     }
@@ -264,22 +264,22 @@ public class Wind
 
                     // Each layer blows along local +X before its angles and its own rotation are
                     // applied.
-                    vector5.x = num2 * num6 * num7 * num8 * windCoef;
-                    vector5.y = 0f;
-                    vector5.z = 0f;
+                    layerWind.x = genSpeed * maskX * maskY * maskZ * windCoef;
+                    layerWind.y = 0f;
+                    layerWind.z = 0f;
 
                     windRot1 = rotXYZ(windRot1, rot);
-                    vector5 = windRot1.MultiplyVector(vector5);
-                    vector5 = windRot2.MultiplyVector(vector5);
-                    vector4 += vector5;
+                    layerWind = windRot1.MultiplyVector(layerWind);
+                    layerWind = windRot2.MultiplyVector(layerWind);
+                    windSum += layerWind;
                 }
             }
 
             // MultiplyVector applies only the direction rotation, so no translation reaches the
             // result.
-            vector4 = windRot.MultiplyVector(vector4);
+            windSum = windRot.MultiplyVector(windSum);
 
-            return vector4;
+            return windSum;
         }
         catch (Exception)
         {
@@ -300,16 +300,15 @@ public class Wind
     {
         m = Matrix4x4.identity;
         Quaternion quaternion = default(Quaternion);
-        float num = 0.0174532924f;
-        Vector3 vector;
+        Vector3 scale;
 
-        vector = new Vector3(1f, 1f, 1f);
+        scale = new Vector3(1f, 1f, 1f);
         Vector3 pos = default(Vector3);
-        quaternion = Quaternion.Euler(vrot.x / num, 0f, 0f);
-        quaternion *= Quaternion.Euler(0f, vrot.y / num, 0f);
-        quaternion *= Quaternion.Euler(0f, 0f, vrot.z / num);
+        quaternion = Quaternion.Euler(vrot.x / Mathf.Deg2Rad, 0f, 0f);
+        quaternion *= Quaternion.Euler(0f, vrot.y / Mathf.Deg2Rad, 0f);
+        quaternion *= Quaternion.Euler(0f, 0f, vrot.z / Mathf.Deg2Rad);
 
-        return Matrix4x4.TRS(pos, quaternion, vector);
+        return Matrix4x4.TRS(pos, quaternion, scale);
     }
 
     public virtual void showWindArray(float x, float y, float z, float xStep, float zStep, int xInd, int zInd)
@@ -335,9 +334,9 @@ public class Wind
     {
         try
         {
-            Vector3 vector3 = getWindVect(p1);
+            Vector3 wind = getWindVect(p1);
 
-            new Vector3(p1.x - vector3.x, p1.y - vector3.y, p1.z - vector3.z);
+            new Vector3(p1.x - wind.x, p1.y - wind.y, p1.z - wind.z);
         }
         catch (Exception)
         {

@@ -15,19 +15,19 @@ public class WindCurve
 	//1 - compaund wave x=<0;duration>
 	public const float COMPOUND_CURVE = 1;
 
-	internal float type_Renamed = 0;                  //0 - base curve, 1- compound curve
+	internal float _type = 0;                  //0 - base curve, 1- compound curve
 
 	// base curve is defined as vector triple (x, y). x=<0;1>
 	// it is interpolated with desired amplitude, duration, startLevel and endLevel
 	internal float[] ind1 = {0, 0.5f, 1};   //curve x axsis
 	internal float[] dat1 = new float[3];   //curve y axis
 
-	internal float amplitude_Renamed = 0.0f;    //wind speed coeff
-	internal float speed_Renamed=0.0f;          //velocity in x axsis direction [m/s]
-	internal float duration_Renamed = 1.0f;     //duration of wind with this shape [s]
-	internal float startLevel_Renamed = 0.0f;   //wind start level [1]
-	internal float endLevel_Renamed = 0.0f;     //wind end level [1]
-	internal string name_Renamed = "none";      //wind name
+	internal float _amplitude = 0.0f;    //wind speed coeff
+	internal float _speed=0.0f;          //velocity in x axsis direction [m/s]
+	internal float _duration = 1.0f;     //duration of wind with this shape [s]
+	internal float _startLevel = 0.0f;   //wind start level [1]
+	internal float _endLevel = 0.0f;     //wind end level [1]
+	internal string _name = "none";      //wind name
 
 	// compound curve is defined as a series of base curves. 
 	// x=<0;compoundDuration>
@@ -35,8 +35,8 @@ public class WindCurve
 	//length of the prediod for all base curves, a period
 	internal float compoundDuration;
 
-	internal float noRepeat_Renamed = 0; //default  0-repeat, 1-do not repeat
-	internal float distance_Renamed = 0; //distance to displace X axis
+	internal float _noRepeat = 0; //default  0-repeat, 1-do not repeat
+	internal float _distance = 0; //distance to displace X axis
 
 	public static string windPath = "wind";
 
@@ -44,11 +44,11 @@ public class WindCurve
 	{
 		get
 		{
-			return speed_Renamed;
+			return _speed;
 		}
 		set
 		{
-			speed_Renamed = value;
+			_speed = value;
 		}
 	}
 
@@ -56,11 +56,11 @@ public class WindCurve
 	{
 		get
 		{
-			return noRepeat_Renamed;
+			return _noRepeat;
 		}
 		set
 		{
-			noRepeat_Renamed = value;
+			_noRepeat = value;
 		}
 	}
 
@@ -68,11 +68,11 @@ public class WindCurve
 	{
 		get
 		{
-			return distance_Renamed;
+			return _distance;
 		}
 		set
 		{
-			distance_Renamed = value;
+			_distance = value;
 		}
 	}
 
@@ -92,11 +92,11 @@ public class WindCurve
 	{
 		get
 		{
-			return name_Renamed;
+			return _name;
 		}
 		set
 		{
-			name_Renamed = value;
+			_name = value;
 		}
 	}
 
@@ -145,7 +145,7 @@ public class WindCurve
 	{
 		get
 		{
-			return type_Renamed;
+			return _type;
 		}
 	}
 
@@ -160,47 +160,47 @@ public class WindCurve
 										 float startLevel,
 										 float endLevel)
 	{
-		this.type_Renamed = type;
-		this.amplitude_Renamed = amplitude;
-		this.speed_Renamed = speed;
+		this._type = type;
+		this._amplitude = amplitude;
+		this._speed = speed;
 		if (duration == -1)
 		{
-			this.duration_Renamed = compoundDuration;
+			this._duration = compoundDuration;
 		}
 		else
 		{
-			this.duration_Renamed = duration;
+			this._duration = duration;
 		}
-		this.startLevel_Renamed = startLevel;
-		this.endLevel_Renamed = endLevel;
+		this._startLevel = startLevel;
+		this._endLevel = endLevel;
 		return 0;
 	}
 	public virtual float duration
 	{
 		get
 		{
-			return duration_Renamed;
+			return _duration;
 		}
 	}
 	public virtual float amplitude
 	{
 		get
 		{
-			return amplitude_Renamed;
+			return _amplitude;
 		}
 	}
 	public virtual float startLevel
 	{
 		get
 		{
-			return startLevel_Renamed;
+			return _startLevel;
 		}
 	}
 	public virtual float endLevel
 	{
 		get
 		{
-			return endLevel_Renamed;
+			return _endLevel;
 		}
 	}
 

@@ -24,10 +24,10 @@ public class  CloseUpCam : MonoBehaviour {
 		}
 		GetComponent<Camera>().farClipPlane = 1000;
 		if(model != null && ctl.camMode != 4) {
-			Vector3 xxx = model.transform.position;
-			float bkh = xxx.magnitude;
-			if(bkh < 40) {
-				bkh = 40;
+			Vector3 modelPos = model.transform.position;
+			float dist = modelPos.magnitude;
+			if(dist < 40) {
+				dist = 40;
 			}
 		} else {
 			GetComponent<Camera>().nearClipPlane = 1;

@@ -212,36 +212,36 @@ public class Joystick : MonoBehaviour {
 
         touchPos2 = this.guiCenter;
         for (int i = 0; i < count; i++) {
-            Touch curTouch = Input.GetTouch(i);
+            Touch touch = Input.GetTouch(i);
 
-            touchPos2 = curTouch.position;
-            if (touchzoneInset.Contains(curTouch.position)) {
+            touchPos2 = touch.position;
+            if (touchzoneInset.Contains(touch.position)) {
                 // A touch inside the zone takes over the stick while no finger holds it, and its
                 // origin is either the stick center or the touch point.
                 if (lastFingerId == -1) {
-                    lastFingerId = curTouch.fingerId;
+                    lastFingerId = touch.fingerId;
                     if (this.fixedStickPosition) {
                         touchPos1.x = guiCenter.x;
                         touchPos1.y = guiCenter.y;
 
                     }
                     else {
-                        touchPos1.x = curTouch.position.x;
-                        touchPos1.y = curTouch.position.y;
+                        touchPos1.x = touch.position.x;
+                        touchPos1.y = touch.position.y;
                     }
                     time1x = 0;
                     time1y = 0;
                 }
             }
 
-            if (lastFingerId == curTouch.fingerId) {
+            if (lastFingerId == touch.fingerId) {
                 touchPos2.x = Mathf.Clamp(touchPos2.x, touchPos1.x - touchzoneMaxMoveX, touchPos1.x + touchzoneMaxMoveX);
                 touchPos2.y = Mathf.Clamp(touchPos2.y, touchPos1.y - touchzoneMaxMoveY, touchPos1.y + touchzoneMaxMoveY);
 
                 // Full deflection is half the max move; farther travel, up to the clamp, is cut to
                 // ±1 below.
-                position.x = ((float)(touchPos2.x - touchPos1.x) / (((float)(touchzoneMaxMoveX) * 0.5F))) + positionLeft.x;
-                position.y = ((float)(touchPos2.y - touchPos1.y) / (((float)(touchzoneMaxMoveY) * 0.5F))) + positionLeft.y;
+                position.x = ((touchPos2.x - touchPos1.x) / (touchzoneMaxMoveX * 0.5F)) + positionLeft.x;
+                position.y = ((touchPos2.y - touchPos1.y) / (touchzoneMaxMoveY * 0.5F)) + positionLeft.y;
                 time1x = time1x + Time.deltaTime;
                 if (time1x > timeX) {
                     time1x = time1x;

@@ -293,7 +293,7 @@ public class LookAtCamera : MonoBehaviour
         // This reads light.transform before the null check below, so the check does not guard the
         // read.
         lpos.y = light.transform.localPosition.y;
-        if((bool)light)
+        if(light)
         {
             light.transform.localPosition = lpos;
         }
@@ -366,10 +366,10 @@ public class LookAtCamera : MonoBehaviour
         }
         if (floor != null)
         {
-            MeshRenderer mr = (MeshRenderer)floor.GetComponent<MeshRenderer>();
+            MeshRenderer mr = floor.GetComponent<MeshRenderer>();
             if (chaseMode == 1f || chaseMode ==3f)
             {
-                ((Renderer)mr).GetComponent<Renderer>().enabled = true;
+                mr.GetComponent<Renderer>().enabled = true;
             }
             else
             {
@@ -550,7 +550,7 @@ public class LookAtCamera : MonoBehaviour
 
                 Vector3 wpos = mpos;
                 wpos.y = light.transform.localPosition.y;
-                if ((bool)light)
+                if (light)
                 {
                     light.transform.localPosition = wpos;
                 }
@@ -596,8 +596,8 @@ public class LookAtCamera : MonoBehaviour
                     seeOnce = 1;
                 }
                 Vector3 screenPos = GetComponent<Camera>().WorldToScreenPoint(mpos);
-                float x = (float)screenPos.x / GetComponent<Camera>().pixelWidth - 0.5f;
-                float y = (float)screenPos.y / GetComponent<Camera>().pixelHeight - 0.5f;
+                float x = screenPos.x / GetComponent<Camera>().pixelWidth - 0.5f;
+                float y = screenPos.y / GetComponent<Camera>().pixelHeight - 0.5f;
                 // If the model is within 1% of the screen edge, the camera re-aims directly at it
                 // and the offset is reset.
                 if (x<-0.49 || x> 0.49 || y< -0.49 || y> 0.49)
@@ -629,8 +629,8 @@ public class LookAtCamera : MonoBehaviour
                 // The aim offset grows with the square of the model's screen offset, keeping its
                 // sign. It is then damped by 0.8 each frame, so the view eases towards the model
                 // instead of jumping.
-                cx = cx + (float)Math.Pow(x, 2) * yAxisSign * (float)6 * Time.deltaTime;
-                cy = cy + (float)Math.Pow(y, 2) * xAxisSign * (float)6 * Time.deltaTime;
+                cx = cx + (float)Math.Pow(x, 2) * yAxisSign * 6f * Time.deltaTime;
+                cy = cy + (float)Math.Pow(y, 2) * xAxisSign * 6f * Time.deltaTime;
                 cx = cx * 0.8f;
                 cy = cy * 0.8f;
                 screenPos.x = (cx + 0.5f) * GetComponent<Camera>().pixelWidth;

@@ -159,7 +159,7 @@ public class SwipeControl : MonoBehaviour
 
 	public void Update(){
 		ctx=Context.getContext();
-		if (ctx == (Context)null) {
+		if (ctx == null) {
 			return;
 		}
 		if (ctx.ctl == null) {

@@ -28,7 +28,7 @@ public class SectorObject
     private int levelInd;
     public bool last;
 
-    private static int i;
+    private static int loadCount;
     public float rGateFlag;
     private float degRGate;
 
@@ -175,7 +175,7 @@ public class SectorObject
             combineMeshes(worldPosStart, allTiles, waterObject);
 
         // This counter is static, so every sector increments the same value.
-        i++;
+        loadCount++;
         loadNext = false;
         loadPrev = false;
 

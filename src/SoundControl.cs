@@ -295,7 +295,7 @@ public class SoundControl {
 			}
 			// modelCrash 4 plays only the hover clip, pitched by raw rpm clamped to 0.001..2.
 			if (mctx.modelCrash == 4) {
-				speed = (float) Math.Abs(mctx.rpm);
+				speed = Math.Abs(mctx.rpm);
 				if (speed < 0.001f) {
 					speed = 0.001f;
 				}

@@ -34,7 +34,6 @@ public class Sphere : MonoBehaviour
 		// Only colliders named as spawned sphere clones count as hits.
 		if((contact.otherCollider).name.Equals ("Sphere(Clone)")){
 			hit+=1;
-			double f=time;
 		}
 	}
 }

@@ -609,23 +609,23 @@ public class TileObject
             if (Context.getContext().mType == ModelControl.M_CAR)
             {
                 Transform water = tile.transform.Find("Tile/Water");
-                GameObject waterNews = water == null ? null : water.gameObject;
-                if (waterNews != null)
+                GameObject waterObj = water == null ? null : water.gameObject;
+                if (waterObj != null)
                 {
-                    BoxCollider bc = waterNews.GetComponent<BoxCollider>();
+                    BoxCollider bc = waterObj.GetComponent<BoxCollider>();
                     if (bc != null)
                     {
                         bc.isTrigger = false;
 
                     }
-                    FluidVolume fv = waterNews.GetComponent<FluidVolume>();
+                    FluidVolume fv = waterObj.GetComponent<FluidVolume>();
                     fv.enabled = false;
                 }
             }
 
             // count is static and shared by all tiles, so each instance gets a unique number
             // prefix such as "007_". getTileByName relies on that unique name.
-            String prefix = count.ToString("D" + 3);
+            String prefix = count.ToString("D3");
             count++;
             this.tile.name = prefix + "_" + this.name;
             this.objectName = this.tile.name;

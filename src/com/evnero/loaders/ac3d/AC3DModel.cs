@@ -432,25 +432,25 @@ namespace com.evnero.loaders.ac3d
 		public void organizeUV(AC3DObject pObj)
 			{
 
-			bool versus = false;
+			bool ignoreUV = false;
 			if(pObj.adjustedVertices == null)
 				return;
 			if(pObj.surfaces == null)
 				return;
 			
 			if(noUV_){
-				versus = true;
+				ignoreUV = true;
 
 			}
 				
 		
 			if(pObj.name.IndexOf("XYZObject") >= 0){
-				versus = true;
+				ignoreUV = true;
 			}
 
 			int surfLen = pObj.surfaces.Count;
 			AC3DSurface surf;
-			Bag2 b2;
+			UVCorner corner;
 
 			pObj.triangles = new int[surfLen * 3];
 			int svInd, vertInd;
@@ -462,41 +462,41 @@ namespace com.evnero.loaders.ac3d
 				//first vertex
 				svInd = 0;
 				vertInd = surf.surfVerts[svInd];
-				b2 = new Bag2();
-				b2.surfInd = i;
-				b2.vertInd = vertInd;
-				b2.svInd = svInd;
-				b2.tX = surf.textCoords[svInd][0];
-				b2.tY = surf.textCoords[svInd][1];
-				string key = vertInd + " " + b2.tX + " " + b2.tY;
-				if(versus)key = vertInd + " ";
-				ht[key] = b2;
+				corner = new UVCorner();
+				corner.surfInd = i;
+				corner.vertInd = vertInd;
+				corner.svInd = svInd;
+				corner.tX = surf.textCoords[svInd][0];
+				corner.tY = surf.textCoords[svInd][1];
+				string key = vertInd + " " + corner.tX + " " + corner.tY;
+				if(ignoreUV)key = vertInd + " ";
+				ht[key] = corner;
 
 				//second vertex
 				svInd = 1;
 				vertInd = surf.surfVerts[svInd];
-				b2 = new Bag2();
-				b2.surfInd = i;
-				b2.vertInd = vertInd;
-				b2.svInd = svInd;
-				b2.tX = surf.textCoords[svInd][0];
-				b2.tY = surf.textCoords[svInd][1];
-				key = vertInd + " " + b2.tX + " " + b2.tY;
-				if(versus)key = vertInd + " ";
-				ht[key] = b2;
+				corner = new UVCorner();
+				corner.surfInd = i;
+				corner.vertInd = vertInd;
+				corner.svInd = svInd;
+				corner.tX = surf.textCoords[svInd][0];
+				corner.tY = surf.textCoords[svInd][1];
+				key = vertInd + " " + corner.tX + " " + corner.tY;
+				if(ignoreUV)key = vertInd + " ";
+				ht[key] = corner;
 
 				//third vertex
 				svInd = 2;
 				vertInd = surf.surfVerts[svInd];
-				b2 = new Bag2();
-				b2.surfInd = i;
-				b2.vertInd = vertInd;
-				b2.svInd = svInd;
-				b2.tX = surf.textCoords[svInd][0];
-				b2.tY = surf.textCoords[svInd][1];
-				key = vertInd + " " + b2.tX + " " + b2.tY;
-				if(versus)key = vertInd + " ";
-				ht[key] = b2;
+				corner = new UVCorner();
+				corner.surfInd = i;
+				corner.vertInd = vertInd;
+				corner.svInd = svInd;
+				corner.tX = surf.textCoords[svInd][0];
+				corner.tY = surf.textCoords[svInd][1];
+				key = vertInd + " " + corner.tX + " " + corner.tY;
+				if(ignoreUV)key = vertInd + " ";
+				ht[key] = corner;
 
 			}
 
@@ -512,11 +512,11 @@ namespace com.evnero.loaders.ac3d
 			// triangles are remapped through the same table, so the mesh is still consistent.
 			foreach(DictionaryEntry di in ht)
 			{
-				b2 = (Bag2) di.Value;
+				corner = (UVCorner) di.Value;
 
-				pObj.vertices[j] = pObj.adjustedVertices[b2.vertInd];
-				b2.vertInd = j;
-				pObj.uv[j] = new Vector2(b2.tX, b2.tY);
+				pObj.vertices[j] = pObj.adjustedVertices[corner.vertInd];
+				corner.vertInd = j;
+				pObj.uv[j] = new Vector2(corner.tX, corner.tY);
 
 				j++;
 			}
@@ -532,25 +532,25 @@ namespace com.evnero.loaders.ac3d
 				// Each key is built from the old index before that corner is overwritten, so it
 				// still matches the first pass.
 				string key = surf.surfVerts[svInd] + " " + surf.textCoords[svInd][0] + " " + surf.textCoords[svInd][1];
-				if(versus) key = surf.surfVerts[svInd] + " ";
-				b2 = (Bag2) ht[key];
+				if(ignoreUV) key = surf.surfVerts[svInd] + " ";
+				corner = (UVCorner) ht[key];
 
 				//re-pair surfer vertex index to new value stored in ht
-				surf.surfVerts[svInd] = b2.vertInd;
+				surf.surfVerts[svInd] = corner.vertInd;
 
 				//second vertex
 				svInd = 1;
 				key = surf.surfVerts[svInd] + " " + surf.textCoords[svInd][0] + " " + surf.textCoords[svInd][1];
-				if(versus) key = surf.surfVerts[svInd] + " ";
-				b2 = (Bag2) ht[key];
-				surf.surfVerts[svInd] = b2.vertInd;
+				if(ignoreUV) key = surf.surfVerts[svInd] + " ";
+				corner = (UVCorner) ht[key];
+				surf.surfVerts[svInd] = corner.vertInd;
 
 				//third
 				svInd = 2;
 				key = surf.surfVerts[svInd] + " " + surf.textCoords[svInd][0] + " " + surf.textCoords[svInd][1];
-				if(versus) key = surf.surfVerts[svInd] + " ";
-				b2 = (Bag2) ht[key];
-				surf.surfVerts[svInd] = b2.vertInd;
+				if(ignoreUV) key = surf.surfVerts[svInd] + " ";
+				corner = (UVCorner) ht[key];
+				surf.surfVerts[svInd] = corner.vertInd;
 
 				//re-pair new values to surface vertices
 				int v0, v1, v2;
@@ -732,7 +732,7 @@ namespace com.evnero.loaders.ac3d
 									mt1.SetColor("_EmissionColor",amat.emissive);
 									// Shininess is divided by 128, so 64 gives a glossiness of
 									// 0.5.
-									mt1.SetFloat("_Glossiness",(float)amat.shininess/128);
+									mt1.SetFloat("_Glossiness",amat.shininess/128);
 								}
 								if (shaderType == SHAD_VERTLIT)
 								{
@@ -743,7 +743,7 @@ namespace com.evnero.loaders.ac3d
 									mt1.SetColor("_Ambient",amat.ambience); 
 									mt1.SetColor("_SpecColor",amat.specular);
 									mt1.SetColor("_Emission",amat.emissive);
-									mt1.SetFloat("_Shininess",(float)amat.shininess/128);
+									mt1.SetFloat("_Shininess",amat.shininess/128);
 									mt1.SetColor("_ReflectColor",new Color(0, 0, 0));
 								}
 							}
@@ -792,10 +792,8 @@ namespace com.evnero.loaders.ac3d
 									mt1 = new Material (Shader.Find ("Custom/Standard2SidedSpec"));  
 									mt1.SetFloat("_Mode",3);
 									mt1.SetOverrideTag("RenderType", "Transparent");
-									// These numbers are the BlendMode values One and
-									// OneMinusSrcAlpha.
-									mt1.SetInt("_SrcBlend", 1);
-									mt1.SetInt("_DstBlend",10);
+									mt1.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.One);
+									mt1.SetInt("_DstBlend", (int)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
 									mt1.SetInt("_ZWrite", 0);
 									mt1.DisableKeyword("_ALPHATEST_ON");
 									mt1.DisableKeyword("_ALPHABLEND_ON");
@@ -805,7 +803,7 @@ namespace com.evnero.loaders.ac3d
 									mt1.SetColor ("_Color", amat.colour);
 									mt1.SetColor("_SpecColor",amat.specular); 
 									mt1.SetColor("_EmissionColor",amat.emissive);
-									mt1.SetFloat("_Glossiness",(float)amat.shininess/128);
+									mt1.SetFloat("_Glossiness",amat.shininess/128);
 								}//STANDARD2SIDEDSPEC
 				if (shaderType == SHAD_VERTLIT) {
 									mt1 = new Material (Shader.Find ("Custom/TransparentVertexLit"));
@@ -817,7 +815,7 @@ namespace com.evnero.loaders.ac3d
 									mt1.SetColor ("_SpecColor", amat.specular);
 									mt1.SetColor ("_Emission", amat.emissive);
 
-									mt1.SetFloat("_Shininess",(float)amat.shininess/128);
+									mt1.SetFloat("_Shininess",amat.shininess/128);
 							mt1.SetColor("_ReflectColor", new Color(0, 0, 0)); 
 						}
 

@@ -5,7 +5,7 @@ namespace com.evnero.loaders.ac3d
    * corner of an object's surfaces. It is a class, not a struct, because organizeUV renumbers
    * vertInd in place while the record is stored in a Hashtable.
    */
-	public class Bag2
+	public class UVCorner
 	{
 	   /** Index of the surface the corner was first seen on. */
 	   public int surfInd;

@@ -105,17 +105,16 @@ namespace com.evnero.loaders.ac3d
 			 }
 			 model.header = header;
 			 int nextLineNumber = 0;
-			 // The cast compares by reference, so the loop ends only when ReadLine reports end of
-			 // file.
-			 while ((System.Object)line != null)
+			 // The loop ends only when ReadLine reports end of file.
+			 while (line != null)
 			 {
 				line = reader.ReadLine();
-				if ((System.Object)line != null)
+				if (line != null)
 				{
 				   nextLineNumber++;
-				   StringTokenizer nextToken = new StringTokenizer(line, " ");
+				   StringTokenizer tokens = new StringTokenizer(line, " ");
 
-				   System.String word1 = nextToken.nextToken();
+				   System.String word1 = tokens.nextToken();
 				   if (word1.Equals("MATERIAL"))
 				   {
 					  // Materials are numbered in file order from zero, which is the index
@@ -184,7 +183,7 @@ namespace com.evnero.loaders.ac3d
 		  }
 		  // Throws if the first line is shorter than four characters, which the caller turns into
 		  // a null result.
-		  string fileType = line.Substring(0, (4) - (0));
+		  string fileType = line.Substring(0, 4);
 		  string version = line.Substring(4);
 		  int version_number = 1;
 
@@ -198,7 +197,7 @@ namespace com.evnero.loaders.ac3d
 		  {
 		  }
 
-		  if (!line.Substring(0, (4) - (0)).Equals("AC3D"))
+		  if (!line.Substring(0, 4).Equals("AC3D"))
 		  {
 			System.Console.WriteLine("AC3DLoader:load: File is not an AC3D file");
 			System.Console.WriteLine("AC3DLoader:load: Header read: " + line);
@@ -298,9 +297,9 @@ namespace com.evnero.loaders.ac3d
 		  float textOffsetX = 0, textOffsetY = 0;
 		  float crease = 45;
 		  ArrayList surfaces = new ArrayList();
-		  StringTokenizer nextToken = new StringTokenizer(line, " ");
-		  nextToken.nextToken();
-		  string tag = nextToken.nextToken();
+		  StringTokenizer tokens = new StringTokenizer(line, " ");
+		  tokens.nextToken();
+		  string tag = tokens.nextToken();
 
 		  if (tag.Equals("world"))
 		  {
@@ -331,8 +330,8 @@ namespace com.evnero.loaders.ac3d
 		  do
 		  {
 			 tag = reader.ReadLine();
-			 nextToken = new StringTokenizer(tag);
-			 token = nextToken.nextToken();
+			 tokens = new StringTokenizer(tag);
+			 token = tokens.nextToken();
 
 			 if (token.Equals("name"))
 			 {
@@ -341,11 +340,11 @@ namespace com.evnero.loaders.ac3d
 				   name = tag.Substring(tag.IndexOf("\"") + 1);
 				   name = name.Substring(0, name.IndexOf("\""));
 				   tag = tag.Substring(tag.LastIndexOf("\"") + 1);
-				   nextToken = new StringTokenizer(tag, " ");
+				   tokens = new StringTokenizer(tag, " ");
 				}
 				else
 				{
-				   name = nextToken.nextToken();
+				   name = tokens.nextToken();
 				}
 				// Never true here, since Substring and nextToken do not return null.
 				if (name == null)
@@ -361,29 +360,29 @@ namespace com.evnero.loaders.ac3d
 			 else if (token.Equals("texture"))
 			 {
 				//read in the file name of the texture
-				texture = nextToken.nextToken();
+				texture = tokens.nextToken();
 				// Strips the surrounding quotes, so "\"wood.png\"" becomes "wood.png".
 				texture = texture.Substring(1);
-				texture = texture.Substring(0, (texture.Length - 1) - (0));
+				texture = texture.Substring(0, texture.Length - 1);
 			 }
 			 else if (token.Equals("texoff"))
 			 {
 				//read texture offsets
-				textOffsetX = System.Convert.ToSingle(nextToken.nextToken(), CultureInfo.InvariantCulture);
-				textOffsetY = System.Convert.ToSingle(nextToken.nextToken(), CultureInfo.InvariantCulture);
+				textOffsetX = System.Convert.ToSingle(tokens.nextToken(), CultureInfo.InvariantCulture);
+				textOffsetY = System.Convert.ToSingle(tokens.nextToken(), CultureInfo.InvariantCulture);
 			 }
 			 else if (token.Equals("texrep"))
 			 {
 				//read texture repeat
-				repX = System.Convert.ToSingle(nextToken.nextToken(), CultureInfo.InvariantCulture);
-				repY = System.Convert.ToSingle(nextToken.nextToken(), CultureInfo.InvariantCulture);
+				repX = System.Convert.ToSingle(tokens.nextToken(), CultureInfo.InvariantCulture);
+				repY = System.Convert.ToSingle(tokens.nextToken(), CultureInfo.InvariantCulture);
 			 }
 			 else if (token.Equals("rot"))
 			 {
 				//read rotation
 				for (int i = 0; i < 9; i++)
 				{
-				   rot[i] = System.Convert.ToSingle(nextToken.nextToken(), CultureInfo.InvariantCulture);
+				   rot[i] = System.Convert.ToSingle(tokens.nextToken(), CultureInfo.InvariantCulture);
 				}
 			 }
 			 else if (token.Equals("loc"))
@@ -391,12 +390,12 @@ namespace com.evnero.loaders.ac3d
 				//read location of origin
 				for (int i = 0; i < 3; i++)
 				{
-				   loc[i] = System.Convert.ToSingle(nextToken.nextToken(), CultureInfo.InvariantCulture) * AC3DLoader.scale;
+				   loc[i] = System.Convert.ToSingle(tokens.nextToken(), CultureInfo.InvariantCulture) * AC3DLoader.scale;
 				}
 			 }
 			 else if (token.Equals("crease"))
 			 {
-				crease = System.Convert.ToSingle(nextToken.nextToken(), CultureInfo.InvariantCulture);
+				crease = System.Convert.ToSingle(tokens.nextToken(), CultureInfo.InvariantCulture);
 			 }
 			 else if (token.Equals("url"))
 			 {
@@ -404,21 +403,21 @@ namespace com.evnero.loaders.ac3d
 			 }
 			 else if (token.Equals("numvert"))
 			 {
-				int numVertices = (int) System.Convert.ToInt32(nextToken.nextToken());
+				int numVertices = System.Convert.ToInt32(tokens.nextToken());
 
 				vertices = RectangularArrays.ReturnRectangularFloatArray(numVertices, 3);
 				for (int i = 0; i < numVertices; i++)
 				{
 				   line = reader.ReadLine();
-				   nextToken = new StringTokenizer(line, " ");
-				   vertices[i][0] = System.Convert.ToSingle(nextToken.nextToken(), CultureInfo.InvariantCulture) * AC3DLoader.scale;
-				   vertices[i][1] = System.Convert.ToSingle(nextToken.nextToken(), CultureInfo.InvariantCulture) * AC3DLoader.scale;
-				   vertices[i][2] = System.Convert.ToSingle(nextToken.nextToken(), CultureInfo.InvariantCulture) * AC3DLoader.scale;
+				   tokens = new StringTokenizer(line, " ");
+				   vertices[i][0] = System.Convert.ToSingle(tokens.nextToken(), CultureInfo.InvariantCulture) * AC3DLoader.scale;
+				   vertices[i][1] = System.Convert.ToSingle(tokens.nextToken(), CultureInfo.InvariantCulture) * AC3DLoader.scale;
+				   vertices[i][2] = System.Convert.ToSingle(tokens.nextToken(), CultureInfo.InvariantCulture) * AC3DLoader.scale;
 				}
 			 }
 			 else if (token.Equals("numsurf"))
 			 {
-				int numSurfaces = (int) System.Convert.ToInt32(nextToken.nextToken());
+				int numSurfaces = System.Convert.ToInt32(tokens.nextToken());
 				for (int i = 0; i < numSurfaces; i++)
 				{
 				   AC3DSurface surface = loadSurface(reader);
@@ -441,33 +440,33 @@ namespace com.evnero.loaders.ac3d
 	                  {
 	                     //perform a trivial triangulation
 		                     AC3DSurface surface1 = surface.copy;
-		                     int[] a1 = new int[3];
-		                     float[][] a2 = RectangularArrays.ReturnRectangularFloatArray(3, 2);
-		                     a1[0] = surface.surfVerts[0];
-		                     a1[1] = surface.surfVerts[1];
-		                     a1[2] = surface.surfVerts[2];
-		                     a2[0][0] = surface.textCoords[0][0];
-		                     a2[0][1] = surface.textCoords[0][1];
-		                     a2[1][0] = surface.textCoords[1][0];
-		                     a2[1][1] = surface.textCoords[1][1];
-		                     a2[2][0] = surface.textCoords[2][0];
-		                     a2[2][1] = surface.textCoords[2][1];
-		                     surface1.surfVerts = a1;
-		                     surface1.textCoords = a2;
+		                     int[] firstVerts = new int[3];
+		                     float[][] firstCoords = RectangularArrays.ReturnRectangularFloatArray(3, 2);
+		                     firstVerts[0] = surface.surfVerts[0];
+		                     firstVerts[1] = surface.surfVerts[1];
+		                     firstVerts[2] = surface.surfVerts[2];
+		                     firstCoords[0][0] = surface.textCoords[0][0];
+		                     firstCoords[0][1] = surface.textCoords[0][1];
+		                     firstCoords[1][0] = surface.textCoords[1][0];
+		                     firstCoords[1][1] = surface.textCoords[1][1];
+		                     firstCoords[2][0] = surface.textCoords[2][0];
+		                     firstCoords[2][1] = surface.textCoords[2][1];
+		                     surface1.surfVerts = firstVerts;
+		                     surface1.textCoords = firstCoords;
 
-		                     int[] a3 = new int[3];
-		                     float[][] a4 = RectangularArrays.ReturnRectangularFloatArray(3, 2);
-		                     a3[0] = surface.surfVerts[0];
-		                     a3[1] = surface.surfVerts[2];
-		                     a3[2] = surface.surfVerts[3];
-		                     a4[0][0] = surface.textCoords[0][0];
-		                     a4[0][1] = surface.textCoords[0][1];
-		                     a4[1][0] = surface.textCoords[2][0];
-		                     a4[1][1] = surface.textCoords[2][1];
-		                     a4[2][0] = surface.textCoords[3][0];
-		                     a4[2][1] = surface.textCoords[3][1];
-		                     surface.surfVerts = a3;
-		                     surface.textCoords = a4;
+		                     int[] secondVerts = new int[3];
+		                     float[][] secondCoords = RectangularArrays.ReturnRectangularFloatArray(3, 2);
+		                     secondVerts[0] = surface.surfVerts[0];
+		                     secondVerts[1] = surface.surfVerts[2];
+		                     secondVerts[2] = surface.surfVerts[3];
+		                     secondCoords[0][0] = surface.textCoords[0][0];
+		                     secondCoords[0][1] = surface.textCoords[0][1];
+		                     secondCoords[1][0] = surface.textCoords[2][0];
+		                     secondCoords[1][1] = surface.textCoords[2][1];
+		                     secondCoords[2][0] = surface.textCoords[3][0];
+		                     secondCoords[2][1] = surface.textCoords[3][1];
+		                     surface.surfVerts = secondVerts;
+		                     surface.textCoords = secondCoords;
 
 		                     surfaces.Add(surface1);
 		                     surfaces.Add(surface);
@@ -525,7 +524,7 @@ namespace com.evnero.loaders.ac3d
 		  {
 			 // Children are read recursively right after their parent's "kids" line, because the
 			 // format nests them in order.
-			 int numChildren = (int) System.Convert.ToInt32(nextToken.nextToken());
+			 int numChildren = System.Convert.ToInt32(tokens.nextToken());
 			 for (int i = 0; i < numChildren; i++)
 			 {
 				AC3DObject child = loadObject(reader);
@@ -549,37 +548,37 @@ namespace com.evnero.loaders.ac3d
 		  int[] surfVert;
 		  float[][] textC;
 
-		  StringTokenizer nextToken = new StringTokenizer(reader.ReadLine(), " ");
-		  nextToken.nextToken();
+		  StringTokenizer tokens = new StringTokenizer(reader.ReadLine(), " ");
+		  tokens.nextToken();
 
 		  // Skips the "0x" prefix of the SURF flags. Bits 0-3 give the surface type, bit 4
 		  // lighting, bit 5 double-sided.
-		  int k = System.Convert.ToInt32(nextToken.nextToken().Substring(2), 16);
-		  flags = k & 15;
-		  illuminated = ((k >> 4) & 1) == 1;
-		  doubleSided = ((k >> 5) & 1) == 1;
+		  int surfFlags = System.Convert.ToInt32(tokens.nextToken().Substring(2), 16);
+		  flags = surfFlags & 15;
+		  illuminated = ((surfFlags >> 4) & 1) == 1;
+		  doubleSided = ((surfFlags >> 5) & 1) == 1;
 
-		  nextToken = new StringTokenizer(reader.ReadLine(), " ");
+		  tokens = new StringTokenizer(reader.ReadLine(), " ");
 		  // The "mat" line is optional; without it the material stays -1 and this line is already
 		  // the "refs" line.
-		  if (nextToken.nextToken().Equals("mat"))
+		  if (tokens.nextToken().Equals("mat"))
 		  {
-			 material = (int) System.Convert.ToInt32(nextToken.nextToken());
-			 nextToken = new StringTokenizer(reader.ReadLine(), " ");
-			 nextToken.nextToken();
+			 material = System.Convert.ToInt32(tokens.nextToken());
+			 tokens = new StringTokenizer(reader.ReadLine(), " ");
+			 tokens.nextToken();
 		  }
 
-		  vertexCount = (int) System.Convert.ToInt32(nextToken.nextToken());
+		  vertexCount = System.Convert.ToInt32(tokens.nextToken());
 		  surfVert = new int[vertexCount];
 		  textC = RectangularArrays.ReturnRectangularFloatArray(vertexCount, 2);
 
 		  for (int i = 0; i < vertexCount; i++)
 		  {
-			 nextToken = new StringTokenizer(reader.ReadLine(), " ");
-			 int vertNum = (int) System.Convert.ToInt32(nextToken.nextToken());
+			 tokens = new StringTokenizer(reader.ReadLine(), " ");
+			 int vertNum = System.Convert.ToInt32(tokens.nextToken());
 			 surfVert[i] = vertNum;
-			 textC[i][0] = System.Convert.ToSingle(nextToken.nextToken(), CultureInfo.InvariantCulture);
-			 textC[i][1] = System.Convert.ToSingle(nextToken.nextToken(), CultureInfo.InvariantCulture);
+			 textC[i][0] = System.Convert.ToSingle(tokens.nextToken(), CultureInfo.InvariantCulture);
+			 textC[i][1] = System.Convert.ToSingle(tokens.nextToken(), CultureInfo.InvariantCulture);
 		  }
 
 		  return new AC3DSurface(flags, doubleSided, illuminated, material, surfVert, textC);

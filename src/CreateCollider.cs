@@ -115,7 +115,7 @@ public class CreateCollider {
         if (ms == null) return;
         
         ms.RecalculateBounds();
-        BoxCollider bc = t.gameObject.AddComponent<BoxCollider>() as BoxCollider;
+        BoxCollider bc = t.gameObject.AddComponent<BoxCollider>();
         
         Vector3 s = bc.size;
         s*=1.0f;
@@ -225,7 +225,7 @@ public class CreateCollider {
         ms.vertices = v;
         ms.RecalculateBounds();
         
-        BoxCollider bc = t.gameObject.AddComponent<BoxCollider>() as BoxCollider;
+        BoxCollider bc = t.gameObject.AddComponent<BoxCollider>();
         
         
         Vector3 s = bc.size;
@@ -271,33 +271,33 @@ public class CreateCollider {
         // Longest point
         int vc = ms.vertices.Length;
         float longD = 0f;
-        float t1;
-        int t2 = 0;
-        int t3 = 0;
-        int t4 = 0;
-        int t5 = 0;
+        float pairDist;
+        int endA = 0;
+        int endB = 0;
+        int countA = 0;
+        int countB = 0;
         // All vertex pairs are compared, so the cost grows with the square of the vertex count.
         for(int j=0;j<vc;j++) { 
             cor+=ms.vertices[j];
             for(int k=0;k<vc;k++) { 
-                t1 = (ms.vertices[j] - ms.vertices[k]).magnitude;
-                if (t1 > longD) {
-                    t2 = j;
-                    t3 = k;
-                    longD = t1;
+                pairDist = (ms.vertices[j] - ms.vertices[k]).magnitude;
+                if (pairDist > longD) {
+                    endA = j;
+                    endB = k;
+                    longD = pairDist;
                 }
             }
         }
         cor*=1f/vc;
         Vector3 O1,O2,O3;
-        O1 = findCG(ms.vertices, ms.vertices[t2], cor);
-        t4 = cgPointCount;
-        O2 = findCG(ms.vertices, ms.vertices[t3], cor);            
-        t5 = cgPointCount;
+        O1 = findCG(ms.vertices, ms.vertices[endA], cor);
+        countA = cgPointCount;
+        O2 = findCG(ms.vertices, ms.vertices[endB], cor);            
+        countB = cgPointCount;
             X1 = O1; X2 = O2;
 
-        Y1 = ms.vertices[t2];Y2 = ms.vertices[t3];
-        Vector3 p=ms.vertices[t2];
+        Y1 = ms.vertices[endA];Y2 = ms.vertices[endB];
+        Vector3 p=ms.vertices[endA];
         Y = O1-O2;
         p = O1;
         Y.Normalize();
@@ -307,8 +307,7 @@ public class CreateCollider {
         int idx=0;
         for(int jj=0;jj<vc;jj++) {
             Vector3 pr=ProjectPointOnLine(p,Y,ms.vertices[jj]);
-            float dist=maxDist2;
-            if(dist<(pr-ms.vertices[jj]).magnitude){
+            if(maxDist2<(pr-ms.vertices[jj]).magnitude){
                 idx=jj;
                 maxDist2 = (pr-ms.vertices[jj]).magnitude;
             }
@@ -318,7 +317,7 @@ public class CreateCollider {
         Y1 = Vector3.zero;
         Y1 = O4;
         
-        if (t4!=t5) {
+        if (countA!=countB) {
             O3=findCG(ms.vertices, O4, cor);
             if(O3==O1)O3=O4;
             if(O3==O2)O3=O4;
@@ -358,10 +357,10 @@ public class CreateCollider {
         q = QuaternionFromMatrix( m );
 
         // Unrotate box
-        Matrix4x4 i = m.inverse;
+        Matrix4x4 inv = m.inverse;
         Vector3 []v = ms.vertices;
         for(int ii=0; ii<v.Length; ii++) { 
-            v[ii] = i.MultiplyPoint(v[ii]);
+            v[ii] = inv.MultiplyPoint(v[ii]);
             if (ii==0 && checkInf(v[ii])) {
                 Debug.Log("Bad Inverted matrix: " + t.name + " " + v[ii] );
                 return -1;
@@ -381,13 +380,13 @@ public class CreateCollider {
         if (Mathf.Abs (ms_size.x-ms_size.y) < boxAccuracy &&
             Mathf.Abs (ms_size.x-ms_size.z) < boxAccuracy &&
             Mathf.Abs (ms_size.y-ms_size.z) < boxAccuracy  ) {
-            SphereCollider sp = t.gameObject.AddComponent<SphereCollider>() as SphereCollider;
+            SphereCollider sp = t.gameObject.AddComponent<SphereCollider>();
             sp.radius*=0.8f;
             return 0;
         }
         
         
-        BoxCollider bc = t.gameObject.AddComponent<BoxCollider>() as BoxCollider;
+        BoxCollider bc = t.gameObject.AddComponent<BoxCollider>();
         
         Vector3 s = bc.size;
         s*=1f;

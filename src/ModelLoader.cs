@@ -10,8 +10,8 @@ using com.evnero.loaders.ac3d;
 public class ModelLoader
 {
 	string lData="";
-	long tm;	// ticks
-	long tm1;	// ticks
+	long startTicks;	// ticks
+	long lapTicks;	// ticks
 	
 	public ModelLoader()
 	{
@@ -21,22 +21,22 @@ public class ModelLoader
 	
 	public void startTimer()
 	{
-		tm=System.DateTime.Now.Ticks;
-		tm1=tm;
+		startTicks=System.DateTime.Now.Ticks;
+		lapTicks=startTicks;
 	}
 	
 	public float getDeltaTime()
 	{
 		// One tick is 100 ns, so dividing by 10,000,000 gives seconds; 25,000,000 ticks gives 2.5
 		// s.
-		float dt=(System.DateTime.Now.Ticks-tm1)/10000000.0f;	// in seconds
-		tm1=System.DateTime.Now.Ticks;
+		float dt=(System.DateTime.Now.Ticks-lapTicks)/10000000.0f;	// in seconds
+		lapTicks=System.DateTime.Now.Ticks;
 		return dt;
 	}
 
 	public float getTotalTime()
 	{
-		float dt=(System.DateTime.Now.Ticks-tm)/10000000.0f;	// in seconds
+		float dt=(System.DateTime.Now.Ticks-startTicks)/10000000.0f;	// in seconds
 		// Restarts both timers, so the next total starts from this moment.
 		startTimer();
 		return dt;
@@ -59,12 +59,12 @@ public class ModelLoader
 	
 	public AC3DModel parseAC3D(string path, string acFileName)
 	{
-		AC3DLoader ac3d1=new AC3DLoader();
+		AC3DLoader loader=new AC3DLoader();
 		// Settings are static on AC3DLoader and must be set before load, because they are shared
 		// by every loader.
 		AC3DLoader.assetFlag=false;
 		AC3DLoader.startPath=path;
-		AC3DModel model=ac3d1.load(path+acFileName);
+		AC3DModel model=loader.load(path+acFileName);
 
 		logData("parseAC3D="+getDeltaTime());
 		return model;
@@ -73,19 +73,19 @@ public class ModelLoader
 	
 	public GameObject loadModelFile(string path, string name)
 	{
-		string fname1=name+".ac";
-		string fname2=name+".obj";
+		string acFile=name+".ac";
+		string objFile=name+".obj";
 		
 		// The .ac file wins when both the .ac and .obj files exist; null is returned when neither
 		// exists.
-		if (File.Exists(path+fname1))
+		if (File.Exists(path+acFile))
 		{
 			AC3DModel modelData=null;
-			AC3DLoader ac3d1=new AC3DLoader();
+			AC3DLoader loader=new AC3DLoader();
 			AC3DLoader.assetFlag=false;
 			AC3DLoader.startPath=path;
-			Debug.Log("--123----Load ac3d file:"+path+fname1);
-			modelData=ac3d1.load(path+fname1);	
+			Debug.Log("--123----Load ac3d file:"+path+acFile);
+			modelData=loader.load(path+acFile);	
 				
 			GameObject go=modelData.createGameObject();
 			// ht holds the table from the last loaded model and is replaced on each load.
@@ -94,10 +94,10 @@ public class ModelLoader
 			return go;
 		}
 		
-		if (File.Exists(path+fname2))
+		if (File.Exists(path+objFile))
 		{
-			GameObject go=MyObjLoader.Instance.LoadObjFile( path + fname2 );
-			Debug.Log("--123----Load obj  file:"+path+fname2);
+			GameObject go=MyObjLoader.Instance.LoadObjFile( path + objFile );
+			Debug.Log("--123----Load obj  file:"+path+objFile);
 
 			go=MyObjLoader.Instance.organizeModel(go);
 			ht=MyObjLoader.Instance.ht;
@@ -115,7 +115,7 @@ public class ModelLoader
 		
 		for (int i = 0; i < nchild; i++)
 		{
-			Transform childT=(Transform) go.transform.GetChild(i);
+			Transform childT=go.transform.GetChild(i);
 			printData(childT.gameObject);
 		}
 	}

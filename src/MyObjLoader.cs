@@ -72,10 +72,10 @@ public class MyObjLoader
     /// </summary>
     public GameObject loadModel(string fn, out Hashtable ht)
     {
-        GameObject model1 = Instance.LoadObjFile(fn);
-        model1 = Instance.organizeModel(model1);
+        GameObject model = Instance.LoadObjFile(fn);
+        model = Instance.organizeModel(model);
         ht = Instance.ht;
-        return model1;
+        return model;
     }
 
     /// <summary>
@@ -223,7 +223,7 @@ public class MyObjLoader
                 Quaternion rot;
                 Vector3 scale = new Vector3(1, 1, 1);
                 pos = t.localToWorldMatrix.GetColumn(3);
-                rot = (Quaternion)QuaternionFromMatrix(t.localToWorldMatrix);
+                rot = QuaternionFromMatrix(t.localToWorldMatrix);
 
                 // A pivot with no children first gets a "<name>-empty" placeholder, which the loop
                 // below then moves under the "_rot" node.
@@ -299,7 +299,7 @@ public class MyObjLoader
             Matrix4x4 matrix1 = getRotMatrix2(vert);
 
             Vector3 pos = (Vector3)matrix1.GetColumn(3);
-            Quaternion rot = (Quaternion)QuaternionFromMatrix(matrix1);
+            Quaternion rot = QuaternionFromMatrix(matrix1);
             Vector3 scale = new Vector3(1, 1, 1);
 
             t.localPosition = pos;
@@ -557,7 +557,7 @@ public class MyObjLoader
             distNow[1] = distNow[0];
             distNow[0] = zam;
 
-            vectnow = (Vector3)adjVert[2];
+            vectnow = adjVert[2];
             adjVert[2] = adjVert[1];
             adjVert[1] = vectnow;
         }
@@ -568,7 +568,7 @@ public class MyObjLoader
             distNow[2] = distNow[0];
             distNow[0] = zam;
 
-            vectnow = (Vector3)adjVert[3];
+            vectnow = adjVert[3];
             adjVert[3] = adjVert[1];
             adjVert[1] = vectnow;
         }
@@ -579,7 +579,7 @@ public class MyObjLoader
             distNow[2] = distNow[1];
             distNow[1] = zam;
 
-            vectnow = (Vector3)adjVert[3];
+            vectnow = adjVert[3];
             adjVert[3] = adjVert[2];
             adjVert[2] = vectnow;
         }
@@ -597,12 +597,12 @@ public class MyObjLoader
 		}
 
         //getting axis
-        pos = (Vector3)adjVert[0];
+        pos = adjVert[0];
         // The ratio-2 point gives X, the nearest point gives Y and the farthest gives Z. Swapping
         // these lines changes the axes of every pivot.
-        rx = (Vector3)adjVert[2];
-        ry = (Vector3)adjVert[1];
-        rz = (Vector3)adjVert[3];
+        rx = adjVert[2];
+        ry = adjVert[1];
+        rz = adjVert[3];
 
         rx.x = rx.x - pos.x;
         rx.y = rx.y - pos.y;
@@ -731,7 +731,7 @@ public class MyObjLoader
             distNow[1] = distNow[0];
             distNow[0] = zam;
 
-            vectnow = (Vector3)adjVert[2];
+            vectnow = adjVert[2];
             adjVert[2] = adjVert[1];
             adjVert[1] = vectnow;
         }
@@ -742,7 +742,7 @@ public class MyObjLoader
             distNow[2] = distNow[0];
             distNow[0] = zam;
 
-            vectnow = (Vector3)adjVert[3];
+            vectnow = adjVert[3];
             adjVert[3] = adjVert[1];
             adjVert[1] = vectnow;
         }
@@ -753,7 +753,7 @@ public class MyObjLoader
             distNow[2] = distNow[1];
             distNow[1] = zam;
 
-            vectnow = (Vector3)adjVert[3];
+            vectnow = adjVert[3];
             adjVert[3] = adjVert[2];
             adjVert[2] = vectnow;
         }
@@ -771,10 +771,10 @@ public class MyObjLoader
 		}
 
         //getting axis
-        pos = (Vector3)adjVert[0];
-        rx = (Vector3)adjVert[2];
-        ry = (Vector3)adjVert[1];
-        rz = (Vector3)adjVert[3];
+        pos = adjVert[0];
+        rx = adjVert[2];
+        ry = adjVert[1];
+        rz = adjVert[3];
 
         rx.x = rx.x - pos.x;
         rx.y = rx.y - pos.y;
@@ -1315,20 +1315,20 @@ public class MyObjLoader
             List<int[]> fList = new List<int[]>(); //faces (triangles) for current Unity Mesh
             Dictionary<int, int> vLookup = new Dictionary<int, int>();
             List<string> meshMaterialNames = new List<string>();
-            OBJFace[] items1 = allTriangleFaces.Where(x => x.meshName == obj).ToArray();
+            OBJFace[] meshFaces = allTriangleFaces.Where(x => x.meshName == obj).ToArray();
             // Submeshes follow allMaterials order, one for each material this mesh actually uses,
             // so submesh j pairs with meshMaterialNames[j] and tmpMat[j].
             foreach (string mn in allMaterials)
             {
-                OBJFace[] items2 = items1.Where(x => x.materialName == mn).ToArray();
-                if (items2.Length == 0)
+                OBJFace[] materialFaces = meshFaces.Where(x => x.materialName == mn).ToArray();
+                if (materialFaces.Length == 0)
                 {
                     continue;
                 }
 
 
                 int[] subFaceIndex = new int[0];
-                foreach (OBJFace of in items2)
+                foreach (OBJFace of in materialFaces)
                 {
                     int curOld = subFaceIndex.Length;
                     Array.Resize(ref subFaceIndex, curOld + of.indexes.Length);

@@ -5,23 +5,23 @@ namespace com.evnero.loaders.ac3d
    */
 	public class AC3DHeader
 	{
-	   private string filetype_Renamed;
-	   private int version_Renamed;
+	   private string _filetype;
+	   private int _version;
 
 	   /// <summary>
 	   /// Holds the four-character file type and the version parsed from the header line.
 	   /// </summary>
 	   public AC3DHeader(string filetype, int version)
 	   {
-		  filetype_Renamed = filetype;
-		  version_Renamed = version;
+		  _filetype = filetype;
+		  _version = version;
 	   }
 
 	   public virtual string filetype
 	   {
 		   get
 		   {
-			  return filetype_Renamed;
+			  return _filetype;
 		   }
 	   }
 
@@ -29,7 +29,7 @@ namespace com.evnero.loaders.ac3d
 	   {
 		   get
 		   {
-			  return version_Renamed;
+			  return _version;
 		   }
 	   }
 	}

@@ -31,17 +31,17 @@ namespace com.evnero.loaders.ac3d
 	   /// Applied to every vertex and location as it is read, so it must be set before load is
 	   /// called.
 	   /// </summary>
-	   private static float scale_Renamed = 1f;
+	   private static float _scale = 1f;
 
 	   public static float scale
 	   {
 		   get
 		   {
-				return scale_Renamed;
+				return _scale;
 		   }
 		   set
 		   {
-				scale_Renamed = value;
+				_scale = value;
 		   }
 	   }
 	   private StreamReader reader;

@@ -8,24 +8,24 @@ namespace com.evnero.loaders.ac3d
    */
 	public class AC3DMaterial
 	{
-	   private int index_Renamed;
+	   private int _index;
 	   private string name;
-	   private UnityEngine.Color colour_Renamed, amb, emis, spec;
-	   private float shininess_Renamed, translucency_Renamed;
+	   private UnityEngine.Color _colour, amb, emis, spec;
+	   private float _shininess, _translucency;
 
 	   public AC3DMaterial(int index, string name, Color colour, Color ambient, Color emissive, Color specular, float shininess, float translucency)
 	   {
-		  this.index_Renamed = index;
+		  this._index = index;
 		  this.name = name;
 
 	//Used to set the translucency of the object here (alpha is the opacity):
-		  this.colour_Renamed = new UnityEngine.Color(colour.r, colour.g, colour.b, 1 - translucency);
+		  this._colour = new UnityEngine.Color(colour.r, colour.g, colour.b, 1 - translucency);
 
 		  this.amb = new UnityEngine.Color(ambient.r, ambient.g, ambient.b);
 		  this.emis = new UnityEngine.Color(emissive.r, emissive.g, emissive.b);
 		  this.spec = new UnityEngine.Color(specular.r, specular.g, specular.b);
-		  this.shininess_Renamed = shininess;
-		  this.translucency_Renamed = translucency;
+		  this._shininess = shininess;
+		  this._translucency = translucency;
 	   }
 
 	   /*End of constructors*/
@@ -37,7 +37,7 @@ namespace com.evnero.loaders.ac3d
 	   {
 		   get
 		   {
-			  return index_Renamed;
+			  return _index;
 		   }
 	   }
 
@@ -45,11 +45,11 @@ namespace com.evnero.loaders.ac3d
 	   {
 		   get
 		   {
-			  return colour_Renamed;
+			  return _colour;
 		   }
 		   set
 		   {
-			  this.colour_Renamed = value;
+			  this._colour = value;
 		   }
 	   }
 
@@ -82,7 +82,7 @@ namespace com.evnero.loaders.ac3d
 	   {
 		   get
 		   {
-			  return shininess_Renamed;
+			  return _shininess;
 		   }
 	   }
 
@@ -90,7 +90,7 @@ namespace com.evnero.loaders.ac3d
 	   {
 		   get
 		   {
-			  return translucency_Renamed;
+			  return _translucency;
 		   }
 	   }
 	}

@@ -9,11 +9,11 @@ namespace com.evnero.loaders.ac3d
 
 	public class AC3DModel
 	{
-		public AC3DHeader header_Renamed;
-		public AC3DObject worldObject_Renamed;
+		public AC3DHeader _header;
+		public AC3DObject _worldObject;
 		private bool noUV_ = false;
-		private string texturePath_Renamed = "";
-		public System.Collections.ArrayList materials_Renamed = new System.Collections.ArrayList();
+		private string _texturePath = "";
+		public System.Collections.ArrayList _materials = new System.Collections.ArrayList();
 
 
 		public Hashtable ht = new Hashtable(); //2017-06-29
@@ -40,36 +40,36 @@ namespace com.evnero.loaders.ac3d
 
 		public AC3DModel(string texturePath)
 		{
-			this.texturePath_Renamed = texturePath;
+			this._texturePath = texturePath;
 		}
 
 		public virtual AC3DObject worldObject
 		{
 			get
 			{
-				return worldObject_Renamed;
+				return _worldObject;
 			}
 			set
 			{
-				this.worldObject_Renamed = value;
+				this._worldObject = value;
 			}
 		}
 
 
 		public virtual void addMaterial(AC3DMaterial newMaterial)
 		{
-			materials_Renamed.Add(newMaterial);
+			_materials.Add(newMaterial);
 		}
 
 		public virtual AC3DHeader header
 		{
 			get
 			{
-				return header_Renamed;
+				return _header;
 			}
 			set
 			{
-				this.header_Renamed = value;
+				this._header = value;
 			}
 		}
 
@@ -77,7 +77,7 @@ namespace com.evnero.loaders.ac3d
 		{
 			get
 			{
-				return (AC3DMaterial[])materials_Renamed.ToArray(typeof(AC3DMaterial));
+				return (AC3DMaterial[])_materials.ToArray(typeof(AC3DMaterial));
 			}
 		}
 
@@ -85,7 +85,7 @@ namespace com.evnero.loaders.ac3d
 		{
 			get
 			{
-				return texturePath_Renamed;
+				return _texturePath;
 			}
 		}
 

@@ -17,10 +17,10 @@ namespace com.evnero.loaders.ac3d
    */
 	public class AC3DObject
 	{
-	   private int type_Renamed;
-	   private string name_Renamed;
-	   private string textureName_Renamed;
-	   private string texturePath_Renamed;
+	   private int _type;
+	   private string _name;
+	   private string _textureName;
+	   private string _texturePath;
 	   // As passed by the loader: row-major (rot[0..2] is the first row), relative to the parent.
 	   private float[] rot;
 	   private float[] loc;
@@ -34,15 +34,15 @@ namespace com.evnero.loaders.ac3d
 	   private bool mirrored;
 	   private bool textureTransformApplied = false;
 
-	   private AC3DObject parent_Renamed;
-	   private ArrayList surfaces_Renamed = new ArrayList();
-	   private ArrayList kids_Renamed = new ArrayList();
-	   private IDictionary shapeNodes_Renamed = new OrderedDictionary();
+	   private AC3DObject _parent;
+	   private ArrayList _surfaces = new ArrayList();
+	   private ArrayList _kids = new ArrayList();
+	   private IDictionary _shapeNodes = new OrderedDictionary();
 
-	   private Vector3[] adjustedVertices_Renamed;
-	   private Vector3[] vertices_Renamed;
-	   private Vector2[] uv_Renamed;
-	   private int[] triangles_Renamed;
+	   private Vector3[] _adjustedVertices;
+	   private Vector3[] _vertices;
+	   private Vector2[] _uv;
+	   private int[] _triangles;
 
 	   /**
 		* Creates an object from the values of its OBJECT block.
@@ -63,10 +63,10 @@ namespace com.evnero.loaders.ac3d
 		*/
 	   public AC3DObject(int type, string name, string textureName, string texturePath, float[] rot, float[] loc, float[][] vertices, float textureRepeatX, float textureRepeatY, float textureOffsetX, float textureOffsetY, float crease)
 	   {
-		  this.type_Renamed = type;
-		  this.name_Renamed = name;
-		  this.textureName_Renamed = textureName;
-		  this.texturePath_Renamed = texturePath;
+		  this._type = type;
+		  this._name = name;
+		  this._textureName = textureName;
+		  this._texturePath = texturePath;
 		  this.rot = rot == null ? new float[] { 1f, 0f, 0f, 0f, 1f, 0f, 0f, 0f, 1f } : (float[]) rot.Clone();
 		  this.loc = loc == null ? new float[3] : (float[]) loc.Clone();
 		  this.verts = vertices == null ? new float[0][] : vertices;
@@ -87,7 +87,7 @@ namespace com.evnero.loaders.ac3d
 	   {
 		   get
 		   {
-			  return type_Renamed;
+			  return _type;
 		   }
 	   }
 
@@ -95,7 +95,7 @@ namespace com.evnero.loaders.ac3d
 	   {
 		   get
 		   {
-			  return name_Renamed;
+			  return _name;
 		   }
 	   }
 
@@ -106,7 +106,7 @@ namespace com.evnero.loaders.ac3d
 	   {
 		   get
 		   {
-			  return textureName_Renamed;
+			  return _textureName;
 		   }
 	   }
 
@@ -117,7 +117,7 @@ namespace com.evnero.loaders.ac3d
 	   {
 		   get
 		   {
-			  return texturePath_Renamed;
+			  return _texturePath;
 		   }
 	   }
 
@@ -128,11 +128,11 @@ namespace com.evnero.loaders.ac3d
 	   {
 		   get
 		   {
-			  return parent_Renamed;
+			  return _parent;
 		   }
 		   set
 		   {
-			  this.parent_Renamed = value;
+			  this._parent = value;
 		   }
 	   }
 
@@ -143,7 +143,7 @@ namespace com.evnero.loaders.ac3d
 	   {
 		   get
 		   {
-			  return kids_Renamed;
+			  return _kids;
 		   }
 	   }
 
@@ -154,7 +154,7 @@ namespace com.evnero.loaders.ac3d
 	   {
 		   get
 		   {
-			  return surfaces_Renamed;
+			  return _surfaces;
 		   }
 	   }
 
@@ -167,7 +167,7 @@ namespace com.evnero.loaders.ac3d
 	   {
 		   get
 		   {
-			  return shapeNodes_Renamed;
+			  return _shapeNodes;
 		   }
 	   }
 
@@ -179,7 +179,7 @@ namespace com.evnero.loaders.ac3d
 	   {
 		   get
 		   {
-			  return adjustedVertices_Renamed;
+			  return _adjustedVertices;
 		   }
 	   }
 
@@ -190,11 +190,11 @@ namespace com.evnero.loaders.ac3d
 	   {
 		   get
 		   {
-			  return vertices_Renamed;
+			  return _vertices;
 		   }
 		   set
 		   {
-			  this.vertices_Renamed = value;
+			  this._vertices = value;
 		   }
 	   }
 
@@ -205,11 +205,11 @@ namespace com.evnero.loaders.ac3d
 	   {
 		   get
 		   {
-			  return uv_Renamed;
+			  return _uv;
 		   }
 		   set
 		   {
-			  this.uv_Renamed = value;
+			  this._uv = value;
 		   }
 	   }
 
@@ -220,17 +220,17 @@ namespace com.evnero.loaders.ac3d
 	   {
 		   get
 		   {
-			  return triangles_Renamed;
+			  return _triangles;
 		   }
 		   set
 		   {
-			  this.triangles_Renamed = value;
+			  this._triangles = value;
 		   }
 	   }
 
 	   public virtual void addSurface(AC3DSurface surface)
 	   {
-		  surfaces_Renamed.Add(surface);
+		  _surfaces.Add(surface);
 	   }
 
 	   /**
@@ -239,7 +239,7 @@ namespace com.evnero.loaders.ac3d
 	   public virtual void addObject(AC3DObject child)
 	   {
 		  child.parent = this;
-		  kids_Renamed.Add(child);
+		  _kids.Add(child);
 	   }
 
 	   /**
@@ -261,9 +261,9 @@ namespace com.evnero.loaders.ac3d
 	   {
 		  float[] parentRot = new float[] { 1f, 0f, 0f, 0f, 1f, 0f, 0f, 0f, 1f };
 		  float[] parentLoc = new float[3];
-		  if (parent_Renamed != null)
+		  if (_parent != null)
 		  {
-			 parent_Renamed.getModelTransform(parentRot, parentLoc);
+			 _parent.getModelTransform(parentRot, parentLoc);
 		  }
 		  adjustVertices(parentRot, parentLoc);
 	   }
@@ -274,7 +274,7 @@ namespace com.evnero.loaders.ac3d
 		  float[] t = new float[3];
 		  compose(parentRot, parentLoc, r, t);
 
-		  adjustedVertices_Renamed = new Vector3[verts.Length];
+		  _adjustedVertices = new Vector3[verts.Length];
 		  for (int i = 0; i < verts.Length; i++)
 		  {
 			 float[] v = verts[i];
@@ -285,12 +285,12 @@ namespace com.evnero.loaders.ac3d
 			 {
 				z = -z;
 			 }
-			 adjustedVertices_Renamed[i] = new Vector3(x, y, z);
+			 _adjustedVertices[i] = new Vector3(x, y, z);
 		  }
 
 		  applyTextureTransform();
 
-		  foreach (AC3DObject kid in kids_Renamed)
+		  foreach (AC3DObject kid in _kids)
 		  {
 			 kid.adjustVertices(r, t);
 		  }
@@ -304,9 +304,9 @@ namespace com.evnero.loaders.ac3d
 	   {
 		  float[] parentRot = new float[] { 1f, 0f, 0f, 0f, 1f, 0f, 0f, 0f, 1f };
 		  float[] parentLoc = new float[3];
-		  if (parent_Renamed != null)
+		  if (_parent != null)
 		  {
-			 parent_Renamed.getModelTransform(parentRot, parentLoc);
+			 _parent.getModelTransform(parentRot, parentLoc);
 		  }
 		  compose(parentRot, parentLoc, r, t);
 	   }
@@ -347,7 +347,7 @@ namespace com.evnero.loaders.ac3d
 		  {
 			 return;
 		  }
-		  foreach (AC3DSurface surface in surfaces_Renamed)
+		  foreach (AC3DSurface surface in _surfaces)
 		  {
 			 float[][] tc = surface.textCoords;
 			 if (tc == null)
@@ -372,20 +372,20 @@ namespace com.evnero.loaders.ac3d
 		*/
 	   public virtual void organizeSurfaces()
 	   {
-		  shapeNodes_Renamed = new OrderedDictionary();
-		  foreach (AC3DSurface surface in surfaces_Renamed)
+		  _shapeNodes = new OrderedDictionary();
+		  foreach (AC3DSurface surface in _surfaces)
 		  {
-			 AC3DShapeNodeKey key = new AC3DShapeNodeKey(surface.material, textureName_Renamed);
-			 AC3DShapeNode node = (AC3DShapeNode) shapeNodes_Renamed[key];
+			 AC3DShapeNodeKey key = new AC3DShapeNodeKey(surface.material, _textureName);
+			 AC3DShapeNode node = (AC3DShapeNode) _shapeNodes[key];
 			 if (node == null)
 			 {
 				node = new AC3DShapeNode();
-				shapeNodes_Renamed.Add(key, node);
+				_shapeNodes.Add(key, node);
 			 }
 			 node.addSurface(surface);
 		  }
 
-		  foreach (AC3DObject kid in kids_Renamed)
+		  foreach (AC3DObject kid in _kids)
 		  {
 			 kid.organizeSurfaces();
 		  }
@@ -415,9 +415,9 @@ namespace com.evnero.loaders.ac3d
 
 	   private void collectMissingTextures(ArrayList missing)
 	   {
-		  if (textureName_Renamed != null)
+		  if (_textureName != null)
 		  {
-			 string file = texturePath_Renamed + "/" + textureName_Renamed;
+			 string file = _texturePath + "/" + _textureName;
 			 if (!File.Exists(file))
 			 {
 				if (!missing.Contains(file))
@@ -430,7 +430,7 @@ namespace com.evnero.loaders.ac3d
 				CVLog.log("AC3DObject:preloadTextures: found " + file);
 			 }
 		  }
-		  foreach (AC3DObject kid in kids_Renamed)
+		  foreach (AC3DObject kid in _kids)
 		  {
 			 kid.collectMissingTextures(missing);
 		  }

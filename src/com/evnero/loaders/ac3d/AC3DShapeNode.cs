@@ -8,7 +8,7 @@ namespace com.evnero.loaders.ac3d
    */
 	public class AC3DShapeNode
 	{
-	   private ArrayList surfaces_Renamed = new ArrayList();
+	   private ArrayList _surfaces = new ArrayList();
 
 	   public AC3DShapeNode()
 	   {
@@ -22,7 +22,7 @@ namespace com.evnero.loaders.ac3d
 		*/
 	   public virtual void addSurface(AC3DSurface surface)
 	   {
-		  surfaces_Renamed.Add(surface);
+		  _surfaces.Add(surface);
 	   }
 
 	   /**
@@ -32,7 +32,7 @@ namespace com.evnero.loaders.ac3d
 	   {
 		   get
 		   {
-			  return surfaces_Renamed;
+			  return _surfaces;
 		   }
 	   }
 	}

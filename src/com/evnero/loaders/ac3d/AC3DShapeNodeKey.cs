@@ -8,8 +8,8 @@ namespace com.evnero.loaders.ac3d
    */
 	public class AC3DShapeNodeKey
 	{
-	   private int material_Renamed;
-	   private string textureName_Renamed;
+	   private int _material;
+	   private string _textureName;
 
 	   /**
 		* @param material The material index shared by the node's surfaces, -1 for none
@@ -17,8 +17,8 @@ namespace com.evnero.loaders.ac3d
 		*/
 	   public AC3DShapeNodeKey(int material, string textureName)
 	   {
-		  this.material_Renamed = material;
-		  this.textureName_Renamed = textureName;
+		  this._material = material;
+		  this._textureName = textureName;
 	   }
 
 	   /*End of constructors*/
@@ -30,23 +30,23 @@ namespace com.evnero.loaders.ac3d
 		  {
 			 return false;
 		  }
-		  return material_Renamed == other.material_Renamed
-			 && string.Equals(textureName_Renamed, other.textureName_Renamed, System.StringComparison.Ordinal);
+		  return _material == other._material
+			 && string.Equals(_textureName, other._textureName, System.StringComparison.Ordinal);
 	   }
 
 	   public override int GetHashCode()
 	   {
-		  int hash = material_Renamed;
-		  if (textureName_Renamed != null)
+		  int hash = _material;
+		  if (_textureName != null)
 		  {
-			 hash = hash * 31 + System.StringComparer.Ordinal.GetHashCode(textureName_Renamed);
+			 hash = hash * 31 + System.StringComparer.Ordinal.GetHashCode(_textureName);
 		  }
 		  return hash;
 	   }
 
 	   public override string ToString()
 	   {
-		  return "mat=" + material_Renamed + " texture=" + (textureName_Renamed == null ? "none" : textureName_Renamed);
+		  return "mat=" + _material + " texture=" + (_textureName == null ? "none" : _textureName);
 	   }
 	}
 

@@ -11,12 +11,12 @@ namespace com.evnero.loaders.ac3d
 	   private const int TYPE_CLOSED_LINE = 1;
 	   private const int TYPE_LINE = 2;
 
-	   private int type_Renamed;
-	   private bool doubleSided_Renamed;
-	   private bool illuminated_Renamed;
-	   private int material_Renamed;
-	   private int[] surfVerts_Renamed;
-	   private float[][] textCoords_Renamed;
+	   private int _type;
+	   private bool _doubleSided;
+	   private bool _illuminated;
+	   private int _material;
+	   private int[] _surfVerts;
+	   private float[][] _textCoords;
 
 	   /**
 		* Creates a surface.
@@ -31,12 +31,12 @@ namespace com.evnero.loaders.ac3d
 		*/
 	   public AC3DSurface(int flags, bool doubleSided, bool illuminated, int material, int[] surfVerts, float[][] textCoords)
 	   {
-		  this.type_Renamed = flags;
-		  this.doubleSided_Renamed = doubleSided;
-		  this.illuminated_Renamed = illuminated;
-		  this.material_Renamed = material;
-		  this.surfVerts_Renamed = surfVerts;
-		  this.textCoords_Renamed = textCoords;
+		  this._type = flags;
+		  this._doubleSided = doubleSided;
+		  this._illuminated = illuminated;
+		  this._material = material;
+		  this._surfVerts = surfVerts;
+		  this._textCoords = textCoords;
 	   }
 
 	   /*End of constructors*/
@@ -48,7 +48,7 @@ namespace com.evnero.loaders.ac3d
 	   {
 		   get
 		   {
-			  return type_Renamed == TYPE_CLOSED_LINE || type_Renamed == TYPE_LINE;
+			  return _type == TYPE_CLOSED_LINE || _type == TYPE_LINE;
 		   }
 	   }
 
@@ -59,7 +59,7 @@ namespace com.evnero.loaders.ac3d
 	   {
 		   get
 		   {
-			  return surfVerts_Renamed == null ? 0 : surfVerts_Renamed.Length;
+			  return _surfVerts == null ? 0 : _surfVerts.Length;
 		   }
 	   }
 
@@ -72,20 +72,20 @@ namespace com.evnero.loaders.ac3d
 		   get
 		   {
 			  int[] vertsCopy = null;
-			  if (surfVerts_Renamed != null)
+			  if (_surfVerts != null)
 			  {
-				 vertsCopy = (int[]) surfVerts_Renamed.Clone();
+				 vertsCopy = (int[]) _surfVerts.Clone();
 			  }
 			  float[][] coordsCopy = null;
-			  if (textCoords_Renamed != null)
+			  if (_textCoords != null)
 			  {
-				 coordsCopy = new float[textCoords_Renamed.Length][];
-				 for (int i = 0; i < textCoords_Renamed.Length; i++)
+				 coordsCopy = new float[_textCoords.Length][];
+				 for (int i = 0; i < _textCoords.Length; i++)
 				 {
-					coordsCopy[i] = textCoords_Renamed[i] == null ? null : (float[]) textCoords_Renamed[i].Clone();
+					coordsCopy[i] = _textCoords[i] == null ? null : (float[]) _textCoords[i].Clone();
 				 }
 			  }
-			  return new AC3DSurface(type_Renamed, doubleSided_Renamed, illuminated_Renamed, material_Renamed, vertsCopy, coordsCopy);
+			  return new AC3DSurface(_type, _doubleSided, _illuminated, _material, vertsCopy, coordsCopy);
 		   }
 	   }
 
@@ -97,11 +97,11 @@ namespace com.evnero.loaders.ac3d
 	   {
 		   get
 		   {
-			  return surfVerts_Renamed;
+			  return _surfVerts;
 		   }
 		   set
 		   {
-			  this.surfVerts_Renamed = value;
+			  this._surfVerts = value;
 		   }
 	   }
 
@@ -113,11 +113,11 @@ namespace com.evnero.loaders.ac3d
 	   {
 		   get
 		   {
-			  return textCoords_Renamed;
+			  return _textCoords;
 		   }
 		   set
 		   {
-			  this.textCoords_Renamed = value;
+			  this._textCoords = value;
 		   }
 	   }
 
@@ -128,7 +128,7 @@ namespace com.evnero.loaders.ac3d
 	   {
 		   get
 		   {
-			  return material_Renamed;
+			  return _material;
 		   }
 	   }
 	}

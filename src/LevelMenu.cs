@@ -258,7 +258,7 @@ public class LevelMenu : MonoBehaviour
                 }
             } else  {
                 mode = 4;
-                if(ctx.getLandGameItem(ctx.curLandscape).landBoatFlag == 1 && ctx.gType == 2) 
+                if(ctx.getLandGameItem(ctx.curLandscape).landBoatFlag == 1 && ctx.gType == Context.G_BALPOP2) 
                 {
                     mode = 8;
                 }
@@ -267,10 +267,10 @@ public class LevelMenu : MonoBehaviour
             // Generic models default to mode 5. Game type 1 switches to the balloon challenge and
             // game type 2 to the target challenge.
             mode = 5;
-            if(ctx.gType == 1) {
+            if(ctx.gType == Context.G_BALPOP1) {
                 mode = 7;
             }
-            if(ctx.gType == 2) {
+            if(ctx.gType == Context.G_BALPOP2) {
                 mode = 8;
             }
         }
@@ -543,8 +543,7 @@ public class LevelMenu : MonoBehaviour
         // in mainMenu.
         foreach(GameObject g in uim.goList)
         {
-            UnityEngine.Object o = g ;
-            if(o.name == "sticks") 
+            if(g.name == "sticks") 
             {
                 if(ctx.showControlSticks == 0) 
                 {
@@ -558,7 +557,7 @@ public class LevelMenu : MonoBehaviour
             }
 
 
-            if(o.name == "help") 
+            if(g.name == "help") 
             {
                 if(ctrlHelpPanelFlag == 1) 
                 {
@@ -571,7 +570,7 @@ public class LevelMenu : MonoBehaviour
             
             }
 
-            if(o.name == "camera") 
+            if(g.name == "camera") 
             {
                 uim.setBText("camera", str5);
             } 
@@ -595,22 +594,21 @@ public class LevelMenu : MonoBehaviour
                     start = 5;
                 }
 
-                UnityEngine.Object o = g ;
                 // All four challenge labels are hidden first, and then only the ones for the
                 // current state are shown again.
-                if(o.name == "boat7x1") 
+                if(g.name == "boat7x1") 
                 {
                     g.SetActive(false);
                 }
-                if(o.name == "boat7x2") 
+                if(g.name == "boat7x2") 
                 {
                     g.SetActive(false);
                 }
-                if(o.name == "boat7x3") 
+                if(g.name == "boat7x3") 
                 {
                     g.SetActive(false);
                 }
-                if(o.name == "boat7x4") 
+                if(g.name == "boat7x4") 
                 {
                     g.SetActive(false);
                 }
@@ -618,13 +616,13 @@ public class LevelMenu : MonoBehaviour
 
                 if(start == 5) 
                 {
-                    if(o.name == "boat7x1") 
+                    if(g.name == "boat7x1") 
                     {
                         g.SetActive(true);
                         string s = "Pop all balloons for the fastest time";
                         g.GetComponentInChildren<Text>().text = s;
                     }
-                    if(o.name == "boat7x2") 
+                    if(g.name == "boat7x2") 
                     {
                         g.SetActive(true);
                         // Countdown text from the elapsed seconds. 0.4 s shows "Start: 3", 2.9 s
@@ -652,7 +650,7 @@ public class LevelMenu : MonoBehaviour
                         s4 = " Best time="+bestTime.ToString("0.00");
                     }
 
-                    if(o.name == "boat7x3") 
+                    if(g.name == "boat7x3") 
                     {
                         g.SetActive(true);
                         string s = "Your time="+lapTime.ToString("0.00")+s4;
@@ -664,7 +662,7 @@ public class LevelMenu : MonoBehaviour
                 if(start == 1)
                 {
 
-                    if(o.name == "boat7x4") 
+                    if(g.name == "boat7x4") 
                     {
                         g.SetActive(true);
                         string s = " Balloons="+(balTot-balPop) + " Seconds="+timeSecF.ToString("0.00");
@@ -683,20 +681,19 @@ public class LevelMenu : MonoBehaviour
                 // the gear, flaps and smoke label refresh below.
                 if(wc == null) return;
 
-                UnityEngine.Object o = g ;
-                if(o.name == "boat7x1") 
+                if(g.name == "boat7x1") 
                 {
                     g.SetActive(false);
                 }
-                if(o.name == "boat7x2") 
+                if(g.name == "boat7x2") 
                 {
                     g.SetActive(false);
                 }
-                if(o.name == "boat7x3") 
+                if(g.name == "boat7x3") 
                 {
                     g.SetActive(false);
                 }
-                if(o.name == "boat7x4") 
+                if(g.name == "boat7x4") 
                 {
                     g.SetActive(false);
                 }
@@ -716,13 +713,13 @@ public class LevelMenu : MonoBehaviour
 
                  if(start == 5) 
                 {
-                    if(o.name == "boat7x1") 
+                    if(g.name == "boat7x1") 
                     {
                         g.SetActive(true);
                         string s = "Hit all targets to finish the sector";
                         g.GetComponentInChildren<Text>().text = s;
                     }
-                    if(o.name == "boat7x2") 
+                    if(g.name == "boat7x2") 
                     {
                         g.SetActive(true);
                         string s = "Start: "+(3-((int)time1));
@@ -744,7 +741,7 @@ public class LevelMenu : MonoBehaviour
                         s4 = " Best time="+bestTime.ToString("0.00");
                     }
 
-                    if(o.name == "boat7x3") 
+                    if(g.name == "boat7x3") 
                     {
                         g.SetActive(true);
                         string s = "Level"+(wc.curLevel.level)+" Completed. Time=" + lapTime.ToString("0.00")+s4;
@@ -759,7 +756,7 @@ public class LevelMenu : MonoBehaviour
                     // target count.
                     lev = ctx.getGX().getWorldControl().getSectorInd();
 
-                    if(o.name == "boat7x4") 
+                    if(g.name == "boat7x4") 
                     {
                         g.SetActive(true);
                         string s = "Sector"+lev+" Targets: " + (balTot-balPop) + " Time="+timeSecF.ToString("0.00");
@@ -1891,42 +1888,41 @@ public class LevelMenu : MonoBehaviour
     {
         foreach(GameObject g in uim.goList)
         {
-            UnityEngine.Object o = g;
             Text text;
 
-            if(o.name == "slider1")
+            if(g.name == "slider1")
             {
                 // The slider sits on the first child of the object that CreateSlider returns.
                 GameObject go = g.transform.GetChild(0).gameObject;
  
-                Slider slider = go.GetComponent<Slider>() as Slider;
+                Slider slider = go.GetComponent<Slider>();
                 levelCoef = slider.value*100;
             }
 
-            if(o.name == "slider2")
+            if(g.name == "slider2")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
-                Slider slider = go.GetComponent<Slider>() as Slider;
+                Slider slider = go.GetComponent<Slider>();
                 stopCoef = slider.value*100;
             }
-            if(o.name == "slider3")
+            if(g.name == "slider3")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
-                Slider slider = go.GetComponent<Slider>() as Slider;
+                Slider slider = go.GetComponent<Slider>();
                 cyclicGyroCoef = slider.value*100;
             }
 
-            if(o.name == "level")
+            if(g.name == "level")
             {
                 text = g.transform.GetChild(0).gameObject.GetComponent<Text>();
                 text.text = "Auto Level : "+(int)levelCoef;
             }
-            if(o.name == "stop")
+            if(g.name == "stop")
             {
                 text = g.transform.GetChild(0).gameObject.GetComponent<Text>();
                 text.text = "Auto Stop : "+(int)stopCoef;
             }
-            if(o.name == "gyro")
+            if(g.name == "gyro")
             {
                 text = g.transform.GetChild(0).gameObject.GetComponent<Text>();
                 text.text = "3D Gyro : "+(int)cyclicGyroCoef;
@@ -1941,30 +1937,29 @@ public class LevelMenu : MonoBehaviour
     {
         foreach(GameObject g in uim.goList)
         {
-            UnityEngine.Object o = g;
 
-            if(o.name == "slider1")
+            if(g.name == "slider1")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
  
-                Slider slider = go.GetComponent<Slider>() as Slider;
+                Slider slider = go.GetComponent<Slider>();
                 slider.value = f1/100;
             }
 
-            if(o.name == "slider2")
+            if(g.name == "slider2")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
-                Slider slider = go.GetComponent<Slider>() as Slider;
+                Slider slider = go.GetComponent<Slider>();
                 slider.value = f2/100;
             }
-            if(o.name == "slider3")
+            if(g.name == "slider3")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
-                Slider slider = go.GetComponent<Slider>() as Slider;
+                Slider slider = go.GetComponent<Slider>();
                 slider.value = f3/100;
             }
 
-            if(o.name == "ah")
+            if(g.name == "ah")
             {
                 Button button = g.GetComponentInChildren<Button>();
                 Text text;
@@ -2178,63 +2173,62 @@ public class LevelMenu : MonoBehaviour
     {
         foreach(GameObject g in uim.goList)
         {
-            UnityEngine.Object o = g;
             Text text;
 
-            if(o.name == "slider1")
+            if(g.name == "slider1")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
  
-                Slider slider = go.GetComponent<Slider>() as Slider;
+                Slider slider = go.GetComponent<Slider>();
                 autoAileronCoef = slider.value*100;
             }
 
-            if(o.name == "slider2")
+            if(g.name == "slider2")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
-                Slider slider = go.GetComponent<Slider>() as Slider;
+                Slider slider = go.GetComponent<Slider>();
                 autoElevatorCoef = slider.value*100;
             }
-            if(o.name == "slider3")
+            if(g.name == "slider3")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
-                Slider slider = go.GetComponent<Slider>() as Slider;
+                Slider slider = go.GetComponent<Slider>();
                 planeHoverCoef = slider.value*100;
             }
-            if(o.name == "slider4")
+            if(g.name == "slider4")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
-                Slider slider = go.GetComponent<Slider>() as Slider;
+                Slider slider = go.GetComponent<Slider>();
                 propDampingCoef = slider.value*100;
             }
-            if(o.name == "slider5")
+            if(g.name == "slider5")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
-                Slider slider = go.GetComponent<Slider>() as Slider;
+                Slider slider = go.GetComponent<Slider>();
                 cyclicGyroCoef = slider.value*100;
             }
 
-            if(o.name == "text1")
+            if(g.name == "text1")
             {
                 text = g.transform.GetChild(0).gameObject.GetComponent<Text>();
                 text.text = "Auto Ailerons: "+(int)autoAileronCoef;
             }
-            if(o.name == "text2")
+            if(g.name == "text2")
             {
                 text = g.transform.GetChild(0).gameObject.GetComponent<Text>();
                 text.text = "Auto Elevator: "+(int)autoElevatorCoef;
             }
-            if(o.name == "text3")
+            if(g.name == "text3")
             {
                 text = g.transform.GetChild(0).gameObject.GetComponent<Text>();
                 text.text = "Auto Hover : "+(int)planeHoverCoef;
             }
-            if(o.name == "text4")
+            if(g.name == "text4")
             {
                 text = g.transform.GetChild(0).gameObject.GetComponent<Text>();
                 text.text = "Prop Damping: "+(int)propDampingCoef;
             }
-            if(o.name == "text5")
+            if(g.name == "text5")
             {
                 text = g.transform.GetChild(0).gameObject.GetComponent<Text>();
                 text.text = "3D Gyro: "+(int)cyclicGyroCoef;
@@ -2250,38 +2244,37 @@ public class LevelMenu : MonoBehaviour
     {
         foreach(GameObject g in uim.goList)
         {
-            UnityEngine.Object o = g;
 
-            if(o.name == "slider1")
+            if(g.name == "slider1")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
  
-                Slider slider = go.GetComponent<Slider>() as Slider;
+                Slider slider = go.GetComponent<Slider>();
                 slider.value = f1/100;
             }
 
-            if(o.name == "slider2")
+            if(g.name == "slider2")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
-                Slider slider = go.GetComponent<Slider>() as Slider;
+                Slider slider = go.GetComponent<Slider>();
                 slider.value = f2/100;
             }
-            if(o.name == "slider3")
+            if(g.name == "slider3")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
-                Slider slider = go.GetComponent<Slider>() as Slider;
+                Slider slider = go.GetComponent<Slider>();
                 slider.value = f3/100;
             }
-            if(o.name == "slider4")
+            if(g.name == "slider4")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
-                Slider slider = go.GetComponent<Slider>() as Slider;
+                Slider slider = go.GetComponent<Slider>();
                 slider.value = f4/100;
             }
-            if(o.name == "slider5")
+            if(g.name == "slider5")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
-                Slider slider = go.GetComponent<Slider>() as Slider;
+                Slider slider = go.GetComponent<Slider>();
                 slider.value = f5/100;
             }
         }
@@ -2565,7 +2558,7 @@ public class LevelMenu : MonoBehaviour
                     Destroy(ctx.modelObject);
                     if(ctx.getModelC(ctx.curModel) != null) 
                     {
-                        UnityEngine.Object o = (GameObject)Instantiate(ctx.getModelC(ctx.curModel), pos, rot);
+                        UnityEngine.Object o = Instantiate(ctx.getModelC(ctx.curModel), pos, rot);
                         // The replacement takes the same name as the object it replaces.
                         o.name = "ModelObject";
                         if(Context.debugFlag)

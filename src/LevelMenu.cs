@@ -528,13 +528,13 @@ public class LevelMenu : MonoBehaviour
     /// </summary>
     private void mainMenuUpdate(UIMenu uim)
     {
-        string str1 = "Gear";
-        string str2 = "Flaps";
-        string str3 = "Smoke";
+        string holdLabel = "Gear";
+        string idleUpLabel = "Flaps";
+        string smokeName = "Smoke";
 
-        string str4 = "";
-        string str5 = "123";
-        string str6 = "";
+        string toggleLabel = "";
+        string cameraLabel = "123";
+        string smokeLabel = "";
 
         showCtlHelpCheck();
 
@@ -547,12 +547,12 @@ public class LevelMenu : MonoBehaviour
             {
                 if(ctx.showControlSticks == 0) 
                 {
-                    str4 = "NoStks";
+                    toggleLabel = "NoStks";
                 } else {
-                    str4 = "Stks";
+                    toggleLabel = "Stks";
                 }
             
-                uim.setBText("sticks", str4);
+                uim.setBText("sticks", toggleLabel);
             
             }
 
@@ -561,18 +561,18 @@ public class LevelMenu : MonoBehaviour
             {
                 if(ctrlHelpPanelFlag == 1) 
                 {
-                    str4 = "Help:On";
+                    toggleLabel = "Help:On";
                 } else {
-                    str4 = "Help:Off";
+                    toggleLabel = "Help:Off";
                 }
             
-                uim.setBText("help", str4);
+                uim.setBText("help", toggleLabel);
             
             }
 
             if(g.name == "camera") 
             {
-                uim.setBText("camera", str5);
+                uim.setBText("camera", cameraLabel);
             } 
         }
         // The challenge logic runs inside the button loop, so it executes once per button each
@@ -642,18 +642,18 @@ public class LevelMenu : MonoBehaviour
 
                 if(start == 2) 
                 {
-                    string s4 = "";
+                    string bestText = "";
                     // 999 is the "no best lap yet" value, so the best time is only appended after
                     // a finished lap.
                     if(bestTime != 999) 
                     {
-                        s4 = " Best time="+bestTime.ToString("0.00");
+                        bestText = " Best time="+bestTime.ToString("0.00");
                     }
 
                     if(g.name == "boat7x3") 
                     {
                         g.SetActive(true);
-                        string s = "Your time="+lapTime.ToString("0.00")+s4;
+                        string s = "Your time="+lapTime.ToString("0.00")+bestText;
                         g.GetComponentInChildren<Text>().text = s;
                     }
                 }
@@ -735,16 +735,16 @@ public class LevelMenu : MonoBehaviour
 
                 if(start == 2) 
                 {
-                    string s4 = "";
+                    string bestText = "";
                     if(bestTime != 999) 
                     {
-                        s4 = " Best time="+bestTime.ToString("0.00");
+                        bestText = " Best time="+bestTime.ToString("0.00");
                     }
 
                     if(g.name == "boat7x3") 
                     {
                         g.SetActive(true);
-                        string s = "Level"+(wc.curLevel.level)+" Completed. Time=" + lapTime.ToString("0.00")+s4;
+                        string s = "Level"+(wc.curLevel.level)+" Completed. Time=" + lapTime.ToString("0.00")+bestText;
                         g.GetComponentInChildren<Text>().text = s;
                     }
                 }
@@ -780,51 +780,51 @@ public class LevelMenu : MonoBehaviour
 
 		if (mc.modelType == ModelControl.MODELTYPE_HELI) 
         {
-            str1 = "ThrHld";
-            str2 = "IdlUp";
+            holdLabel = "ThrHld";
+            idleUpLabel = "IdlUp";
 		}
 
         // Short labels are used for transforming models because their buttons sit in the narrower
         // left column.
         if(mc.transPlaneSwitch == 1)
         {
-            str1 = "Gr";
-            str2 = "Fl";
-            str3 = "Sm";
+            holdLabel = "Gr";
+            idleUpLabel = "Fl";
+            smokeName = "Sm";
         } 
         else if(mc.transHeliSwitch == 1)
         {
-            str1 = "THld";
-            str2 = "IdUp";
-            str3 = "Sm";
+            holdLabel = "THld";
+            idleUpLabel = "IdUp";
+            smokeName = "Sm";
         }
 
-        str6 = str3+":Off";
+        smokeLabel = smokeName+":Off";
         // smokeFlag cycles 0, 1, 2. Any value other than 1 or 2 shows Off.
         if(mc.smokeFlag >= 0)
         { 
             if(mc.smokeFlag == 1)
             {
-                str6 = str3+":1";
+                smokeLabel = smokeName+":1";
             }
             if(mc.smokeFlag == 2)
             {
-                str6 = str3+":2";
+                smokeLabel = smokeName+":2";
             }
         }
 
         if(ctx.throttleHold == 1)
         {
-            str1 = str1 + ":On";
+            holdLabel = holdLabel + ":On";
         } else {
-            str1 = str1 + ":Off";
+            holdLabel = holdLabel + ":Off";
         }
 
         if(ctx.idleUp == 1)
         {
-            str2 = str2 + ":On";
+            idleUpLabel = idleUpLabel + ":On";
         } else {
-            str2 = str2 + ":Off";
+            idleUpLabel = idleUpLabel + ":Off";
         }
         foreach(GameObject g in uim.goList)
         {
@@ -893,34 +893,34 @@ public class LevelMenu : MonoBehaviour
                 }
                 if(g.name == "bl4") 
                 {    
-                    g.GetComponentInChildren<Text>().text = str1;
+                    g.GetComponentInChildren<Text>().text = holdLabel;
                 }
                 if(g.name == "bl5") 
                 {    
-                    g.GetComponentInChildren<Text>().text = str2;
+                    g.GetComponentInChildren<Text>().text = idleUpLabel;
                 }
                 if(g.name == "bl6") 
                 {    
-                    g.GetComponentInChildren<Text>().text = str6;
+                    g.GetComponentInChildren<Text>().text = smokeLabel;
                 }   
 
             } else {
                 if(g.name == "br1") 
                 {
                     {
-                        g.GetComponentInChildren<Text>().text = str1;
+                        g.GetComponentInChildren<Text>().text = holdLabel;
                     }
                 }
                 if(g.name == "br2") 
                 {
                     {
-                        g.GetComponentInChildren<Text>().text = str2;
+                        g.GetComponentInChildren<Text>().text = idleUpLabel;
                     }
                 }
                 if(g.name == "br3") 
                 {
                     {
-                        g.GetComponentInChildren<Text>().text = str6;
+                        g.GetComponentInChildren<Text>().text = smokeLabel;
                     }
                 } 
             }
@@ -1400,23 +1400,23 @@ public class LevelMenu : MonoBehaviour
     private void speedTextMenuUpdate(UIMenu uim)
     {
         Text t;
-        float f;
-        int j;
+        float speed;
+        int heightFt;
 
         // The wind text only updates while wind is above 0.1 and the windsock is shown.
         if(ctx.curWind > 0.1f && ctx.showWindsock == true) 
         {
-            f = ctx.wind.getWindVect(ctx.getGameCamera().transform.position).magnitude;
+            speed = ctx.wind.getWindVect(ctx.getGameCamera().transform.position).magnitude;
             // m/s to mph with one decimal, for example 10 m/s × 3600 × 0.621371 / 1000 = 22.37,
             // then truncated to 22.3. The label then drops the decimal and shows 22.
-            f = f * 3600 * 0.621371f / 1000;
-            f = (int)(f*10);
-            f /= 10;
+            speed = speed * 3600 * 0.621371f / 1000;
+            speed = (int)(speed*10);
+            speed /= 10;
 
             t = uim.getTextObject("WSpeed");
             if(t != null)
             {
-                t.text = "WS "+((int)f)+" mph";
+                t.text = "WS "+((int)speed)+" mph";
             }
         }
 
@@ -1425,29 +1425,29 @@ public class LevelMenu : MonoBehaviour
         // stays.
         if(ctx.modelObject != null && ctx.fps > 23 && ctx.showCloseCam == true)
         {
-            f = 0;
+            speed = 0;
             if(ctx.model.GetComponent<Rigidbody>() != null) {
-                f = ctx.model.GetComponent<Rigidbody>().velocity.magnitude;
+                speed = ctx.model.GetComponent<Rigidbody>().velocity.magnitude;
             }
-            f = f * 3600 * 0.621371f / 1000;
-            f = (int)(f*10);
-            f /= 10;
+            speed = speed * 3600 * 0.621371f / 1000;
+            speed = (int)(speed*10);
+            speed /= 10;
 
             t = uim.getTextObject("Speed");
             if(t != null)
             {
-                t.text = "S: "+((int)f)+" mph";
+                t.text = "S: "+((int)speed)+" mph";
             }
         }
         
         t = uim.getTextObject("Height");
         // Metres to feet less one foot, clamped at 0. For example 2 m gives 6.56 − 1 = 5.56, so 5
         // ft is shown, and 0.2 m clamps to 0.
-        j = (int)(ctx.groundDistance*3.28f - 1.0f);
-        if(j < 0) j = 0;
+        heightFt = (int)(ctx.groundDistance*3.28f - 1.0f);
+        if(heightFt < 0) heightFt = 0;
         if(t != null)
         {
-            t.text = "H: "+j+" ft";
+            t.text = "H: "+heightFt+" ft";
         }
     }
     private void speedTextMenu(UIMenu uim)
@@ -1467,10 +1467,10 @@ public class LevelMenu : MonoBehaviour
     /// </summary>
     private void CtlHelpPanel(UIMenu uim)
     {
-        string text1 = "";
-        string text2 = "";
-        string text3 = "";
-        string text4 = "";
+        string leftText = "";
+        string rightText = "";
+        string kindText = "";
+        string modeText = "";
 
         string ctlTypeStr = "";
         if(ctx.controllerType == 0)
@@ -1494,77 +1494,77 @@ public class LevelMenu : MonoBehaviour
                 // controlModeBoat 5 puts steering on the left area and 6 swaps it to the right.
                 if(ctx.controlModeBoat == 5)
                 {
-                    text1 = "Rudder Control Area\n\nSlide sideways controls steering";
-                    text2 = "Throttle Control Area\n\nSlide Up/Down controls Throttle";
+                    leftText = "Rudder Control Area\n\nSlide sideways controls steering";
+                    rightText = "Throttle Control Area\n\nSlide Up/Down controls Throttle";
 
                     if(ctx.mType == ModelControl.M_CAR)
                     {
-                        text1 = "Steering Control Area\n\nSlide sideways controls steering";
+                        leftText = "Steering Control Area\n\nSlide sideways controls steering";
                     }
                 }
                 if(ctx.controlModeBoat == 6)
                 {
-                    text2 = "Rudder Control Area\n\nSlide sideways controls steering";
-                    text1 = "Throttle Control Area\n\nSlide Up/Down controls Throttle";
+                    rightText = "Rudder Control Area\n\nSlide sideways controls steering";
+                    leftText = "Throttle Control Area\n\nSlide Up/Down controls Throttle";
 
                     if(ctx.mType == ModelControl.M_CAR)
                     {
-                        text2 = "Steering Control Area\n\nSlide sideways controls steering";
+                        rightText = "Steering Control Area\n\nSlide sideways controls steering";
                     }
                 }
 
-                text3 = "RC Boats use Throttle and Rudder.";
+                kindText = "RC Boats use Throttle and Rudder.";
                 if(ctx.mType == ModelControl.M_CAR)
                 {
-                    text3 = "RC Cars use Throtle and Steering.";
+                    kindText = "RC Cars use Throtle and Steering.";
                 }
-                uim.goList.Add(ui.CreateText(0.2f, 0.1f, 0.6f, 0.2f, null, text3));
+                uim.goList.Add(ui.CreateText(0.2f, 0.1f, 0.6f, 0.2f, null, kindText));
                 // Tapping either touch area closes the help panel.
-                uim.goList.Add(ui.CreateButton( 0.01f,0.37f,0.4f,0.55f, "LeftHelp", text1, new UIStyle(null, null, "SpriteWBTrans0"), ()=>ctrlHelpPanelFlag = 0));
-                uim.goList.Add(ui.CreateButton( 0.59f,0.37f,0.4f,0.55f, "RightHelp", text2, new UIStyle(null, null, "SpriteWBTrans0"), ()=>ctrlHelpPanelFlag = 0));
+                uim.goList.Add(ui.CreateButton( 0.01f,0.37f,0.4f,0.55f, "LeftHelp", leftText, new UIStyle(null, null, "SpriteWBTrans0"), ()=>ctrlHelpPanelFlag = 0));
+                uim.goList.Add(ui.CreateButton( 0.59f,0.37f,0.4f,0.55f, "RightHelp", rightText, new UIStyle(null, null, "SpriteWBTrans0"), ()=>ctrlHelpPanelFlag = 0));
             }
             if(ctx.controllerType == 1)
             {
                 if(ctx.controlModeBoat == 5)
                 {
-                    text1 = "Left/Right controls steering";
-                    text2 = "Up/Down controls Throttle";
+                    leftText = "Left/Right controls steering";
+                    rightText = "Up/Down controls Throttle";
 
                     if(ctx.mType == ModelControl.M_CAR)
                     {
-                        text1 = "Left/Right controls steering";
+                        leftText = "Left/Right controls steering";
                     }
                 }
                 if(ctx.controlModeBoat == 6)
                 {
-                    text2 = "Left/Right controls steering";
-                    text1 = "Up/Down controls Throttle";
+                    rightText = "Left/Right controls steering";
+                    leftText = "Up/Down controls Throttle";
 
                     if(ctx.mType == ModelControl.M_CAR)
                     {
-                        text2 = "Left/Right controls steering";
+                        rightText = "Left/Right controls steering";
                     }
                 }
 
-                text3 = "RC Boats use Throttle and Rudder.";
+                kindText = "RC Boats use Throttle and Rudder.";
                 if(ctx.mType == ModelControl.M_CAR)
                 {
-                    text3 = "RC Cars use Throtle and Steering.";
+                    kindText = "RC Cars use Throtle and Steering.";
                 }
-                uim.goList.Add(ui.CreateText(0.2f, 0.3f, 0.6f, 0.1f, null, text3));
-                uim.goList.Add(ui.CreateText(0.01f, 0.82f, 0.3f, 0.1f, null, text1));
-                uim.goList.Add(ui.CreateText(0.7f, 0.82f, 0.3f, 0.1f, null, text2));
+                uim.goList.Add(ui.CreateText(0.2f, 0.3f, 0.6f, 0.1f, null, kindText));
+                uim.goList.Add(ui.CreateText(0.01f, 0.82f, 0.3f, 0.1f, null, leftText));
+                uim.goList.Add(ui.CreateText(0.7f, 0.82f, 0.3f, 0.1f, null, rightText));
             }
             if(ctx.controllerType == 2)
             {
                 if(ctx.controlModeBoat == 5)
                 {
-                    text1 = "Left/Right controls steering";
-                    text2 = "Up/Down controls Throttle";
+                    leftText = "Left/Right controls steering";
+                    rightText = "Up/Down controls Throttle";
 
                     if(ctx.mType == ModelControl.M_CAR)
                     {
-                        text1 = "Left/Right controls steering";
+                        leftText = "Left/Right controls steering";
                     }
 
                     uim.goList.Add(ui.CreateText(0.0f, 0.58f, 0.3f, 0.1f, null, "Keys a,d - Left/Right"));
@@ -1572,24 +1572,24 @@ public class LevelMenu : MonoBehaviour
                 }
                 if(ctx.controlModeBoat == 6)
                 {
-                    text2 = "Left/Right controls steering";
-                    text1 = "Up/Down controls Throttle";
+                    rightText = "Left/Right controls steering";
+                    leftText = "Up/Down controls Throttle";
 
                     if(ctx.mType == ModelControl.M_CAR)
                     {
-                        text2 = "Left/Right controls steering";
+                        rightText = "Left/Right controls steering";
                     }
                     uim.goList.Add(ui.CreateText(0.0f, 0.58f, 0.3f, 0.1f, null, "Keys w,s - Up/Down"));
                     uim.goList.Add(ui.CreateText(0.68f, 0.58f, 0.3f, 0.1f, null, "L/R Arrows - Left/Right"));
                 }
-                text3 = "RC Boats use Throttle and Rudder.";
+                kindText = "RC Boats use Throttle and Rudder.";
                 if(ctx.mType == ModelControl.M_CAR)
                 {
-                    text3 = "RC Cars use Throtle and Steering.";
+                    kindText = "RC Cars use Throtle and Steering.";
                 }
-                uim.goList.Add(ui.CreateText(0.2f, 0.3f, 0.6f, 0.1f, null, text3));
-                uim.goList.Add(ui.CreateText(0.01f, 0.82f, 0.3f, 0.1f, null, text1));
-                uim.goList.Add(ui.CreateText(0.7f, 0.82f, 0.3f, 0.1f, null, text2));
+                uim.goList.Add(ui.CreateText(0.2f, 0.3f, 0.6f, 0.1f, null, kindText));
+                uim.goList.Add(ui.CreateText(0.01f, 0.82f, 0.3f, 0.1f, null, leftText));
+                uim.goList.Add(ui.CreateText(0.7f, 0.82f, 0.3f, 0.1f, null, rightText));
             }
 
 
@@ -1605,89 +1605,89 @@ public class LevelMenu : MonoBehaviour
         // The text must follow the mode the controller uses.
         if(ctx.controlMode == 1)
         {
-            text4 = "Mode1";
+            modeText = "Mode1";
             if(ctx.controllerType == 0)
             {
-                text1 = "Left Stick Control Area\n\nThumb slide here to\n move the left stick.\n\nUp/Down - Elevator\nSideways - Rudder";
-                text2 = "Right Stick Control Area\n\nThumb slide here to\n move the right stick.\n\nUp/Down - Throttle\nSideways - Ailerons";
+                leftText = "Left Stick Control Area\n\nThumb slide here to\n move the left stick.\n\nUp/Down - Elevator\nSideways - Rudder";
+                rightText = "Right Stick Control Area\n\nThumb slide here to\n move the right stick.\n\nUp/Down - Throttle\nSideways - Ailerons";
             }
             if(ctx.controllerType > 0)
             {
-                text1 = "Up/Down - Elevator\nSideways - Rudder";
-                text2 = "Up/Down - Throttle\nSideways - Ailerons";
+                leftText = "Up/Down - Elevator\nSideways - Rudder";
+                rightText = "Up/Down - Throttle\nSideways - Ailerons";
             }
         }
         if(ctx.controlMode == 2)
         {
-            text4 = "Mode2";
+            modeText = "Mode2";
             if(ctx.controllerType == 0)
             {
-                text1 = "Left Stick Control Area\n\nThumb slide here to\n move the left stick.\n\nUp/Down - Throttle\nSideways - Rudder";
-                text2 = "Right Stick Control Area\n\nThumb slide here to\n move the right stick.\n\nUp/Down - Elevator\nSideways - Ailerons";
+                leftText = "Left Stick Control Area\n\nThumb slide here to\n move the left stick.\n\nUp/Down - Throttle\nSideways - Rudder";
+                rightText = "Right Stick Control Area\n\nThumb slide here to\n move the right stick.\n\nUp/Down - Elevator\nSideways - Ailerons";
             }
             if(ctx.controllerType > 0)
             {
-                text1 = "Up/Down - Throttle\nSideways - Rudder";
-                text2 = "Up/Down - Elevator\nSideways - Ailerons";
+                leftText = "Up/Down - Throttle\nSideways - Rudder";
+                rightText = "Up/Down - Elevator\nSideways - Ailerons";
             }
 
         }
         if(ctx.controlMode == 3)
         {
-            text4 = "Mode3";
+            modeText = "Mode3";
             if(ctx.controllerType == 0)
             {
-                text1 = "Left Stick Control Area\n\nThumb slide here to\n move the left stick.\n\nUp/Down - Elevator\nSideways - Ailerons";
-                text2 = "Right Stick Control Area\n\nThumb slide here to\n move the right stick.\n\nUp/Down - Throttle\nSideways - Rudder";
+                leftText = "Left Stick Control Area\n\nThumb slide here to\n move the left stick.\n\nUp/Down - Elevator\nSideways - Ailerons";
+                rightText = "Right Stick Control Area\n\nThumb slide here to\n move the right stick.\n\nUp/Down - Throttle\nSideways - Rudder";
             }
 
             if(ctx.controllerType > 0)
             {
-                text1 = "Up/Down - Elevator\nSideways - Ailerons";
-                text2 = "Up/Down - Throttle\nSideways - Rudder";
+                leftText = "Up/Down - Elevator\nSideways - Ailerons";
+                rightText = "Up/Down - Throttle\nSideways - Rudder";
             }
         }
         if(ctx.controlMode == 4)
         {
-            text4 = "Mode4";
+            modeText = "Mode4";
             if(ctx.controllerType == 0)
             {
-                text1 = "Left Stick Control Area\n\nThumb slide here to\n move the left stick.\n\nUp/Down - Throttle\nSideways - Ailerons";
-                text2 = "Right Stick Control Area\n\nThumb slide here to\n move the right stick.\n\nUp/Down - Elevator\nSideways - Rudder";
+                leftText = "Left Stick Control Area\n\nThumb slide here to\n move the left stick.\n\nUp/Down - Throttle\nSideways - Ailerons";
+                rightText = "Right Stick Control Area\n\nThumb slide here to\n move the right stick.\n\nUp/Down - Elevator\nSideways - Rudder";
             }
 
             if(ctx.controllerType > 0)
             {
-                text1 = "Up/Down - Throttle\nSideways - Ailerons";
-                text2 = "Up/Down - Elevator\nSideways - Rudder";
+                leftText = "Up/Down - Throttle\nSideways - Ailerons";
+                rightText = "Up/Down - Elevator\nSideways - Rudder";
             }
 
 
         }
         if(ctx.controllerType == 0)
         {
-            uim.goList.Add(ui.CreateButton( 0.01f,0.37f,0.4f,0.55f, "LeftHelp", text1, new UIStyle(null, null, "SpriteWBTrans0"), ()=>ctrlHelpPanelFlag = 0));
-            uim.goList.Add(ui.CreateButton( 0.59f,0.37f,0.4f,0.55f, "RightHelp", text2, new UIStyle(null, null, "SpriteWBTrans0"), ()=>ctrlHelpPanelFlag = 0));
+            uim.goList.Add(ui.CreateButton( 0.01f,0.37f,0.4f,0.55f, "LeftHelp", leftText, new UIStyle(null, null, "SpriteWBTrans0"), ()=>ctrlHelpPanelFlag = 0));
+            uim.goList.Add(ui.CreateButton( 0.59f,0.37f,0.4f,0.55f, "RightHelp", rightText, new UIStyle(null, null, "SpriteWBTrans0"), ()=>ctrlHelpPanelFlag = 0));
         }
         if(ctx.controllerType == 1)
         {
-            uim.goList.Add(ui.CreateText(0.0f, 0.82f, 0.3f, 0.1f, null, text1));
-            uim.goList.Add(ui.CreateText(0.68f, 0.82f, 0.3f, 0.1f, null, text2));
+            uim.goList.Add(ui.CreateText(0.0f, 0.82f, 0.3f, 0.1f, null, leftText));
+            uim.goList.Add(ui.CreateText(0.68f, 0.82f, 0.3f, 0.1f, null, rightText));
         }
         if(ctx.controllerType == 2)
         {
             uim.goList.Add(ui.CreateText(0.0f, 0.58f, 0.3f, 0.1f, null, "Keys w,s - Up/Down\nKeys a,d - Left/Right"));
             uim.goList.Add(ui.CreateText(0.68f, 0.58f, 0.3f, 0.1f, null, "U/D Arrows - Up/Down\nL/R Arrows - Left/Right"));
-            uim.goList.Add(ui.CreateText(0.0f, 0.82f, 0.3f, 0.1f, null, text1));
-            uim.goList.Add(ui.CreateText(0.68f, 0.82f, 0.3f, 0.1f, null, text2));
+            uim.goList.Add(ui.CreateText(0.0f, 0.82f, 0.3f, 0.1f, null, leftText));
+            uim.goList.Add(ui.CreateText(0.68f, 0.82f, 0.3f, 0.1f, null, rightText));
         }
         if(ctx.controllerType == 0)
         {
-            uim.goList.Add(ui.CreateText(0.2f, 0.05f, 0.6f, 0.4f, null, "Controls Help\nController: "+ctlTypeStr+"\nControl mode: "+text4));
+            uim.goList.Add(ui.CreateText(0.2f, 0.05f, 0.6f, 0.4f, null, "Controls Help\nController: "+ctlTypeStr+"\nControl mode: "+modeText));
         }
         else
         {
-            uim.goList.Add(ui.CreateText(0.4f, 0.7f, 0.2f, 0.2f, null, "Controls Help\nController: "+ctlTypeStr+"\nControl mode: "+text4));
+            uim.goList.Add(ui.CreateText(0.4f, 0.7f, 0.2f, 0.2f, null, "Controls Help\nController: "+ctlTypeStr+"\nControl mode: "+modeText));
 
         }
 
@@ -1931,9 +1931,9 @@ public class LevelMenu : MonoBehaviour
     }   
     /// <summary>
     /// Moves the sliders to a preset. The next update frame reads them back into the coefficients.
-    /// f4 is not used, and the auto-height label comes from the field.
+    /// height is not used, and the auto-height label comes from the field.
     /// </summary>
-    private void setHeliSliders(UIMenu uim, float f1, float f2, float f3, float f4)
+    private void setHeliSliders(UIMenu uim, float level, float stop, float gyro, float height)
     {
         foreach(GameObject g in uim.goList)
         {
@@ -1943,36 +1943,36 @@ public class LevelMenu : MonoBehaviour
                 GameObject go = g.transform.GetChild(0).gameObject;
  
                 Slider slider = go.GetComponent<Slider>();
-                slider.value = f1/100;
+                slider.value = level/100;
             }
 
             if(g.name == "slider2")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
                 Slider slider = go.GetComponent<Slider>();
-                slider.value = f2/100;
+                slider.value = stop/100;
             }
             if(g.name == "slider3")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
                 Slider slider = go.GetComponent<Slider>();
-                slider.value = f3/100;
+                slider.value = gyro/100;
             }
 
             if(g.name == "ah")
             {
                 Button button = g.GetComponentInChildren<Button>();
                 Text text;
-                string str1 = "Auto Height:";
-                string str2 = "";
+                string heightName = "Auto Height:";
+                string heightLabel = "";
                 if(autoHeight == 0) 
                 {
-                    str2 = str1 + " Off";
+                    heightLabel = heightName + " Off";
                 } else {
-                    str2 = str1 + " On";
+                    heightLabel = heightName + " On";
                 }
                 text = button.GetComponentInChildren<Text>();
-                text.text = str2;
+                text.text = heightLabel;
             }
         }
     }
@@ -2131,19 +2131,19 @@ public class LevelMenu : MonoBehaviour
         y1 += 8*th;
 
 
-        string str4;
-        string str3;
+        string heightLabel;
+        string heightName;
 
         
-        str3 = "Auto Height:";
-        str4 = "";
+        heightName = "Auto Height:";
+        heightLabel = "";
         if(autoHeight == 0) 
         {
-            str4 = str3 + " Off";
+            heightLabel = heightName + " Off";
         } else {
-            str4 = str3 + " On";
+            heightLabel = heightName + " On";
         }
-        uim.goList.Add(ui.CreateButton(0.1f, y1, 0.2f, 0.1f, "ah", str4, () => 
+        uim.goList.Add(ui.CreateButton(0.1f, y1, 0.2f, 0.1f, "ah", heightLabel, () => 
         {
             if(autoHeight == 0)
             {
@@ -2154,11 +2154,11 @@ public class LevelMenu : MonoBehaviour
 
             if(autoHeight == 0) 
             {
-                str4 = str3 + " Off";
+                heightLabel = heightName + " Off";
             } else {
-                str4 = str3 + " On";
+                heightLabel = heightName + " On";
             }
-            uim.setTText("ah", str4);
+            uim.setTText("ah", heightLabel);
         }));
         uim.goList.Add(ui.CreateText(0.3f, y1, 0.6f, 0.1f, null, "Auto Height - Keeps constant height at mid stick"));
 
@@ -2240,7 +2240,7 @@ public class LevelMenu : MonoBehaviour
     /// Moves the five plane sliders to a preset. The next update frame reads them back into the
     /// coefficients.
     /// </summary>
-    private void setPlaneSliders(UIMenu uim, float f1, float f2, float f3, float f4, float f5)
+    private void setPlaneSliders(UIMenu uim, float aileron, float elevator, float hover, float damping, float gyro)
     {
         foreach(GameObject g in uim.goList)
         {
@@ -2250,32 +2250,32 @@ public class LevelMenu : MonoBehaviour
                 GameObject go = g.transform.GetChild(0).gameObject;
  
                 Slider slider = go.GetComponent<Slider>();
-                slider.value = f1/100;
+                slider.value = aileron/100;
             }
 
             if(g.name == "slider2")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
                 Slider slider = go.GetComponent<Slider>();
-                slider.value = f2/100;
+                slider.value = elevator/100;
             }
             if(g.name == "slider3")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
                 Slider slider = go.GetComponent<Slider>();
-                slider.value = f3/100;
+                slider.value = hover/100;
             }
             if(g.name == "slider4")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
                 Slider slider = go.GetComponent<Slider>();
-                slider.value = f4/100;
+                slider.value = damping/100;
             }
             if(g.name == "slider5")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
                 Slider slider = go.GetComponent<Slider>();
-                slider.value = f5/100;
+                slider.value = gyro/100;
             }
         }
     }

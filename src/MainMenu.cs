@@ -107,8 +107,8 @@ public class MainMenu: MonoBehaviour {
                 r.isKinematic = true;
             }
 
-            if (ctx.model.gameObject.GetComponent<AudioSource>() != null) {
-                ctx.model.gameObject.GetComponent<AudioSource>().mute = true;
+            if (ctx.model.GetComponent<AudioSource>() != null) {
+                ctx.model.GetComponent<AudioSource>().mute = true;
             }
             ModelControl mc = ctx.model.GetComponent<ModelControl>();
             if (mc != null) {
@@ -282,8 +282,8 @@ public class MainMenu: MonoBehaviour {
                     rb.isKinematic = true;
                 }
     
-                if (ctx.model.gameObject.GetComponent<AudioSource>() != null) {
-                    ctx.model.gameObject.GetComponent<AudioSource>().mute = true;
+                if (ctx.model.GetComponent<AudioSource>() != null) {
+                    ctx.model.GetComponent<AudioSource>().mute = true;
                 }
                 ModelControl mc = ctx.model.GetComponent<ModelControl>();
                 if (mc != null) {
@@ -469,8 +469,7 @@ public class MainMenu: MonoBehaviour {
                 yield return www;
 
                 if (www.error == null) {
-                    string a = www.text;
-                    serverURL = a.Trim();
+                    serverURL = www.text.Trim();
                 }
                 if (serverURL != null) {
                     Debug.Log("server url="+serverURL);
@@ -581,7 +580,7 @@ public class MainMenu: MonoBehaviour {
         float[] a= new float[words.Length];
         for (int i=0;i<a.Length;i++) {
             a[i] = -999f;
-            try {a[i] = (int)int.Parse(words[i]);} catch (System.Exception) {}
+            try {a[i] = int.Parse(words[i]);} catch (System.Exception) {}
         }
         return a;
     }
@@ -1116,9 +1115,9 @@ public class MainMenu: MonoBehaviour {
     }
 
     private void CtlHelpPanel(UIMenu uim) {
-        string txt1 = "";
-        string txt2 = "";
-        string txt3 = "";
+        string leftTxt = "";
+        string rightTxt = "";
+        string kindTxt = "";
         string modeTxt = "";
         string controllerTxt = "";
       
@@ -1144,81 +1143,81 @@ public class MainMenu: MonoBehaviour {
             if (ctx.controllerType == 0) { 
 
                 if (ctx.controlModeBoat == 5) {
-                    txt1 = "Rudder Control Area\n\nSlide sideways controls steering";
-                    txt2 = "Throttle Control Area\n\nSlide Up/Down controls Throttle";
+                    leftTxt = "Rudder Control Area\n\nSlide sideways controls steering";
+                    rightTxt = "Throttle Control Area\n\nSlide Up/Down controls Throttle";
                     if (ctx.mType == ModelControl.M_CAR) {
-                        txt1 = "Steering Control Area\n\nSlide sideways controls steering";
-                        txt2 = "Throttle Control Area\n\nSlide Up/Down controls Throttle";
+                        leftTxt = "Steering Control Area\n\nSlide sideways controls steering";
+                        rightTxt = "Throttle Control Area\n\nSlide Up/Down controls Throttle";
                     }
                 }
                 if (ctx.controlModeBoat == 6) {
-                    txt2 = "Rudder Control Area\n\nSlide sideways controls steering";
-                    txt1 = "Throttle Control Area\n\nSlide Up/Down controls Throttle";
+                    rightTxt = "Rudder Control Area\n\nSlide sideways controls steering";
+                    leftTxt = "Throttle Control Area\n\nSlide Up/Down controls Throttle";
                     if (ctx.mType == ModelControl.M_CAR) {
-                        txt2 = "Steering Control Area\n\nSlide sideways controls steering";
-                        txt1 = "Throttle Control Area\n\nSlide Up/Down controls Throttle";
+                        rightTxt = "Steering Control Area\n\nSlide sideways controls steering";
+                        leftTxt = "Throttle Control Area\n\nSlide Up/Down controls Throttle";
                     }
                 }
-                txt3 = "RC Boats use Throttle and Rudder.";
+                kindTxt = "RC Boats use Throttle and Rudder.";
                 if (ctx.mType == ModelControl.M_CAR) {
-                    txt3 = "RC Cars use Throtle and Steering.";
+                    kindTxt = "RC Cars use Throtle and Steering.";
                 }
-                uim.goList.Add(ui.CreateText(0.2f,0.1f,0.6f,0.2f,null,txt3));
-                uim.goList.Add(ui.CreateButton(0.01f,0.39f,0.4f,0.6f,null,txt1,null,null));
-                uim.goList.Add(ui.CreateButton(0.59f,0.39f,0.4f,0.6f,null,txt2,null,null));
+                uim.goList.Add(ui.CreateText(0.2f,0.1f,0.6f,0.2f,null,kindTxt));
+                uim.goList.Add(ui.CreateButton(0.01f,0.39f,0.4f,0.6f,null,leftTxt,null,null));
+                uim.goList.Add(ui.CreateButton(0.59f,0.39f,0.4f,0.6f,null,rightTxt,null,null));
             }
             if (ctx.controllerType == 1) {
   
                 if (ctx.controlModeBoat == 5) {
-                    txt1 = "Left/Right controls steering";
-                    txt2 = "Up/Down controls Throttle";
+                    leftTxt = "Left/Right controls steering";
+                    rightTxt = "Up/Down controls Throttle";
                     if (ctx.mType == ModelControl.M_CAR) {
-                        txt1 = "Left/Right controls steering";
+                        leftTxt = "Left/Right controls steering";
                     }
                 }
                 if (ctx.controlModeBoat == 6) {
-                    txt2 = "Left/Right controls steering";
-                    txt1 = "Up/Down controls Throttle";
+                    rightTxt = "Left/Right controls steering";
+                    leftTxt = "Up/Down controls Throttle";
                     if (ctx.mType == ModelControl.M_CAR) {
-                        txt2 = "Left/Right controls steering";
+                        rightTxt = "Left/Right controls steering";
                     }
                 }
-                txt3 = "RC Boats use Throttle and Rudder.";
+                kindTxt = "RC Boats use Throttle and Rudder.";
                 if (ctx.mType == ModelControl.M_CAR) {
-                    txt3 = "RC Cars use Throtle and Steering.";
+                    kindTxt = "RC Cars use Throtle and Steering.";
                 }
-                uim.goList.Add(ui.CreateText(0.2f,0.1f,0.6f,0.2f,null,txt3));
-                uim.goList.Add(ui.CreateText(0.01f,0.9f,0.4f,0.1f,null,txt1));
-                uim.goList.Add(ui.CreateText(0.59f,0.9f,0.4f,0.1f,null,txt2));
+                uim.goList.Add(ui.CreateText(0.2f,0.1f,0.6f,0.2f,null,kindTxt));
+                uim.goList.Add(ui.CreateText(0.01f,0.9f,0.4f,0.1f,null,leftTxt));
+                uim.goList.Add(ui.CreateText(0.59f,0.9f,0.4f,0.1f,null,rightTxt));
  
 
             }
             if (ctx.controllerType == 2) {
                 if (ctx.controlModeBoat == 5) {
-                    txt1 = "Left/Right controls steering";
-                    txt2 = "Up/Down controls Throttle";
+                    leftTxt = "Left/Right controls steering";
+                    rightTxt = "Up/Down controls Throttle";
                     if (ctx.mType == ModelControl.M_CAR) {
-                        txt1 = "Left/Right controls steering";
+                        leftTxt = "Left/Right controls steering";
                     }
                     uim.goList.Add(ui.CreateText(0.00f,0.5f,0.3f,0.2f,null,"Keys a,d - Left/Right"));
                     uim.goList.Add(ui.CreateText(0.68f,0.5f,0.3f,0.2f,null,"U/D Arrows -  - Up/Down"));
                 }
                 if (ctx.controlModeBoat == 6) {
-                    txt2 = "Left/Right controls steering";
-                    txt1 = "Up/Down controls Throttle";
+                    rightTxt = "Left/Right controls steering";
+                    leftTxt = "Up/Down controls Throttle";
                     if (ctx.mType == ModelControl.M_CAR) {
-                        txt2 = "Left/Right controls steering";
+                        rightTxt = "Left/Right controls steering";
                     }
                     uim.goList.Add(ui.CreateText(0.00f,0.5f,0.3f,0.2f,null,"Keys w,s - Up/Down"));
                     uim.goList.Add(ui.CreateText(0.68f,0.5f,0.3f,0.2f,null,"L/R Arrows - Left/Right"));
                 }
-                txt3 = "RC Boats use Throttle and Rudder.";
+                kindTxt = "RC Boats use Throttle and Rudder.";
                 if (ctx.mType == ModelControl.M_CAR) {
-                    txt3 = "RC Cars use Throtle and Steering.";
+                    kindTxt = "RC Cars use Throtle and Steering.";
                 }
-                uim.goList.Add(ui.CreateText(0.2f,0.1f,0.6f,0.2f,null,txt3));
-                uim.goList.Add(ui.CreateText(0.01f,0.9f,0.4f,0.1f,null,txt1));
-                uim.goList.Add(ui.CreateText(0.59f,0.9f,0.4f,0.1f,null,txt2));
+                uim.goList.Add(ui.CreateText(0.2f,0.1f,0.6f,0.2f,null,kindTxt));
+                uim.goList.Add(ui.CreateText(0.01f,0.9f,0.4f,0.1f,null,leftTxt));
+                uim.goList.Add(ui.CreateText(0.59f,0.9f,0.4f,0.1f,null,rightTxt));
  
 
             }
@@ -1230,60 +1229,60 @@ public class MainMenu: MonoBehaviour {
         if (ctx.controlMode == 1) { 
             modeTxt="Mode1";
             if (ctx.controllerType == 0) {
-                txt1 = "Left Stick Control Area\n\nThumb slide here to\n move the left stick.\n\nUp/Down - Elevator\nSideways - Rudder";
-                txt2 = "Right Stick Control Area\n\nThumb slide here to\n move the right stick.\n\nUp/Down - Throttle\nSideways - Ailerons";
+                leftTxt = "Left Stick Control Area\n\nThumb slide here to\n move the left stick.\n\nUp/Down - Elevator\nSideways - Rudder";
+                rightTxt = "Right Stick Control Area\n\nThumb slide here to\n move the right stick.\n\nUp/Down - Throttle\nSideways - Ailerons";
             }
             if (ctx.controllerType > 0) {
-                txt1 = "Up/Down - Elevator\nSideways - Rudder";
-                txt2 = "Up/Down - Throttle\nSideways - Ailerons";
+                leftTxt = "Up/Down - Elevator\nSideways - Rudder";
+                rightTxt = "Up/Down - Throttle\nSideways - Ailerons";
             }
         }
         if (ctx.controlMode == 2) {
             modeTxt="Mode2";
             if (ctx.controllerType == 0) {
-                txt1 = "Left Stick Control Area\n\nThumb slide here to\n move the left stick.\n\nUp/Down - Throttle\nSideways - Rudder";
-                txt2 = "Right Stick Control Area\n\nThumb slide here to\n move the right stick.\n\nUp/Down - Elevator\nSideways - Ailerons";
+                leftTxt = "Left Stick Control Area\n\nThumb slide here to\n move the left stick.\n\nUp/Down - Throttle\nSideways - Rudder";
+                rightTxt = "Right Stick Control Area\n\nThumb slide here to\n move the right stick.\n\nUp/Down - Elevator\nSideways - Ailerons";
             }
             if (ctx.controllerType > 0) {
-                txt1 = "Up/Down - Throttle\nSideways - Rudder";
-                txt2 = "Up/Down - Elevator\nSideways - Ailerons";
+                leftTxt = "Up/Down - Throttle\nSideways - Rudder";
+                rightTxt = "Up/Down - Elevator\nSideways - Ailerons";
             }
         }
         if (ctx.controlMode == 3) {
             modeTxt="Mode3";
             if (ctx.controllerType == 0) {
-                txt1 = "Left Stick Control Area\n\nThumb slide here to\n move the left stick.\n\nUp/Down - Elevator\nSideways - Ailerons";
-                txt2 = "Right Stick Control Area\n\nThumb slide here to\n move the right stick.\n\nUp/Down - Throttle\nSideways - Rudder";
+                leftTxt = "Left Stick Control Area\n\nThumb slide here to\n move the left stick.\n\nUp/Down - Elevator\nSideways - Ailerons";
+                rightTxt = "Right Stick Control Area\n\nThumb slide here to\n move the right stick.\n\nUp/Down - Throttle\nSideways - Rudder";
             }
             if (ctx.controllerType > 0) {
-                txt1 = "Up/Down - Elevator\nSideways - Ailerons";
-                txt2 = "Up/Down - Throttle\nSideways - Rudder";
+                leftTxt = "Up/Down - Elevator\nSideways - Ailerons";
+                rightTxt = "Up/Down - Throttle\nSideways - Rudder";
             }
         }
         if (ctx.controlMode == 4) {
             modeTxt="Mode4";
             if (ctx.controllerType == 0) {
-                txt1 = "Left Stick Control Area\n\nThumb slide here to\n move the left stick.\n\nUp/Down - Throttle\nSideways - Ailerons";
-                txt2 = "Right Stick Control Area\n\nThumb slide here to\n move the right stick.\n\nUp/Down - Elevator\nSideways - Rudder";
+                leftTxt = "Left Stick Control Area\n\nThumb slide here to\n move the left stick.\n\nUp/Down - Throttle\nSideways - Ailerons";
+                rightTxt = "Right Stick Control Area\n\nThumb slide here to\n move the right stick.\n\nUp/Down - Elevator\nSideways - Rudder";
             }
             if (ctx.controllerType > 0) {
-                txt1 = "Up/Down - Throttle\nSideways - Ailerons";
-                txt2 = "Up/Down - Elevator\nSideways - Rudder";
+                leftTxt = "Up/Down - Throttle\nSideways - Ailerons";
+                rightTxt = "Up/Down - Elevator\nSideways - Rudder";
             }
         }
         if (ctx.controllerType == 0) {
-            uim.goList.Add(ui.CreateButton(0.01f,0.39f,0.4f,0.6f,null,txt1,null,null));
-            uim.goList.Add(ui.CreateButton(0.59f,0.39f,0.4f,0.6f,null,txt2,null,null));
+            uim.goList.Add(ui.CreateButton(0.01f,0.39f,0.4f,0.6f,null,leftTxt,null,null));
+            uim.goList.Add(ui.CreateButton(0.59f,0.39f,0.4f,0.6f,null,rightTxt,null,null));
         }
         if (ctx.controllerType == 1) {
-            uim.goList.Add(ui.CreateText(0.0f,0.8f,0.3f,0.2f,null,txt1));
-            uim.goList.Add(ui.CreateText(0.68f,0.8f,0.3f,0.2f,null,txt2));
+            uim.goList.Add(ui.CreateText(0.0f,0.8f,0.3f,0.2f,null,leftTxt));
+            uim.goList.Add(ui.CreateText(0.68f,0.8f,0.3f,0.2f,null,rightTxt));
         }
         if (ctx.controllerType == 2) {
             uim.goList.Add(ui.CreateText(0.0f,0.5f,0.3f,0.2f,null,"Keys w,s - Up/Down\nKeys a,d - Left/Right"));
             uim.goList.Add(ui.CreateText(0.68f,0.5f,0.3f,0.2f,null,"L/R Arrows - Left/Right\nU/D Arrows - Up/Down"));
-            uim.goList.Add(ui.CreateText(0.0f,0.8f,0.3f,0.2f,null,txt1));
-            uim.goList.Add(ui.CreateText(0.68f,0.8f,0.3f,0.2f,null,txt2));
+            uim.goList.Add(ui.CreateText(0.0f,0.8f,0.3f,0.2f,null,leftTxt));
+            uim.goList.Add(ui.CreateText(0.68f,0.8f,0.3f,0.2f,null,rightTxt));
         }
         if (ctx.controllerType == 0) {
             uim.goList.Add(ui.CreateText(0.2f,0.05f,0.6f,0.4f,null,

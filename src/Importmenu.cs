@@ -52,8 +52,8 @@ public class ImportMenu : MonoBehaviour
                 Rigidbody rd = ctx.model.GetComponent<Rigidbody>();
                 if (rd != null) rd.isKinematic = true;
 
-                if (ctx.model.gameObject.GetComponent<AudioSource>() != null)
-                    ctx.model.gameObject.GetComponent<AudioSource>().mute = true;
+                if (ctx.model.GetComponent<AudioSource>() != null)
+                    ctx.model.GetComponent<AudioSource>().mute = true;
             }
 
             Debug.Log("MainMenu PurchaseMenu.modelTypeStart=" + PurchaseMenu.modelTypeStart + " PurchaseMenu.landTypeStart=" + PurchaseMenu.landTypeStart);
@@ -94,7 +94,7 @@ public class ImportMenu : MonoBehaviour
             }
     }
 
-    int i1;
+    int loadTicks;
     void menuMainUpdate(UIMenu uim)
         {
             if (myJob == null)
@@ -121,8 +121,8 @@ public class ImportMenu : MonoBehaviour
             }
             else
             {
-                uim.setTText("text3", loadtext +" <"+i1+">");
-                i1++;
+                uim.setTText("text3", loadtext +" <"+loadTicks+">");
+                loadTicks++;
             }
         }
 
@@ -197,24 +197,24 @@ public class ImportMenu : MonoBehaviour
                 go1.GetComponentInChildren<Text>().color = new Color (1F,1F,0F,1F);
             }
 
-            GameObject gi = ui.CreateInput(0.1F, 0.76F, 0.8F, 0.06F, null, null, null, (string ss) =>
+            GameObject inputObject = ui.CreateInput(0.1F, 0.76F, 0.8F, 0.06F, null, null, null, (string ss) =>
             {
 
             });
-            gi.GetComponentInChildren<InputField>().lineType = InputField.LineType.SingleLine;
+            inputObject.GetComponentInChildren<InputField>().lineType = InputField.LineType.SingleLine;
 
-            InputField inf = gi.GetComponentInChildren<InputField>();
-            Text[] inText1 = inf.gameObject.GetComponentsInChildren<Text>();
-            if (inText1[0].name == "Placeholder")
+            InputField inf = inputObject.GetComponentInChildren<InputField>();
+            Text[] inputTexts = inf.gameObject.GetComponentsInChildren<Text>();
+            if (inputTexts[0].name == "Placeholder")
             {
-                inText1[0].text = s1;
+                inputTexts[0].text = s1;
             }
             else
             {
-                inText1[0].text = s1;
+                inputTexts[0].text = s1;
             }
 
-            uim.goList.Add(gi);
+            uim.goList.Add(inputObject);
       
 
             uim.goList.Add(ui.CreateButton(0.1F, 0.85F, 0.2F, 0.08F, null, "Back", () =>
@@ -344,13 +344,13 @@ public class ImportMenu : MonoBehaviour
                     intext = "";
                     Debug.Log("clear intext");
                     inf.text = "";
-                    if (inText1[0].name == "Placeholder")
+                    if (inputTexts[0].name == "Placeholder")
                     {
-                        inText1[0].text = s1;
+                        inputTexts[0].text = s1;
                     }
                     else
                     {
-                        inText1[0].text = intext;
+                        inputTexts[0].text = intext;
                     }
                 }
             }));

@@ -49,7 +49,7 @@ public class GameItem
         if (items == null) return null;
         for (int i = 0; i < items.Length; i++)
         {
-            if (items[i].productIdentifier.ToString().Equals(id)) return items[i];
+            if (items[i].productIdentifier.Equals(id)) return items[i];
         }
         return null;
     }
@@ -108,16 +108,16 @@ public class GameItem
                 if (j == 0) continue;                       // if line is a comment - go to the next line
                 if (j > 0) s1 = s1.Substring(0, j);            // remove comment - from this point until the end of the line
                 char[] delimiter = { '\u0020' };                // " " space as a delimiter to split values
-                string[] value = s1.Split(delimiter, StringSplitOptions.RemoveEmptyEntries);
-                if (value == null) continue;
+                string[] tokens = s1.Split(delimiter, StringSplitOptions.RemoveEmptyEntries);
+                if (tokens == null) continue;
                 // The key is the first token and the remaining tokens are stored as its value
                 // list, e.g. "landCarFlag 1 0" stores key landCarFlag with values ["1","0"].
-                if (value.Length < 2) continue;                // if key without the value throw this line away
-                string[] value1 = new string[value.Length - 1];
-                for (int q = 0; q < value1.Length; q++) value1[q] = value[q + 1];
+                if (tokens.Length < 2) continue;                // if key without the value throw this line away
+                string[] values = new string[tokens.Length - 1];
+                for (int q = 0; q < values.Length; q++) values[q] = tokens[q + 1];
                 // Hashtable.Add throws on a repeated key; the catch below swallows it, so the
                 // first occurrence of a key wins and later ones are dropped.
-                paramsHT.Add(value[0], value1);
+                paramsHT.Add(tokens[0], values);
             }
             catch (Exception e) { }
         }
@@ -375,13 +375,13 @@ public class GameItem
         ctx.bundleList.Add(modelBundle);
         gobj = (GameObject)modelBundle.LoadAsset("Prefab", typeof(GameObject));
         if (gobj != null) gobj.name = "ModelObject";
-        if (gobj != null && gobj.gameObject.GetComponent<AudioSource>() != null) gobj.gameObject.GetComponent<AudioSource>().mute = false;
+        if (gobj != null && gobj.GetComponent<AudioSource>() != null) gobj.GetComponent<AudioSource>().mute = false;
 
         loadParams();
 
         gobj1 = (GameObject)modelBundle.LoadAsset("PrefabCrashed", typeof(GameObject));
-        if (gobj1 != null && gobj1.gameObject.GetComponent<AudioSource>() != null)
-            gobj1.gameObject.GetComponent<AudioSource>().mute = true;
+        if (gobj1 != null && gobj1.GetComponent<AudioSource>() != null)
+            gobj1.GetComponent<AudioSource>().mute = true;
         if (gobj1 != null && Context.debugFlag) Debug.Log("objHandler: crashed Object loaded ");
         if (gobj1 == null && Context.debugFlag) Debug.Log("objHandler: crashed Object NOT loaded - is NULL");
 

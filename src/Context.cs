@@ -795,7 +795,7 @@ public class Context : MonoBehaviour
         modelUseTime = 0;
         if (gi.loadMethod == 0) {
             if (gi.gobj == null) return;
-            modelObject = (GameObject)Instantiate(gi.gobj);
+            modelObject = Instantiate(gi.gobj);
             modelObject.name = "ModelObject";
             ModelContext mcx = modelObject.GetComponent<ModelContext>();
             if (mcx != null) {

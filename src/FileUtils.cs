@@ -164,8 +164,7 @@ public class FileUtils {
 
 	public static string getStoredFileName(string appDataPath, string path, string file)
 	{
-		string fullfn = cPath1(appDataPath)+cPath(path)+file;
-		return fullfn;
+		return cPath1(appDataPath)+cPath(path)+file;
 	}
 	
 	/// <summary>
@@ -192,8 +191,7 @@ public class FileUtils {
 		string fullfn = cPath1(appDataPath)+cPath(path)+file;
 		try
 		{
-			StreamReader sr = new StreamReader(fullfn);
-			return sr;
+			return new StreamReader(fullfn);
 		}
 		catch (Exception) {}
 		return null;

@@ -196,7 +196,7 @@ public class PurchaseMenu : MonoBehaviour {
         
         // Escape is also the Android back key; it returns to the main menu.
         if (Input.GetKeyDown (KeyCode.Escape)) {
-            Application.LoadLevel(Context.LEVEL_MENU);;
+            Application.LoadLevel(Context.LEVEL_MENU);
         }
         
         pos = new Vector3(4,0.15f,0);
@@ -375,16 +375,16 @@ public class PurchaseMenu : MonoBehaviour {
                 buyBut.SetActive (true);
             }
 
-            GameObject addName = uim.getObject(this.addName);
+            GameObject addObject = uim.getObject(this.addName);
             // The ads notice shows only until the first purchase and only on items still in the
             // store.
             if (ctx.totalPurchased == 0 && gItems[curInd].state == Context.ST_IN_STORE) {
                 uim.setTText(this.addName, this.addText);
-                addName.SetActive(true);
+                addObject.SetActive(true);
             }
             else {
                 uim.setTText(this.addName, "");
-                addName.SetActive(false);
+                addObject.SetActive(false);
             }
             
             buyBtText = "";
@@ -761,13 +761,13 @@ public class PurchaseMenu : MonoBehaviour {
                             // The index is fixed here instead of using i, because a C# for-loop
                             // variable is shared by all delegates and would hold the final count
                             // when clicked.
-                            int tmpFlag = 0;
-                            Debug.Log("ordered special pack " + tmpFlag);
-                            uim.setBText(this.packBtName + tmpFlag, "Ordering...");
+                            int packIndex = 0;
+                            Debug.Log("ordered special pack " + packIndex);
+                            uim.setBText(this.packBtName + packIndex, "Ordering...");
                             // Marks the offer as taken before purchasing, so the next update hides
                             // its button and a second tap cannot re-order it.
-                            ctx.setPackOffer(tmpFlag, false);
-                            ctx.purchaseSpecialItem(ctx.getPackOfferID()[tmpFlag]);
+                            ctx.setPackOffer(packIndex, false);
+                            ctx.purchaseSpecialItem(ctx.getPackOfferID()[packIndex]);
 
                         }));
                         pacBtObject[i] = uim.getObject(this.packBtName + i);
@@ -777,11 +777,11 @@ public class PurchaseMenu : MonoBehaviour {
                         uim.goList.Add(ui.CreateButton(new Rect(getX(0.75f), y, getX(0.2f), getY(0.08f)), this.packBtName + i, ctx.getPackOfferTitle()[i], delegate()
                         {
 
-                            int tmpFlag = 1;
-                            Debug.Log("ordered special pack " + tmpFlag);
-                            uim.setBText(this.packBtName + tmpFlag, "Ordering...");
-                            ctx.setPackOffer(tmpFlag, false);
-                            ctx.purchaseSpecialItem(ctx.getPackOfferID()[tmpFlag]);
+                            int packIndex = 1;
+                            Debug.Log("ordered special pack " + packIndex);
+                            uim.setBText(this.packBtName + packIndex, "Ordering...");
+                            ctx.setPackOffer(packIndex, false);
+                            ctx.purchaseSpecialItem(ctx.getPackOfferID()[packIndex]);
 
                         }));
                         pacBtObject[i] = uim.getObject(this.packBtName + i);

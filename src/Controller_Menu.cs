@@ -180,52 +180,52 @@ internal class Meter1
             checkCode = TIME_OUT;
             return;
         }
-        // With interval 1 and dTime 0.1 the window is the last 10 samples; co is negative until 10
-        // samples exist.
-        int co = ind - (int)(checkMovementInterval/ dTime);
-        if (co < 0)
+        // With interval 1 and dTime 0.1 the window is the last 10 samples; windowStart is negative
+        // until 10 samples exist.
+        int windowStart = ind - (int)(checkMovementInterval/ dTime);
+        if (windowStart < 0)
         {
             checkCode = NOT_FOUND;
             return;
         }
 
-        float m2 = 10000f;
-        float m1 = -10000f;
-        int ind1 = 0;
+        float difMin = 10000f;
+        float difMax = -10000f;
+        int maxInd = 0;
 
-        for (int i = co; i < ind; i++)
+        for (int i = windowStart; i < ind; i++)
         {
-            if(sampDif[i] > m1)
+            if(sampDif[i] > difMax)
             {
-                m1 = sampDif[i]; ind1 = i;
+                difMax = sampDif[i]; maxInd = i;
             }
-            if (sampDif[i] < m2) m2 = sampDif[i];
+            if (sampDif[i] < difMin) difMin = sampDif[i];
         }
         // This can only be true if the window is empty.
-        if((m1 - m2) < 0)
+        if((difMax - difMin) < 0)
         {
             checkCode = NOT_FOUND; return;
         }
-        if ((m1-m2) < checkMinDifference)
+        if ((difMax-difMin) < checkMinDifference)
         {
-            if (m2 > 0.2f)
+            if (difMin > 0.2f)
             {
-				// ind1 is the sample with the largest difference in the window; its axis becomes
+				// maxInd is the sample with the largest difference in the window; its axis becomes
 				// the result.
-				chanInd = sampInd[ind1];
+				chanInd = sampInd[maxInd];
                 chanName = "X"+(chanInd+1);
                 
                 // The sign of the held position gives the axis direction, so a stick pushed to the
                 // negative side inverts the channel.
-                if (sampValue[ind1] > 0) chanDir = 1f;
+                if (sampValue[maxInd] > 0) chanDir = 1f;
                 else chanDir = -1f;
 
                 // Scales the held deflection to 1. For example, a held difference of 0.8 gives a
                 // coefficient of 1.25. Both sides share the one measurement.
-                chanPosCoef = 1f/sampDif[ind1];
-                chanNegCoef = 1f/sampDif[ind1];
+                chanPosCoef = 1f/sampDif[maxInd];
+                chanNegCoef = 1f/sampDif[maxInd];
                 // The centre is the baseline from init, not the current reading.
-                chanCenter = cpos1[sampInd[ind1]];
+                chanCenter = cpos1[sampInd[maxInd]];
 
                 // Added before the code is published so the next stage cannot detect this axis
                 // again.

@@ -666,11 +666,11 @@ public class PurchaseMenu : MonoBehaviour {
             
             uim.goList.Add(ui.CreateButton(new Rect(getX(0.05f), getY(0.59f), getX(0.2f), getY(0.08f)), "mdl2", "Planes", delegate() {
                 // Leaving boats or cars for planes resets the camera mode to 1.
-                if (modelType == 3 || modelType == 4)
+                if (modelType == ModelControl.M_BOAT || modelType == ModelControl.M_CAR)
                 {
                     ctx.camMode = 1;
                 }
-                modelType = 2;
+                modelType = ModelControl.M_PLANE;
                 // Steps back one slot so getNext starts its search from just before the current
                 // item.
                 curInd--;
@@ -678,23 +678,23 @@ public class PurchaseMenu : MonoBehaviour {
                 setBColor(uim, modelType);
             }));
             uim.goList.Add(ui.CreateButton(new Rect(getX(0.05f), getY(0.68f), getX(0.2f), getY(0.08f)), "mdl1", "Helis/Quads", delegate() {
-                if (modelType == 3 || modelType == 4)
+                if (modelType == ModelControl.M_BOAT || modelType == ModelControl.M_CAR)
                 {
                     ctx.camMode = 1;
                 }
-                modelType = 1;
+                modelType = ModelControl.M_HELI;
                 curInd--;
                 curInd = Context.getNext(gItems,curInd, type, modelType);
                 setBColor(uim, modelType);
             }));
             uim.goList.Add(ui.CreateButton(new Rect(getX(0.05f), getY(0.77f), getX(0.2f), getY(0.08f)), "mdl3", "Boats", delegate() {
-                modelType = 3;
+                modelType = ModelControl.M_BOAT;
                 curInd--;
                 curInd = Context.getNext(gItems,curInd, type, modelType);
                 setBColor(uim, modelType);
             }));
             uim.goList.Add(ui.CreateButton(new Rect(getX(0.05f), getY(0.86f), getX(0.2f), getY(0.08f)), "mdl4", "Cars", delegate() {
-                modelType = 4;
+                modelType = ModelControl.M_CAR;
                 curInd--;
                 curInd = Context.getNext(gItems,curInd, type, modelType);
                 setBColor(uim, modelType);

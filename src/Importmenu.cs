@@ -423,7 +423,7 @@ public class Job : ThreadedJob
                 if (ind == 0) return;
 
                 string webDir = "";
-                string fld = "";
+                string zipName = "";
 
                 if (ind > 0)
                 {
@@ -467,25 +467,25 @@ public class Job : ThreadedJob
                     {
                         Log("Line #" + j + " line=" + words[j]);
                         words[j] = words[j].Trim();
-                        string[] words1 = words[j].Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                        if (words1.Length >= 1)
+                        string[] lineWords = words[j].Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                        if (lineWords.Length >= 1)
                         {
-                            Debug.Log("Processing Line#=" + j + " words[0]=" + words1[0]);
-                            ind = words1[0].LastIndexOf('/');
+                            Debug.Log("Processing Line#=" + j + " words[0]=" + lineWords[0]);
+                            ind = lineWords[0].LastIndexOf('/');
                             if (ind == 0)
                             {
                                 Debug.Log("Line#=" + j + " skipped  line=" + words[j]);
                                 break;
                             }
 
-                            string[] dirFileName1 = null;
+                            string[] names = null;
                             if (ind > 0)
                             {
-                                webDir = words1[0].Substring(0, ind);
-                                fld = words1[0].Substring(ind + 1);
-                                Log("Loading model zip url=" + webDir + " zip name=" + fld);
-                                dirFileName1 = loadZip(webDir, fld);
-                                if (dirFileName1 == null)
+                                webDir = lineWords[0].Substring(0, ind);
+                                zipName = lineWords[0].Substring(ind + 1);
+                                Log("Loading model zip url=" + webDir + " zip name=" + zipName);
+                                names = loadZip(webDir, zipName);
+                                if (names == null)
                                 {
                                     retCode = 1f;
                                     return;
@@ -493,16 +493,16 @@ public class Job : ThreadedJob
 
                                 //newly loaded dirs and last folder
                                 int p = -1;
-                                string s = null;
-                                for (int i = 0; i < dirFileName1.Length; i++)
+                                string dirName = null;
+                                for (int i = 0; i < names.Length; i++)
                                 {
-                                    p = dirFileName1[i].IndexOf("params.txt");
+                                    p = names[i].IndexOf("params.txt");
                                     if (p >= 0)
                                     {
                                         if (p <= 0)
                                             break;
 
-                                        s = dirFileName1[i].Substring(0, p - 1);
+                                        dirName = names[i].Substring(0, p - 1);
                                         break;
                                     }
                                 }
@@ -510,47 +510,47 @@ public class Job : ThreadedJob
                                 if (p < 0)
                                 {
                                     Log("*** Error 1: improper model folder format");
-                                    for (int j1 = 0; j1 < dirFileName1.Length; j1++)
+                                    for (int j1 = 0; j1 < names.Length; j1++)
                                     {
-                                        FileUtils.DeleteFile(path, "", dirFileName1[j1]);
+                                        FileUtils.DeleteFile(path, "", names[j1]);
                                     }
                                     retCode = 1f;
                                 }
                                 else if (p == 0)
                                 {
                                     Log("*** Error 2: improper model folder format - no main folder");
-                                    for (int j1 = 0; j1 < dirFileName1.Length; j1++)
+                                    for (int j1 = 0; j1 < names.Length; j1++)
                                     {
-                                        if (dirFileName1[j1].EndsWith("/") || dirFileName1[j1].EndsWith("\\"))
+                                        if (names[j1].EndsWith("/") || names[j1].EndsWith("\\"))
                                         {
-                                            FileUtils.DeleteDir(path, dirFileName1[j1]);
+                                            FileUtils.DeleteDir(path, names[j1]);
                                         }
                                         else
                                         {
-                                            FileUtils.DeleteFile(path, "", dirFileName1[j1]);
+                                            FileUtils.DeleteFile(path, "", names[j1]);
                                         }
                                     }
                                     retCode = 2f;
                                 }
-                                else if (p > 0 && words1.Length == 3 && s != null)
+                                else if (p > 0 && lineWords.Length == 3 && dirName != null)
                                 {
                                     //add param info to params.txt file
-                                    Log("* Info 1: modifying params for dirName=" + s);
-                                    string[] lines = FileUtils.ReadAllLines(path, s, "params.txt");
+                                    Log("* Info 1: modifying params for dirName=" + dirName);
+                                    string[] lines = FileUtils.ReadAllLines(path, dirName, "params.txt");
                                     if (lines == null)
                                     {
-                                        Log("* Info 1:param lines is null for " + path + s);
+                                        Log("* Info 1:param lines is null for " + path + dirName);
                                         retCode = 3f;
                                     }
                                     else
                                     {
-                                        string[] pLines1 = new string[lines.Length + 1];
+                                        string[] newLines = new string[lines.Length + 1];
                                         for (int pcnt = 0; pcnt < lines.Length; pcnt++)
                                         {
-                                            pLines1[pcnt + 1] = lines[pcnt];
+                                            newLines[pcnt + 1] = lines[pcnt];
                                         }
-                                        pLines1[0] = words1[1] + " " + words1[2];
-                                        FileUtils.WriteAllLines(path, s, "params.txt", pLines1);
+                                        newLines[0] = lineWords[1] + " " + lineWords[2];
+                                        FileUtils.WriteAllLines(path, dirName, "params.txt", newLines);
                                     }
                                 }
                             }

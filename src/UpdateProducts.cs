@@ -29,19 +29,19 @@ public class UpdateProducts
             {
                 // Each key is a product ID and each value is a path. The part of the path after
                 // the first '/' selects the local model folder.
-                foreach (string s in list.Keys)
+                foreach (string id in list.Keys)
                 {
-                    string v = (string)list[s];
-                    if (v != null) {
-                        int i = v.IndexOf("/");
-                        v = v.Substring(i + 1);
-                        v = "models/" + v;
+                    string folder = (string)list[id];
+                    if (folder != null) {
+                        int i = folder.IndexOf("/");
+                        folder = folder.Substring(i + 1);
+                        folder = "models/" + folder;
                         // Only existing productId files are overwritten. Entries with no local
                         // folder are ignored.
-                        if (FileUtils.ReadAllLines("", basePath + v, "productId.txt") != null)
+                        if (FileUtils.ReadAllLines("", basePath + folder, "productId.txt") != null)
                         {
-                            FileUtils.WriteAllLines("", basePath + v, "productId.txt", new string[] { s,"\n"});
-                            Debug.Log("*** local model " + basePath + v + " ===>prodictID set to " + s);
+                            FileUtils.WriteAllLines("", basePath + folder, "productId.txt", new string[] { id,"\n"});
+                            Debug.Log("*** local model " + basePath + folder + " ===>prodictID set to " + id);
                         }
                     }
                 }
@@ -51,15 +51,15 @@ public class UpdateProducts
             list = parseLines(FileUtils.readWebFileLines(ctx.webAddress + "/" + ctx.landscapeList));
 
             if(list!=null) {
-                foreach(string s in list.Keys) {
-                    string v=(string)list[s];
-                    if (v != null) {
-                        int i = v.IndexOf("/");
-                        v = v.Substring(i + 1);
-                        v = "landscapes/" + v;
-                        if (FileUtils.ReadAllLines("", basePath + v, "productId.txt") != null) {
-                            FileUtils.WriteAllLines("", basePath + v, "productId.txt", new string[] { s, "\n" });
-                            Debug.Log("*** local landscape " + basePath + v + " ===>productID set to " + s);
+                foreach(string id in list.Keys) {
+                    string folder=(string)list[id];
+                    if (folder != null) {
+                        int i = folder.IndexOf("/");
+                        folder = folder.Substring(i + 1);
+                        folder = "landscapes/" + folder;
+                        if (FileUtils.ReadAllLines("", basePath + folder, "productId.txt") != null) {
+                            FileUtils.WriteAllLines("", basePath + folder, "productId.txt", new string[] { id, "\n" });
+                            Debug.Log("*** local landscape " + basePath + folder + " ===>productID set to " + id);
                         }
                     }
                 }
@@ -90,14 +90,14 @@ public class UpdateProducts
                 if (i > 0) line = line.Substring(0, i);
 
                 char[] separator = { ' ' };
-                string[] pr = line.Split(separator, System.StringSplitOptions.RemoveEmptyEntries);
+                string[] words = line.Split(separator, System.StringSplitOptions.RemoveEmptyEntries);
 
-                if (pr == null) continue;
+                if (words == null) continue;
                 // Lines with fewer than two tokens are skipped. Tokens after the second are
                 // ignored.
-                if (pr.Length < 2) continue;
+                if (words.Length < 2) continue;
 
-                list.Add(pr[0], pr[1]);
+                list.Add(words[0], words[1]);
             } catch (System.Exception) { }
         }
 

@@ -258,7 +258,7 @@ public class LevelMenu : MonoBehaviour
                 }
             } else  {
                 mode = 4;
-                if(ctx.getLandGameItem(ctx.curLandscape).landBoatFlag == 1 && ctx.gType == 2) 
+                if(ctx.getLandGameItem(ctx.curLandscape).landBoatFlag == 1 && ctx.gType == Context.G_BALPOP2) 
                 {
                     mode = 8;
                 }
@@ -267,10 +267,10 @@ public class LevelMenu : MonoBehaviour
             // Generic models default to mode 5. Game type 1 switches to the balloon challenge and
             // game type 2 to the target challenge.
             mode = 5;
-            if(ctx.gType == 1) {
+            if(ctx.gType == Context.G_BALPOP1) {
                 mode = 7;
             }
-            if(ctx.gType == 2) {
+            if(ctx.gType == Context.G_BALPOP2) {
                 mode = 8;
             }
         }
@@ -528,13 +528,13 @@ public class LevelMenu : MonoBehaviour
     /// </summary>
     private void mainMenuUpdate(UIMenu uim)
     {
-        string str1 = "Gear";
-        string str2 = "Flaps";
-        string str3 = "Smoke";
+        string holdLabel = "Gear";
+        string idleUpLabel = "Flaps";
+        string smokeName = "Smoke";
 
-        string str4 = "";
-        string str5 = "123";
-        string str6 = "";
+        string toggleLabel = "";
+        string cameraLabel = "123";
+        string smokeLabel = "";
 
         showCtlHelpCheck();
 
@@ -543,37 +543,36 @@ public class LevelMenu : MonoBehaviour
         // in mainMenu.
         foreach(GameObject g in uim.goList)
         {
-            UnityEngine.Object o = g ;
-            if(o.name == "sticks") 
+            if(g.name == "sticks") 
             {
                 if(ctx.showControlSticks == 0) 
                 {
-                    str4 = "NoStks";
+                    toggleLabel = "NoStks";
                 } else {
-                    str4 = "Stks";
+                    toggleLabel = "Stks";
                 }
             
-                uim.setBText("sticks", str4);
+                uim.setBText("sticks", toggleLabel);
             
             }
 
 
-            if(o.name == "help") 
+            if(g.name == "help") 
             {
                 if(ctrlHelpPanelFlag == 1) 
                 {
-                    str4 = "Help:On";
+                    toggleLabel = "Help:On";
                 } else {
-                    str4 = "Help:Off";
+                    toggleLabel = "Help:Off";
                 }
             
-                uim.setBText("help", str4);
+                uim.setBText("help", toggleLabel);
             
             }
 
-            if(o.name == "camera") 
+            if(g.name == "camera") 
             {
-                uim.setBText("camera", str5);
+                uim.setBText("camera", cameraLabel);
             } 
         }
         // The challenge logic runs inside the button loop, so it executes once per button each
@@ -595,22 +594,21 @@ public class LevelMenu : MonoBehaviour
                     start = 5;
                 }
 
-                UnityEngine.Object o = g ;
                 // All four challenge labels are hidden first, and then only the ones for the
                 // current state are shown again.
-                if(o.name == "boat7x1") 
+                if(g.name == "boat7x1") 
                 {
                     g.SetActive(false);
                 }
-                if(o.name == "boat7x2") 
+                if(g.name == "boat7x2") 
                 {
                     g.SetActive(false);
                 }
-                if(o.name == "boat7x3") 
+                if(g.name == "boat7x3") 
                 {
                     g.SetActive(false);
                 }
-                if(o.name == "boat7x4") 
+                if(g.name == "boat7x4") 
                 {
                     g.SetActive(false);
                 }
@@ -618,13 +616,13 @@ public class LevelMenu : MonoBehaviour
 
                 if(start == 5) 
                 {
-                    if(o.name == "boat7x1") 
+                    if(g.name == "boat7x1") 
                     {
                         g.SetActive(true);
                         string s = "Pop all balloons for the fastest time";
                         g.GetComponentInChildren<Text>().text = s;
                     }
-                    if(o.name == "boat7x2") 
+                    if(g.name == "boat7x2") 
                     {
                         g.SetActive(true);
                         // Countdown text from the elapsed seconds. 0.4 s shows "Start: 3", 2.9 s
@@ -644,18 +642,18 @@ public class LevelMenu : MonoBehaviour
 
                 if(start == 2) 
                 {
-                    string s4 = "";
+                    string bestText = "";
                     // 999 is the "no best lap yet" value, so the best time is only appended after
                     // a finished lap.
                     if(bestTime != 999) 
                     {
-                        s4 = " Best time="+bestTime.ToString("0.00");
+                        bestText = " Best time="+bestTime.ToString("0.00");
                     }
 
-                    if(o.name == "boat7x3") 
+                    if(g.name == "boat7x3") 
                     {
                         g.SetActive(true);
-                        string s = "Your time="+lapTime.ToString("0.00")+s4;
+                        string s = "Your time="+lapTime.ToString("0.00")+bestText;
                         g.GetComponentInChildren<Text>().text = s;
                     }
                 }
@@ -664,7 +662,7 @@ public class LevelMenu : MonoBehaviour
                 if(start == 1)
                 {
 
-                    if(o.name == "boat7x4") 
+                    if(g.name == "boat7x4") 
                     {
                         g.SetActive(true);
                         string s = " Balloons="+(balTot-balPop) + " Seconds="+timeSecF.ToString("0.00");
@@ -683,20 +681,19 @@ public class LevelMenu : MonoBehaviour
                 // the gear, flaps and smoke label refresh below.
                 if(wc == null) return;
 
-                UnityEngine.Object o = g ;
-                if(o.name == "boat7x1") 
+                if(g.name == "boat7x1") 
                 {
                     g.SetActive(false);
                 }
-                if(o.name == "boat7x2") 
+                if(g.name == "boat7x2") 
                 {
                     g.SetActive(false);
                 }
-                if(o.name == "boat7x3") 
+                if(g.name == "boat7x3") 
                 {
                     g.SetActive(false);
                 }
-                if(o.name == "boat7x4") 
+                if(g.name == "boat7x4") 
                 {
                     g.SetActive(false);
                 }
@@ -716,13 +713,13 @@ public class LevelMenu : MonoBehaviour
 
                  if(start == 5) 
                 {
-                    if(o.name == "boat7x1") 
+                    if(g.name == "boat7x1") 
                     {
                         g.SetActive(true);
                         string s = "Hit all targets to finish the sector";
                         g.GetComponentInChildren<Text>().text = s;
                     }
-                    if(o.name == "boat7x2") 
+                    if(g.name == "boat7x2") 
                     {
                         g.SetActive(true);
                         string s = "Start: "+(3-((int)time1));
@@ -738,16 +735,16 @@ public class LevelMenu : MonoBehaviour
 
                 if(start == 2) 
                 {
-                    string s4 = "";
+                    string bestText = "";
                     if(bestTime != 999) 
                     {
-                        s4 = " Best time="+bestTime.ToString("0.00");
+                        bestText = " Best time="+bestTime.ToString("0.00");
                     }
 
-                    if(o.name == "boat7x3") 
+                    if(g.name == "boat7x3") 
                     {
                         g.SetActive(true);
-                        string s = "Level"+(wc.curLevel.level)+" Completed. Time=" + lapTime.ToString("0.00")+s4;
+                        string s = "Level"+(wc.curLevel.level)+" Completed. Time=" + lapTime.ToString("0.00")+bestText;
                         g.GetComponentInChildren<Text>().text = s;
                     }
                 }
@@ -759,7 +756,7 @@ public class LevelMenu : MonoBehaviour
                     // target count.
                     lev = ctx.getGX().getWorldControl().getSectorInd();
 
-                    if(o.name == "boat7x4") 
+                    if(g.name == "boat7x4") 
                     {
                         g.SetActive(true);
                         string s = "Sector"+lev+" Targets: " + (balTot-balPop) + " Time="+timeSecF.ToString("0.00");
@@ -783,51 +780,51 @@ public class LevelMenu : MonoBehaviour
 
 		if (mc.modelType == ModelControl.MODELTYPE_HELI) 
         {
-            str1 = "ThrHld";
-            str2 = "IdlUp";
+            holdLabel = "ThrHld";
+            idleUpLabel = "IdlUp";
 		}
 
         // Short labels are used for transforming models because their buttons sit in the narrower
         // left column.
         if(mc.transPlaneSwitch == 1)
         {
-            str1 = "Gr";
-            str2 = "Fl";
-            str3 = "Sm";
+            holdLabel = "Gr";
+            idleUpLabel = "Fl";
+            smokeName = "Sm";
         } 
         else if(mc.transHeliSwitch == 1)
         {
-            str1 = "THld";
-            str2 = "IdUp";
-            str3 = "Sm";
+            holdLabel = "THld";
+            idleUpLabel = "IdUp";
+            smokeName = "Sm";
         }
 
-        str6 = str3+":Off";
+        smokeLabel = smokeName+":Off";
         // smokeFlag cycles 0, 1, 2. Any value other than 1 or 2 shows Off.
         if(mc.smokeFlag >= 0)
         { 
             if(mc.smokeFlag == 1)
             {
-                str6 = str3+":1";
+                smokeLabel = smokeName+":1";
             }
             if(mc.smokeFlag == 2)
             {
-                str6 = str3+":2";
+                smokeLabel = smokeName+":2";
             }
         }
 
         if(ctx.throttleHold == 1)
         {
-            str1 = str1 + ":On";
+            holdLabel = holdLabel + ":On";
         } else {
-            str1 = str1 + ":Off";
+            holdLabel = holdLabel + ":Off";
         }
 
         if(ctx.idleUp == 1)
         {
-            str2 = str2 + ":On";
+            idleUpLabel = idleUpLabel + ":On";
         } else {
-            str2 = str2 + ":Off";
+            idleUpLabel = idleUpLabel + ":Off";
         }
         foreach(GameObject g in uim.goList)
         {
@@ -896,34 +893,34 @@ public class LevelMenu : MonoBehaviour
                 }
                 if(g.name == "bl4") 
                 {    
-                    g.GetComponentInChildren<Text>().text = str1;
+                    g.GetComponentInChildren<Text>().text = holdLabel;
                 }
                 if(g.name == "bl5") 
                 {    
-                    g.GetComponentInChildren<Text>().text = str2;
+                    g.GetComponentInChildren<Text>().text = idleUpLabel;
                 }
                 if(g.name == "bl6") 
                 {    
-                    g.GetComponentInChildren<Text>().text = str6;
+                    g.GetComponentInChildren<Text>().text = smokeLabel;
                 }   
 
             } else {
                 if(g.name == "br1") 
                 {
                     {
-                        g.GetComponentInChildren<Text>().text = str1;
+                        g.GetComponentInChildren<Text>().text = holdLabel;
                     }
                 }
                 if(g.name == "br2") 
                 {
                     {
-                        g.GetComponentInChildren<Text>().text = str2;
+                        g.GetComponentInChildren<Text>().text = idleUpLabel;
                     }
                 }
                 if(g.name == "br3") 
                 {
                     {
-                        g.GetComponentInChildren<Text>().text = str6;
+                        g.GetComponentInChildren<Text>().text = smokeLabel;
                     }
                 } 
             }
@@ -1403,23 +1400,23 @@ public class LevelMenu : MonoBehaviour
     private void speedTextMenuUpdate(UIMenu uim)
     {
         Text t;
-        float f;
-        int j;
+        float speed;
+        int heightFt;
 
         // The wind text only updates while wind is above 0.1 and the windsock is shown.
         if(ctx.curWind > 0.1f && ctx.showWindsock == true) 
         {
-            f = ctx.wind.getWindVect(ctx.getGameCamera().transform.position).magnitude;
+            speed = ctx.wind.getWindVect(ctx.getGameCamera().transform.position).magnitude;
             // m/s to mph with one decimal, for example 10 m/s × 3600 × 0.621371 / 1000 = 22.37,
             // then truncated to 22.3. The label then drops the decimal and shows 22.
-            f = f * 3600 * 0.621371f / 1000;
-            f = (int)(f*10);
-            f /= 10;
+            speed = speed * 3600 * 0.621371f / 1000;
+            speed = (int)(speed*10);
+            speed /= 10;
 
             t = uim.getTextObject("WSpeed");
             if(t != null)
             {
-                t.text = "WS "+((int)f)+" mph";
+                t.text = "WS "+((int)speed)+" mph";
             }
         }
 
@@ -1428,29 +1425,29 @@ public class LevelMenu : MonoBehaviour
         // stays.
         if(ctx.modelObject != null && ctx.fps > 23 && ctx.showCloseCam == true)
         {
-            f = 0;
+            speed = 0;
             if(ctx.model.GetComponent<Rigidbody>() != null) {
-                f = ctx.model.GetComponent<Rigidbody>().velocity.magnitude;
+                speed = ctx.model.GetComponent<Rigidbody>().velocity.magnitude;
             }
-            f = f * 3600 * 0.621371f / 1000;
-            f = (int)(f*10);
-            f /= 10;
+            speed = speed * 3600 * 0.621371f / 1000;
+            speed = (int)(speed*10);
+            speed /= 10;
 
             t = uim.getTextObject("Speed");
             if(t != null)
             {
-                t.text = "S: "+((int)f)+" mph";
+                t.text = "S: "+((int)speed)+" mph";
             }
         }
         
         t = uim.getTextObject("Height");
         // Metres to feet less one foot, clamped at 0. For example 2 m gives 6.56 − 1 = 5.56, so 5
         // ft is shown, and 0.2 m clamps to 0.
-        j = (int)(ctx.groundDistance*3.28f - 1.0f);
-        if(j < 0) j = 0;
+        heightFt = (int)(ctx.groundDistance*3.28f - 1.0f);
+        if(heightFt < 0) heightFt = 0;
         if(t != null)
         {
-            t.text = "H: "+j+" ft";
+            t.text = "H: "+heightFt+" ft";
         }
     }
     private void speedTextMenu(UIMenu uim)
@@ -1470,10 +1467,10 @@ public class LevelMenu : MonoBehaviour
     /// </summary>
     private void CtlHelpPanel(UIMenu uim)
     {
-        string text1 = "";
-        string text2 = "";
-        string text3 = "";
-        string text4 = "";
+        string leftText = "";
+        string rightText = "";
+        string kindText = "";
+        string modeText = "";
 
         string ctlTypeStr = "";
         if(ctx.controllerType == 0)
@@ -1497,77 +1494,77 @@ public class LevelMenu : MonoBehaviour
                 // controlModeBoat 5 puts steering on the left area and 6 swaps it to the right.
                 if(ctx.controlModeBoat == 5)
                 {
-                    text1 = "Rudder Control Area\n\nSlide sideways controls steering";
-                    text2 = "Throttle Control Area\n\nSlide Up/Down controls Throttle";
+                    leftText = "Rudder Control Area\n\nSlide sideways controls steering";
+                    rightText = "Throttle Control Area\n\nSlide Up/Down controls Throttle";
 
                     if(ctx.mType == ModelControl.M_CAR)
                     {
-                        text1 = "Steering Control Area\n\nSlide sideways controls steering";
+                        leftText = "Steering Control Area\n\nSlide sideways controls steering";
                     }
                 }
                 if(ctx.controlModeBoat == 6)
                 {
-                    text2 = "Rudder Control Area\n\nSlide sideways controls steering";
-                    text1 = "Throttle Control Area\n\nSlide Up/Down controls Throttle";
+                    rightText = "Rudder Control Area\n\nSlide sideways controls steering";
+                    leftText = "Throttle Control Area\n\nSlide Up/Down controls Throttle";
 
                     if(ctx.mType == ModelControl.M_CAR)
                     {
-                        text2 = "Steering Control Area\n\nSlide sideways controls steering";
+                        rightText = "Steering Control Area\n\nSlide sideways controls steering";
                     }
                 }
 
-                text3 = "RC Boats use Throttle and Rudder.";
+                kindText = "RC Boats use Throttle and Rudder.";
                 if(ctx.mType == ModelControl.M_CAR)
                 {
-                    text3 = "RC Cars use Throtle and Steering.";
+                    kindText = "RC Cars use Throtle and Steering.";
                 }
-                uim.goList.Add(ui.CreateText(0.2f, 0.1f, 0.6f, 0.2f, null, text3));
+                uim.goList.Add(ui.CreateText(0.2f, 0.1f, 0.6f, 0.2f, null, kindText));
                 // Tapping either touch area closes the help panel.
-                uim.goList.Add(ui.CreateButton( 0.01f,0.37f,0.4f,0.55f, "LeftHelp", text1, new UIStyle(null, null, "SpriteWBTrans0"), ()=>ctrlHelpPanelFlag = 0));
-                uim.goList.Add(ui.CreateButton( 0.59f,0.37f,0.4f,0.55f, "RightHelp", text2, new UIStyle(null, null, "SpriteWBTrans0"), ()=>ctrlHelpPanelFlag = 0));
+                uim.goList.Add(ui.CreateButton( 0.01f,0.37f,0.4f,0.55f, "LeftHelp", leftText, new UIStyle(null, null, "SpriteWBTrans0"), ()=>ctrlHelpPanelFlag = 0));
+                uim.goList.Add(ui.CreateButton( 0.59f,0.37f,0.4f,0.55f, "RightHelp", rightText, new UIStyle(null, null, "SpriteWBTrans0"), ()=>ctrlHelpPanelFlag = 0));
             }
             if(ctx.controllerType == 1)
             {
                 if(ctx.controlModeBoat == 5)
                 {
-                    text1 = "Left/Right controls steering";
-                    text2 = "Up/Down controls Throttle";
+                    leftText = "Left/Right controls steering";
+                    rightText = "Up/Down controls Throttle";
 
                     if(ctx.mType == ModelControl.M_CAR)
                     {
-                        text1 = "Left/Right controls steering";
+                        leftText = "Left/Right controls steering";
                     }
                 }
                 if(ctx.controlModeBoat == 6)
                 {
-                    text2 = "Left/Right controls steering";
-                    text1 = "Up/Down controls Throttle";
+                    rightText = "Left/Right controls steering";
+                    leftText = "Up/Down controls Throttle";
 
                     if(ctx.mType == ModelControl.M_CAR)
                     {
-                        text2 = "Left/Right controls steering";
+                        rightText = "Left/Right controls steering";
                     }
                 }
 
-                text3 = "RC Boats use Throttle and Rudder.";
+                kindText = "RC Boats use Throttle and Rudder.";
                 if(ctx.mType == ModelControl.M_CAR)
                 {
-                    text3 = "RC Cars use Throtle and Steering.";
+                    kindText = "RC Cars use Throtle and Steering.";
                 }
-                uim.goList.Add(ui.CreateText(0.2f, 0.3f, 0.6f, 0.1f, null, text3));
-                uim.goList.Add(ui.CreateText(0.01f, 0.82f, 0.3f, 0.1f, null, text1));
-                uim.goList.Add(ui.CreateText(0.7f, 0.82f, 0.3f, 0.1f, null, text2));
+                uim.goList.Add(ui.CreateText(0.2f, 0.3f, 0.6f, 0.1f, null, kindText));
+                uim.goList.Add(ui.CreateText(0.01f, 0.82f, 0.3f, 0.1f, null, leftText));
+                uim.goList.Add(ui.CreateText(0.7f, 0.82f, 0.3f, 0.1f, null, rightText));
             }
             if(ctx.controllerType == 2)
             {
                 if(ctx.controlModeBoat == 5)
                 {
-                    text1 = "Left/Right controls steering";
-                    text2 = "Up/Down controls Throttle";
+                    leftText = "Left/Right controls steering";
+                    rightText = "Up/Down controls Throttle";
 
                     if(ctx.mType == ModelControl.M_CAR)
                     {
-                        text1 = "Left/Right controls steering";
+                        leftText = "Left/Right controls steering";
                     }
 
                     uim.goList.Add(ui.CreateText(0.0f, 0.58f, 0.3f, 0.1f, null, "Keys a,d - Left/Right"));
@@ -1575,24 +1572,24 @@ public class LevelMenu : MonoBehaviour
                 }
                 if(ctx.controlModeBoat == 6)
                 {
-                    text2 = "Left/Right controls steering";
-                    text1 = "Up/Down controls Throttle";
+                    rightText = "Left/Right controls steering";
+                    leftText = "Up/Down controls Throttle";
 
                     if(ctx.mType == ModelControl.M_CAR)
                     {
-                        text2 = "Left/Right controls steering";
+                        rightText = "Left/Right controls steering";
                     }
                     uim.goList.Add(ui.CreateText(0.0f, 0.58f, 0.3f, 0.1f, null, "Keys w,s - Up/Down"));
                     uim.goList.Add(ui.CreateText(0.68f, 0.58f, 0.3f, 0.1f, null, "L/R Arrows - Left/Right"));
                 }
-                text3 = "RC Boats use Throttle and Rudder.";
+                kindText = "RC Boats use Throttle and Rudder.";
                 if(ctx.mType == ModelControl.M_CAR)
                 {
-                    text3 = "RC Cars use Throtle and Steering.";
+                    kindText = "RC Cars use Throtle and Steering.";
                 }
-                uim.goList.Add(ui.CreateText(0.2f, 0.3f, 0.6f, 0.1f, null, text3));
-                uim.goList.Add(ui.CreateText(0.01f, 0.82f, 0.3f, 0.1f, null, text1));
-                uim.goList.Add(ui.CreateText(0.7f, 0.82f, 0.3f, 0.1f, null, text2));
+                uim.goList.Add(ui.CreateText(0.2f, 0.3f, 0.6f, 0.1f, null, kindText));
+                uim.goList.Add(ui.CreateText(0.01f, 0.82f, 0.3f, 0.1f, null, leftText));
+                uim.goList.Add(ui.CreateText(0.7f, 0.82f, 0.3f, 0.1f, null, rightText));
             }
 
 
@@ -1608,89 +1605,89 @@ public class LevelMenu : MonoBehaviour
         // The text must follow the mode the controller uses.
         if(ctx.controlMode == 1)
         {
-            text4 = "Mode1";
+            modeText = "Mode1";
             if(ctx.controllerType == 0)
             {
-                text1 = "Left Stick Control Area\n\nThumb slide here to\n move the left stick.\n\nUp/Down - Elevator\nSideways - Rudder";
-                text2 = "Right Stick Control Area\n\nThumb slide here to\n move the right stick.\n\nUp/Down - Throttle\nSideways - Ailerons";
+                leftText = "Left Stick Control Area\n\nThumb slide here to\n move the left stick.\n\nUp/Down - Elevator\nSideways - Rudder";
+                rightText = "Right Stick Control Area\n\nThumb slide here to\n move the right stick.\n\nUp/Down - Throttle\nSideways - Ailerons";
             }
             if(ctx.controllerType > 0)
             {
-                text1 = "Up/Down - Elevator\nSideways - Rudder";
-                text2 = "Up/Down - Throttle\nSideways - Ailerons";
+                leftText = "Up/Down - Elevator\nSideways - Rudder";
+                rightText = "Up/Down - Throttle\nSideways - Ailerons";
             }
         }
         if(ctx.controlMode == 2)
         {
-            text4 = "Mode2";
+            modeText = "Mode2";
             if(ctx.controllerType == 0)
             {
-                text1 = "Left Stick Control Area\n\nThumb slide here to\n move the left stick.\n\nUp/Down - Throttle\nSideways - Rudder";
-                text2 = "Right Stick Control Area\n\nThumb slide here to\n move the right stick.\n\nUp/Down - Elevator\nSideways - Ailerons";
+                leftText = "Left Stick Control Area\n\nThumb slide here to\n move the left stick.\n\nUp/Down - Throttle\nSideways - Rudder";
+                rightText = "Right Stick Control Area\n\nThumb slide here to\n move the right stick.\n\nUp/Down - Elevator\nSideways - Ailerons";
             }
             if(ctx.controllerType > 0)
             {
-                text1 = "Up/Down - Throttle\nSideways - Rudder";
-                text2 = "Up/Down - Elevator\nSideways - Ailerons";
+                leftText = "Up/Down - Throttle\nSideways - Rudder";
+                rightText = "Up/Down - Elevator\nSideways - Ailerons";
             }
 
         }
         if(ctx.controlMode == 3)
         {
-            text4 = "Mode3";
+            modeText = "Mode3";
             if(ctx.controllerType == 0)
             {
-                text1 = "Left Stick Control Area\n\nThumb slide here to\n move the left stick.\n\nUp/Down - Elevator\nSideways - Ailerons";
-                text2 = "Right Stick Control Area\n\nThumb slide here to\n move the right stick.\n\nUp/Down - Throttle\nSideways - Rudder";
+                leftText = "Left Stick Control Area\n\nThumb slide here to\n move the left stick.\n\nUp/Down - Elevator\nSideways - Ailerons";
+                rightText = "Right Stick Control Area\n\nThumb slide here to\n move the right stick.\n\nUp/Down - Throttle\nSideways - Rudder";
             }
 
             if(ctx.controllerType > 0)
             {
-                text1 = "Up/Down - Elevator\nSideways - Ailerons";
-                text2 = "Up/Down - Throttle\nSideways - Rudder";
+                leftText = "Up/Down - Elevator\nSideways - Ailerons";
+                rightText = "Up/Down - Throttle\nSideways - Rudder";
             }
         }
         if(ctx.controlMode == 4)
         {
-            text4 = "Mode4";
+            modeText = "Mode4";
             if(ctx.controllerType == 0)
             {
-                text1 = "Left Stick Control Area\n\nThumb slide here to\n move the left stick.\n\nUp/Down - Throttle\nSideways - Ailerons";
-                text2 = "Right Stick Control Area\n\nThumb slide here to\n move the right stick.\n\nUp/Down - Elevator\nSideways - Rudder";
+                leftText = "Left Stick Control Area\n\nThumb slide here to\n move the left stick.\n\nUp/Down - Throttle\nSideways - Ailerons";
+                rightText = "Right Stick Control Area\n\nThumb slide here to\n move the right stick.\n\nUp/Down - Elevator\nSideways - Rudder";
             }
 
             if(ctx.controllerType > 0)
             {
-                text1 = "Up/Down - Throttle\nSideways - Ailerons";
-                text2 = "Up/Down - Elevator\nSideways - Rudder";
+                leftText = "Up/Down - Throttle\nSideways - Ailerons";
+                rightText = "Up/Down - Elevator\nSideways - Rudder";
             }
 
 
         }
         if(ctx.controllerType == 0)
         {
-            uim.goList.Add(ui.CreateButton( 0.01f,0.37f,0.4f,0.55f, "LeftHelp", text1, new UIStyle(null, null, "SpriteWBTrans0"), ()=>ctrlHelpPanelFlag = 0));
-            uim.goList.Add(ui.CreateButton( 0.59f,0.37f,0.4f,0.55f, "RightHelp", text2, new UIStyle(null, null, "SpriteWBTrans0"), ()=>ctrlHelpPanelFlag = 0));
+            uim.goList.Add(ui.CreateButton( 0.01f,0.37f,0.4f,0.55f, "LeftHelp", leftText, new UIStyle(null, null, "SpriteWBTrans0"), ()=>ctrlHelpPanelFlag = 0));
+            uim.goList.Add(ui.CreateButton( 0.59f,0.37f,0.4f,0.55f, "RightHelp", rightText, new UIStyle(null, null, "SpriteWBTrans0"), ()=>ctrlHelpPanelFlag = 0));
         }
         if(ctx.controllerType == 1)
         {
-            uim.goList.Add(ui.CreateText(0.0f, 0.82f, 0.3f, 0.1f, null, text1));
-            uim.goList.Add(ui.CreateText(0.68f, 0.82f, 0.3f, 0.1f, null, text2));
+            uim.goList.Add(ui.CreateText(0.0f, 0.82f, 0.3f, 0.1f, null, leftText));
+            uim.goList.Add(ui.CreateText(0.68f, 0.82f, 0.3f, 0.1f, null, rightText));
         }
         if(ctx.controllerType == 2)
         {
             uim.goList.Add(ui.CreateText(0.0f, 0.58f, 0.3f, 0.1f, null, "Keys w,s - Up/Down\nKeys a,d - Left/Right"));
             uim.goList.Add(ui.CreateText(0.68f, 0.58f, 0.3f, 0.1f, null, "U/D Arrows - Up/Down\nL/R Arrows - Left/Right"));
-            uim.goList.Add(ui.CreateText(0.0f, 0.82f, 0.3f, 0.1f, null, text1));
-            uim.goList.Add(ui.CreateText(0.68f, 0.82f, 0.3f, 0.1f, null, text2));
+            uim.goList.Add(ui.CreateText(0.0f, 0.82f, 0.3f, 0.1f, null, leftText));
+            uim.goList.Add(ui.CreateText(0.68f, 0.82f, 0.3f, 0.1f, null, rightText));
         }
         if(ctx.controllerType == 0)
         {
-            uim.goList.Add(ui.CreateText(0.2f, 0.05f, 0.6f, 0.4f, null, "Controls Help\nController: "+ctlTypeStr+"\nControl mode: "+text4));
+            uim.goList.Add(ui.CreateText(0.2f, 0.05f, 0.6f, 0.4f, null, "Controls Help\nController: "+ctlTypeStr+"\nControl mode: "+modeText));
         }
         else
         {
-            uim.goList.Add(ui.CreateText(0.4f, 0.7f, 0.2f, 0.2f, null, "Controls Help\nController: "+ctlTypeStr+"\nControl mode: "+text4));
+            uim.goList.Add(ui.CreateText(0.4f, 0.7f, 0.2f, 0.2f, null, "Controls Help\nController: "+ctlTypeStr+"\nControl mode: "+modeText));
 
         }
 
@@ -1891,42 +1888,41 @@ public class LevelMenu : MonoBehaviour
     {
         foreach(GameObject g in uim.goList)
         {
-            UnityEngine.Object o = g;
             Text text;
 
-            if(o.name == "slider1")
+            if(g.name == "slider1")
             {
                 // The slider sits on the first child of the object that CreateSlider returns.
                 GameObject go = g.transform.GetChild(0).gameObject;
  
-                Slider slider = go.GetComponent<Slider>() as Slider;
+                Slider slider = go.GetComponent<Slider>();
                 levelCoef = slider.value*100;
             }
 
-            if(o.name == "slider2")
+            if(g.name == "slider2")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
-                Slider slider = go.GetComponent<Slider>() as Slider;
+                Slider slider = go.GetComponent<Slider>();
                 stopCoef = slider.value*100;
             }
-            if(o.name == "slider3")
+            if(g.name == "slider3")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
-                Slider slider = go.GetComponent<Slider>() as Slider;
+                Slider slider = go.GetComponent<Slider>();
                 cyclicGyroCoef = slider.value*100;
             }
 
-            if(o.name == "level")
+            if(g.name == "level")
             {
                 text = g.transform.GetChild(0).gameObject.GetComponent<Text>();
                 text.text = "Auto Level : "+(int)levelCoef;
             }
-            if(o.name == "stop")
+            if(g.name == "stop")
             {
                 text = g.transform.GetChild(0).gameObject.GetComponent<Text>();
                 text.text = "Auto Stop : "+(int)stopCoef;
             }
-            if(o.name == "gyro")
+            if(g.name == "gyro")
             {
                 text = g.transform.GetChild(0).gameObject.GetComponent<Text>();
                 text.text = "3D Gyro : "+(int)cyclicGyroCoef;
@@ -1935,49 +1931,48 @@ public class LevelMenu : MonoBehaviour
     }   
     /// <summary>
     /// Moves the sliders to a preset. The next update frame reads them back into the coefficients.
-    /// f4 is not used, and the auto-height label comes from the field.
+    /// height is not used, and the auto-height label comes from the field.
     /// </summary>
-    private void setHeliSliders(UIMenu uim, float f1, float f2, float f3, float f4)
+    private void setHeliSliders(UIMenu uim, float level, float stop, float gyro, float height)
     {
         foreach(GameObject g in uim.goList)
         {
-            UnityEngine.Object o = g;
 
-            if(o.name == "slider1")
+            if(g.name == "slider1")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
  
-                Slider slider = go.GetComponent<Slider>() as Slider;
-                slider.value = f1/100;
+                Slider slider = go.GetComponent<Slider>();
+                slider.value = level/100;
             }
 
-            if(o.name == "slider2")
+            if(g.name == "slider2")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
-                Slider slider = go.GetComponent<Slider>() as Slider;
-                slider.value = f2/100;
+                Slider slider = go.GetComponent<Slider>();
+                slider.value = stop/100;
             }
-            if(o.name == "slider3")
+            if(g.name == "slider3")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
-                Slider slider = go.GetComponent<Slider>() as Slider;
-                slider.value = f3/100;
+                Slider slider = go.GetComponent<Slider>();
+                slider.value = gyro/100;
             }
 
-            if(o.name == "ah")
+            if(g.name == "ah")
             {
                 Button button = g.GetComponentInChildren<Button>();
                 Text text;
-                string str1 = "Auto Height:";
-                string str2 = "";
+                string heightName = "Auto Height:";
+                string heightLabel = "";
                 if(autoHeight == 0) 
                 {
-                    str2 = str1 + " Off";
+                    heightLabel = heightName + " Off";
                 } else {
-                    str2 = str1 + " On";
+                    heightLabel = heightName + " On";
                 }
                 text = button.GetComponentInChildren<Text>();
-                text.text = str2;
+                text.text = heightLabel;
             }
         }
     }
@@ -2136,19 +2131,19 @@ public class LevelMenu : MonoBehaviour
         y1 += 8*th;
 
 
-        string str4;
-        string str3;
+        string heightLabel;
+        string heightName;
 
         
-        str3 = "Auto Height:";
-        str4 = "";
+        heightName = "Auto Height:";
+        heightLabel = "";
         if(autoHeight == 0) 
         {
-            str4 = str3 + " Off";
+            heightLabel = heightName + " Off";
         } else {
-            str4 = str3 + " On";
+            heightLabel = heightName + " On";
         }
-        uim.goList.Add(ui.CreateButton(0.1f, y1, 0.2f, 0.1f, "ah", str4, () => 
+        uim.goList.Add(ui.CreateButton(0.1f, y1, 0.2f, 0.1f, "ah", heightLabel, () => 
         {
             if(autoHeight == 0)
             {
@@ -2159,11 +2154,11 @@ public class LevelMenu : MonoBehaviour
 
             if(autoHeight == 0) 
             {
-                str4 = str3 + " Off";
+                heightLabel = heightName + " Off";
             } else {
-                str4 = str3 + " On";
+                heightLabel = heightName + " On";
             }
-            uim.setTText("ah", str4);
+            uim.setTText("ah", heightLabel);
         }));
         uim.goList.Add(ui.CreateText(0.3f, y1, 0.6f, 0.1f, null, "Auto Height - Keeps constant height at mid stick"));
 
@@ -2178,63 +2173,62 @@ public class LevelMenu : MonoBehaviour
     {
         foreach(GameObject g in uim.goList)
         {
-            UnityEngine.Object o = g;
             Text text;
 
-            if(o.name == "slider1")
+            if(g.name == "slider1")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
  
-                Slider slider = go.GetComponent<Slider>() as Slider;
+                Slider slider = go.GetComponent<Slider>();
                 autoAileronCoef = slider.value*100;
             }
 
-            if(o.name == "slider2")
+            if(g.name == "slider2")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
-                Slider slider = go.GetComponent<Slider>() as Slider;
+                Slider slider = go.GetComponent<Slider>();
                 autoElevatorCoef = slider.value*100;
             }
-            if(o.name == "slider3")
+            if(g.name == "slider3")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
-                Slider slider = go.GetComponent<Slider>() as Slider;
+                Slider slider = go.GetComponent<Slider>();
                 planeHoverCoef = slider.value*100;
             }
-            if(o.name == "slider4")
+            if(g.name == "slider4")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
-                Slider slider = go.GetComponent<Slider>() as Slider;
+                Slider slider = go.GetComponent<Slider>();
                 propDampingCoef = slider.value*100;
             }
-            if(o.name == "slider5")
+            if(g.name == "slider5")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
-                Slider slider = go.GetComponent<Slider>() as Slider;
+                Slider slider = go.GetComponent<Slider>();
                 cyclicGyroCoef = slider.value*100;
             }
 
-            if(o.name == "text1")
+            if(g.name == "text1")
             {
                 text = g.transform.GetChild(0).gameObject.GetComponent<Text>();
                 text.text = "Auto Ailerons: "+(int)autoAileronCoef;
             }
-            if(o.name == "text2")
+            if(g.name == "text2")
             {
                 text = g.transform.GetChild(0).gameObject.GetComponent<Text>();
                 text.text = "Auto Elevator: "+(int)autoElevatorCoef;
             }
-            if(o.name == "text3")
+            if(g.name == "text3")
             {
                 text = g.transform.GetChild(0).gameObject.GetComponent<Text>();
                 text.text = "Auto Hover : "+(int)planeHoverCoef;
             }
-            if(o.name == "text4")
+            if(g.name == "text4")
             {
                 text = g.transform.GetChild(0).gameObject.GetComponent<Text>();
                 text.text = "Prop Damping: "+(int)propDampingCoef;
             }
-            if(o.name == "text5")
+            if(g.name == "text5")
             {
                 text = g.transform.GetChild(0).gameObject.GetComponent<Text>();
                 text.text = "3D Gyro: "+(int)cyclicGyroCoef;
@@ -2246,43 +2240,42 @@ public class LevelMenu : MonoBehaviour
     /// Moves the five plane sliders to a preset. The next update frame reads them back into the
     /// coefficients.
     /// </summary>
-    private void setPlaneSliders(UIMenu uim, float f1, float f2, float f3, float f4, float f5)
+    private void setPlaneSliders(UIMenu uim, float aileron, float elevator, float hover, float damping, float gyro)
     {
         foreach(GameObject g in uim.goList)
         {
-            UnityEngine.Object o = g;
 
-            if(o.name == "slider1")
+            if(g.name == "slider1")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
  
-                Slider slider = go.GetComponent<Slider>() as Slider;
-                slider.value = f1/100;
+                Slider slider = go.GetComponent<Slider>();
+                slider.value = aileron/100;
             }
 
-            if(o.name == "slider2")
+            if(g.name == "slider2")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
-                Slider slider = go.GetComponent<Slider>() as Slider;
-                slider.value = f2/100;
+                Slider slider = go.GetComponent<Slider>();
+                slider.value = elevator/100;
             }
-            if(o.name == "slider3")
+            if(g.name == "slider3")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
-                Slider slider = go.GetComponent<Slider>() as Slider;
-                slider.value = f3/100;
+                Slider slider = go.GetComponent<Slider>();
+                slider.value = hover/100;
             }
-            if(o.name == "slider4")
+            if(g.name == "slider4")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
-                Slider slider = go.GetComponent<Slider>() as Slider;
-                slider.value = f4/100;
+                Slider slider = go.GetComponent<Slider>();
+                slider.value = damping/100;
             }
-            if(o.name == "slider5")
+            if(g.name == "slider5")
             {
                 GameObject go = g.transform.GetChild(0).gameObject;
-                Slider slider = go.GetComponent<Slider>() as Slider;
-                slider.value = f5/100;
+                Slider slider = go.GetComponent<Slider>();
+                slider.value = gyro/100;
             }
         }
     }
@@ -2565,7 +2558,7 @@ public class LevelMenu : MonoBehaviour
                     Destroy(ctx.modelObject);
                     if(ctx.getModelC(ctx.curModel) != null) 
                     {
-                        UnityEngine.Object o = (GameObject)Instantiate(ctx.getModelC(ctx.curModel), pos, rot);
+                        UnityEngine.Object o = Instantiate(ctx.getModelC(ctx.curModel), pos, rot);
                         // The replacement takes the same name as the object it replaces.
                         o.name = "ModelObject";
                         if(Context.debugFlag)

@@ -17,7 +17,7 @@ public class Propeller1 : MonoBehaviour
 	public float thrustOpt = 9.8f;
 	public float angle;
 	public float thrust;
-	private float f;
+	private float throttle;
 	private Vector3 localLiftVect;
 	public Vector3 worldLiftVect;
 	private Vector3 localLiftPos;
@@ -92,12 +92,12 @@ public class Propeller1 : MonoBehaviour
 		}
 		i++;
 
-		f = ctx.ctl.getAxis(channel);
+		throttle = ctx.ctl.getAxis(channel);
 		if(reverse){
-			f = -f;
+			throttle = -throttle;
 		}
 		// Axis -1..1 becomes 0..2 here and is halved below, so rpm runs 0..1.
-		f = 1f + f;
+		throttle = 1f + throttle;
 
 		worldLiftPos = transform.TransformPoint(localLiftPos);
 		mctx.setPropLevel(worldLiftPos.y);
@@ -112,25 +112,25 @@ public class Propeller1 : MonoBehaviour
 					deltaY = dy;
 				}
 				deltaY = 1f - deltaY/dy;
-				f = f * deltaY;
+				throttle = throttle * deltaY;
 			}
 		}
 
 		if (ctx.crashFlag > 0)
 		{
-			f = 0f;
+			throttle = 0f;
 		}
 
-		mctx.rpm = f/2f;
-		f = f / 2f;
+		mctx.rpm = throttle/2f;
+		throttle = throttle / 2f;
 
 		speedVect = mctx.body.velocity;
 		localSpeedVect = transform.InverseTransformDirection(speedVect);
 		speedMS = speedVect.magnitude;
 		speedY = Math.Abs(localSpeedVect.y);
 
-        optSpeed1 = optSpeed * f;
-        maxSpeed1 = maxSpeed * f;
+        optSpeed1 = optSpeed * throttle;
+        maxSpeed1 = maxSpeed * throttle;
 		// Speed along the thrust axis is capped at twice the throttled max speed.
 		if(speedY > 2 * maxSpeed1){
 			speedY = 2 * maxSpeed1;
@@ -155,7 +155,7 @@ public class Propeller1 : MonoBehaviour
 			thrust = -thrust * 0.5f;
 		}
 
-		thrust *= f;
+		thrust *= throttle;
 
 		localLiftVect = liftVect;
 		localLiftVect = localLiftVect * thrust;

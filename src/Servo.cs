@@ -8,7 +8,7 @@ public class Servo : MonoBehaviour {
 	public float angle = 30f;
 	public bool reverse;
 	public bool visual;
-	float f;
+	float deflection;
 
 	// Use this for initialization
 	void Start () {
@@ -53,13 +53,13 @@ public class Servo : MonoBehaviour {
 			return;
 		}
 
-		f = ctx.ctl.getAxis(channel);
+		deflection = ctx.ctl.getAxis(channel);
 		if(reverse){
-			f = -f;
+			deflection = -deflection;
 		}
-		f = f * angle;
+		deflection = deflection * angle;
 		// Axis times angle about rotAxis: axis 0.5 with angle 30 gives 15 degrees, from the
 		// neutral rotation rather than added on.
-		transform.localRotation = Quaternion.Euler(rotAxis.x * f, rotAxis.y * f, rotAxis.z * f);
+		transform.localRotation = Quaternion.Euler(rotAxis.x * deflection, rotAxis.y * deflection, rotAxis.z * deflection);
 	}
 }

@@ -299,16 +299,16 @@ public class Wind
     public Matrix4x4 rotXYZ(Matrix4x4 m, Vector3 vrot)
     {
         m = Matrix4x4.identity;
-        Quaternion quaternion = default(Quaternion);
+        Quaternion rot = default(Quaternion);
         Vector3 scale;
 
         scale = new Vector3(1f, 1f, 1f);
         Vector3 pos = default(Vector3);
-        quaternion = Quaternion.Euler(vrot.x / Mathf.Deg2Rad, 0f, 0f);
-        quaternion *= Quaternion.Euler(0f, vrot.y / Mathf.Deg2Rad, 0f);
-        quaternion *= Quaternion.Euler(0f, 0f, vrot.z / Mathf.Deg2Rad);
+        rot = Quaternion.Euler(vrot.x / Mathf.Deg2Rad, 0f, 0f);
+        rot *= Quaternion.Euler(0f, vrot.y / Mathf.Deg2Rad, 0f);
+        rot *= Quaternion.Euler(0f, 0f, vrot.z / Mathf.Deg2Rad);
 
-        return Matrix4x4.TRS(pos, quaternion, scale);
+        return Matrix4x4.TRS(pos, rot, scale);
     }
 
     public virtual void showWindArray(float x, float y, float z, float xStep, float zStep, int xInd, int zInd)
